@@ -1,0 +1,12 @@
+namespace Match
+{
+	/// <summary>
+	/// Boosters a player can take into a level.
+	/// </summary>
+	public enum BoosterType
+	{
+		Energy,
+		Lightning,
+		Kites
+	}
+}

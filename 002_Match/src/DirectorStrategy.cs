@@ -1,0 +1,13 @@
+namespace Match
+{
+	/// <summary>
+	/// Strategies that may be chosen for steering level difficulty.
+	/// </summary>
+	public enum DirectorStrategy
+	{
+		None,
+		Linear,
+		HelpThenLinear,
+		Liver,
+	}
+}

@@ -1,0 +1,11 @@
+namespace Match
+{
+	/// <summary>
+	/// Change of internet connection passed to listeners.
+	/// </summary>
+	public enum InternetConnectionState
+	{
+		Lost,
+		Returned
+	}
+}

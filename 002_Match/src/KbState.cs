@@ -1,0 +1,14 @@
+namespace Match
+{
+	/// <summary>
+	/// States of a kb on the map.
+	/// </summary>
+	public enum KbState
+	{
+		FarAhead,
+		NextToUnlock,
+		Collected,
+		ReachedAndCollected,
+		Built
+	}
+}

@@ -1,0 +1,9 @@
+namespace Match.ScreensAndDialogs.Map
+{
+	/// <summary>
+	/// A bonus chapter that keeps all of BonusChapterMap's behaviour unchanged.
+	/// </summary>
+	public class Forky : BonusChapterMap
+	{
+	}
+}

@@ -1,0 +1,18 @@
+using Lime;
+
+namespace Match.ScreensAndDialogs.SceneElements
+{
+	public abstract class SceneElement
+	{
+		public Widget Root;
+
+		protected SceneElement(Widget root, string animation = null) {
+			Root = root;
+
+			// The optional animation starts as soon as the element is created.
+			if (animation != null) { 
+				root.RunAnimation(animation);
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Match.Tutorial
+{
+    /// <summary>
+    /// Holds one tip type so far; new tips are added after it.
+    /// </summary>
+    public enum TipType
+    {
+        ReplayLevelsTip,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Match
+{
+	/// <summary>
+	/// Kinds of kb unlock diagram.
+	/// </summary>
+	public enum UnlockKbDiagramType
+	{
+		Battery,
+		Offer
+	}
+}

@@ -1,0 +1,8 @@
+namespace SpaceRanger
+{
+	public enum FakeShadowsShaderId
+	{
+		GaussTwoDimensionalWith3Samples,
+		GaussTwoDimensionalWith5Samples
+	}	
+}

@@ -1,0 +1,9 @@
+namespace SpaceRanger
+{
+	public enum MatcapBlendingMode
+	{
+		Screen,
+		Add,
+		Multiply
+	}
+}
