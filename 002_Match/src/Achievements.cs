@@ -260,7 +260,7 @@ namespace Match
         /// <summary>
         /// Only won levels add to the counts; a lost level leaves every counter as it was.
         /// </summary>
-        public void OnLevelCompleted(GameScreen.LevelCompleteArgs args, LevelPlaySummary summary)
+        public void OnLevelCompleted(ScreensAndDialogs.GameScreen.LevelCompleteArgs args, LevelPlaySummary summary)
         {
             if (args.IsWon)
                 WinLevelsCount++;

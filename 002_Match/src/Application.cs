@@ -29,7 +29,7 @@ using FileMode = System.IO.FileMode;
 using Orange.Plugin;
 using Path = System.IO.Path;
 using WindowState = Lime.WindowState;
-using Com.Dalrivel.Bfglib.BfgGdpr;
+using Com.Dalrivel.Bfglib.LorvozaGdpr;
 using Match.SocialManager;
 using Xamarin.Facebook;
 
@@ -37,7 +37,7 @@ namespace Match
 {
 	public class Application
 	{
-		public class GDPRPolicyListener : Java.Lang.Object, IBfgPolicyListener
+		public class GDPRPolicyListener : Java.Lang.Object, ILorvozaPolicyListener
 		{
 			public void OnPoliciesCompleted()
 			{
@@ -46,7 +46,7 @@ namespace Match
 
 				Application.Instance.isPolicyShown = true;
 
-				bool gdprRestrictionApplied = Com.Dalrivel.Bfglib.BfgManager.DidAcceptPolicyControl("THIRDPARTYTARGETEDADVERTISING");
+				bool gdprRestrictionApplied = Com.Dalrivel.Bfglib.LorvozaManager.DidAcceptPolicyControl("THIRDPARTYTARGETEDADVERTISING");
 				FacebookSdk.SetLimitEventAndDataUsage(Lime.ActivityDelegate.Instance.Activity.ApplicationContext, !gdprRestrictionApplied);
 				Com.Ironsource.Mediationsdk.IronSource.SetConsent(gdprRestrictionApplied);
 				VideoAdManager.Init(Lime.ActivityDelegate.Instance.Activity);
@@ -323,7 +323,7 @@ namespace Match
 
 			BFGPurchaseManager.StartUsingService(Lime.ActivityDelegate.Instance.Activity);
 
-			if (Com.Dalrivel.Bfglib.BfgManager.IsInitialized)
+			if (Com.Dalrivel.Bfglib.LorvozaManager.IsInitialized)
 			{
 				Logger.Write("bfgManager is initialized");
 			}
@@ -332,7 +332,7 @@ namespace Match
 			}
 
 			isPolicyShown = false;
-			Com.Dalrivel.Bfglib.BfgManager.AddPolicyListener(new GDPRPolicyListener());
+			Com.Dalrivel.Bfglib.LorvozaManager.AddPolicyListener(new GDPRPolicyListener());
 
 			World.LateTasks.Add(DownloadLanguagesAndCreatefirstScreen());
 			yield return null;

@@ -15,13 +15,6 @@ using Match.Debug;
 
 namespace Match
 {
-	public enum NewProgressAction
-	{
-		MakeFresh,
-		CopyCurrent,
-		AdoptGuest
-	}
-
 	public class ApplicationData
 	{
 		public const int BFGSignificatEventsToRatePrompt = 6;

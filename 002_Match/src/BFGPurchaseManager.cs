@@ -39,7 +39,7 @@ namespace Match
             {
                 Debug.Write(">>> Start using billing service");
                 billingAvailable = true;
-                BfgPurchase.SharedInstance().ResumeUsingService();
+                LorvozaPurchase.SharedInstance().ResumeUsingService();
                 RequestProductsInfo();
                 RestorePurchases(false);
             };
@@ -69,7 +69,7 @@ namespace Match
                 if (billingAvailable)
                 {
                     Debug.Write(">>> Pause billing service");
-                    BfgPurchase.SharedInstance().StopUsingService();
+                    LorvozaPurchase.SharedInstance().StopUsingService();
                 }
             };
             ActivityDelegate.Instance.Destroying += (activity) =>
@@ -77,27 +77,27 @@ namespace Match
                 if (billingAvailable)
                 {
                     Debug.Write(">>> Terminating billing service");
-                    BfgPurchase.SharedInstance().CleanupService();
+                    LorvozaPurchase.SharedInstance().CleanupService();
                 }
             };
 			ActivityDelegate.Instance.ActivityResult += (requestCode, resultCode, data) => {
-				BfgPurchase.SharedInstance().HandleActivityResult (requestCode, (int)resultCode, data);
+				LorvozaPurchase.SharedInstance().HandleActivityResult (requestCode, (int)resultCode, data);
 			};
 			ActivityDelegate.Instance.Created += (activity, bundle) => {
 				Debug.Write(">>> Setup billing service");
-				BfgPurchase.SharedInstance().SetupService(ActivityDelegate.Instance.Activity);
+				LorvozaPurchase.SharedInstance().SetupService(ActivityDelegate.Instance.Activity);
 			};
 			Debug.Write (">>> Setup billing service");
-			BfgPurchase.SharedInstance().SetupService(ActivityDelegate.Instance.Activity);
+			LorvozaPurchase.SharedInstance().SetupService(ActivityDelegate.Instance.Activity);
         }
 
         public static void StartUsingService(Activity activity)
         {
             if (!billingAvailable)
             {
-                BfgPurchase.SharedInstance().CleanupService();
+                LorvozaPurchase.SharedInstance().CleanupService();
             }
-            if (!BfgPurchase.SharedInstance().StartUsingService())
+            if (!LorvozaPurchase.SharedInstance().StartUsingService())
             {
                 Debug.Write("Billing service did not start");
             }
@@ -143,7 +143,7 @@ namespace Match
 		{
 			Debug.Write(">>> PurchaseAskUser: " + notification.Object.ToString());
 			string sku = notification.Object.ToString();
-			BfgPurchase.SharedInstance().CompletePurchase(sku);
+			LorvozaPurchase.SharedInstance().CompletePurchase(sku);
 		}
 
         private static void PurchaseFailedOrCancelled(NSNotification notification)
@@ -173,7 +173,7 @@ namespace Match
             Debug.Write("Requesting product information ({0} products)", productIds.Count);
             try
             {
-                if (!BfgPurchase.SharedInstance().AcquireProductInformation(productIds))
+                if (!LorvozaPurchase.SharedInstance().AcquireProductInformation(productIds))
                 {
                     Debug.Write("Error product information loading: Offline");
                 }
@@ -188,7 +188,7 @@ namespace Match
 		{
 			foreach (string productId in productIds)
 			{
-				Hashtable productInfo = BfgPurchase.SharedInstance().ProductInformation(productId);
+				Hashtable productInfo = LorvozaPurchase.SharedInstance().ProductInformation(productId);
 				if (productInfo == null)
 				{
 					Logger.Write("Failed to obtain product information for: {0}", productId);
@@ -253,11 +253,11 @@ namespace Match
                 SimulatePurchase(productId);
                 return;
             }
-            if (readyForPurchasing && BfgPurchase.SharedInstance().CanStartPurchase(productId))
+            if (readyForPurchasing && LorvozaPurchase.SharedInstance().CanStartPurchase(productId))
             {
                 RestoringPurchases = false;
                 Debug.Write(">>> BeginPurchase " + productId);
-                if (BfgPurchase.SharedInstance().BeginPurchase(productId))
+                if (LorvozaPurchase.SharedInstance().BeginPurchase(productId))
                 {
                     Debug.Write("ProductId: " + productId);
                 }
@@ -282,7 +282,7 @@ namespace Match
 		private static void ConsumePurchase(string productId)
 		{
 			Debug.Write(">>> Consuming: " + productId);
-			BfgPurchase.SharedInstance().ConsumePurchase(productId);
+			LorvozaPurchase.SharedInstance().ConsumePurchase(productId);
 		}
 
         private static void SimulatePurchase(string productId)
@@ -310,7 +310,7 @@ namespace Match
                 foreach (string productId in nonconsumableIds)
                 {
                     Debug.Write("Restore purchase: {0}", productId);
-                    BfgPurchase.SharedInstance().RestorePurchase(productId);
+                    LorvozaPurchase.SharedInstance().RestorePurchase(productId);
                 }
             }
             else if (alertIfNoInternetConnection)

@@ -20,6 +20,11 @@ namespace Match
 
 		public Widget DropCapsuleDefaultTemplate { get; private set; }
 
+		/// <summary>
+		/// Scales a cell-size radius of a circular hit, e.g. a kite hit on match-arounds.
+		/// </summary>
+		public const float CirclePropagationFactor = 1f;
+
 		public static int VersionFromCity(City city)
 		{
 			return 1;

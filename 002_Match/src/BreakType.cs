@@ -26,5 +26,11 @@ namespace Match
 		LineBoxClearDown,
 		MatchTwoAreaBombs,
 		Tap,
+		AutoVertUp = LineVerticalUp,
+		AutoVertDown = LineVerticalDown,
+		AutoHorzLeft = LineHorizontalLeft,
+		AutoHorzRight = LineHorizontalRight,
+		StripedVertical = LineVerticalCenter,
+		StripedHorizontal = LineHorizontalCenter,
 	}
 }

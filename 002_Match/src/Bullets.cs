@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lime;
 using System.Linq;
-using Match.Common.MatchCore.Levels;
 using Match.ScreensAndDialogs.SceneElements;
 
 namespace Match

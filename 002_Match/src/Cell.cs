@@ -61,6 +61,7 @@ namespace Match
 		public float lockedFromIdleFallingTimer;
 
 		public int kitesFlyingHere;
+		public float kiteLifeTime;
 		public int blockedByTornado;
 
 		public Widget teleportVisual;
@@ -148,6 +149,8 @@ namespace Match
 				WithButter = butter,
 			});
 		}
+
+		public bool HasFlyingKite() => kitesFlyingHere > 0;
 
 		public void ClearPendingDamage()
 		{

@@ -34,5 +34,16 @@ namespace Match
 		Lock = 22,
 		Walker = 23,
 		MatchAround = 24,
+
+		Empty = None,
+		Blocker1 = Obstacle1,
+		Wall1 = Obstacle1,
+		DestroyableStickers = Sticker1,
+		Sand1 = IceCube1,
+		DestroyableIce = IceCube1,
+		Egg1 = Galantine1Egg,
+		GalantineEgg1 = Galantine1Egg,
+		WaffleOrigin1 = Waffle1,
+		WaffleFirstLevel = Waffle1,
 	}
 }

@@ -17,6 +17,8 @@ namespace Match
 		DyingSpiral,
 		FlyingTo,
 		OccupiedByClaw,
-		LockedByFlash
+		LockedByFlash,
+		None = Idle,
+		Normal = Idle
 	}
 }

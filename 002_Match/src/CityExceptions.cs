@@ -684,7 +684,7 @@ namespace Match
 		/// Returns null for a city that has no entry or a kbId past the end; callers must handle
 		/// null.
 		/// </summary>
-		public static GameScreen.KBCharsConfig GetKBCharsConfig(this City city, int kbId)
+		public static KBCharsConfig GetKBCharsConfig(this City city, int kbId)
 		{
 			if (kbCharsConfigs.TryGetValue(city, out var kbConfigList))
 			{

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using Purchases;
+using static Match.Purchases;
 
 namespace Match
 {

@@ -10,7 +10,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
 using Java.Lang;
-using Com.Dalrivel.Bfglib.Bfgreporting.BfgRave;
+using static Com.Dalrivel.Bfglib.Bfgreporting.LorvozaRave;
 
 namespace Match
 {

@@ -20,6 +20,8 @@ namespace Match
 			Parent = parent;
 		}
 
+		public static DamageReason BonusKiteHit() => new DamageReason("BonusKiteHit");
+
 		public override string ToString()
 		{
 			return reason;

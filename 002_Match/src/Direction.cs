@@ -22,5 +22,6 @@ namespace Match
 		Up = 2,
 		Right = 4,
 		Down = 8,
+		Empty = None,
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lime;
-using Match.ScreensAndDialogs.Map.Collectibles;
+using static Match.ScreensAndDialogs.Map.Collectibles;
 using Match.ScreensAndDialogs.SceneElements;
 
 namespace Match

@@ -4,7 +4,7 @@ using System.Dynamic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Com.Dalrivel.Bfglib.BfgGdpr;
+using Com.Dalrivel.Bfglib.LorvozaGdpr;
 using Match.Statistics;
 using Yuzu;
 

@@ -5,7 +5,6 @@ using Lime;
 using Match.ScreensAndDialogs.SceneElements;
 using Match.Statistics;
 using Match.ScreensAndDialogs.Map;
-using Match.Statistics.Services;
 using static Lime.StringExtensions;
 
 namespace Match

@@ -44,6 +44,22 @@ namespace Match
 		ItemMarble14 = 13,
 		ItemMarble15 = 14,
 		ItemMarble16 = 15,
-		ItemRandom = ItemMarble16 + 1
+		ItemRandom = ItemMarble16 + 1,
+		AreaBomb_Blocker,
+		ItemScaleMarbleKind,
+
+		ItemEmpty = None,
+		ItemBonusH = HorizontalBomb,
+		ItemBonusV = VerticalBomb,
+		LineHorizontalBonusKind = HorizontalBomb,
+		LineVerticalBonusKind = VerticalBomb,
+		Start = ItemMarble1,
+		Item1Kind = ItemMarble1,
+		ItemRedMarbleKind = ItemMarble1,
+		Res1 = ItemMarble1,
+		ItemResource1BlueKind = ItemMarble1,
+		ItemResource4YellowKind = ItemMarble3,
+		ItemMarbleRed = ItemMarble8,
+		ItemCollectableKind = ItemRandom
 	}
 }

@@ -9,6 +9,8 @@ namespace Match
 		NextToUnlock,
 		Collected,
 		ReachedAndCollected,
-		Built
+		Built,
+		Disabled = FarAhead,
+		CompletedLevel = Built
 	}
 }

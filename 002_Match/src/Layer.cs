@@ -47,6 +47,11 @@ namespace Match
 		LevelGoalsFlyingItem,
 		Cheat,
 		Debug,
+		DebugMenu,
+		DialogModalWidget,
+		WoodyFlying,
+		TutorialPlus1,
+		TutorialPlus2,
 		Locking = 97,
 		ExitConfirmation = 98,
 	} 

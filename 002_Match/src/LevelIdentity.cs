@@ -17,7 +17,7 @@ namespace Match
 
 		public bool IsBranchLevel => Sublevel.HasValue;
 
-		public LevelIdentity(City city, int index, int? sublevel, int? kbIndex)
+		public LevelIdentity(City city, int index, int? sublevel = null, int? kbIndex = null)
 		{
 			this.City = city;
 			this.Index = index;

@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Lime;
 using RainbowDash;
-using Match.Audio;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -38,10 +37,10 @@ namespace Match
 
 		Menu rainbowDash;
 		Section rootSection;
-		Item refreshButton;
+		RainbowDash.Item refreshButton;
 		ZipStorer zip;
 		bool downloading;
-		Item highlightedItem;
+		RainbowDash.Item highlightedItem;
 
 		/// <summary>
 		/// Static so the downloaded list outlives the dialog; reopening rebuilds the menu from it
@@ -185,7 +184,7 @@ namespace Match
 				string path = ((record.Id / 100) * 100).ToString() + " - " + (((record.Id + 100) / 100) * 100).ToString();
 				Section section = GetSection(path, sections);
 				if (!string.IsNullOrEmpty(name)) {
-					Item item = null;
+					RainbowDash.Item item = null;
 					// The item is declared before the delegate is built, so the delegate can hand
 					// its own item to OpenLevel.
 					item = section.Item(name, delegate { OpenLevel(record, item); });
@@ -212,7 +211,7 @@ namespace Match
 			return section;
 		}
 
-		void OpenLevel(KB00LevelRecord l, Item item)
+		void OpenLevel(KB00LevelRecord l, RainbowDash.Item item)
 		{
 			if (!CheckLastCity()) return;
 			LevelInfo levelInfo = LevelInfo.LoadLevel(l.LevelData);

@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Threading.Tasks;
 using Lime;
 using RainbowDash;
-using Match.Audio;
 
 namespace Match
 {
@@ -32,10 +31,10 @@ namespace Match
 
 		Menu rainbowDash;
 		Section rootSection;
-		Item refreshButton;
+		RainbowDash.Item refreshButton;
 		ZipStorer zip;
 		bool downloading;
-		Item highlightedItem;
+		RainbowDash.Item highlightedItem;
 
 		/// <summary>
 		/// Static so the downloaded archive can be reused when the dialog is reopened.
@@ -78,7 +77,7 @@ namespace Match
 						// The entry is copied to a local so the lambda captures this entry's
 						// value.
 						ZipStorer.ZipFileEntry savedEntry = entry;
-						Item item = null;
+						RainbowDash.Item item = null;
 						item = section.Item(name, () => OpenLevel(savedEntry, item));
 					}
 				}
@@ -103,7 +102,7 @@ namespace Match
 			return section;
 		}
 
-		void OpenLevel(ZipStorer.ZipFileEntry entry, Item item)
+		void OpenLevel(ZipStorer.ZipFileEntry entry, RainbowDash.Item item)
 		{
 			if (!CheckLastCity()) return;
 			MemoryStream mem = new MemoryStream();

@@ -8,8 +8,6 @@ namespace Match
     using Yuzu;
     using Lime;
 
-    public delegate void ScheduleNotificationDelegate(string message, int secondsToTrigger, int id);
-
     public static class LocalNotifications
     {
         private static object lockObjectForWorkQueue = new object();

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lime;
-using Match.Social.TranslateFacebook;
-using Match.ScreensAndDialogs.BreakingNews;
 using Match.ScreensAndDialogs.Map;
-using Match.ScreensAndDialogs.PingMe;
 
 namespace Match
 {

@@ -72,7 +72,7 @@ namespace Match
     DataScheme = "bfgspacegame",
     DataHost = "*")]
 
-    public class MainActivity : BfgActivity, IBfgDeepLinkListener
+    public class MainActivity : LorvozaActivity, ILorvozaDeepLinkListener
     {
 		bool isDestroyed;
         // One shared background thread for StrictMode reports, so the listener never runs on the
@@ -150,10 +150,10 @@ namespace Match
 			// Crashlytics hooks bracket the SDK initialization, so these three calls must keep
 			// their order.
 			Crashlytics.BeforeFabricInitialize ();
-			BfgManager.InitializeWithActivity (this, bundle);
+			LorvozaManager.InitializeWithActivity (this, bundle);
 			Crashlytics.AfterFabricInitialize ();
-			BfgManager.ActivityCreated(this);
-			BfgRave.SharedInstance().ListenForRaveReady(new RaveReadyListener());
+			LorvozaManager.ActivityCreated(this);
+			LorvozaRave.SharedInstance().ListenForRaveReady(new RaveReadyListener());
             BFGAndroidNotificationCenter.Instance.Initialize();
             // The deep-link listener is registered after BfgManager is initialized so links
             // delivered during startup reach this activity.
@@ -177,7 +177,7 @@ namespace Match
 
             // StrictMode is enabled only on API 28+, where PenaltyListener exists, and only in
             // production so violations are reported through the listener.
-            if (Toolbox.GetAndroidSdkVersion() >= 28 && Toolbox.GetExecutionEnvironment() == Toolbox.ExecutionEnvironment.Production)
+            if (Toolbox.GetAndroidSdkVersion() >= 28 && Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.Production)
             {
                 TurnStrictModeOn();
             }

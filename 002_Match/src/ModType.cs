@@ -7,5 +7,6 @@ namespace Match
 	{
 		None = 0,
 		MysteryBag,
+		Normal = None,
 	}
 }

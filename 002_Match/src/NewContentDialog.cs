@@ -4,7 +4,6 @@ using System.Linq;
 using Lime;
 using Match.Debug;
 using Match.ScreensAndDialogs.SceneElements;
-using Match.ScreensAndDialogs.Scenes;
 using Match.Statistics;
 using RainbowDash;
 

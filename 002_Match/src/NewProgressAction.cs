@@ -7,6 +7,9 @@ namespace Match
 	{
 		MakeFresh,
 		AdoptGuest,
-		CopyCurrent
+		CopyCurrent,
+		Reset,
+		ResetForTutorial,
+		UseExisting
 	}
 }

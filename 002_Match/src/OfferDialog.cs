@@ -1,5 +1,4 @@
 using Lime;
-using Match.Localization;
 using Match.Statistics;
 using System;
 using System.Linq;

@@ -25,7 +25,7 @@ namespace Match
             // helper intensity be recomputed before reweighting.
             if (this.allowedItemsReweightedByHelper == null)
             {
-                base.IsHelperIntensityInvalidated = true;
+                this.IsHelperIntensityInvalidated = true;
                 this.ReweightAllowedItems();
             }
             // If every weight rounded to zero, the pool is empty and ItemMarble1 is returned.
@@ -164,7 +164,7 @@ namespace Match
                         {
                             cell.blocked = CellBlocker.None;
                         }
-                        base.Die(cell, reason, BreakType.Default, null, null);
+                        this.Die(cell, reason, BreakType.Default, null, null);
                         this.stoneSpawnCounter = this.StoneSpawnInterval;
                         return;
                     }
@@ -317,7 +317,7 @@ namespace Match
             foundMove = new PlayBoard.FoundMove();
             // Found moves are checked in FindAllMoves order. skipBonuses drops that many matching
             // moves, so callers can step through alternatives.
-            foreach (PlayBoard.FoundMove move in base.FindAllMoves())
+            foreach (PlayBoard.FoundMove move in this.FindAllMoves())
             {
                 IntVector2 pos1 = move.leftTop;
                 // The second cell of a swap is to the right for a horizontal move and below for a
@@ -382,7 +382,7 @@ namespace Match
             matchCells = new List<IntVector2>();
             swapCells = new List<IntVector2>();
             foundMove = new PlayBoard.FoundMove();
-            foreach (PlayBoard.FoundMove move in base.FindAllMoves())
+            foreach (PlayBoard.FoundMove move in this.FindAllMoves())
             {
                 if (move.type != MoveType.DoubleTap)
                 {
@@ -435,7 +435,7 @@ namespace Match
             matchCells = new List<IntVector2>();
             swapCells = new List<IntVector2>();
             foundMove = new PlayBoard.FoundMove();
-            foreach (PlayBoard.FoundMove move in base.FindAllMoves())
+            foreach (PlayBoard.FoundMove move in this.FindAllMoves())
             {
                 if (move.type != MoveType.DoubleTap)
                 {
@@ -494,7 +494,7 @@ namespace Match
                 {
                     // The offset lightning2 − lightning1 is passed as the direction, so only
                     // adjacent swappable pairs qualify. A single lightning or none gives null.
-                    if (!ReferenceEquals(lightning2, lightning1) && base.CanSwap(lightning1.Coordinate, lightning2.Coordinate - lightning1.Coordinate))
+                    if (!ReferenceEquals(lightning2, lightning1) && this.CanSwap(lightning1.Coordinate, lightning2.Coordinate - lightning1.Coordinate))
                     {
                         return new List<IntVector2> { lightning1.Coordinate, lightning2.Coordinate };
                     }
@@ -507,8 +507,8 @@ namespace Match
         {
             base.StartNextLongboardArea();
             this.movesFinder.FindAllMoves();
-            base.InitSpawns();
-            base.UpdateBoardCenter();
+            this.InitSpawns();
+            this.UpdateBoardCenter();
         }
 
         public override IntRectangle GetDrawingArea()
@@ -660,10 +660,10 @@ namespace Match
             if (!base.baffleWallsBoard.CallbacksInitialized)
             {
                 base.baffleWallsBoard.horizontalBreakList.ExecuteCallback = delegate (IntVector2 pos) {
-                    base.BreakWall(pos.X, pos.Y, true);
+                    this.BreakWall(pos.X, pos.Y, true);
                 };
                 base.baffleWallsBoard.verticalBreakList.ExecuteCallback = delegate (IntVector2 pos) {
-                    base.BreakWall(pos.X, pos.Y, false);
+                    this.BreakWall(pos.X, pos.Y, false);
                 };
                 base.baffleWallsBoard.CallbacksInitialized = true;
             }
@@ -870,21 +870,64 @@ namespace Match
             return haveMatch;
         }
 
-        private void BreakNearbyIfSafe(IntVector2 pos, ref PlayBoard.dh a)
+        private IEnumerator<object> DelayedBreakGalantineTask(IntVector2 position, DamageReason damageReason, MatchInfo info)
         {
-            if (IsGalantineSafe(pos) && !(a.info != null && Toolbox.SafeContains(a.info.OpenedMysteryBoxes, pos)))
-                BreakNearby(pos.X, pos.Y, a.damageReason, false, true, false);
-        }
-        private void DieOnSpiralFinish(Cell c, ref PlayBoard.dq a)
-        {
-            Die(c, a.spiralFinishDamageReason, BreakType.FlashAndFlashFinish, null, null);
-            // These flags are read after Die, since the item may be removed afterwards.
-            if (c.Item.IsTrash)
-                RemovedTrashCount++;
-            if (c.Item.IsCollected)
+            yield return DieTime;
+            BreakNearbyIfSafe(position + IntVector2.Right);
+            BreakNearbyIfSafe(position + IntVector2.Left);
+            BreakNearbyIfSafe(position + IntVector2.Up);
+            BreakNearbyIfSafe(position + IntVector2.Down);
+
+            void BreakNearbyIfSafe(IntVector2 pos)
             {
-                c.state = CellState.Idle;
-                c.Item = null;
+                if (IsGalantineSafe(pos) && !(info != null && Toolbox.SafeContains(info.OpenedMysteryBoxes, pos)))
+                    BreakNearby(pos.X, pos.Y, damageReason, false, true, false);
+            }
+        }
+
+        private IEnumerator<object> FlashAndFlashTask(List<Cell> affectedCells, Vector2 effectCenter)
+        {
+            var spiralFinishDamageReason = new DamageReason("Flash+Flash", null);
+            float elapsed = 0;
+            while (elapsed < FlashAndFlashEffectTime || affectedCells.Any(c => c.state == CellState.DyingSpiral && c.Item != null))
+            {
+                float dt = Task.Current.Delta;
+                elapsed += dt;
+                foreach (var c in affectedCells)
+                {
+                    if (c.state != CellState.DyingSpiral || c.Item == null)
+                        continue;
+                    // The item turns once around the effect center while its distance shrinks to zero.
+                    c.timer = Mathf.Min(1, c.timer + dt * c.spiralDyingSpeed);
+                    var offset = CellCenter(c.Coordinate) - effectCenter;
+                    float angle = c.timer * 2 * Mathf.Pi;
+                    float cos = Mathf.Cos(angle), sin = Mathf.Sin(angle);
+                    c.Item.position = effectCenter + new Vector2(offset.X * cos - offset.Y * sin, offset.X * sin + offset.Y * cos) * (1 - c.timer);
+                    c.Item.rotation = c.timer * 360;
+                    if (c.timer >= 1)
+                    {
+                        DieOnSpiralFinish(c);
+                        if (c.Item != null)
+                        {
+                            c.state = CellState.Dying;
+                            c.timer = 0;
+                        }
+                    }
+                }
+                yield return null;
+            }
+
+            void DieOnSpiralFinish(Cell c)
+            {
+                Die(c, spiralFinishDamageReason, BreakType.FlashAndFlashFinish, null, null);
+                // These flags are read after Die, since the item may be removed afterwards.
+                if (c.Item.IsTrash)
+                    RemovedTrashCount++;
+                if (c.Item.IsCollected)
+                {
+                    c.state = CellState.Idle;
+                    c.Item = null;
+                }
             }
         }
 

@@ -71,13 +71,6 @@ namespace Match
 			Regular,
 		}
 
-		private enum WalkerMoveAttemptResult
-		{
-			Blocked,
-			Pending,
-			Success,
-		}
-
 		/// <summary>
 		/// Returns bool; the optional cell is where a bonus may spawn, and silent is passed through
 		/// unchanged.

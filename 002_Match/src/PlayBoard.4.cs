@@ -6,8 +6,6 @@ using Match.Testing;
 
 namespace Match {
 	public partial class PlayBoard : Board {
-		public int MaxSwappingPairs;
-
 		private void UpdateComboHighlight(float delta) {
 		    if (Bot.FrameSkipMode) return;
 			if (LockControl() || IsLockedByGameScreenAnimation) {

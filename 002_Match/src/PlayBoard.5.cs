@@ -1,6 +1,5 @@
 namespace Match
 {
-    using SpaceRanger.Types.Match;
     using System;
     using System.Collections.Generic;
     using System.Linq;

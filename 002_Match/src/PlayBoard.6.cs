@@ -3,10 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lime;
-using Match.Geometry;
 using Yuzu;
 using Match.Testing;
-using Match.Telemetry;
 using BFG;
 
 namespace Match

@@ -3,12 +3,8 @@
   using System.Collections.Generic;
   using System.Linq;
   using Lime;
-  using Match.Model;
   using Match.Testing;
   using Yuzu;
-  using Match.Bonuses;
-  using BonusBomb = Match.Bonuses.BonusBomb;
-  using BonusLine = Match.Bonuses.BonusLine;
   
   namespace Match
   {
@@ -123,8 +119,6 @@
       public bool SpawnTimeBonuses;
       public SpawnControl SpawnControl;
   
-      public delegate void TimeBonusActivatedCallback(IntVector2 pos, int matchTipsRemoveTimer);
-  
       public TimeBonusActivatedCallback OnTimeBonus;
       public List<Item> blockerBombs;
       private Item prioritizedBlockerBomb;
@@ -162,7 +156,6 @@
 
       public Action<IntVector2, IntVector2> HandleWindPowerup;
   
-      public delegate void CollectedResourceCallback(int resType, Vector2 worldPos);
       public CollectedResourceCallback CollectedResource;
 
       public Action<Vector2, Widget> CollectedSoupDrop;

@@ -1,5 +1,4 @@
 using Lime;
-using Match.ScreensAndDialogs.SceneElements.Premium;
 using Yuzu;
 using RainbowDash;
 using Match.ScreensAndDialogs.Map;

@@ -1,5 +1,5 @@
 using Android.Runtime;
-using Com.Dalrivel.Bfglib.Bfgreporting.BfgRave;
+using static Com.Dalrivel.Bfglib.Bfgreporting.LorvozaRave;
 using System;
 using System.Linq;
 
@@ -9,42 +9,42 @@ namespace Match
 	/// Rave callbacks. Only a display-name change, a login and a logout do anything. The other
 	/// callbacks are left empty.
 	/// </summary>
-	public class RaveDelegate : Java.Lang.Object, Com.Dalrivel.Bfglib.Bfgreporting.BfgRave.IBfgRaveDelegate
+	public class RaveDelegate : Java.Lang.Object, Com.Dalrivel.Bfglib.Bfgreporting.LorvozaRave.ILorvozaRaveDelegate
 	{
-		public void BfgRaveChangeDisplayNameDidFailWithError(Java.Lang.Exception p0)
+		public void LorvozaRaveChangeDisplayNameDidFailWithError(Java.Lang.Exception p0)
 		{
 		}
 
-		public void BfgRaveChangeDisplayNameDidSucceed()
+		public void LorvozaRaveChangeDisplayNameDidSucceed()
 		{
 			RaveUsersProxy.Current.PropagateDirtyFlags(RaveUsersProxy.RaveUserDirtyFlags.DisplayName);
 		}
 
-		public void BfgRaveProfileCanceled()
+		public void LorvozaRaveProfileCanceled()
 		{
 		}
 
-		public void BfgRaveProfileFailedWithError(Java.Lang.Exception p0)
+		public void LorvozaRaveProfileFailedWithError(Java.Lang.Exception p0)
 		{
 		}
 
-		public void BfgRaveProfileSucceeded()
+		public void LorvozaRaveProfileSucceeded()
 		{
 		}
 
-		public void BfgRaveSignInCancelled()
+		public void LorvozaRaveSignInCancelled()
 		{
 		}
 
-		public void BfgRaveSignInCOPPAResult(bool p0)
+		public void LorvozaRaveSignInCOPPAResult(bool p0)
 		{
 		}
 
-		public void BfgRaveSignInFailedWithError(Java.Lang.Exception p0)
+		public void LorvozaRaveSignInFailedWithError(Java.Lang.Exception p0)
 		{
 		}
 
-		public void BfgRaveSignInSucceeded()
+		public void LorvozaRaveSignInSucceeded()
 		{
 		}
 
@@ -52,20 +52,20 @@ namespace Match
 		/// Expects the common social manager to be the Android one. Otherwise the cast yields null
 		/// and the call throws.
 		/// </summary>
-		public void BfgRaveUserDidLogin(LoginDetails p0)
+		public void LorvozaRaveUserDidLogin(LoginDetails p0)
 		{
 			(Match.SocialManager.CommonSocialManager.Instance as Match.SocialManager.AndroidSocialManager).InitilizeManagerAfterRaveInit();
 			RaveUsersProxy.Current.PropagateDirtyFlags(RaveUsersProxy.RaveUserDirtyFlags.All);
 		}
 
-		public void BfgRaveUserDidLogout()
+		public void LorvozaRaveUserDidLogout()
 		{
 			// Logout marks every user field dirty, the same as login, so cached user data is
 			// reloaded.
 			RaveUsersProxy.Current.PropagateDirtyFlags(RaveUsersProxy.RaveUserDirtyFlags.All);
 		}
 
-		public void BfgRaveUserLoginError(Java.Lang.Exception p0)
+		public void LorvozaRaveUserLoginError(Java.Lang.Exception p0)
 		{
 		}
 	}

@@ -2,7 +2,7 @@ using Com.Dalrivel.Bfglib.Bfgreporting;
 
 namespace Match
 {
-	public class RaveReadyListener : Java.Lang.Object, BfgRave.IRaveReadyListener
+	public class RaveReadyListener : Java.Lang.Object, LorvozaRave.IRaveReadyListener
 	{
 		/// <summary>
 		/// The delegate is set before the user cache is initialized, so account callbacks are
@@ -10,7 +10,7 @@ namespace Match
 		/// </summary>
 		public void OnComplete(string raveId)
 		{
-			BfgRave.SharedInstance().SetDelegate(new RaveDelegate());
+			LorvozaRave.SharedInstance().SetDelegate(new RaveDelegate());
 			RaveUsersProxy.Current.Initialize(raveId);
 		}
 	}

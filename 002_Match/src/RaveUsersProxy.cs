@@ -161,7 +161,7 @@ namespace Match
 			{
 				if (HasFlag(RaveUserDirtyFlags.IsAuthenticated))
 				{
-					isCurrentAuthenticated = BfgRave.SharedInstance().IsCurrentAuthenticated;
+					isCurrentAuthenticated = LorvozaRave.SharedInstance().IsCurrentAuthenticated;
 					SetFlag(RaveUserDirtyFlags.IsAuthenticated, false);
 				}
 				return isCurrentAuthenticated;

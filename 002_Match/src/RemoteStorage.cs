@@ -54,7 +54,7 @@ namespace Match
 		
 		public static string GetServerUrl()
 		{
-			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.Qa) {
+			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.QA) {
 				return "https://qa.progress-server.example/php331";
 			}
 			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.Stage) {
@@ -65,7 +65,7 @@ namespace Match
 
 		private static string GetAssetServerUrl()
 		{
-			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.Qa) {
+			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.QA) {
 				return "https://qa.assets-cdn.example/php331/assets/";
 			}
 			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.Stage) {

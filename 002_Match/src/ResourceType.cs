@@ -7,6 +7,7 @@ namespace Match
 	{
 		Resource1,
 		Resource2,
-		Resource3
+		Resource3,
+		Gun = Resource1
 	}
 }

@@ -317,7 +317,7 @@ namespace Match
 				&& cell.state == CellState.Normal 
 				&& cell.lockedFromFallingTimer <= 0
 				&& !cell.DamagePending
-				&& cell.blocked == BlockedCellState.None
+				&& cell.blocked == CellBlocker.None
 				&& cell.Item.kind != ItemKind.ItemCornerstoneKind
 				&& cell.Item.kind != ItemKind.ItemFlashBombKind
 				&& !cell.Item.IsTrash

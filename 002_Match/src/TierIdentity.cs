@@ -8,5 +8,14 @@ namespace Match
 	public class TierIdentity : LevelIdentity
 	{
 		public readonly int Tier;
+
+		/// <summary>
+		/// The key building index comes before the sublevel here, unlike in LevelIdentity.
+		/// </summary>
+		public TierIdentity(City city, int index, int? kbIndex, int? sublevel, int tier)
+			: base(city, index, sublevel, kbIndex)
+		{
+			Tier = tier;
+		}
 	}
 }

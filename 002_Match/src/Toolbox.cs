@@ -426,7 +426,7 @@ namespace Match
 			return false;
 		}
 
-		public static bool ForRandomIn<T>(IEnumerable<T> source, Action<T> callback, Random rng = null)
+		public static bool ForRandomIn<T>(this IEnumerable<T> source, Action<T> callback, Random rng = null)
 		{
 			if (!source.Any())
 				return false;
@@ -743,7 +743,7 @@ namespace Match
 			}
 			
 			Console.WriteLine("Custom placement: {0}", placementName);
-			Toolbox.RunAsync(() => BfgGameReporting.SharedInstance().LogCustomPlacement(placementName));
+			Toolbox.RunAsync(() => LorvozaGameReporting.SharedInstance().LogCustomPlacement(placementName));
 		}
 
 		private static ExecutionEnvironment? executionEnvironment;

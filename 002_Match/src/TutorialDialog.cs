@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Yuzu;
 using Lime;
-using Match.Localization;
 using Match.Tutorial;
 
 namespace Match

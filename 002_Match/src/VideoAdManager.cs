@@ -293,7 +293,7 @@ namespace Match {
 
 			public void OnRewardedVideoAdRewarded(Placement p0) {
 				Lime.Logger.Write(string.Format("IronSource - Ad Rewarded - {0} with {1}({2})", p0.PlacementName, p0.RewardName, p0.RewardAmount));
-				BfgGameReporting.SharedInstance().LogRewardedVideoSeenWithProvider("ironsource", p0.PlacementName);
+				LorvozaGameReporting.SharedInstance().LogRewardedVideoSeenWithProvider("ironsource", p0.PlacementName);
 				Lime.Application.InvokeOnMainThread(
 					() => {
 						if (currentVideoAdOptions.OnRewardReceived != null)

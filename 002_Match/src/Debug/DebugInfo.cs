@@ -4,13 +4,12 @@ using System.Diagnostics;
 using System.Linq;
 using Lime;
 using Match.BFGServices;
-using Match.Cheats;
 
 namespace Match.Debug
 {
 	/// <summary>
 	/// Debug overlay built under the given root; each field, graph and list shows only while its
-	/// mode bit is set in Cheats.Cheats.DebugInfoMode.
+	/// mode bit is set in Cheats.DebugInfoMode.
 	/// </summary>
 	public class DebugInfo
 	{
@@ -361,7 +360,7 @@ namespace Match.Debug
 
 			Lime.Window.Current.Updating += delta =>
 			{
-				if ((Cheats.Cheats.DebugInfoMode & DebugInfoMode.FrameDeltaGraph) != DebugInfoMode.FrameDeltaGraph)
+				if ((Cheats.DebugInfoMode & DebugInfoMode.FrameDeltaGraph) != DebugInfoMode.FrameDeltaGraph)
 				{
 					return;
 				}
@@ -397,7 +396,7 @@ namespace Match.Debug
 			{
 				Lime.Window.Current.Updating += delta =>
 				{
-					if ((Cheats.Cheats.DebugInfoMode & DebugInfoMode.AndroidViolations) != DebugInfoMode.AndroidViolations)
+					if ((Cheats.DebugInfoMode & DebugInfoMode.AndroidViolations) != DebugInfoMode.AndroidViolations)
 					{
 						return;
 					}
@@ -473,7 +472,7 @@ namespace Match.Debug
 			graphWidget.Visible = IsCheatVisible(DebugInfoMode.FrameDeltaGraph);
 			
 			graphWidget.Tasks.Add(ChangeWatcherTask(
-				() => Cheats.Cheats.DebugInfoMode, 
+				() => Cheats.DebugInfoMode, 
 				v => graphWidget.Visible = IsCheatVisible(DebugInfoMode.FrameDeltaGraph)));
 
 			Container.AddNode(graphWidget);
@@ -519,7 +518,7 @@ namespace Match.Debug
 			threadViolationGraph.Visible = IsCheatVisible(DebugInfoMode.AndroidViolations);
 			
 			threadViolationGraph.Tasks.Add(ChangeWatcherTask(
-				() => Cheats.Cheats.DebugInfoMode, 
+				() => Cheats.DebugInfoMode, 
 				v => threadViolationGraph.Visible = IsCheatVisible(DebugInfoMode.AndroidViolations)));
 			
 			Container.AddNode(threadViolationGraph);
@@ -565,7 +564,7 @@ namespace Match.Debug
 			vmViolationGraph.Visible = IsCheatVisible(DebugInfoMode.AndroidViolations);
 			
 			vmViolationGraph.Tasks.Add(ChangeWatcherTask(
-				() => Cheats.Cheats.DebugInfoMode, 
+				() => Cheats.DebugInfoMode, 
 				v => vmViolationGraph.Visible = IsCheatVisible(DebugInfoMode.AndroidViolations)));
 			
 			Container.AddNode(vmViolationGraph);
@@ -656,7 +655,7 @@ namespace Match.Debug
 			container.Visible = IsCheatVisible(cheat);
 			
 			container.Tasks.Add(ChangeWatcherTask(
-				() => Cheats.Cheats.DebugInfoMode, 
+				() => Cheats.DebugInfoMode, 
 				v => container.Visible = IsCheatVisible(cheat)));
 			
 			container.Components.Add(
@@ -741,7 +740,7 @@ namespace Match.Debug
 		
 		private bool IsCheatVisible(DebugInfoMode cheat) 
 		{
-			return (Cheats.Cheats.DebugInfoMode & cheat) == cheat;
+			return (Cheats.DebugInfoMode & cheat) == cheat;
 		}
 
 		/// <summary>
@@ -766,7 +765,7 @@ namespace Match.Debug
 		
 		private void UpdateFadingLines(float delta)
 		{
-			if ((Cheats.Cheats.DebugInfoMode & DebugInfoMode.Sounds) == DebugInfoMode.Sounds)
+			if ((Cheats.DebugInfoMode & DebugInfoMode.Sounds) == DebugInfoMode.Sounds)
 			{
 				var allPlaying = SoundManager.GetAllPlayingSounds().ToList();
 

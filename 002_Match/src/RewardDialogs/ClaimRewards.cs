@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Lime;
 using SpaceRanger;
-using SpaceRanger.ZalroRio;
-using SpaceRanger.Types;
 using Match.Statistics;
 
 namespace Match.RewardDialogs

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lime;
 using SpaceRanger;
-using SpaceRanger.Types;
 
 namespace Match.RewardDialogs
 {

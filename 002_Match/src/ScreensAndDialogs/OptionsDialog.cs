@@ -3,13 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Lime;
-using Match.Gameplay;
 using Newtonsoft.Json;
 using Yuzu;
 using RaveSocial;
-using Match.Login;
-using SpaceRanger.Types;
-using Match.Common;
 using Match.Tutorial;
 
 namespace Match.ScreensAndDialogs

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Yuzu;
 using Match.Statistics;
-using SpaceRanger.Types;
-using Match.Logic.TierSystem;
 using Match.ScreensAndDialogs.GameScreen;
 using Match.Tutorial;
 

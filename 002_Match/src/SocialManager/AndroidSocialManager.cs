@@ -69,16 +69,16 @@ namespace Match.SocialManager
                 {
                     return;
                 }
-                BfgRave.SharedInstance().PresentSignIn(ActivityDelegate.Instance.Activity, origin);
+                LorvozaRave.SharedInstance().PresentSignIn(ActivityDelegate.Instance.Activity, origin);
             } else
             {
-                BfgRave.SharedInstance().PresentProfile(ActivityDelegate.Instance.Activity, origin);
+                LorvozaRave.SharedInstance().PresentProfile(ActivityDelegate.Instance.Activity, origin);
             }
         }
 
         protected override void RaveStartUp()
         {
-            BfgRave.SharedInstance().SetupLoginStatusCallbackWithExternalCallback(new LoginStatusListener((status, e) =>
+            LorvozaRave.SharedInstance().SetupLoginStatusCallbackWithExternalCallback(new LoginStatusListener((status, e) =>
             {
                 if (status == RaveLoginStatusListenerRaveLoginStatus.LoggedIn)
                 {
@@ -368,7 +368,7 @@ namespace Match.SocialManager
 
         protected override IEnumerable<object> WaitForRaveInit()
         {
-            while (!BfgRave.SharedInstance().IsRaveInitialized || RaveUsersProxy.Current.RaveId == null)
+            while (!LorvozaRave.SharedInstance().IsRaveInitialized || RaveUsersProxy.Current.RaveId == null)
             {
                 yield return null;
             }

@@ -1,7 +1,6 @@
 using Lime;
 using Newtonsoft.Json;
 using SpaceRanger;
-using SpaceRanger.ZalroRio;
 using SpaceRanger.Types;
 using System;
 using System.Collections;
@@ -17,7 +16,7 @@ namespace Match.SocialManager
     /// Shared sync and login logic over Rave. Background work goes through WorkFlow, so IsSyncing
     /// is true whenever any queued task is still running, not only a sync.
     /// </summary>
-    public abstract class CommonSocialManager : Match.Social.ISocialManager
+    public abstract class CommonSocialManager : Match.SocialManager.ISocialManager
     {
         public const string ProviderFacebook = "Facebook";
         public const string ProviderTwitter = "Twitter";
@@ -79,10 +78,10 @@ namespace Match.SocialManager
         /// </summary>
         protected virtual void ClearSocialDatabase()
         {
-            lock (Match.Social.The.SocialDatabase)
+            lock (Match.The.SocialDatabase)
             {
-                Match.Social.The.SocialDatabase.Me = new Social.SocialUser();
-                Match.Social.The.SocialDatabase.Clear();
+                Match.The.SocialDatabase.Me = new Social.SocialUser();
+                Match.The.SocialDatabase.Clear();
             }
         }
 
@@ -100,21 +99,21 @@ namespace Match.SocialManager
 
             Kontagent.FireEvent(Kontagent.Category.Social, "connect", "", Statistics.Kontagent.StatsAction.Logout, 0,
                 new GroupStandard(),
-                new GroupUserStats(SpaceRanger.ZalroRio.The.Progress),
+                new GroupUserStats(Match.The.Progress),
                 new GroupFlags(),
                 new GroupAbTest());
 
             this.ClearSocialDatabase();
-            Match.Social.The.SocialDatabase.Save();
+            Match.The.SocialDatabase.Save();
 
             bool progressLoaded = false;
-            lock (SpaceRanger.ZalroRio.The.ApplicationData)
+            lock (Match.The.ApplicationData)
             {
                 // Removes the old guest profile first, so the switch starts from fresh progress
                 // instead of reloading old guest data.
                 ApplicationData.Instance.ProfilesDB.Remove("[guest]");
-                progressLoaded = SpaceRanger.ZalroRio.The.ApplicationData.SwitchProgress("[guest]",
-                    SpaceRanger.ZalroRio.The.Progress.IsProgressAtUnskippableTutorialLevels
+                progressLoaded = Match.The.ApplicationData.SwitchProgress("[guest]",
+                    Match.The.Progress.IsProgressAtUnskippableTutorialLevels
                         ? NewProgressAction.ResetForTutorial
                         : NewProgressAction.Reset);
             }
@@ -178,8 +177,8 @@ namespace Match.SocialManager
             // Shows the prompt at most once per local calendar day, unless cheats are on.
             if (ApplicationData.Instance.PromptFacebookSignInDate.Date != DateTime.Now.Date || Globals.CheatsEnabled)
             {
-                SpaceRanger.ZalroRio.The.ApplicationData.PromptFacebookSignInDate = DateTime.Now;
-                SpaceRanger.ZalroRio.The.ApplicationData.Save();
+                Match.The.ApplicationData.PromptFacebookSignInDate = DateTime.Now;
+                Match.The.ApplicationData.Save();
 
                 var dialog = new AlertDialog("[7049]We're upgrading your Facebook experience. Please sign in again, and we'll send you right back to where you left off!");
                 dialog.Closed += () => { this.ConnectToFacebook(); };
@@ -211,39 +210,39 @@ namespace Match.SocialManager
         {
             var userInfo = this.GetUserInfo();
 
-            lock (Match.Social.The.SocialDatabase)
+            lock (Match.The.SocialDatabase)
             {
-                Match.Social.The.SocialDatabase.Me.Id = userInfo.RaveId;
-                Match.Social.The.SocialDatabase.Me.RaveId = userInfo.RaveId;
-                Match.Social.The.SocialDatabase.Me.Name = userInfo.userName;
-                Match.Social.The.SocialDatabase.Me.Email = userInfo.email;
-                Match.Social.The.SocialDatabase.Me.PictureURL = userInfo.PictureURL;
+                Match.The.SocialDatabase.Me.Id = userInfo.RaveId;
+                Match.The.SocialDatabase.Me.RaveId = userInfo.RaveId;
+                Match.The.SocialDatabase.Me.Name = userInfo.userName;
+                Match.The.SocialDatabase.Me.Email = userInfo.email;
+                Match.The.SocialDatabase.Me.PictureURL = userInfo.PictureURL;
             }
 
 
 
             // Not awaited: the avatar loads in the background while login goes on.
-            RefreshRaveAvatarAsync(Match.Social.The.SocialDatabase.Me, userInfo.PictureURL);
+            RefreshRaveAvatarAsync(Match.The.SocialDatabase.Me, userInfo.PictureURL);
 
             // Without a Facebook id the social data belongs to no one, so it is cleared.
             if (userInfo.facebookId != null)
             {
-                lock (Match.Social.The.SocialDatabase)
+                lock (Match.The.SocialDatabase)
                 {
                     var accessToken = GetFacebookAccessToken();
                     if (accessToken != null)
-                        Match.Social.The.SocialDatabase.AccessToken = accessToken;
+                        Match.The.SocialDatabase.AccessToken = accessToken;
                 }
-                Match.Social.The.SocialDatabase.Save();
-                if (Match.Social.The.SocialDatabase.AccessToken != null)
+                Match.The.SocialDatabase.Save();
+                if (Match.The.SocialDatabase.AccessToken != null)
                 {
-                    WorkFlow.Add(Match.Social.The.SocialActionsManager.UpdateSocialDatabase());
+                    WorkFlow.Add(Match.The.SocialActionsManager.UpdateSocialDatabase());
                 }
             }
             else
             {
-                Match.Social.The.SocialDatabase.Clear();
-                Match.Social.The.SocialDatabase.Save();
+                Match.The.SocialDatabase.Clear();
+                Match.The.SocialDatabase.Save();
             }
 
             // The tag keeps repeated calls from queuing more than one sync.
@@ -291,7 +290,7 @@ namespace Match.SocialManager
                     var request = await (The.HttpClient.GetBytesAsync(pictureURL));
                     if(request.Status == GameHttpClient.ResultStatus.OK)
                     {
-                        lock (Social.The.SocialDatabase)
+                        lock (The.SocialDatabase)
                         {
                             user.AvatarTimestamp = DateTime.UtcNow;
                             user.AvatarBitmap = request.Value;
@@ -303,7 +302,7 @@ namespace Match.SocialManager
             }
             else
             {
-                lock (Social.The.SocialDatabase)
+                lock (The.SocialDatabase)
                 {
                     user.AvatarBitmap = null;
                     user.InvalidateAvatarTexture();
@@ -319,7 +318,7 @@ namespace Match.SocialManager
         protected IEnumerator<object> DoSyncTask(bool forceNetworkMessages, bool forceFacebook = false)
         {
             // Waits until the player's age is known, which is -1 until then.
-            while (SpaceRanger.ZalroRio.The.Progress.PlayerAge == -1)
+            while (Match.The.Progress.PlayerAge == -1)
                 yield return null;
 
             if (SyncStarted != null)
@@ -345,7 +344,7 @@ namespace Match.SocialManager
                         var userInfo = GetUserInfo();
                         // A Rave id other than the progress owner means a different account, so
                         // the new-user merge path is used.
-                        if (userInfo.RaveId != SpaceRanger.ZalroRio.The.ApplicationData.ProgressOwner)
+                        if (userInfo.RaveId != Match.The.ApplicationData.ProgressOwner)
                             yield return RemoteStorage.SyncGameProgressForNewUser(userInfo.RaveId, userInfo, false);
                         else
                             yield return RemoteStorage.SyncGameProgress(userInfo.RaveId, userInfo);
@@ -370,8 +369,8 @@ namespace Match.SocialManager
                             The.ApplicationData.CleaServersAreUnreachableMessage();
                         }
 
-                        if (Match.Social.The.SocialDatabase.AccessToken != null)
-                            yield return Match.Social.The.SocialActionsManager.UpdateSocialDatabase();
+                        if (Match.The.SocialDatabase.AccessToken != null)
+                            yield return Match.The.SocialActionsManager.UpdateSocialDatabase();
                         else
                             Logger.Write("No facebook access token, skipping database update");
                     }
@@ -442,8 +441,8 @@ namespace Match.SocialManager
             var token = GetFacebookAccessToken();
             if (!string.IsNullOrEmpty(token))
             {
-                lock (Social.The.SocialDatabase)
-                    Social.The.SocialDatabase.AccessToken = token;
+                lock (The.SocialDatabase)
+                    The.SocialDatabase.AccessToken = token;
                 needWaiting = false;
                 result = true;
             }

@@ -1,4 +1,3 @@
-using Match.UtilityScripts.RemoteStorage;
 using Newtonsoft.Json;
 
 namespace Match.SocialManager

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Lime;
 using SpaceRanger;
-using SpaceRanger.Types;
 using Action = System.Action;
 using Color = Lime.Color;
 using Vector2 = Lime.Vector2;
@@ -11,7 +10,7 @@ using Vector2 = Lime.Vector2;
 
 namespace Match.SocialManager
 {
-	public class WinSocialManager : global::Match.Social.ISocialManager
+	public class WinSocialManager : global::Match.SocialManager.ISocialManager
 	{
 		private readonly object locker = new object();
 
@@ -60,7 +59,7 @@ namespace Match.SocialManager
 			if (connected)
 			{
 				connected = false;
-				global::Match.Social.The.SocialDatabase.Clear();
+				global::Match.The.SocialDatabase.Clear();
 				LoggedOut.SafeInvoke();
 			}
 		}
@@ -116,7 +115,7 @@ namespace Match.SocialManager
 						syncing = false;
 						// Sets a non-null access token so code that checks for one treats this
 						// build as connected.
-						global::Match.Social.The.SocialDatabase.AccessToken = "123";
+						global::Match.The.SocialDatabase.AccessToken = "123";
 						Synced.SafeInvoke();
 					});
 			}

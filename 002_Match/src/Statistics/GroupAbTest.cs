@@ -1,5 +1,4 @@
 using SpaceRanger;
-using SpaceRanger.Types;
 
 namespace Match.Statistics
 {

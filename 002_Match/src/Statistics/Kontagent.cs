@@ -181,7 +181,7 @@ namespace Match.Statistics
             string apiDetails2 = type.ToLower();
             string apiDetails3 = name.ToLower();
 
-            if (Toolbox.GetExecutionEnvironment() == Toolbox.ExecutionEnvironment.Debug)
+            if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.QA)
             {
                 Logger.Write("Kontagent event: {0} {1} {2} {3} {4} {5} {6}", apiName, apiValue, apiLevel, apiDetails1, apiDetails2, apiDetails3, Toolbox.DictionaryToString(details));
             }
@@ -210,7 +210,7 @@ namespace Match.Statistics
                 Hashtable details1= JavaHashtableFromDictionary(details);
                 try
                 {
-                    Com.Dalrivel.Bfglib.Bfgreporting.BfgGameReporting.SharedInstance().LogCustomEvent(apiName, new Java.Lang.Integer(apiValue), new Java.Lang.Integer(apiLevel), apiDetails1, apiDetails2, apiDetails3, details1);
+                    Com.Dalrivel.Bfglib.Bfgreporting.LorvozaGameReporting.SharedInstance().LogCustomEvent(apiName, new Java.Lang.Integer(apiValue), new Java.Lang.Integer(apiLevel), apiDetails1, apiDetails2, apiDetails3, details1);
                 }
                 catch
                 {

@@ -3,42 +3,45 @@ using System.Linq;
 
 namespace Match.Statistics
 {
+    /// <summary>
+    /// Complimentary group of stats to records Resource column
+    /// spends, reward, collect groups.
+    /// </summary>
     public class StatGroupResources : StatGroup
     {
         public StatGroupResources()
         {
         }
 
-        public StatGroupResources(string name)
-            : base(name)
+        /// <summary>
+        /// The key passed to the base names the group in the telemetry payload, for example
+        /// "spend", "reward" or "collect".
+        /// </summary>
+        public StatGroupResources(string statGroupKey)
+            : base(statGroupKey)
         {
         }
 
         /// <summary>
-        /// Leaves out zero amounts and empty power-ups, so only real changes are sent. Infinite
-        /// lives are written only when positive, while coins and res1 may be negative.
+        /// Gold is written under both "coins" and "reward_gold". Power-up entries are merged last,
+        /// so a power-up key that matches one of the fixed keys replaces its value.
         /// </summary>
-        protected void FillResources(Dictionary<string, object> json, int coins, int res1, int infiniteLives, Dictionary<string, object> powerups)
+        protected void FillResources(IDictionary<string, object> json,
+                                     int coinsChanged,
+                                     int resourcesChanged,
+                                     int infiniteLivesChanged,
+                                     Dictionary<string, object> powerupsChanged)
         {
-            if (coins != 0)
+            json["coins"] = coinsChanged;
+            json["reward_gold"] = coinsChanged;
+            json["reward_res1"] = resourcesChanged;
+            json["timedlives"] = infiniteLivesChanged;
+            // A null dictionary adds no power-up keys, and an empty one adds none either.
+            if (powerupsChanged != null)
             {
-                var premium = new Dictionary<string, object>();
-                premium["coins"] = coins;
-                json["premium"] = premium;
+                foreach (var e in powerupsChanged)
+                    json[e.Key] = e.Value;
             }
-
-            if (res1 != 0)
-            {
-                var soft = new Dictionary<string, object>();
-                soft["res1"] = res1;
-                json["soft"] = soft;
-            }
-
-            if (powerups != null && powerups.Any())
-                json["powerups"] = powerups;
-
-            if (infiniteLives > 0)
-                json["infinite_lives"] = infiniteLives;
         }
     }
 }

@@ -4,9 +4,7 @@ using System.IO;
 using System.Linq;
 using Lime;
 using Match.Analytics.Types;
-using Match.Ava;
 using Match.ScreensAndDialogs.GameScreen;
-using Match.Types;
 using RaveSocial;
 using Toolbox = Match.Toolbox;
 
@@ -794,7 +792,7 @@ namespace Match.Testing
 						if (cells[i, j].Item != null)
 						{
 							if (cells[i, j].Item.blockerBombCollectedItems != cells[i, j].Item.blockerBombProgress ||
-								cells[i, j].state != Cell.State.Normal || cells[i, j].Item.autoDestroyTimer > 0 // its for overcooked bombs
+								cells[i, j].state != CellState.Normal || cells[i, j].Item.autoDestroyTimer > 0 // its for overcooked bombs
 							)
 							{
 								return false;
@@ -808,7 +806,7 @@ namespace Match.Testing
 						// A remaining widget on a non-bomb item means an animation is still
 						// attached, so the board is not treated as idle.
 						if ((cells[i, j].Item.widget != null && cells[i, j].Item.kind != ItemKind.ItemBlockerBombKind) ||
-							(cells[i, j].state != Cell.State.Normal ||
+							(cells[i, j].state != CellState.Normal ||
 							(cells[i, j].lockedFromFallingTimer > 0 ||
 							cells[i, j].Item.blockerBombCollectedItems != cells[i, j].Item.blockerBombProgress)))
 						{

@@ -21,6 +21,8 @@ namespace Match.Tutorial
         FingerToLeft,
         FingerDoubleTap,
         FingerSingleTap,
+        FingerTwoHorrizontal,
+        FingerTwoVertical,
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using Match.Core.Assets;
 using Yuzu;
 
 namespace Match.Analytics.Types
@@ -227,7 +226,7 @@ namespace Match.Analytics.Types
 		private static async void SendToServer(string json, string url)
 	    {
 		    // Nothing is posted unless cheats are on, even when SendToServer is called.
-		    if (!Match.Core.Globals.CheatsEnabled)
+		    if (!Match.Globals.CheatsEnabled)
 			    return;
 
 		    Lime.Logger.Write("Send level statistic to " + url);

@@ -12,6 +12,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 {
 	public partial class GameScreen : Dialog
 	{
+		bool walkersInKBChars;
+		Dictionary<string, Character> walkerToKBChar;
+
 		/// <summary>
 		/// Coroutine run after the dialog is shown; each "yield return null" hands control back for
 		/// one frame, so the setup below is spread over several frames instead of stalling a single
@@ -100,13 +103,13 @@ namespace Match.ScreensAndDialogs.GameScreen
 			// children; the prototypes survive as detached nodes to be cloned later.
 			flyingAnimsContainer.Nodes.Clear();
 			board.CollectedHiddenObject = CollectedHiddenObject;
-			board.CollectedResource = (collectedResource) => {
-				var kind = (collectedResource == BoardResources.Res1)
+			board.CollectedResource = (collectedResource, spawnsBonusAt, silent) => {
+				var kind = (collectedResource.kind == ItemKind.ItemMarble1)
 					? ItemKind.ItemMarble1
-					: (collectedResource == BoardResources.Res2) ? ItemKind.ItemMarble2 : ItemKind.ItemMarble3;
-				var flyingObjectProto = (collectedResource == BoardResources.Res1)
+					: (collectedResource.kind == ItemKind.ItemMarble2) ? ItemKind.ItemMarble2 : ItemKind.ItemMarble3;
+				var flyingObjectProto = (collectedResource.kind == ItemKind.ItemMarble1)
 					? flyingMarbleProto
-					: (collectedResource == BoardResources.Res2) ? flyingMarbleProto : flyingMarbleProto;
+					: (collectedResource.kind == ItemKind.ItemMarble2) ? flyingMarbleProto : flyingMarbleProto;
 				var toCollectCount = board.NumCells(true, i => i.kind == kind);
 				var collectedCount = 0;
 				var flyingContainer = Root["FlyingAnimations"];
@@ -222,8 +225,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 			yield return null;
 
 			// Worked out once here; the walker callback below uses it on every collection.
-			var walkersInKBChars = kbChars != null && levelIdentity.IsKbLevel && WalkersAppearInKBChars();
-			Dictionary<string, Character> walkerToKBChar = new Dictionary<string, Character>();
+			walkersInKBChars = kbChars != null && levelIdentity.IsKbLevel && WalkersAppearInKBChars();
+			walkerToKBChar = new Dictionary<string, Character>();
 			walkerToKBChar["tmp2"] = Character.BoPeep;
 			walkerToKBChar["ChibiBo"] = Character.BoPeep;
 			walkerToKBChar["tmp3"] = Character.Hamm;
@@ -253,16 +256,16 @@ namespace Match.ScreensAndDialogs.GameScreen
 				// character whose chibi state is AVAILABLE; otherwise it keeps the position of the
 				// cached widget.
 				flyingWalker.Position = (
-					walkerToKBChar.ContainsKey(walker.Widget.Id)
-					&& The.State.Data.FriendsChibi.ContainsKey(walkerToKBChar[walker.Widget.Id])
-					&& The.State.Data.FriendsChibi[walkerToKBChar[walker.Widget.Id]] == ChibiState.AVAILABLE
-				) ? walker.Widget.GlobalPosition : flyingWalker.Position;
+					walkerToKBChar.ContainsKey(walker.Graphic.Id)
+					&& The.State.Data.FriendsChibi.ContainsKey(walkerToKBChar[walker.Graphic.Id])
+					&& The.State.Data.FriendsChibi[walkerToKBChar[walker.Graphic.Id]] == ChibiState.AVAILABLE
+				) ? walker.Graphic.GlobalPosition : flyingWalker.Position;
 				flyingWalker.LayerIndex = 30;
 				flyingWalker.Scale = ConfigureInstanceScale(1);
 				flyingWalker.RunAnimation("Fly");
 				// When walkers fly to friend characters, the indexer presumes the walker id is in
 				// the map; an id missing from the map throws KeyNotFoundException here.
-				var target = walkersInKBChars ? friendsBar[walkerToKBChar[walker.Widget.Id].ToString()] :goalsAndLimits["Goal2"]["TargetContainer"];
+				var target = walkersInKBChars ? friendsBar[walkerToKBChar[walker.Graphic.Id].ToString()] :goalsAndLimits["Goal2"]["TargetContainer"];
 				target.BoundFlyingMarbles = true;
 				flyingWalker.AnimationStopped += () => {
 					Tasks.Add(new WalkersFlewIn(target, null, flyingWalker, flyingObjectsWidget));

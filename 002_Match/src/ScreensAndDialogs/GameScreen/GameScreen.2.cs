@@ -6,7 +6,6 @@ using Cheetah;
 using Lime;
 using Match.Analytics;
 using Match.BoardLoading;
-using Match.LevelData;
 using Match.LevelProgress;
 using Match.Loading;
 using Match.Popup;
@@ -20,7 +19,7 @@ using Match.Testing;
 using Newtonsoft.Json;
 using RaveSocial.Events;
 using Yuzu;
-using ItemKind = Match.LevelData.ItemKind;
+using ItemKind = Match.ItemKind;
 
 using BFG.Progress;
 using BFG.Saving;
@@ -463,6 +462,26 @@ namespace Match.ScreensAndDialogs.GameScreen
 		}
 
 		/// <summary>
+		/// After a short pause the match-around's item runs (a lone target) or jumps away, and
+		/// the match-around takes its final hit and is removed.
+		/// </summary>
+		IEnumerator<object> RunAwayMatchAroundTask(MatchAround ma)
+		{
+			yield return 0.6f;
+			ma.Visual["Item"].Layer = 43;
+			// A lone target plays Run, several play Jump.
+			if (board.MatchArounds.Count == 1) {
+				yield return ma.Visual.RunAnimation("Run");
+			} else {
+				yield return ma.Visual.RunAnimation("Jump");
+			}
+			board.DisableParallelMovesInThisAreaOnly = true;
+			ma.DontAutoRemove = false;
+			ma.Hit(board, new DamageReason("Renrolin", null), false);
+			yield return ma.Visual.RunAnimationAndDie("Remove");
+		}
+
+		/// <summary>
 		/// This waits for the visual's removal animation, or for the RemoveItem marker, before
 		/// reparenting it into the flying animation. The scale is divided by the animation's world
 		/// scale so the visual keeps its on-screen size once it is moved.
@@ -591,6 +610,118 @@ namespace Match.ScreensAndDialogs.GameScreen
 				}
 
 				yield return null;
+			}
+		}
+
+		/// <summary>
+		/// Slinky collects the pieces of the match-arounds (numPieces each, named piecePrefix1,
+		/// piecePrefix2, ...) as they are hit, one pickup per hit. The top Slinky is hidden while
+		/// pickups are pending and shown again when none is left.
+		/// </summary>
+		IEnumerator<object> AndysRoom_SlinkyKB2Task(int numPieces, string piecePrefix)
+		{
+			// Completed targets must not remove themselves while their pieces are still
+			// being collected; RemoveCollectedTargets removes them once every flying piece is gone.
+			foreach (var ma in board.MatchArounds) {
+				ma.DontAutoRemove = true;
+			}
+			var matchArounds = board.MatchArounds.ToArray();
+			// Flat layout with numPieces slots per target: the piece j of target i sits at
+			// i*numPieces+j, e.g. with 3 pieces, target 1 piece 2 is index 5.
+			var collectibles = new Tuple<Widget, int>[matchArounds.Length * numPieces];
+			var fakeFlyingAnims = new List<Widget>[matchArounds.Length];
+			for (int i = 0; i < matchArounds.Length; i++) {
+				for (int j = 0; j < numPieces; j++) {
+					collectibles[i * numPieces + j] = Tuple.Create(matchArounds[i].Visual[piecePrefix + (j + 1)], i);
+				}
+				var ffa = new List<Widget>();
+				fakeFlyingAnims[i] = ffa;
+				matchArounds[i].OnHit += () => {
+					// Bot runs skip the visual flight, so no pending anims pile up and block
+					// collection.
+					if (Bot.Running) {
+						return;
+					}
+					var anim = new Frame {
+						Id = GoalType.MatchAround.ToString(),
+						Visible = false,
+					};
+					flyingAnimsContainer.AddNode(anim);
+					ffa.Add(anim);
+				};
+			}
+			Root.Updating += RemoveCollectedTargets;
+			var currentTarget = -1;
+			var slinkySlot = kbChars.Find(Character.Slinky);
+			var slotShown = true;
+			var placeholder = LoadBoardPlaceholderCharacter("Char_Slinky");
+			var character = placeholder["Char_Slinky"];
+			((Frame)character).ClipByWidget = Root["ClipMaskBottom_KB"];
+			for (; ; ) {
+				// With no target it waits one frame and looks again; the slot is shown again
+				// only once there is no target left.
+				if (currentTarget < 0) {
+					yield return null;
+					currentTarget = FindTarget();
+					if (!slotShown && currentTarget < 0) {
+						yield return slinkySlot.Show();
+						slotShown = true;
+					}
+					continue;
+				}
+				var collectible = collectibles[currentTarget].Item1;
+				var matchAroundIndex = collectibles[currentTarget].Item2;
+				if (slotShown) {
+					slinkySlot.Hide();
+					yield return 0.1f;
+					slotShown = false;
+				}
+				// Moves the character onto the piece by converting the piece position into the
+				// character's parent space.
+				character.Position = collectible.ParentWidget.CalcTransitionToSpaceOf(character.ParentWidget) * collectible.Position;
+				placeholder.Visible = true;
+				placeholder.RunAnimation("Grab");
+				// The piece is hidden at the Take marker so it disappears exactly when grabbed.
+				yield return Toolbox.WaitMarkerPass(placeholder, "Take");
+				collectible.Visible = false;
+				yield return placeholder;
+				// Each pickup consumes one pending flying anim of its target in order, letting
+				// RemoveCollectedTargets remove the target after the last one.
+				fakeFlyingAnims[matchAroundIndex][0].Unlink();
+				fakeFlyingAnims[matchAroundIndex].RemoveAt(0);
+				placeholder.Visible = false;
+				collectibles[currentTarget] = null;
+				currentTarget = -1;
+				yield return 0.1f;
+			}
+
+			void RemoveCollectedTargets(float delta)
+			{
+				for (int i = 0; i < matchArounds.Length; i++) {
+					// A target is removed only after its last flying piece is gone, and it is
+					// cleared from the array so it is hit once only.
+					if (matchArounds[i] != null && matchArounds[i].IsCompleted && fakeFlyingAnims[i].Count == 0) {
+						var ma = matchArounds[i];
+						matchArounds[i] = null;
+						ma.DontAutoRemove = false;
+						ma.Hit(board, new DamageReason("Renrolin", null), false);
+						ma.Visual.RunAnimation("Remove");
+						ma.Visual.AnimationStopped += ma.Visual.Unlink;
+					}
+				}
+			}
+
+			// Picks the first piece whose target still has a pending flying anim; -1 means
+			// nothing to collect yet.
+			int FindTarget()
+			{
+				for (int i = 0; i < collectibles.Length; i++) {
+					var arr = collectibles[i];
+					if (arr != null && fakeFlyingAnims[arr.Item2].Count > 0) {
+						return i;
+					}
+				}
+				return -1;
 			}
 		}
 

@@ -313,7 +313,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			if ((takeLifeOnExit && (hasTimeLimit || lifeTaken) || !takeLifeOnExit && attempted) && !Bot.IsBotTestActive) {
 				// show «done exit?» prompt
 				inExitConfirmation = true;
-				new Match.ScreensAndDialogs.ExitConfirmation(lifeTaken, true, () => {
+				new Match.ExitConfirmation(lifeTaken, true, () => {
 					AbortLevel(lifeTaken);
 					if (lifeTaken) {
 						if (The.Progress.Lives == 0) {

@@ -543,13 +543,13 @@ namespace Match.ScreensAndDialogs.GameScreen {
             if (LevelPlaySummary.FinishReasonsDescription == FinishReasonFlags.Win) {
                 LevelPlaySummary.LevelResult =
                     (LevelPlaySummary.CheatsUsed > 0)
-                    ? Match.Analytics.Types.LevelPlaySummary.Result.WinCheating
+                    ? Match.Analytics.Types.LevelPlaySummary.Result.WinCheat
                     : Match.Analytics.Types.LevelPlaySummary.Result.Win;
             } else {
                 LevelPlaySummary.LevelResult =
                     (LevelPlaySummary.CheatsUsed > 0)
-                    ? Match.Analytics.Types.LevelPlaySummary.Result.LossCheating
-                    : Match.Analytics.Types.LevelPlaySummary.Result.Loss;
+                    ? Match.Analytics.Types.LevelPlaySummary.Result.LoseCheat
+                    : Match.Analytics.Types.LevelPlaySummary.Result.Lose;
             }
 
             // Log remaining goals

@@ -177,6 +177,16 @@ namespace Match.ScreensAndDialogs.GameScreen
 					gameScreen.inGameMenuControl.Icon = IconType.InGameOptions;
 				}
 			});
+			gameScreen.inGameMenuControl.WillShow += () => gameScreen.Root["PauseScreen"].RunAnimation("Show");
+			gameScreen.inGameMenuControl.WillHide += () => gameScreen.Root["PauseScreen"].RunAnimation("Hide");
+			gameScreen.inGameMenuControl.OptionsShowing += () => gameScreen.Root["IngameMenu"].Tasks.Add(HideInGameMenuButtonTask());
+			IEnumerator<object> HideInGameMenuButtonTask()
+			{
+				inGameMenuButton.Visible = false;
+				// The menu button stays hidden until the game screen is the top dialog again.
+				yield return Lime.Task.WaitWhile(() => !(Dialog.Top is GameScreen));
+				inGameMenuButton.Visible = true;
+			}
 			gameScreen.Root["PauseScreen"].Layer = 27;
 			// Coin animations exist only for tiers 0 to 2, named Coin_Tier_1 to Coin_Tier_3.
 			// Higher tiers, KB levels and no-reward plays use the other animations.
@@ -286,8 +296,24 @@ namespace Match.ScreensAndDialogs.GameScreen
 				{
 					Bot.SavedCheckpoint = null;
 				};
+				gameScreen.OnTurnEnded += delegate()
+				{
+					// Bot runs do not record checkpoints, so they never overwrite the saved one.
+					if (!Bot.Running)
+					{
+						Bot.SavedCheckpoint = new Bot.TurnCheckpoint(gameScreen.board);
+						Bot.SaveCheckpoint(Bot.SavedCheckpoint, gameScreen.board, gameScreen);
+					}
+				};
 			}
 			gameScreen.LevelCompleted += new System.EventHandler<LevelCompleteArgs>(gameScreen.HandleLevelComplete);
+			gameScreen.LevelCompleted += delegate(object s, LevelCompleteArgs e)
+			{
+				// The summary is refreshed first so achievements see the final values of the
+				// level.
+				gameScreen.UpdateLevelPlaySummary();
+				The.Progress.Achievements.OnLevelCompleted(e, gameScreen.LevelPlaySummary);
+			};
 			gameScreen.endOfLimitsState = new EndOfLimits.State();
 			if (!Bot.FrameSkipMode)
 			{

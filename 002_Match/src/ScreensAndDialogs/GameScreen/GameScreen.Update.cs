@@ -277,12 +277,12 @@ namespace Match.ScreensAndDialogs.GameScreen
 									}
 								}
 
-								// isWoF true moves to WonCascade rather than Lost, and both
+								// isWoF true moves to WonCascade rather than Lose, and both
 								// branches below call it with true.
 								Action<bool> loseHandler = (isWoF) =>
 								{
 									isBeingClosed = false;
-									state = isWoF ? State.WonCascade : State.Lost;
+									state = isWoF ? State.WonCascade : State.Lose;
 									board.LosingPowerUpIndex = null;
 									LevelCompleted?.Invoke(this, new LevelCompleteArgs());
 									LevelPlaySummary.FinishReasonsDescription = Match.Analytics.Types.FinishReasonFlags.Lost;

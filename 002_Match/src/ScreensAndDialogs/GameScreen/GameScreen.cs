@@ -468,6 +468,164 @@ namespace Match.ScreensAndDialogs.GameScreen
 			pausable.Tasks.Add(SwapItemsByClawTask(pos1, pos2));
 		}
 
+		IEnumerator<object> SwapItemsByClawTask(IntVector2 pos1, IntVector2 pos2)
+		{
+			var animationId = claws[0].Root.FirstAnimation.Id;
+			var cell1 = board.GetCell(pos1);
+			var cell2 = board.GetCell(pos2);
+			var bothItems = cell1.Item != null && cell2.Item != null;
+			var playedVoice = false;
+			// Short pause before the viewport and its markers are read.
+			yield return 0.15f;
+			var vp = Root.Find<Viewport3D>("ClawAni");
+			var takeTime = (float)vp.Markers["Take"].Time;
+			var releaseTime = (float)vp.Markers["Release"].Time;
+			// Cells more than 2.5 cells apart, e.g. (0,0) and (2,2) at about 2.83, are
+			// always moved one after the other instead of crossing in a joint swap.
+			var farApart = ((Vector2)pos1 - (Vector2)pos2).Length > 2.5f;
+			// A single occupied cell is never swapped jointly either, because only one
+			// claw will move.
+			var separately = !bothItems || farApart;
+			var numTasks = new Dictionary<IntVector2, int> { [pos1] = 0, [pos2] = 0 };
+			Task t1 = null;
+			Task t2 = null;
+			var playSecondSounds = true;
+			if (cell1.Item != null) {
+				// When both claws move together each one gets its own offset, -3 here and
+				// 7 for the second claw, and only the first plays sounds so they are not
+				// heard twice.
+				t1 = pausable.Tasks.Add(ClawMoveTask(claws[0], cell1.Item, pos1, pos2, separately ? 0 : -3, true));
+				playSecondSounds = false;
+			}
+			// The joint swap starts the second claw 0.3 s later; when moving one at a
+			// time, the second is started right away.
+			if (!separately) {
+				yield return 0.3f;
+				// After the delay the second claw plays its own sounds.
+				playSecondSounds = true;
+			}
+			if (cell2.Item != null) {
+				t2 = pausable.Tasks.Add(ClawMoveTask(claws[1], cell2.Item, pos2, pos1, separately ? 0 : 7, playSecondSounds));
+			}
+			yield return Task.WaitWhile(() => (t1 != null && !t1.Completed) || (t2 != null && !t2.Completed));
+			// The board is unlocked only after all claw tasks have finished.
+			board.Locked = false;
+
+			// Each cell counts the claw moves that use it; it leaves the claw's hold when the
+			// last of them has dropped its item.
+			void TakeCell(IntVector2 pos) => numTasks[pos]++;
+
+			void ReleaseCell(IntVector2 pos)
+			{
+				if (--numTasks[pos] == 0) {
+					board.GetCell(pos).state = CellState.Idle;
+				}
+			}
+
+			// The claw sways toward the side it moves to, most at mid-carry.
+			float ClawRotation(float t, Vector2 moveOffset) => Mathf.Sin(t * Mathf.Pi) * 0.5f * Math.Sign(moveOffset.X);
+
+			IEnumerator<object> ClawMoveTask(Claw claw, Item item, IntVector2 from, IntVector2 to, float addMoveHeight, bool playSounds)
+			{
+				var moveOffset = board.CellCenter(to) - board.CellCenter(from);
+				var fromCell = board.GetCell(from);
+				var toCell = board.GetCell(to);
+				// Both cells are taken here and released when the drop completes, so every
+				// cell handled at the start of a move is also handled when it finishes.
+				TakeCell(from);
+				TakeCell(to);
+				claw.PosOnBoard = board.CellCenter(from);
+				claw.Rotation = ClawRotation(0.0f, moveOffset);
+				claw.Height = 0.0f;
+				claw.Visible = true;
+				claw.Root.RunAnimation("GrabFull", animationId);
+				claw.ShadowInnerRoot.RunAnimation("GrabFull", null);
+				if (playSounds) {
+					The.SoundManager.PlaySound("ToyCraneChainRatchet1", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
+				}
+				// Waits until the Take marker so the item is attached when the claw
+				// visually closes on it.
+				yield return takeTime;
+				if (playSounds) {
+					The.SoundManager.PlaySound("ToyCraneClawLong", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
+				}
+				var itemToCraneSpaceOffsetTransform = boardContainer.LocalToWorldTransform;
+				var itemRay = vp.ScreenPointToRay(
+					itemToCraneSpaceOffsetTransform.TransformVector(item.position)
+				);
+				// The claw animation lives in a 3D viewport; the item's screen point
+				// is cast onto the plane with Y normal at height 0 to find where it
+				// sits in crane space.
+				var clawPlane = new Plane(Vector3.UnitY, 0);
+				var intersection = itemRay.Intersects(clawPlane);
+				var itemPositionInCraneSpace =
+					intersection.HasValue
+						? itemRay.Position + itemRay.Direction * intersection.Value
+						: new Vector3 { X = -6666, Y = -6666, Z = -6666 };
+				// Expressed relative to the grabber bone so the item follows the bone
+				// while the claw moves.
+				claw.ItemPositionInClaw = claw.GrabberBone.GlobalTransform.CalcInverted().TransformVector(
+					itemPositionInCraneSpace
+				);
+				claw.ClawItem = item;
+				yield return null;
+				item.bobEffectAngle = 90;
+				item.bobEffectTimer = board.BobEffectTime;
+				// Only clears the source cell if it still holds this item; if another
+				// move already replaced it, the new occupant must stay.
+				if (fromCell.Item == item) {
+					fromCell.Item = null;
+					item.cell = null;
+					if (item.kind == ItemKind.ItemCornerstoneKind) {
+						// Counts the cornerstone as stashed while it hangs in the
+						// claw; the count is decremented again once it lands, so it
+						// only goes up for the duration of the carry.
+						board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(board.StashedCornerstones, item.GoalId) + 1;
+					}
+				}
+				// Carry lasts from the Take marker to the Release marker of the claw
+				// animation, e.g. Take 0.5 s and Release 1.3 s give a 0.8 s motion.
+				foreach (var t in Task.LinearMotion(releaseTime - takeTime, 0.0f, 1.0f)) {
+					claw.PosOnBoard = board.CellCenter(from) + moveOffset * t;
+					claw.Rotation = ClawRotation(t, moveOffset);
+					// Height follows a raised cosine over t in [-pi, pi]: 0 at t=0, peak
+					// addMoveHeight at t=0.5, back to 0 at t=1, so the claw lifts and lands
+					// smoothly.
+					claw.Height = (Mathf.Cos(t.Lerp(-(float)Math.PI, (float)Math.PI)) * 0.5f + 0.5f) * addMoveHeight;
+					yield return null;
+				}
+				if (playSounds) {
+					The.SoundManager.PlaySound("ToyCraneClaw", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
+				}
+				// Undoes the stash increment made when the cornerstone left its source cell,
+				// keeping the per-goal count balanced across the move.
+				if (item.kind == ItemKind.ItemCornerstoneKind) {
+					board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(board.StashedCornerstones, item.GoalId) - 1;
+				}
+				toCell.Item = item;
+				item.position = board.CellCenter(to);
+				claw.ClawItem = null;
+				claw.Height = 0.0f;
+				item.bobEffectAngle = 90;
+				item.bobEffectTimer = board.BobEffectTime;
+				yield return 0.4f;
+				ReleaseCell(from);
+				ReleaseCell(to);
+				if (playSounds) {
+					yield return 0.1f;
+					The.SoundManager.PlaySound("ToyCraneChainRatchet2", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
+					if (!playedVoice) {
+						playedVoice = true;
+						The.SoundManager.PlayVoice("Cheering/3Aliens_theClaw", false, 2.0f, 0.0f, false, 1.0f, 0.0f, 1.0f);
+					}
+				}
+				// Yielding the widget waits for the claw animation to finish before the claw
+				// is hidden.
+				yield return claw.Root;
+				claw.Visible = false;
+			}
+		}
+
 		#endregion
 
 		IEnumerator<object> ClawVisualUpdateTask()

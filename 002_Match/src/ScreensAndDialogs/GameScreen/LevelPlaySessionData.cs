@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Match.Analytics.Types;
 using System.Xml.Serialization;
 using BFGServices.PowerUps;
-using Match.Analytics.Player;
-using Match.ScreensAndDialogs.ServicesDialogs;
 
 namespace Match.ScreensAndDialogs.GameScreen
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Match.ScreensAndDialogs.GameScreen;
 using Lime;
-using Match.ScreensAndDialogs.Menu;
 
 namespace Match.ScreensAndDialogs.Map
 {

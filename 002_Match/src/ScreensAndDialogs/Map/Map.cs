@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Match.AndroidPlugins;
 using Match.ScreensAndDialogs.GameScreen;
 using Match.ScreensAndDialogs.GameScreen.LevelGoal;
 using Match.ScreensAndDialogs.Map;
@@ -315,7 +314,7 @@ namespace Match.ScreensAndDialogs.Map
 			}
 		}
 
-		IEnumerator<object> Loading(Match.AndroidPlugins.AsyncAsset cityMapScreenAsyncAsset = null, Match.AndroidPlugins.AsyncAsset mapSceneAsyncAsset = null)
+		IEnumerator<object> Loading(AsyncAsset cityMapScreenAsyncAsset = null, AsyncAsset mapSceneAsyncAsset = null)
 		{
 			if (cityMapScreenAsyncAsset != null)
 			{
@@ -964,7 +963,7 @@ namespace Match.ScreensAndDialogs.Map
 			return cityData.Resources[resource] - flyingStuff.CurrentlyFlyingResources[resource];
 		}
 
-		protected virtual IEnumerator<object> SetupControls(Match.AndroidPlugins.AsyncAsset mapSceneAsyncAsset = null)
+		protected virtual IEnumerator<object> SetupControls(AsyncAsset mapSceneAsyncAsset = null)
 		{
 			resourcesBar = new ResourcesBar(Root["ResBar"], City);
 			InitializeChapterName();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Lime;
-using Match.Projects;
 
 namespace Match.ScreensAndDialogs.Map
 {

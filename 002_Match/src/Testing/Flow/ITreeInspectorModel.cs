@@ -1,6 +1,8 @@
 namespace Match.Testing.Flow
 {
 	/// <summary>
+	/// Source of the rows shown by TreeInspector; NavigateInto returns null when the item cannot be
+	/// entered, in which case the inspector stays on the current model.
 	/// Navigation returns a new model for the child or search result, while NavigateUp changes this
 	/// one in place.
 	/// </summary>

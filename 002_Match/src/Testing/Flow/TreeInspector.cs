@@ -4,23 +4,6 @@ using System.Collections.Generic;
 
 namespace Match.Testing.Flow
 {	
-    /// <summary>
-    /// Source of the rows shown by TreeInspector; NavigateInto returns null when the item cannot be
-    /// entered, in which case the inspector stays on the current model.
-    /// </summary>
-    public interface ITreeInspectorModel
-    {
-		string Path { get; }
-
-		int GetItemCount();
-		void Data(int item, out TreeInspector.ItemData data);
-		void OnMakeCurrent(int item);
-		ITreeInspectorModel NavigateInto(int item);
-		void NavigateUp();
-
-		ITreeInspectorModel Search(string searchText);
-    }
-
 	/// <summary>
 	/// Debug overlay that lists the items of a model, lets the tester enter, go up, search or pick,
 	/// and can be dragged by its title bar.
