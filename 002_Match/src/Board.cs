@@ -3392,7 +3392,7 @@ namespace Match
 		/// started. Otherwise it returns null and the widget stays on the item. Line bonuses fly
 		/// off under physics, and other widgets dispose themselves when their animation ends.
 		/// </summary>
-		protected Widget RemoveBonusWidget(Item item, string ani, Action onStartFalling = null)
+		protected Widget RemoveBonusWidget(Item item, string ani = null, Action onStartFalling = null)
 		{
 			var widget = item.bonusWidget;
 			if (widget != null && (ani == null || (widget.CurrentAnimation == ani && widget.IsRunning) ||

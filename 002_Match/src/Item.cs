@@ -210,7 +210,7 @@ namespace Match
 		/// Produces "folder/id" or "folder/id/subKind", the format DecodeCustomDropId reads; an id
 		/// or subKind that contains '/' will not decode back to the same values.
 		/// </summary>
-		public static string EncodeCustomDropId(City city, string id, string subKind)
+		public static string EncodeCustomDropId(City city, string id, string subKind = null)
 		{
 			var result = city.FolderName() + "/" + id;
 			if (subKind != null) {

@@ -885,13 +885,13 @@ namespace Match
             }
 
             // All layers are reset before the grid is read, so loading into a used board leaves
-            // nothing behind. Match-arounds are removed from the board first, together with their
-            // hidden objects, before the list is cleared.
+            // nothing behind. Match-arounds are removed from the board first, visuals included,
+            // before the lists are cleared.
             int row = 0;
             ClearBaffleWalls();
             foreach (var ma in MatchArounds)
             {
-                ma.Remove(this, remove_hidden_objects: true);
+                ma.Remove(this, shouldRemoveVisual: true);
             }
             MatchArounds.Clear();
             HiddenObjects.Clear();
@@ -1953,7 +1953,7 @@ namespace Match
                 (withSlides && IsValidCell(right) && !GetCell(right).flag && CanSlideRight(p, false, WallDetectionMode.Default));
         }
 
-        protected bool CanSlideRight(IntVector2 pos, bool noSlideWhenStraightFallAvailable, WallDetectionMode mode = WallDetectionMode.Default)
+        protected bool CanSlideRight(IntVector2 pos, bool noSlideWhenStraightFallAvailable = false, WallDetectionMode mode = WallDetectionMode.Default)
         {
             Direction fall = GetCell(pos).FallDirection;
             Direction right = fall.RotateCCW();
@@ -1991,7 +1991,7 @@ namespace Match
             return true;
         }
 
-        protected bool CanSlideLeft(IntVector2 pos, bool noSlideWhenStraightFallAvailable, WallDetectionMode mode = WallDetectionMode.Default)
+        protected bool CanSlideLeft(IntVector2 pos, bool noSlideWhenStraightFallAvailable = false, WallDetectionMode mode = WallDetectionMode.Default)
         {
             Direction fall = GetCell(pos).FallDirection;
             Direction left = fall.RotateCW();

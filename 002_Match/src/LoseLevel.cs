@@ -146,7 +146,7 @@ namespace Match
 		{
 		}
 
-		public override void FillDebugMenuItems(Menu menu)
+		public override void FillDebugMenuItems(RainbowDash.Menu menu)
 		{
 			base.FillDebugMenuItems(menu);
 		}

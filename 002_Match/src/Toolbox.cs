@@ -12,7 +12,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Com.Dalrivel.Bfglib.Bfgreporting;
 using Com.Dalrivel.Bfgsdkmkii.Bfgbasic;
-using Crashlytics;
 using Lime;
 using Match.ScreensAndDialogs;
 using Match.ScreensAndDialogs.GameScreen;

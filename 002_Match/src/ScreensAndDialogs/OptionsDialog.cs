@@ -5,7 +5,6 @@ using System.Linq;
 using Lime;
 using Newtonsoft.Json;
 using Yuzu;
-using RaveSocial;
 using Match.Tutorial;
 
 namespace Match.ScreensAndDialogs

@@ -5,7 +5,6 @@ using System.Linq;
 using Lime;
 using Match.Analytics.Types;
 using Match.ScreensAndDialogs.GameScreen;
-using RaveSocial;
 using Toolbox = Match.Toolbox;
 
 namespace Match.Testing

@@ -73,13 +73,13 @@ namespace Xamarin.Facebook {
 			_members.InstanceMethods.FinishCreateInstance ("()V", this, null);
 		}
 
-		public static unsafe Android.Content.Context ApplicationContext {
+		public static unsafe global::Android.Content.Context ApplicationContext {
 			[Register ("getApplicationContext", "()Landroid/content/Context;", "GetGetApplicationContextHandler")]
 			get {
 				var __rm = _members.StaticMethods.InvokeObjectMethod ("getApplicationContext.()Landroid/content/Context;", null);
 				// TransferLocalRef makes the returned wrapper own the local ref from the call, so
 				// it is not deleted separately here.
-				return global::Java.Lang.Object.GetObject<Android.Content.Context> (__rm.Handle, JniHandleOwnership.TransferLocalRef);
+				return global::Java.Lang.Object.GetObject<global::Android.Content.Context> (__rm.Handle, JniHandleOwnership.TransferLocalRef);
 			}
 		}
 
@@ -304,7 +304,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("getApplicationSignature", "(Landroid/content/Context;)Ljava/lang/String;", "")]
-		public static unsafe string GetApplicationSignature (Android.Content.Context p0)
+		public static unsafe string GetApplicationSignature (global::Android.Content.Context p0)
 		{
 			JniArgumentValue* __args = stackalloc JniArgumentValue [1];
 			// A null context is passed through as Java null; any check on it happens on the Java
@@ -315,7 +315,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("getLimitEventAndDataUsage", "(Landroid/content/Context;)Z", "")]
-		public static unsafe bool GetLimitEventAndDataUsage (Android.Content.Context p0)
+		public static unsafe bool GetLimitEventAndDataUsage (global::Android.Content.Context p0)
 		{
 			JniArgumentValue* __args = stackalloc JniArgumentValue [1];
 			__args [0] = new JniArgumentValue (p0 == null ? IntPtr.Zero : ((global::Java.Lang.Object) p0).Handle);
@@ -342,7 +342,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("publishInstallAsync", "(Landroid/content/Context;Ljava/lang/String;)V", "")]
-		public static unsafe void PublishInstallAsync (Android.Content.Context p0, string p1)
+		public static unsafe void PublishInstallAsync (global::Android.Content.Context p0, string p1)
 		{
 			// The string argument needs its own local ref, created before the argument array and
 			// released in finally after the call returns or throws.
@@ -368,7 +368,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("sdkInitialize", "(Landroid/content/Context;)V", "")]
-		public static unsafe void SdkInitialize (Android.Content.Context p0)
+		public static unsafe void SdkInitialize (global::Android.Content.Context p0)
 		{
 			// This overload takes only a context. The other sdkInitialize overloads add an int
 			// and/or a callback, and each maps to a distinct Java signature.
@@ -378,7 +378,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("sdkInitialize", "(Landroid/content/Context;Lcom/facebook/FacebookSdk$InitializeCallback;)V", "")]
-		public static unsafe void SdkInitialize (Android.Content.Context p0, FacebookSdk.IInitializeCallback p1)
+		public static unsafe void SdkInitialize (global::Android.Content.Context p0, FacebookSdk.IInitializeCallback p1)
 		{
 			JniArgumentValue* __args = stackalloc JniArgumentValue [2];
 			__args [0] = new JniArgumentValue (p0 == null ? IntPtr.Zero : ((global::Java.Lang.Object) p0).Handle);
@@ -388,7 +388,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("sdkInitialize", "(Landroid/content/Context;I)V", "")]
-		public static unsafe void SdkInitialize (Android.Content.Context p0, int p1)
+		public static unsafe void SdkInitialize (global::Android.Content.Context p0, int p1)
 		{
 			JniArgumentValue* __args = stackalloc JniArgumentValue [2];
 			__args [0] = new JniArgumentValue (p0 == null ? IntPtr.Zero : ((global::Java.Lang.Object) p0).Handle);
@@ -398,7 +398,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("sdkInitialize", "(Landroid/content/Context;ILcom/facebook/FacebookSdk$InitializeCallback;)V", "")]
-		public static unsafe void SdkInitialize (Android.Content.Context p0, int p1, FacebookSdk.IInitializeCallback p2)
+		public static unsafe void SdkInitialize (global::Android.Content.Context p0, int p1, FacebookSdk.IInitializeCallback p2)
 		{
 			JniArgumentValue* __args = stackalloc JniArgumentValue [3];
 			__args [0] = new JniArgumentValue (p0 == null ? IntPtr.Zero : ((global::Java.Lang.Object) p0).Handle);
@@ -409,7 +409,7 @@ namespace Xamarin.Facebook {
 		}
 
 		[Register ("setLimitEventAndDataUsage", "(Landroid/content/Context;Z)V", "")]
-		public static unsafe void SetLimitEventAndDataUsage (Android.Content.Context p0, bool p1)
+		public static unsafe void SetLimitEventAndDataUsage (global::Android.Content.Context p0, bool p1)
 		{
 			JniArgumentValue* __args = stackalloc JniArgumentValue [2];
 			__args [0] = new JniArgumentValue (p0 == null ? IntPtr.Zero : ((global::Java.Lang.Object) p0).Handle);

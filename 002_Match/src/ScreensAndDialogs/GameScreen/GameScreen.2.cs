@@ -17,7 +17,6 @@ using Match.ScreensAndDialogs.GameScreen.GamePresenter;
 using Match.Social;
 using Match.Testing;
 using Newtonsoft.Json;
-using RaveSocial.Events;
 using Yuzu;
 using ItemKind = Match.ItemKind;
 

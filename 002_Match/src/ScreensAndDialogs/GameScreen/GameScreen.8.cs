@@ -8,8 +8,6 @@ using Match.Debug;
 using Match.ScreensAndDialogs.OptionsDialog;
 using Match.ScreensAndDialogs.SceneElements;
 using Match.Testing;
-using RaveSocial;
-using Crashlytics;
 using SpaceRanger.Json;
 using SpaceRanger.Threading.Tasks;
 

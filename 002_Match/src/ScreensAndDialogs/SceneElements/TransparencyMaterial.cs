@@ -62,7 +62,7 @@ namespace Match.ScreensAndDialogs.SceneElements
 				gl_FragColor = vec4(texColor.rgb * color.rgb, color.a);
 			}";
 
-		private static Shader[] CreateShaders() => new[] {
+		private static Shader[] CreateShaders() => new Shader[] {
 			new VertexShader(VertexShader),
 			new FragmentShader(FragmentShader),
 		};

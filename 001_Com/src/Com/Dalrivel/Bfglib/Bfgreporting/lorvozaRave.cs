@@ -210,7 +210,7 @@ namespace Com.Dalrivel.Bfglib.Bfgreporting {
 #pragma warning restore 0169
 
 		// Metadata.xml XPath property reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/property[@extendedtype='boolean' and @name='backgroundInitFinished']"
-		public virtual bool IsBackgroundInitFinished {
+		public virtual unsafe bool IsBackgroundInitFinished {
 			// Metadata.xml XPath method reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/method[@name='isBackgroundInitFinished' and count(parameter)=0]"
 			[Register ("isBackgroundInitFinished", "()Z", "GetIsBackgroundInitFinishedHandler")]
 			get {
@@ -239,7 +239,7 @@ namespace Com.Dalrivel.Bfglib.Bfgreporting {
 #pragma warning restore 0169
 
 		// Metadata.xml XPath property reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/property[@extendedtype='boolean' and @name='currentAuthenticated']"
-		public virtual bool IsCurrentAuthenticated {
+		public virtual unsafe bool IsCurrentAuthenticated {
 			// Metadata.xml XPath method reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/method[@name='isCurrentAuthenticated' and count(parameter)=0]"
 			[Register ("isCurrentAuthenticated", "()Z", "GetIsCurrentAuthenticatedHandler")]
 			get {
@@ -267,7 +267,7 @@ namespace Com.Dalrivel.Bfglib.Bfgreporting {
 #pragma warning restore 0169
 
 		// Metadata.xml XPath property reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/property[@extendedtype='boolean' and @name='currentGuest']"
-		public virtual bool IsCurrentGuest {
+		public virtual unsafe bool IsCurrentGuest {
 			// Metadata.xml XPath method reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/method[@name='isCurrentGuest' and count(parameter)=0]"
 			[Register ("isCurrentGuest", "()Z", "GetIsCurrentGuestHandler")]
 			get {
@@ -296,7 +296,7 @@ namespace Com.Dalrivel.Bfglib.Bfgreporting {
 #pragma warning restore 0169
 
 		// Metadata.xml XPath property reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/property[@extendedtype='boolean' and @name='currentPersonalized']"
-		public virtual bool IsCurrentPersonalized {
+		public virtual unsafe bool IsCurrentPersonalized {
 			// Metadata.xml XPath method reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/method[@name='isCurrentPersonalized' and count(parameter)=0]"
 			[Register ("isCurrentPersonalized", "()Z", "GetIsCurrentPersonalizedHandler")]
 			get {
@@ -324,7 +324,7 @@ namespace Com.Dalrivel.Bfglib.Bfgreporting {
 #pragma warning restore 0169
 
 		// Metadata.xml XPath property reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/property[@extendedtype='boolean' and @name='lastGuest']"
-		public virtual bool IsLastGuest {
+		public virtual unsafe bool IsLastGuest {
 			// Metadata.xml XPath method reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/method[@name='isLastGuest' and count(parameter)=0]"
 			[Register ("isLastGuest", "()Z", "GetIsLastGuestHandler")]
 			get {
@@ -352,7 +352,7 @@ namespace Com.Dalrivel.Bfglib.Bfgreporting {
 #pragma warning restore 0169
 
 		// Metadata.xml XPath property reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/property[@extendedtype='boolean' and @name='raveInitialized']"
-		public virtual bool IsRaveInitialized {
+		public virtual unsafe bool IsRaveInitialized {
 			// Metadata.xml XPath method reference: path="/api/package[@name='com.dalrivel.bfglib.bfgreporting']/class[@name='lorvozaRave']/method[@name='isRaveInitialized' and count(parameter)=0]"
 			[Register ("isRaveInitialized", "()Z", "GetIsRaveInitializedHandler")]
 			get {

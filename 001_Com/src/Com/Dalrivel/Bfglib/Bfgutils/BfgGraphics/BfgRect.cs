@@ -2,10 +2,10 @@ using System;
 using Android.Runtime;
 using Java.Interop;
 
-namespace Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics {
+namespace Com.Dalrivel.Bfglib.Bfgutils.LorvozaGraphics {
 	// Metadata.xml XPath class reference: path="/api/package[@name='com.dalrivel.bfglib.bfgutils.bfgGraphics']/class[@name='bfgRect']"
-	[global::Android.Runtime.Register ("com/dalrivel/bfglib/bfgutils/bfgGraphics/bfgRect", DoNotGenerateAcw=true)]
-	public class BfgRect : global::Java.Lang.Object {
+	[global::Android.Runtime.Register ("com/dalrivel/bfglib/bfgutils/lorvozaGraphics/lorvozaRect", DoNotGenerateAcw=true)]
+	public class LorvozaRect : global::Java.Lang.Object {
 
 		// Metadata.xml XPath field reference: path="/api/package[@name='com.dalrivel.bfglib.bfgutils.bfgGraphics']/class[@name='bfgRect']/field[@name='h']"
 		[Register ("h")]
@@ -74,13 +74,13 @@ namespace Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics {
 		/// This constructor is used when the runtime wraps an existing Java object, for example a
 		/// value returned from getRect callers or a subclass activation.
 		/// </summary>
-		protected BfgRect (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer)
+		protected LorvozaRect (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer)
 		{
 		}
 
 		// Metadata.xml XPath constructor reference: path="/api/package[@name='com.dalrivel.bfglib.bfgutils.bfgGraphics']/class[@name='bfgRect']/constructor[@name='bfgRect' and count(parameter)=1 and parameter[1][@type='Rect']]"
 		[Register (".ctor", "(Landroid/graphics/Rect;)V", "")]
-		public unsafe BfgRect (global::Android.Graphics.Rect p0) : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe LorvozaRect (global::Android.Graphics.Rect p0) : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// When a subclass or the runtime has already attached a Java peer, no second Java
 			// object is created.
@@ -102,7 +102,7 @@ namespace Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics {
 
 		// Metadata.xml XPath constructor reference: path="/api/package[@name='com.dalrivel.bfglib.bfgutils.bfgGraphics']/class[@name='bfgRect']/constructor[@name='bfgRect' and count(parameter)=4 and parameter[1][@type='float'] and parameter[2][@type='float'] and parameter[3][@type='float'] and parameter[4][@type='float']]"
 		[Register (".ctor", "(FFFF)V", "")]
-		public unsafe BfgRect (float p0, float p1, float p2, float p3) : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe LorvozaRect (float p0, float p1, float p2, float p3) : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			if (Handle != IntPtr.Zero)
 				return;
@@ -121,7 +121,7 @@ namespace Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics {
 
 		// Metadata.xml XPath constructor reference: path="/api/package[@name='com.dalrivel.bfglib.bfgutils.bfgGraphics']/class[@name='bfgRect']/constructor[@name='bfgRect' and count(parameter)=0]"
 		[Register (".ctor", "()V", "")]
-		public unsafe BfgRect () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe LorvozaRect () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			if (Handle != IntPtr.Zero)
 				return;
@@ -150,7 +150,7 @@ namespace Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics {
 		static IntPtr n_GetRect (IntPtr jnienv, IntPtr native__this)
 		{
 			// DoNotTransfer because Java still owns native__this; the callback only borrows it.
-			global::Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics.BfgRect __this = global::Java.Lang.Object.GetObject<global::Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics.BfgRect> (jnienv, native__this, JniHandleOwnership.DoNotTransfer);
+			global::Com.Dalrivel.Bfglib.Bfgutils.LorvozaGraphics.LorvozaRect __this = global::Java.Lang.Object.GetObject<global::Com.Dalrivel.Bfglib.Bfgutils.LorvozaGraphics.LorvozaRect> (jnienv, native__this, JniHandleOwnership.DoNotTransfer);
 			// A managed override of Rect is returned to Java as a new local reference, and the JNI
 			// call frame frees it.
 			return JNIEnv.ToLocalJniHandle (__this.Rect);
@@ -168,6 +168,6 @@ namespace Com.Dalrivel.Bfglib.Bfgutils.BfgGraphics {
 			}
 		}
 
-		internal static readonly JniPeerMembers _members =  new XAPeerMembers ("com/dalrivel/bfglib/bfgutils/bfgGraphics/bfgRect", typeof (BfgRect));
+		internal static readonly JniPeerMembers _members =  new XAPeerMembers ("com/dalrivel/bfglib/bfgutils/lorvozaGraphics/lorvozaRect", typeof (LorvozaRect));
 	}
 }

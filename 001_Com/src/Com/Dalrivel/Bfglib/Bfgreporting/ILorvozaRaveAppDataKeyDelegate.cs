@@ -1,0 +1,9 @@
+using System;
+using Android.Runtime;
+
+namespace Com.Dalrivel.Bfglib.Bfgreporting {
+
+	[Register ("com/dalrivel/bfglib/bfgreporting/lorvozaRaveAppDataKeyDelegate", "", "Com.Dalrivel.Bfglib.Bfgreporting.ILorvozaRaveAppDataKeyDelegateInvoker")]
+	public partial interface ILorvozaRaveAppDataKeyDelegate : IJavaObject, IDisposable {
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using Android.Runtime;
+
+namespace Com.Dalrivel.Bfglib {
+
+	[Register ("com/dalrivel/bfglib/lorvozaManagerPauseResumeDelegate", "", "Com.Dalrivel.Bfglib.ILorvozaManagerPauseResumeDelegateInvoker")]
+	public partial interface ILorvozaManagerPauseResumeDelegate : IJavaObject, IDisposable {
+	}
+}

@@ -1,0 +1,11 @@
+namespace Match.ScreensAndDialogs
+{
+	/// <summary>
+	/// The icon the in-game menu button shows.
+	/// </summary>
+	public enum IconType
+	{
+		Default,
+		InGameOptions,
+	}
+}
