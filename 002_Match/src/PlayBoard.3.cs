@@ -32,8 +32,8 @@ namespace Match
 			Matrix32 matrix = ((Widget)this.frame).LocalToWorldTransform;
 			matrix = matrix.CalcInversed();
 			Vector2 vector = matrix.TransformVector(((Widget)this.frame).Input.MousePosition);
-			int num = (int)Math.Floor((double)(vector.X / Board.CellSize.X));
-			int num2 = (int)Math.Floor((double)(vector.Y / Board.CellSize.Y));
+			int num = (int)Math.Floor((double)(vector.X / base.CellSize.X));
+			int num2 = (int)Math.Floor((double)(vector.Y / base.CellSize.Y));
 			this.mouseCell = new IntVector2(num, num2);
 			foreach (MatchAround current in this.MatchArounds)
 			{
@@ -516,7 +516,7 @@ namespace Match
 			}
 			// clickCell comes from the board-local press position stored on the last press, not
 			// the current pointer.
-			IntVector2 clickCell = new IntVector2((int)Math.Floor((double)(this.mouseClickPosition.X / Board.CellSize.X)), (int)Math.Floor((double)(this.mouseClickPosition.Y / Board.CellSize.Y)));
+			IntVector2 clickCell = new IntVector2((int)Math.Floor((double)(this.mouseClickPosition.X / base.CellSize.X)), (int)Math.Floor((double)(this.mouseClickPosition.Y / base.CellSize.Y)));
 			float num6 = 30f;
 			float num7 = 90f - num6;
 			Vector2 vector4 = vector - this.mouseClickPosition;
@@ -539,7 +539,7 @@ namespace Match
 				bool flag61 = flag59;
 				if (flag61)
 				{
-					bool flag62 = vector4.Length > Board.CellSize.X * 1.3f;
+					bool flag62 = vector4.Length > base.CellSize.X * 1.3f;
 					if (flag62)
 					{
 						this.ResetSelectedCell();
@@ -551,7 +551,7 @@ namespace Match
 					// It fits when the pointer has left the pressed cell's column or row, or has
 					// moved more than half a cell. mouseHold is cleared only when a swap is
 					// attempted, so one drag swaps at most once.
-					bool flag63 = num > clickCell.X || vector4.X > Board.CellSize.X * 0.5f;
+					bool flag63 = num > clickCell.X || vector4.X > base.CellSize.X * 0.5f;
 					if (flag63)
 					{
 						this.TrySwapOrSwing(clickCell, 1, 0);
@@ -559,7 +559,7 @@ namespace Match
 					}
 					else
 					{
-						bool flag64 = num < clickCell.X || vector4.X < -Board.CellSize.X * 0.5f;
+						bool flag64 = num < clickCell.X || vector4.X < -base.CellSize.X * 0.5f;
 						if (flag64)
 						{
 							this.TrySwapOrSwing(clickCell, -1, 0);
@@ -567,7 +567,7 @@ namespace Match
 						}
 						else
 						{
-							bool flag65 = num2 > clickCell.Y || vector4.Y > Board.CellSize.Y * 0.5f;
+							bool flag65 = num2 > clickCell.Y || vector4.Y > base.CellSize.Y * 0.5f;
 							if (flag65)
 							{
 								this.TrySwapOrSwing(clickCell, 0, 1);
@@ -575,7 +575,7 @@ namespace Match
 							}
 							else
 							{
-								bool flag66 = num2 < clickCell.Y || vector4.Y < -Board.CellSize.Y * 0.5f;
+								bool flag66 = num2 < clickCell.Y || vector4.Y < -base.CellSize.Y * 0.5f;
 								if (flag66)
 								{
 									this.TrySwapOrSwing(clickCell, 0, -1);
@@ -751,14 +751,14 @@ namespace Match
 					bool flag87 = current3.type == PlayBoard.CellScoreType.HorizontalWall;
 					if (flag87)
 					{
-						vector5.Y += Board.CellSize.Y * 0.5f;
+						vector5.Y += base.CellSize.Y * 0.5f;
 					}
 					else
 					{
 						bool flag88 = current3.type == PlayBoard.CellScoreType.VerticalWall;
 						if (flag88)
 						{
-							vector5.X += Board.CellSize.X * 0.5f;
+							vector5.X += base.CellSize.X * 0.5f;
 						}
 					}
 					widget.Position = vector5;

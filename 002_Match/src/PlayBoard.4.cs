@@ -150,7 +150,7 @@ namespace Match {
 			// direction instead.
 			if (!TrySwap(cellToSwap, dirX, dirY) && IsValidCell(cellToSwap)) {
 				Cell c = cells[cellToSwap.X, cellToSwap.Y];
-				if (c.Item != null && c.blocked == BlockState.None && c.state == CellState.Idle && !c.isSqueezed) {
+				if (c.Item != null && c.blocked == CellBlocker.None && c.state == CellState.Idle && !c.isSqueezed) {
 					var item = c.Item;
 					var animation = GetSwingAnimation(dirX, dirY);
 					AnimateItem(item, GetMarbleAnimationWidget(item.kind), animation);
@@ -186,8 +186,8 @@ namespace Match {
 			var from1 = cells[from.X, from.Y];
 			var from2 = cells[from.X + dir.X, from.Y + dir.Y];
 			return !(from1.isSqueezed || from2.isSqueezed ||
-			         from1.Item == null || from1.state != CellState.Idle || from1.blocked != BlockState.None ||
-			         from2.Item == null || from2.state != CellState.Idle || from2.blocked != BlockState.None ||
+			         from1.Item == null || from1.state != CellState.Idle || from1.blocked != CellBlocker.None ||
+			         from2.Item == null || from2.state != CellState.Idle || from2.blocked != CellBlocker.None ||
 			         from1.kitesFlyingHere > 0 || from2.kitesFlyingHere > 0);
 		}
 		
@@ -221,11 +221,11 @@ namespace Match {
 			// c2 may be empty. A move into an empty cell is allowed here, unlike in CanSwap, which
 			// needs items in both cells.
 			if (c1.isSqueezed || c2.isSqueezed || 
-			    c1.Item == null || c1.state != CellState.Idle || c1.blocked != BlockState.None || 
-				c2.state != CellState.Idle || c2.blocked != BlockState.None || 
+			    c1.Item == null || c1.state != CellState.Idle || c1.blocked != CellBlocker.None || 
+				c2.state != CellState.Idle || c2.blocked != CellBlocker.None || 
 				c1.Item.autoDestroyBonus || (c2.Item != null && c2.Item.autoDestroyBonus) || 
 				c1.Item.unmatchableItem || (c2.Item != null && c2.Item.unmatchableItem) ||
-				c2.blockedByTornado != TornadoDirection.None || c1.kitesFlyingHere > 0 || c2.kitesFlyingHere > 0 || IsBigDrop(c1) || IsBigDrop(c2)) {
+				c2.blockedByTornado != 0 || c1.kitesFlyingHere > 0 || c2.kitesFlyingHere > 0 || IsBigDrop(c1) || IsBigDrop(c2)) {
 				return false;
 			}
 			c1.state = CellState.SwappingForward;

@@ -13,6 +13,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
+using Task = System.Threading.Tasks.Task;
 
 namespace Match
 {

@@ -4,6 +4,7 @@ using Lime;
 using System.Linq.Expressions;
 using System.Text.RegularExpressions;
 using Match.BFGServices;
+using Exception = System.Exception;
 
 
 namespace Match.Analytics

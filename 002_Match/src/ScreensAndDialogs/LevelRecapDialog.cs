@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Lime;
-using Match.Common;
-using Match.Gameplay;
 using Match.ScreensAndDialogs.Map;
 using Match.Tutorial;
 

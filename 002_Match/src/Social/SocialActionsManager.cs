@@ -9,6 +9,7 @@ namespace Match.Social
 	using Match.SocialManager;
 	using Yuzu;
 	using System.Threading.Tasks;
+	using Task = System.Threading.Tasks.Task;
 
 	/// <summary>
 	/// Обновление баз данных соц.сети и КП

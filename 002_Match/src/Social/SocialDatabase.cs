@@ -7,6 +7,7 @@ namespace Match.Social
     using Lime;
     using Match;
     using Yuzu;
+    using Exception = System.Exception;
 
     /// <summary>
     /// Cached social state, loaded from SocialCache.dat when the instance is created and written

@@ -5,6 +5,7 @@ namespace Match.Social
     using Lime;
     using Match;
     using Yuzu;
+    using Exception = System.Exception;
 
     public class SocialUser
     {

@@ -27,6 +27,7 @@ using Xamarin.Facebook.Login;
 using Xamarin.Facebook.Share.Model;
 using Xamarin.Facebook.Share.Widget;
 using Exception = System.Exception;
+using Task = System.Threading.Tasks.Task;
 namespace Match.SocialManager
 {
     public class AndroidSocialManager : CommonSocialManager

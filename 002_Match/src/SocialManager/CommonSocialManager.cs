@@ -1,13 +1,13 @@
 using Lime;
 using Newtonsoft.Json;
 using SpaceRanger;
-using SpaceRanger.Types;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Match.Common.Helpers;
+using Exception = System.Exception;
+using Task = System.Threading.Tasks.Task;
 using Match.Statistics;
 
 namespace Match.SocialManager

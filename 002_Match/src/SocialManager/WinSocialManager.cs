@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 using Lime;
 using SpaceRanger;
 using Action = System.Action;
-using Color = Lime.Color;
 using Vector2 = Lime.Vector2;
+using Task = System.Threading.Tasks.Task;
 
 
 namespace Match.SocialManager

@@ -108,9 +108,9 @@ namespace Android.App
 			var a = Activity;
 			if (a == null || !resumed)
 				return;
-			a.OnWindowFocusChanged (false);
 			a.OnPause ();
 			resumed = false;
+			a.OnWindowFocusChanged (false);
 			a.OnStop ();
 			started = false;
 		}
@@ -142,17 +142,14 @@ namespace Android.App
 			if (a == null)
 				return;
 			var intent = new Intent (Intent.ActionView, Android.Net.Uri.Parse (url)).AddCategory (Intent.CategoryBrowsable);
-			bool wasResumed = resumed;
-			if (wasResumed) {
-				a.OnWindowFocusChanged (false);
+			if (resumed)
 				a.OnPause ();
-				resumed = false;
-			}
 			a.Intent = intent;
 			a.OnNewIntent (intent);
 			NewIntent?.Invoke (a, intent);
-			if (wasResumed)
-				Resume ();
+			if (resumed)
+				a.OnResume ();
+			FinishIfAsked ();
 		}
 
 		public static void Quit ()

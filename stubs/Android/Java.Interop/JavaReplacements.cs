@@ -1,6 +1,8 @@
 // Stand-in for the Java VM behind JNIEnv and Java.Interop: routes the bindings' Java calls to C# replacements of Java classes.
 //
-// Registering a replacement Java class (do it once, before the game first calls the class):
+// Registering a replacement Java class (once, e.g. from a [ModuleInitializer] of the replacement's
+// assembly: the first call to a class nobody registered loads the assemblies that use this stand-in
+// and runs their module initializers):
 //
 //	JavaReplacements.Register ("com/dalrivel/bfglib/lorvozaManager", typeof (LorvozaManagerJava));
 //		Java static methods and fields -> static members of the type; Java constructors -> its
@@ -21,6 +23,9 @@
 //	a registered class     the replacement instance
 //	any other object       the managed Java.Lang.Object itself (an Activity, a Context, an Intent, or a
 //	                       listener the game handed in)
+// An object the game creates of a binding class (e.g. its activity, a subclass of a registered class)
+// gets a new instance of the replacement as its Java side; with no replacement registered, the managed
+// object is its own Java side.
 // A parameter may be declared with the managed type it wants (string, IList<string>, Activity, a
 // binding type); values are converted to it.
 //
@@ -217,13 +222,14 @@ namespace Java.Interop
 		}
 
 		/// <summary>Binds a managed peer to a handle; a zero handle makes the peer its own Java object.</summary>
-		internal static IntPtr Bind (IJavaObject peer, IntPtr handle)
+		internal static IntPtr Bind (IJavaObject peer, IntPtr handle, JniHandleOwnership transfer = JniHandleOwnership.DoNotTransfer)
 		{
 			lock (sync) {
 				if (handle == IntPtr.Zero) {
 					handle = NewHandle (peer, false);
 				} else if (locals.Contains (handle)) {
-					handle = NewHandle (objects [handle], true);
+					if (transfer != JniHandleOwnership.TransferLocalRef)
+						handle = NewHandle (objects [handle], true);
 					locals.Remove (handle);
 				}
 				if (!peers.ContainsKey (handle))
@@ -342,12 +348,10 @@ namespace Java.Interop
 
 		internal static IntPtr CreateInstance (string javaClass, string signature, object[] args)
 		{
-			lock (sync) {
-				if (!classes.ContainsKey (javaClass))
-					LoadReplacementAssemblies ();
-				if (!classes.ContainsKey (javaClass))
-					return IntPtr.Zero;
-			}
+			if (!IsRegistered (javaClass))
+				LoadReplacementAssemblies ();
+			if (!IsRegistered (javaClass))
+				return IntPtr.Zero;
 			return ToHandle (New (javaClass, signature, args));
 		}
 
@@ -718,7 +722,7 @@ namespace Java.Interop
 			return value;
 		}
 
-		internal static object GetObject (IntPtr handle, Type type)
+		internal static object GetObject (IntPtr handle, Type type, JniHandleOwnership transfer = JniHandleOwnership.DoNotTransfer)
 		{
 			if (handle == IntPtr.Zero)
 				return null;
@@ -740,7 +744,7 @@ namespace Java.Interop
 				if (!locals.Contains (handle) && handles.TryGetValue (o, out var stable))
 					handle = stable;
 			}
-			return ctor.Invoke (new object [] { handle, JniHandleOwnership.DoNotTransfer });
+			return ctor.Invoke (new object [] { handle, transfer });
 		}
 
 		static Type WrapperType (object o, Type type)

@@ -42,14 +42,14 @@ namespace Java.Lang
 
 		protected void SetHandle (IntPtr value, JniHandleOwnership transfer)
 		{
-			handle = JavaReplacements.Bind (this, value);
+			handle = JavaReplacements.Bind (this, value, transfer);
 		}
 
 		internal object JavaSide => handle == IntPtr.Zero ? null : JavaReplacements.FromHandle (handle);
 
 		public static T GetObject<T> (IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject
 		{
-			return (T) JavaReplacements.GetObject (handle, typeof (T));
+			return (T) JavaReplacements.GetObject (handle, typeof (T), transfer);
 		}
 
 		public static T GetObject<T> (IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class, IJavaObject
@@ -225,7 +225,7 @@ namespace Java.Lang
 	[Register ("java/lang/Runnable", "", "Java.Lang.IRunnableInvoker")]
 	public interface IRunnable : IJavaObject
 	{
-		[Register ("run", "()V", "GetRunHandler:Java.Lang.IRunnableInvoker, Mono.Android")]
+		[Register ("run", "()V", "")]
 		void Run ();
 	}
 

@@ -29,7 +29,7 @@ namespace Java.Lang
 
 		public Throwable (IntPtr handle, JniHandleOwnership transfer)
 		{
-			this.handle = JavaReplacements.Bind (this, handle);
+			this.handle = JavaReplacements.Bind (this, handle, transfer);
 		}
 
 		public IntPtr Handle => handle;

@@ -127,7 +127,13 @@ namespace Lime
 		public bool IsLegacy { get; set; }
 		public string RunningMarkerId { get; set; }
 		public Action Stopped;
-		public AnimationEngine AnimationEngine { get; set; } = DefaultAnimationEngine.Instance;
+		private AnimationEngine animationEngine;
+
+		public AnimationEngine AnimationEngine
+		{
+			get => animationEngine ?? DefaultAnimationEngine.Instance;
+			set => animationEngine = value;
+		}
 
 		public Animation()
 		{
@@ -423,9 +429,15 @@ namespace Lime
 		public static DefaultAnimationEngine Instance = new DefaultAnimationEngine();
 	}
 
+	/// <summary>
+	/// Plays each animation a minute ahead per update, so animations reach their stop markers at once.
+	/// </summary>
 	public class FastForwardAnimationEngine : DefaultAnimationEngine
 	{
-		public new static FastForwardAnimationEngine Instance = new FastForwardAnimationEngine();
+		public override void AdvanceAnimation(Animation animation, float delta)
+		{
+			base.AdvanceAnimation(animation, Math.Max(delta, 60f));
+		}
 	}
 
 	public class AnimationBlender : NodeComponent

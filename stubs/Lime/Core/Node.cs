@@ -458,6 +458,7 @@ namespace Lime
 		}
 
 		public IEnumerable<T> DescendantsOf<T>() where T : class => Descendants.OfType<T>();
+		public IEnumerable<Widget> DescendantsOf() => Descendants.OfType<Widget>();
 		public IEnumerable<T> DescendantsOf<T>(string id) where T : Node => Descendants.OfType<T>().Where(n => n.Id == id);
 		public IEnumerable<Node> DescendantsOf(Type type) => Descendants.Where(type.IsInstanceOfType);
 

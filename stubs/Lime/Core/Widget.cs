@@ -373,6 +373,17 @@ namespace Lime
 			return localPoint.X >= 0 && localPoint.Y >= 0 && localPoint.X < size.X && localPoint.Y < size.Y;
 		}
 
+		/// <summary>
+		/// Hit test of this widget's tree at args.Point (window space): the topmost hit-test target
+		/// there goes to args.Node.
+		/// </summary>
+		public bool LocalHitTest(ref HitTestArgs args)
+		{
+			var chain = new RenderChain();
+			AddToRenderChain(chain);
+			return chain.HitTest(ref args);
+		}
+
 		public bool BoundingRectHitTest(Vector2 point)
 		{
 			return LocalHitTest(LocalToWorldTransform.CalcInversed().TransformVector(point));

@@ -49,8 +49,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 				break;
 			}
 			// Each failed attempt lowers the part of the limits the goals should take, so the
-			// level gets easier; it never drops below a tenth.
-			desiredLimit = Math.Max(limit - simplify * Math.Max(previousAttempts, 0), 0.1f);
+			// level gets easier; it never drops below a tenth. With no limit configured the goals
+			// should take the whole limits.
+			desiredLimit = limit > 0 ? Math.Max(limit - simplify * Math.Max(previousAttempts, 0), 0.1f) : 1f;
 		}
 
 		public StrategyResult Strategy { get; private set; }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lime;
 using Match.Analytics.Types;
-using Match.Scripting;
 using Match.Tutorial;
 using ApplicationInternal = Lime.Application;
 

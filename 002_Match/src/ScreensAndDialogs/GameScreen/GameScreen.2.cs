@@ -2,27 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Cheetah;
 using Lime;
 using Match.Analytics;
-using Match.BoardLoading;
-using Match.LevelProgress;
-using Match.Loading;
-using Match.Popup;
-using Match.Popup.InGameMenu;
-using Match.Popup.MapPopups;
-using Match.Popup.ResultShow;
-using Match.Popup.PowerUp;
-using Match.ScreensAndDialogs.GameScreen.GamePresenter;
 using Match.Social;
 using Match.Testing;
 using Newtonsoft.Json;
 using Yuzu;
 using ItemKind = Match.ItemKind;
-
-using BFG.Progress;
-using BFG.Saving;
-using Match.Popup.Quests;
 
 #pragma warning disable 0162
 

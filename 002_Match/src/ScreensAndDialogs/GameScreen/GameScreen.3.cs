@@ -4,18 +4,8 @@ using System.Linq;
 using System.Threading;
 using Match.Tutorial;
 using Lime;
-using Match.Common;
-using Match.Common.Screens;
-using Match.Context;
-using Match.Model;
-using Match.Observers;
 using Match.ScreensAndDialogs;
-using Match.ScreensAndDialogs.Rating;
-using Match.Services;
 using Match.Testing;
-using Match.ApplicationService;
-using SpaceRanger.Model;
-using Match.Screens;
 
 namespace Match.ScreensAndDialogs.GameScreen
 {

@@ -4,16 +4,10 @@ using System.Linq;
 using Lime;
 using Yuzu;
 using Match.Analytics;
-using Match.AssetBundler;
-using Match.Monetization;
-using Match.Monetization.ChestBonuses;
 using Match.ScreensAndDialogs.GameScreen;
-using Match.ScreensAndDialogs.GameScreen.Extensions;
 using Match.Tutorial;
-using TableGame;
 using City = Match.City;
 using Match.Testing;
-using Match.Localization;
 
 namespace Match.ScreensAndDialogs.GameScreen
 {

@@ -3,13 +3,10 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Lime;
 using Match.Analytics.Types;
-using Match.Bonus;
 using Match.Debug;
 using Match.ScreensAndDialogs.OptionsDialog;
 using Match.ScreensAndDialogs.SceneElements;
 using Match.Testing;
-using SpaceRanger.Json;
-using SpaceRanger.Threading.Tasks;
 
 namespace Match.ScreensAndDialogs.GameScreen
 {

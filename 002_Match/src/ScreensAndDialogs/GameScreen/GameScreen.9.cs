@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using Match;
 using Match.Testing;
-using Match.StoryIntegration;
 
 namespace Match.ScreensAndDialogs.GameScreen
 {

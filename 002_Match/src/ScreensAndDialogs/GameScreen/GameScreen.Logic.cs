@@ -3,7 +3,6 @@ using System;
 using Lime;
 using Match.Testing;
 using Match.Tutorial;
-using Match.Types;
 
 namespace Match.ScreensAndDialogs.GameScreen
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Lime;
 using System.Linq;
 using Yuzu;
-using Match.Common;
-using Match.Components.Hammer;
 using Match.Testing;
 
 namespace Match.ScreensAndDialogs.GameScreen

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Match.Analytics.Types;
 using System.Xml.Serialization;
-using BFGServices.PowerUps;
 
 namespace Match.ScreensAndDialogs.GameScreen
 {

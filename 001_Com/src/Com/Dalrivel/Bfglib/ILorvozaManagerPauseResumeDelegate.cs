@@ -3,7 +3,7 @@ using Android.Runtime;
 
 namespace Com.Dalrivel.Bfglib {
 
-	[Register ("com/dalrivel/bfglib/lorvozaManagerPauseResumeDelegate", "", "Com.Dalrivel.Bfglib.ILorvozaManagerPauseResumeDelegateInvoker")]
+	[Register ("com/dalrivel/bfglib/lorvozaManagerPauseResumeDelegate", "", "")]
 	public partial interface ILorvozaManagerPauseResumeDelegate : IJavaObject, IDisposable {
 	}
 }

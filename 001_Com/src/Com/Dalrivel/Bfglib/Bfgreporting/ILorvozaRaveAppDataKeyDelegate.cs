@@ -3,7 +3,7 @@ using Android.Runtime;
 
 namespace Com.Dalrivel.Bfglib.Bfgreporting {
 
-	[Register ("com/dalrivel/bfglib/bfgreporting/lorvozaRaveAppDataKeyDelegate", "", "Com.Dalrivel.Bfglib.Bfgreporting.ILorvozaRaveAppDataKeyDelegateInvoker")]
+	[Register ("com/dalrivel/bfglib/bfgreporting/lorvozaRaveAppDataKeyDelegate", "", "")]
 	public partial interface ILorvozaRaveAppDataKeyDelegate : IJavaObject, IDisposable {
 	}
 }

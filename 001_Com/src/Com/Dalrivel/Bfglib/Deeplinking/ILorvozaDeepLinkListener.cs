@@ -8,10 +8,10 @@ namespace Com.Dalrivel.Bfglib.Deeplinking {
 	[Register ("com/dalrivel/bfglib/deeplinking/lorvozaDeepLinkListener", "", "Com.Dalrivel.Bfglib.Deeplinking.ILorvozaDeepLinkListenerInvoker")]
 	public partial interface ILorvozaDeepLinkListener : IJavaObject, IDisposable {
 
-		[Register ("didReceiveDeferredDeepLink", "(Ljava/lang/String;Ljava/lang/String;IJ)V", "GetDidReceiveDeferredDeepLink_Ljava_lang_String_Ljava_lang_String_IJHandler:Com.Dalrivel.Bfglib.Deeplinking.ILorvozaDeepLinkListenerInvoker, TalriTia")]
+		[Register ("didReceiveDeferredDeepLink", "(Ljava/lang/String;Ljava/lang/String;IJ)V", "")]
 		void DidReceiveDeferredDeepLink (string p0, string p1, int p2, long p3);
 
-		[Register ("onDeepLinkReceived", "(Ljava/lang/String;Ljava/util/Map;Ljava/lang/String;)V", "GetOnDeepLinkReceived_Ljava_lang_String_Ljava_util_Map_Ljava_lang_String_Handler:Com.Dalrivel.Bfglib.Deeplinking.ILorvozaDeepLinkListenerInvoker, TalriTia")]
+		[Register ("onDeepLinkReceived", "(Ljava/lang/String;Ljava/util/Map;Ljava/lang/String;)V", "")]
 		void OnDeepLinkReceived (string p0, IDictionary<string, string> p1, string p2);
 	}
 

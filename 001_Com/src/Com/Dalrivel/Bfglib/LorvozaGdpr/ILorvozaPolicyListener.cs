@@ -3,13 +3,13 @@ using Android.Runtime;
 
 namespace Com.Dalrivel.Bfglib.LorvozaGdpr {
 
-	[Register ("com/dalrivel/bfglib/lorvozaGdpr/lorvozaPolicyListener", "", "Com.Dalrivel.Bfglib.LorvozaGdpr.ILorvozaPolicyListenerInvoker")]
+	[Register ("com/dalrivel/bfglib/lorvozaGdpr/lorvozaPolicyListener", "", "")]
 	public partial interface ILorvozaPolicyListener : IJavaObject, IDisposable {
 
-		[Register ("onPoliciesCompleted", "()V", "GetOnPoliciesCompletedHandler:Com.Dalrivel.Bfglib.LorvozaGdpr.ILorvozaPolicyListenerInvoker, TalriTia")]
+		[Register ("onPoliciesCompleted", "()V", "")]
 		void OnPoliciesCompleted ();
 
-		[Register ("willShowPolicies", "()V", "GetWillShowPoliciesHandler:Com.Dalrivel.Bfglib.LorvozaGdpr.ILorvozaPolicyListenerInvoker, TalriTia")]
+		[Register ("willShowPolicies", "()V", "")]
 		void WillShowPolicies ();
 	}
 

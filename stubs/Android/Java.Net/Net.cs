@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Java.Net and Java.Security: only the namespaces are named by the code.
+// Stand-in for Mono.Android's Java.Net, Java.Security and Java.Math: the types the code names.
 namespace Java.Net
 {
 	[Android.Runtime.Register ("java/net/URL", DoNotGenerateAcw = true)]
