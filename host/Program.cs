@@ -76,7 +76,7 @@ namespace Host
 		static void PrintScreen()
 		{
 			Console.WriteLine("dialogs: " + string.Join(", ", Match.Dialog.VisibleDialogs.Select(d => d.GetType().Name)));
-			var world = Match.The.World;
+			var world = Match.Application.Instance?.World;
 			if (world == null) {
 				return;
 			}
@@ -92,7 +92,7 @@ namespace Host
 		/// <summary>Taps the visible widget with this id, looking in the topmost dialog first.</summary>
 		static void Tap(string id)
 		{
-			var roots = Match.Dialog.VisibleDialogs.AsEnumerable().Reverse().Select(d => (Node)d.Root).Concat(new Node[] { Match.The.World });
+			var roots = Match.Dialog.VisibleDialogs.AsEnumerable().Reverse().Select(d => (Node)d.Root).Concat(new Node[] { Match.Application.Instance?.World });
 			var widget = roots.Where(r => r != null)
 				.SelectMany(r => r.Descendants.OfType<Widget>())
 				.FirstOrDefault(w => w.Id == id && w.GloballyVisible);

@@ -330,6 +330,7 @@ namespace Match
 			if (ProgressOwner != owner)
 			{
 				var oldProgress = Progress;
+				var oldOwner = ProgressOwner;
 				// Store previous progress in profile DB.
 				ProfilesDB[ProgressOwner] = Progress;
 				// Change current progress owner
@@ -345,6 +346,12 @@ namespace Match
 				else if (newProgressAction == NewProgressAction.CopyCurrent)
 				{
 					Progress = oldProgress.Clone();
+				}
+				else if (newProgressAction == NewProgressAction.UseExisting)
+				{
+					ProfilesDB.Remove(oldOwner);
+					Progress = oldProgress;
+					Logger.Write("Current progress passed to user {0}", owner);
 				}
 				else if (newProgressAction == NewProgressAction.AdoptGuest && ProfilesDB.TryGetValue(GuestId, out newProgress))
 				{

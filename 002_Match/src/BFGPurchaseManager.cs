@@ -13,7 +13,6 @@ namespace Match
     using Java.Util;
     using Lime;
     using Object = Java.Lang.Object;
-	using Debug=Lime.Debug;
 	using String=System.String;
     using Match.Statistics;
     using Match.ScreensAndDialogs.GameScreen;
@@ -37,7 +36,7 @@ namespace Match
 
             BFGAndroidNotificationCenter.Instance.BillingInitializeSucceeded += (n) =>
             {
-                Debug.Write(">>> Start using billing service");
+                Lime.Debug.Write(">>> Start using billing service");
                 billingAvailable = true;
                 LorvozaPurchase.SharedInstance().ResumeUsingService();
                 RequestProductsInfo();
@@ -46,14 +45,14 @@ namespace Match
 
             BFGAndroidNotificationCenter.Instance.BillingInitializeFailed += (n) =>
             {
-                Debug.Write("Failed to initialize billing");
+                Lime.Debug.Write("Failed to initialize billing");
                 billingAvailable = false;
             };
 
             BFGAndroidNotificationCenter.Instance.PurchaseProductInformationSucceed += PurchaseProductInformationDidSucceed;
             BFGAndroidNotificationCenter.Instance.PurchaseProductInformationFailed += (n) =>
             {
-                Debug.Write("Failed to obtain product information");
+                Lime.Debug.Write("Failed to obtain product information");
             };
 
             BFGAndroidNotificationCenter.Instance.PurchaseAskUser += PurchaseAskUser;
@@ -68,7 +67,7 @@ namespace Match
             {
                 if (billingAvailable)
                 {
-                    Debug.Write(">>> Pause billing service");
+                    Lime.Debug.Write(">>> Pause billing service");
                     LorvozaPurchase.SharedInstance().StopUsingService();
                 }
             };
@@ -76,7 +75,7 @@ namespace Match
             {
                 if (billingAvailable)
                 {
-                    Debug.Write(">>> Terminating billing service");
+                    Lime.Debug.Write(">>> Terminating billing service");
                     LorvozaPurchase.SharedInstance().CleanupService();
                 }
             };
@@ -84,10 +83,10 @@ namespace Match
 				LorvozaPurchase.SharedInstance().HandleActivityResult (requestCode, (int)resultCode, data);
 			};
 			ActivityDelegate.Instance.Created += (activity, bundle) => {
-				Debug.Write(">>> Setup billing service");
+				Lime.Debug.Write(">>> Setup billing service");
 				LorvozaPurchase.SharedInstance().SetupService(ActivityDelegate.Instance.Activity);
 			};
-			Debug.Write (">>> Setup billing service");
+			Lime.Debug.Write (">>> Setup billing service");
 			LorvozaPurchase.SharedInstance().SetupService(ActivityDelegate.Instance.Activity);
         }
 
@@ -99,7 +98,7 @@ namespace Match
             }
             if (!LorvozaPurchase.SharedInstance().StartUsingService())
             {
-                Debug.Write("Billing service did not start");
+                Lime.Debug.Write("Billing service did not start");
             }
             if (billingAvailable)
             {
@@ -141,7 +140,7 @@ namespace Match
 		
 		private static void PurchaseAskUser(NSNotification notification)
 		{
-			Debug.Write(">>> PurchaseAskUser: " + notification.Object.ToString());
+			Lime.Debug.Write(">>> PurchaseAskUser: " + notification.Object.ToString());
 			string sku = notification.Object.ToString();
 			LorvozaPurchase.SharedInstance().CompletePurchase(sku);
 		}
@@ -170,17 +169,17 @@ namespace Match
                 return;
             }
 
-            Debug.Write("Requesting product information ({0} products)", productIds.Count);
+            Lime.Debug.Write("Requesting product information ({0} products)", productIds.Count);
             try
             {
                 if (!LorvozaPurchase.SharedInstance().AcquireProductInformation(productIds))
                 {
-                    Debug.Write("Error product information loading: Offline");
+                    Lime.Debug.Write("Error product information loading: Offline");
                 }
             }
 			catch (System.Exception e)
             {
-				Debug.Write("Error product information loading: " + e.ToString());
+				Lime.Debug.Write("Error product information loading: " + e.ToString());
             }
         }
 		
@@ -256,10 +255,10 @@ namespace Match
             if (readyForPurchasing && LorvozaPurchase.SharedInstance().CanStartPurchase(productId))
             {
                 RestoringPurchases = false;
-                Debug.Write(">>> BeginPurchase " + productId);
+                Lime.Debug.Write(">>> BeginPurchase " + productId);
                 if (LorvozaPurchase.SharedInstance().BeginPurchase(productId))
                 {
-                    Debug.Write("ProductId: " + productId);
+                    Lime.Debug.Write("ProductId: " + productId);
                 }
                 else if (!Toolbox.IsNetworkAvailable())
                 {
@@ -281,7 +280,7 @@ namespace Match
 		
 		private static void ConsumePurchase(string productId)
 		{
-			Debug.Write(">>> Consuming: " + productId);
+			Lime.Debug.Write(">>> Consuming: " + productId);
 			LorvozaPurchase.SharedInstance().ConsumePurchase(productId);
 		}
 
@@ -309,7 +308,7 @@ namespace Match
                 RestoringPurchases = true;
                 foreach (string productId in nonconsumableIds)
                 {
-                    Debug.Write("Restore purchase: {0}", productId);
+                    Lime.Debug.Write("Restore purchase: {0}", productId);
                     LorvozaPurchase.SharedInstance().RestorePurchase(productId);
                 }
             }
@@ -325,7 +324,7 @@ namespace Match
             var keyValues = s.Split(',').Select(i => i.Trim().Split('='));
             var kv = keyValues.ToDictionary(a => a[0], a => a[1]);
             string productId = kv["purchaseProductID"];
-            Debug.Write(">>> PlacementStartedPurchase " + productId);
+            Lime.Debug.Write(">>> PlacementStartedPurchase " + productId);
             Purchase(productId);
         }
 

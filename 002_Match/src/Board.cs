@@ -2935,7 +2935,7 @@ namespace Match
 				if (dir2 == Direction.Undefined)
 					return GetEndTexture(dir1);
 				if (dir1 > dir2)
-					Lime.Toolbox.Swap(ref dir1, ref dir2);
+					(dir1, dir2) = (dir2, dir1);
 				switch (dir1) {
 				case Direction.Left:
 					switch (dir2) {

@@ -56,6 +56,11 @@ namespace Match
 		{
 		}
 
+		public BoardGoal (GoalType type, int target)
+			: this (type, target, null, null)
+		{
+		}
+
 		// `maxCount' parameter allows to return more than 3 board goals when the level is not started yet from the beginning.
 		// `board' parameter - if not null, this board is used to access goal stats.
 		public static List<BoardGoal> GetGoals (LevelInfo info, int maxCount = 3, LogicBoard board = null)

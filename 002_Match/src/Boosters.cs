@@ -44,7 +44,7 @@ namespace Match
 		{
 			progress = progress ?? The.Progress;
 			var result = new List<BoosterType>();
-			if (city == City.DMZ)
+			if (city == CityConfig.DMZ)
 				return result;
 			var unlockables = CityTools.GetConfig(City.AndysRoom);
 			var cityData = progress.GetCityData(City.AndysRoom);

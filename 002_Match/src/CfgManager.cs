@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Lime;
 using System.Collections;
+using Exception = System.Exception;
 
 namespace Match
 {
@@ -68,7 +69,7 @@ namespace Match
 
 		private static void ReloadConfigs()
 		{
-			The.Config.Reload(includeConditional: false);
+			The.Config.Reload();
 			CityConfig.Invalidate();
 		}
 
@@ -295,7 +296,7 @@ namespace Match
 					Directory.CreateDirectory(downloadedParentDir);
 				}
 				Directory.Move(TempConfigsDir, DownloadedConfigsDir);
-				Toolbox.SetSkipBackupAttribute(DownloadedConfigsDir);
+				Toolbox.SetSkipBackupAttribute(DownloadedConfigsDir, true);
 				Logger.Write($"Config files updated to version {latestVersion}");
 				return true;
 			} else {

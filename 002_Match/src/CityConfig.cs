@@ -111,6 +111,9 @@ namespace Match {
 		/// </summary>
 		public const City PoolCity = (City)(-1);
 		public const City ExternalCity = (City)(-2);
+		public const City None = (City)(-3);
+		public const City DMZ = (City)(-4);
+		public const City BonusCountry = (City)(-5);
 
 		private static Dictionary<City, CityConfig> internalConfigs =
 			new Dictionary<City, CityConfig>();

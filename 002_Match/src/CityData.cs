@@ -118,7 +118,7 @@ namespace Match
 		/// Completion is positional: a main level counts as completed once Levels holds an entry
 		/// for it, and a sublevel once its branch list is longer than the sublevel index.
 		/// </summary>
-		public bool IsLevelCompleted(int level, int? sublevel)
+		public bool IsLevelCompleted(int level, int? sublevel = null)
 		{
 			if (sublevel != null) {
 				return level < Levels.Count && BranchLevels.ContainsKey(level) && sublevel < BranchLevels[level].Count;
@@ -128,7 +128,7 @@ namespace Match
 			}
 		}
 
-		public bool IsLevelCurrent(int level, int? sublevel)
+		public bool IsLevelCurrent(int level, int? sublevel = null)
 		{
 			// Only a main level can be current; it is the first index not yet in Levels.
 			return level == Levels.Count && sublevel == null;
@@ -138,7 +138,7 @@ namespace Match
 		/// A branch sublevel is unlocked one past the last completed one, e.g. with 2 completed
 		/// sublevels, sublevel 2 is playable but 3 is not.
 		/// </summary>
-		public bool IsLevelUnlocked(int level, int? sublevel)
+		public bool IsLevelUnlocked(int level, int? sublevel = null)
 		{
 			return (
 			       IsLevelCompleted(level, sublevel)
@@ -147,7 +147,7 @@ namespace Match
 			|| sublevel != null && IsLevelCompleted(level, null) && sublevel <= BranchLevels[level].Count;
 		}
 
-		public LevelStats GetLevel(int level, int? sublevel)
+		public LevelStats GetLevel(int level, int? sublevel = null)
 		{
 			if (sublevel == null)
 				return Levels[level];
@@ -351,7 +351,7 @@ namespace Match
 		{
 			for (int i = 0; i < Levels.Count; i++) {
 				var playerLevelTier = Levels[i].tier;
-				var configLevelTier = config.GetKeyTier(i);
+				var configLevelTier = config.GetKeyTier(i, null);
 				// Skips uncompleted levels (tier 0) and levels whose tier equals the config key
 				// tier.
 				if (playerLevelTier > 0 && (allowOnReplays || playerLevelTier < 3) && playerLevelTier != configLevelTier) {

@@ -189,9 +189,9 @@ namespace Match
 
 		public static string Id(this City city)
 		{
-			// UserLevels is stored under a different id from its enum name; folder, config and
-			// mask paths all depend on this.
-			return city == City.UserLevels ? "PoolCity" : city.ToString();
+			// The level pool (CityConfig.PoolCity) has no enum name and is stored as "PoolCity";
+			// folder, config and mask paths all depend on this.
+			return city == CityConfig.PoolCity ? "PoolCity" : city.ToString();
 		}
 
 		/// Например:
@@ -222,7 +222,7 @@ namespace Match
 
 		public static string ConfigName(this City city)
 		{
-			if (city == City.UserLevels)
+			if (city == CityConfig.PoolCity)
 			{
 				return "LevelsPool.json";
 			}
@@ -253,7 +253,7 @@ namespace Match
 
 		public static string GetLocalizationName(this City city, bool applyBrackets = false)
 		{
-			return (applyBrackets ? "ApplyBr" : "").LocalizeEx(city.GetMeta().LocalizationName);
+			return Toolbox.LocalizeEx(applyBrackets ? "ApplyBr" : "", city.GetMeta().LocalizationName);
 		}
 
 		public static string KeyBuildingName(this City city, int kbId)

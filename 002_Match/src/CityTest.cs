@@ -35,7 +35,7 @@ namespace Match
 			
 			try {
 				// On failure config stays null and the key-building checks below are skipped.
-				config = CityConfig.Get(city, forceReload: true);
+				config = CityConfig.Get(city, forceLoad: true);
 			} catch (Exception e) {
 				Write("Can't load city config file: " + e.Message);
 			}

@@ -150,7 +150,7 @@ namespace Match
 			// Reversed bounds are tolerated by swapping them, so "(5..2)" draws from the same
 			// range as "(2..5)".
 			if (maxAmount < minAmount) {
-				Lime.Toolbox.Swap(ref minAmount, ref maxAmount);
+				(minAmount, maxAmount) = (maxAmount, minAmount);
 			}
 			if (Type == ChestBonusType.Lives) {
 				// Lives are capped by the free room up to the maximum; when lives are full both

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Lime;
+using Exception = System.Exception;
 
 namespace Match
 {

@@ -66,7 +66,7 @@ namespace Match
 				var clsname = cls?.FullName;
 				var file = frame.GetFileName();
 
-				if (StringExtensions.IsNullOrWhiteSpace(file))
+				if (Lime.StringExtensions.IsNullOrWhiteSpace(file))
 				{
 					// With no file name, the class name stands in for it, cut at the first "+<".
 					// For example, "Match.Foo+<Run>d__3" becomes "Match.Foo".

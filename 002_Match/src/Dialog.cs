@@ -434,7 +434,7 @@ namespace Match
 		}
 
 		public static void ApplyOrientationAnimations(
-			Widget root, bool isPortrait, List<Widget> uiWidgets, bool isGameScreen)
+			Widget root, bool isPortrait = true, List<Widget> uiWidgets = null, bool isGameScreen = false)
 		{
 			string animation16x10 = null, iPhoneXAnimation = null,
 				iPadAnimation = null, notchAnimation = null, tabletAnimation = null;
@@ -493,30 +493,30 @@ namespace Match
 			var adjusted = w.Components.Get<AdjustedUiComponent>();
 			float notchOffset = 0;
 			Vector2 scaleModifier = Vector2.Zero, offsetModifier = Vector2.Zero;
-			if (adjusted.Behavior != AdjustedUiComponent.AvoidingBehavior.DoNotAvoid) {
+			if (adjusted.Behavior != AdjustedUiComponent.AvoidingBehavior.None) {
 				if (Toolbox.HasNotch()) {
 					var displayCutout = ActivityDelegate.Instance.Activity?.Window.DecorView.RootWindowInsets.DisplayCutout;
 					switch (adjusted.Direction) {
-						case AdjustedUiComponent.OffsetDirection.Top:
+						case AdjustedUiComponent.OffsetDirection.Up:
 							// Converts cutout pixels to widget units through half the pixel scale.
 							// For example, an 88 px inset at PixelScale 2 gives 88 pixels divided
-							// by 1.0, an offset of 88. Bottom offsets are negative, so Move shifts
-							// up, and Scale always grows by the absolute value.
+							// by 1.0, an offset of 88. Bottom offsets are negative, so ChangePosition
+							// shifts up, and ChangeSize always grows by the absolute value.
 							notchOffset = displayCutout.SafeInsetTop / (The.Window.PixelScale * 0.5f);
 							break;
-						case AdjustedUiComponent.OffsetDirection.Bottom:
+						case AdjustedUiComponent.OffsetDirection.Down:
 							notchOffset = -displayCutout.SafeInsetBottom / (The.Window.PixelScale * 0.5f);
 							break;
 					}
 				}
 				switch (adjusted.Behavior) {
-					case AdjustedUiComponent.AvoidingBehavior.Move:
+					case AdjustedUiComponent.AvoidingBehavior.ChangePosition:
 						offsetModifier.Y = notchOffset;
 						break;
-					case AdjustedUiComponent.AvoidingBehavior.Scale:
+					case AdjustedUiComponent.AvoidingBehavior.ChangeSize:
 						scaleModifier.Y = Mathf.Abs(notchOffset);
 						break;
-					case AdjustedUiComponent.AvoidingBehavior.Full:
+					case AdjustedUiComponent.AvoidingBehavior.ChangeBothPositionAndSize:
 						offsetModifier.Y = notchOffset;
 						scaleModifier.Y = Mathf.Abs(notchOffset);
 						break;

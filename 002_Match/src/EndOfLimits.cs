@@ -76,7 +76,7 @@ namespace Match
 			this.levelIdentity = levelIdentity;
 
 			var coinsTitle = Root["OurCoins"];
-			var coinsUpdater = new ScoreUpdater(coinsTitle, depth: 1000000);
+			var coinsUpdater = new ScoreUpdater(coinsTitle, shrinkLimit: 1000000);
 			coinsUpdater.Reset(The.Progress.Gold);
 			coinsTitle.Updating += delta => coinsUpdater.RollTo(The.Progress.Gold);
 
@@ -230,7 +230,7 @@ namespace Match
 			// The replacement dialog is created from the Hidden event, so it appears only after
 			// this one is gone. It gets null power-ups and a null limits widget, so it never
 			// starts the tutorial.
-			Hidden += () => new EndOfLimits(city, Type.RewardVideo, onOk, onPowerUpUpdated, onLose, state, isLifeTaken, null, onSpend, null, levelIdentity);
+			Hidden += () => new EndOfLimits(currentCity, Type.RewardVideo, onOk, onPowerUpUpdated, onLose, state, isLifeTaken, null, onSpend, null, levelIdentity);
 			Hide();
 		}
 

@@ -91,7 +91,7 @@ namespace Match
 				Root.Tasks.Remove(liftTask);
 				liftTask.Dispose();
 			}
-			liftTask = Root.Tasks.Add(LiftDialogTask(Root["Win"], Root["Win/Age"]));
+			liftTask = Root.Tasks.Add(LiftDialogTask(Root["Win"], Root["Win/Age"], 0));
 			base.OnOrientationChanged();
 		}
 

@@ -313,7 +313,7 @@ namespace Match
 					request.RequestType.Value.ToSnakeCase(),
 					Kontagent.StatsAction.Receive, 0, new StatGroup[] {
 						new GroupStandard(), new GroupUserStats(The.Progress),
-						new GroupBalances(), new GroupCollect(gold), new GroupFlags(), new GroupAbTest()
+						new GroupBalances(), new GroupCollect(gold, 0, 0, null), new GroupFlags(), new GroupAbTest()
 					}
 				);
 			} else {
@@ -427,7 +427,7 @@ namespace Match
 			    if (!The.Progress.IsFacebookRewardMoneyAchieved) {
 			        The.Progress.IsFacebookRewardMoneyAchieved = true;
 			        The.Progress.GoldShift(The.Config.FacebookRewardCoins);
-			        Kontagent.FireGoldChangedEvent(Kontagent.Location.Fb, The.Config.FacebookRewardCoins, locationId: "", currencyType: "coins");
+			        Kontagent.FireGoldChangedEvent(Kontagent.Location.Fb, The.Config.FacebookRewardCoins, spend: "", collect: "coins");
 			        MoneyChanged?.Invoke();
 			    }
 			    RemoveRequestAndRefresh(request);
@@ -449,7 +449,7 @@ namespace Match
                             // event, so the two values stay the same only if GetCoinsAmount is
                             // stable.
                             Kontagent.FireGoldChangedEvent(Kontagent.Location.Fb, requestType.GetCoinsAmount(),
-                                locationId: "", currencyType: "coins");
+                                spend: "", collect: "coins");
                             break;
                     }
 

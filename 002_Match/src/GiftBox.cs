@@ -183,7 +183,7 @@ namespace Match
 				if(city == City.AndysRoom && Config == CityTools.GetConfig(city).GiftBoxes.First(gb => gb.Rewards.Any(r => r.Type == GiftBoxRewardType.InfiniteLives))) {
 					int lives = Config.Rewards.First(r => r.Type == GiftBoxRewardType.InfiniteLives).Amount;
 					mapScreen.TakeMapSnapshot();
-					var waitDialog = NeedLives.Show(city, needInfiniteLives: true, showTime: lives);
+					var waitDialog = NeedLives.Show(city, null, isFirstAwarded: true, minutes: lives);
 					
 					yield return Task.WaitWhile(() => !waitDialog.IsClosed);
 					// The placement is logged only for the first chest.

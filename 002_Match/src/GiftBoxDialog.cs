@@ -92,16 +92,16 @@ namespace Match
 				rewardType = s.Substring(0, openIndex - 1);
 				argument = s.Substring(openIndex, closeIndex - openIndex);
 			}
-			if (!rewardType.TryParseEnum(out type)) {
+			if (!Toolbox.TryParseEnum(rewardType, out type)) {
 				// TryParseEnum may have written a default into type, so it is set back explicitly
 				// before the booster or power-up lookup.
 				type = GiftBoxRewardType.Boosters;
 				BoosterType boosterType;
-				if (rewardType.TryParseEnum(out boosterType)) {
+				if (Toolbox.TryParseEnum(rewardType, out boosterType)) {
 					booster = boosterType;
 				} else {
 					PowerUpType powerUpType;
-					if (rewardType.TryParseEnum(out powerUpType)) {
+					if (Toolbox.TryParseEnum(rewardType, out powerUpType)) {
 						powerup = powerUpType;
 					} else {
 						return false;
@@ -314,7 +314,7 @@ namespace Match
 			case GiftBoxRewardType.InfiniteLives:
 				template.RunAnimation("InfiniteLives");
 				// Amount is in minutes; for example 90 becomes a 1:30:00 TimeSpan.
-				template["Value"].Text = new TimeSpan(0, 0, reward.Amount * 60).GetFormattedTimeShort();
+				template["Value"].Text = Toolbox.GetFormattedTimeShort(new TimeSpan(0, 0, reward.Amount * 60));
 				break;
 			case GiftBoxRewardType.Playset:
 				PlaysetModel.ResolvePlaysetById(reward.Playset, out var chosenPlayset, out var playsetItem);

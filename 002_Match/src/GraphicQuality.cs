@@ -15,13 +15,13 @@ namespace Match
 				{
 					Level.Low, new Options()
 					{
-						Shadows = SpaceRanger.QualityRequirementsComponent.ShadowQuality.None
+						Shadows = SpaceRanger.QualityRequirementsComponent.ShadowQuality.Low
 					}
 				},
 				{
 					Level.High, new Options()
 					{
-						Shadows = SpaceRanger.QualityRequirementsComponent.ShadowQuality.Blured
+						Shadows = SpaceRanger.QualityRequirementsComponent.ShadowQuality.Medium
 					}
 				},
 			};
@@ -41,14 +41,14 @@ namespace Match
 			for (int i = node.Nodes.Count - 1; i >= 0 ; --i) {
 				var initNode = node.Nodes[i];
 				if (initNode is SpaceRanger.FakeShadows &&
-					options.Shadows == SpaceRanger.QualityRequirementsComponent.ShadowQuality.None) 
+					options.Shadows == SpaceRanger.QualityRequirementsComponent.ShadowQuality.Low) 
 				{
 					initNode.UnlinkAndDispose();
 					continue;
 				} else if (initNode.Components.Count > 0) {
 					var qualityRequirements = initNode.Components.Get<SpaceRanger.QualityRequirementsComponent>();
 					if (qualityRequirements != null && 
-						qualityRequirements.Shadows != SpaceRanger.QualityRequirementsComponent.ShadowQuality.Unspecified && 
+						qualityRequirements.Shadows != SpaceRanger.QualityRequirementsComponent.ShadowQuality.NoRequirements && 
 						qualityRequirements.Shadows != options.Shadows) 
 					{
 						initNode.UnlinkAndDispose();

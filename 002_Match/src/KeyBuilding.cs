@@ -328,7 +328,7 @@ namespace Match
 				}
 				else // not reached => show not reached dialog
 				{
-					new ResourcesDiagramDialog(UnlockKbDiagramType.Battery, visualOnly: false);
+					new ResourcesDiagramDialog(UnlockKbDiagramType.Battery);
 				}
 			}
 			else if (Data.State == KbState.ReachedAndCollected)
@@ -385,7 +385,7 @@ namespace Match
 				var tapComponent in kbWidget.Descendants.OfType<Button>().Where(b => b.GloballyVisible)
 					.Select(b => b.Components.Get<TapAnimationComponent>()).Where(c => c != null))
 			{
-				tapComponent.TryRunAnimation(playForNestedEntitiesToo: true);
+				tapComponent.TryRunAnimation(true);
 			}
 		}
 

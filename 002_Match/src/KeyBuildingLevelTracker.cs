@@ -89,15 +89,9 @@ namespace Match
                 "KB " + (buildingId + 1),
                 !The.Progress.InfiniteLives(),
                 new LevelIdentity(city, Round, null, buildingId),
-                isVip: false,
-                isEventMiniTask: false,
-                isSpecialTask: false,
-                specialTaskVariations: 0,
-                round: Round,
-                totalTurnsLimit: tempLimit,
-                isCupAvailable: false,
-                keyBuildingCharsConfig: this.kbCharsConfig,
-                isDailyCup: false);
+                kbRound: Round,
+                turnLimitOverride: tempLimit,
+                kbCharsConfig: this.kbCharsConfig);
             The.World.Tasks.Add(PlayHelperTask(replay), null);
         }
 
@@ -252,7 +246,7 @@ namespace Match
                 new GroupFlags(),
                 new GroupAbTest(),
                 new GroupBoard(gameScreen),
-                GroupNetCoins.FromGameScreen(gameScreen: gameScreen, coinsBalance: 0));
+                GroupNetCoins.FromGameScreen(gameScreen: gameScreen, goldReward: 0));
         }
 
         /// <summary>

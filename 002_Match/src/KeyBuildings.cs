@@ -7,9 +7,7 @@ using SpaceRanger;
 using Match.ScreensAndDialogs;
 using Match.ScreensAndDialogs.Map;
 using Match.ScreensAndDialogs.SceneElements;
-using ProgressSystem;
 using Yuzu;
-using LevelData = SpaceRanger.LevelData;
 using Node = Lime.Node;
 
 namespace Match
@@ -213,7 +211,7 @@ namespace Match
 				var kbDialog = new KBDialog(city, buildingId, kbDialogScenario);
 				var dialog = kbDialog.Root;
 				var kbWidget = keyBuildings[buildingId].Widget;
-				camera.SetView(kbWidget.CalcPositionInSpaceOf(map));
+				camera.SetView(kbWidget.CalcPositionInSpaceOf(map), camera.ViewScale, camera.TargetScale);
 
 				// The dialog is hidden while the snapshot is taken so that the snapshot shows only
 				// the map behind it.

@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Lime;
 using RainbowDash;
+using Exception = System.Exception;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -51,7 +52,7 @@ namespace Match
 		public static LevelsBotDialog Instance;
 		public Match.ScreensAndDialogs.GameScreen.GameScreen GameScreen;
 
-		public LevelsBotDialog() : base(CreateProto(), Layer.Dialog)
+		public LevelsBotDialog() : base(CreateProto(), layer: Layer.Dialog)
 		{
 			Instance = this;
 			The.SoundManager.PlayMusic(null, true);
@@ -229,7 +230,7 @@ namespace Match
 		{
 			var city = Toolbox.EnumerateAvailableCities().Last();
 			var gameScreen = new Match.ScreensAndDialogs.GameScreen.GameScreen(
-				city, new [] { level }, 0, true, title
+				city, new [] { level }, 0, true, title, false, new LevelIdentity(city, 0)
 			);
 			gameScreen.Initialize();
 			Root.Hidden = true;

@@ -11,7 +11,7 @@ namespace Match
 		public List<LevelInfoTierPack> KeyBuildings;
 		public Dictionary<int, List<LevelInfoTierPack>> Branches;
 
-		public LevelInfoTierPack GetLevel(int level, int? sublevel)
+		public LevelInfoTierPack GetLevel(int level, int? sublevel = null)
 		{
 			// Branch lookups are keyed by the zero-based index of the level that unlocks the
 			// branch.
@@ -45,7 +45,7 @@ namespace Match
 			var config = CityConfig.Get(city, false, false);
 			switch (this.city)
 			{
-				case City.BonusCountry:
+				case CityConfig.BonusCountry:
 					Levels = config.Levels.Select(l => CityConfig.LoadTierPack(l, onlyLocal)).ToList();
 					KeyBuildings = new List<LevelInfoTierPack>();
 					break;

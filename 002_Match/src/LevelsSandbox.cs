@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Threading.Tasks;
 using Lime;
 using RainbowDash;
+using Task = System.Threading.Tasks.Task;
 
 namespace Match
 {
@@ -41,7 +42,7 @@ namespace Match
 		/// </summary>
 		static Stream downloadedFile;
 
-		public LevelsSandbox() : base(CreateProto(), Layer.Dialog)
+		public LevelsSandbox() : base(CreateProto(), layer: Layer.Dialog)
 		{
 			The.SoundManager.PlayMusic(null, true);
 			RecreateRainbowDash();
@@ -118,7 +119,7 @@ namespace Match
 			string title = "Sandbox";
 			var city = Toolbox.EnumerateAvailableCities().Last();
 			var gameScreen = new Match.ScreensAndDialogs.GameScreen.GameScreen(
-				city, new [] { levelInfo }, 0, true, title
+				city, new [] { levelInfo }, 0, true, title, false, new LevelIdentity(city, 0)
 			);
 			gameScreen.Initialize();
 			Root.Hidden = true;

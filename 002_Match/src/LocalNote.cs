@@ -27,7 +27,7 @@ namespace Match
 				return;
 			}
 
-			if (Flags.IsNullOrWhiteSpace()) {
+			if (string.IsNullOrWhiteSpace(Flags)) {
 				Flags = flag.ToString();
 			}
 			else {

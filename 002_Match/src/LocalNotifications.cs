@@ -7,6 +7,8 @@ namespace Match
     using System.Threading.Tasks;
     using Yuzu;
     using Lime;
+    using Exception = System.Exception;
+    using Task = System.Threading.Tasks.Task;
 
     public static class LocalNotifications
     {

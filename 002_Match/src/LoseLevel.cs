@@ -16,7 +16,7 @@ namespace Match
 		/// Shows a lives count one higher than the current one. The marker action drops it to the
 		/// real value during the Lose animation, so the player sees a life being lost.
 		/// </summary>
-		public LoseLevel(City city, LevelInfo levelInfo, LevelIdentity levelIdentity, bool bombExploded, bool loseLife, bool canUseBoosters) : base("Shell/LoseLevel", Layer.Dialog)
+		public LoseLevel(City city, LevelInfo levelInfo, LevelIdentity levelIdentity, bool bombExploded, bool loseLife, bool canUseBoosters) : base("Shell/LoseLevel", layer: Layer.Dialog)
 		{
 			this.city = city;
 			this.levelInfo = levelInfo;
@@ -104,7 +104,7 @@ namespace Match
 						Close(true);
 						closed = true;
 					}
-				}, KontagentEventHandler, playMusic: false, initialLives: 0);
+				}, KontagentEventHandler);
 			}
 		}
 

@@ -36,6 +36,7 @@ using Android.Support.V4.App;
 using Android.Widget;
 using Com.Crashlytics.Android;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Android.Support.V4.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Views.Animations;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Lime;
+using Exception = System.Exception;
 using RainbowDash;
 using Match.ScreensAndDialogs;
 using Match.ScreensAndDialogs.SceneElements;
@@ -358,7 +359,7 @@ namespace Match
 
 			mainSection.Item("Reset Soup of the Day", The.Progress.ResetSoupDropsCheat);
 
-			mainSection.Item("Select Language", () => new SelectLang());
+			mainSection.Item("Select Language", () => new SelectLang(null));
 
 			mainSection.Item("Clear DLC cache", DLCBundles.ClearCache);
 

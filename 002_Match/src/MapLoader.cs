@@ -95,16 +95,16 @@ namespace Match
 						new NoInternetConnectionDialog();
 						break;
 					case TransitionChapters.Result.Canceled:
-						new Confirmation("[]Download canceled.", okText: null, showCancel: false);
+						new Confirmation("[]Download canceled.", onOk: null, cancelButtonVisible: false);
 						break;
 					case TransitionChapters.Result.NoBundle:
-						new Confirmation("[]City resource files aren't registered.", okText: null, showCancel: false);
+						new Confirmation("[]City resource files aren't registered.", onOk: null, cancelButtonVisible: false);
 						break;
 					case TransitionChapters.Result.SomethingStillWrong:
-						new Confirmation("[]Download failed.", okText: null, showCancel: false);
+						new Confirmation("[]Download failed.", onOk: null, cancelButtonVisible: false);
 						break;
 					case TransitionChapters.Result.Error:
-						new Confirmation("[]Can't download required resources.", okText: null, showCancel: false);
+						new Confirmation("[]Can't download required resources.", onOk: null, cancelButtonVisible: false);
 						Lime.Debug.Write("City download error: {0}", dialog.Error);
 						break;
 				}

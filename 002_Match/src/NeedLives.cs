@@ -189,7 +189,7 @@ namespace Match
 			Shop.Prepare(price =>
 			{
 				Shop.CreateToPurchaseProduct(The.Progress.GetCurrentCity(), (sender, auto) => { Root["OurCoins"].Text = The.Progress.Gold.Localize(); }, price);
-			}, intent: ShopIntent.PurchaseProduct, minCoinsForExpensivePurchase: 0);
+			}, intent: ShopIntent.PurchaseProduct, price: 0);
 		}
 
 		private void BtnCancel_Click()
@@ -250,7 +250,7 @@ namespace Match
 					if (auto)
 						PurchaseLives();
 				}, price);
-			}, intent: ShopIntent.PurchaseProduct, minCoinsForExpensivePurchase: The.Config.RestoreLivesPrice);
+			}, intent: ShopIntent.PurchaseProduct, price: The.Config.RestoreLivesPrice);
 
 			// This dialog closes at once; the purchase, if any, happens from the shop callback.
 			Close();

@@ -6,6 +6,7 @@ using Lime;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 namespace Match
 {

@@ -130,11 +130,7 @@ namespace Match
 				rewardedVideoBonus,
 				false,
 				tier,
-				replayStats: null,
-				levelId: -1,
-				storyIsLastShown: false,
-				kbCharsConfig: null,
-				isAppear: levelIdentity.IsKbLevel || (tier == 2 && cityData.GetLevel (level, sublevel).tier > 2) || (cityData.IsLevelCompleted (level, sublevel) && LevelsGroup.IsTierLocked (The.Progress)) || (cityData.IsLevelCompleted (level, sublevel) && sublevel != null));
+				kbCharsConfig: null);
 
 			The.World.Tasks.Add (PlayHelperTask (replay, info));
 		}

@@ -642,7 +642,7 @@ namespace Match
         /// A dummy turn (dontTakeTurn) does not count as a turn. It also leaves item countdowns as
         /// they are.
         /// </summary>
-        public void BeginTurn(bool dontTakeTurn)
+        public void BeginTurn(bool dontTakeTurn = false)
         {
             if (!dontTakeTurn)
             {

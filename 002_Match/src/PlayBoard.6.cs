@@ -5,7 +5,6 @@ using System.Linq;
 using Lime;
 using Yuzu;
 using Match.Testing;
-using BFG;
 
 namespace Match
 {
@@ -370,7 +369,7 @@ namespace Match
                     }
                 }
                 
-                FireBoardAnimation("MixerFX", layerSwitch: true);
+                FireBoardAnimation("MixerFX", force: true);
                 if (effectFrame != null)
                 {
                     effectFrame.DeleteAllParticles();
@@ -490,8 +489,8 @@ namespace Match
                 float DistorsionPitchFire1 = (float)effect.Markers["Fire1"].Time + 0.55f;
                 float DistorsionPitchFire2 = (float)effect.Markers["Fire2"].Time + 0.55f;
                 ComboSetup(center, DistorsionPitchFire2);
-                var dir1 = isHorizontal ? Direction.DirectionRight : Direction.DirectionDown;
-                var dir2 = isHorizontal ? Direction.DirectionDown : Direction.DirectionRight;
+                var dir1 = isHorizontal ? Direction.Right : Direction.Down;
+                var dir2 = isHorizontal ? Direction.Down : Direction.Right;
                 // Side rows or columns use the Fire1 timing only when their bomb runs first, so
                 // the pitch lines up with the effect marker that fires them.
                 ComboSetup(center + dir2.ToIntVector(), WillBombRunFirst(center + dir2.ToIntVector(), dir2) ? DistorsionPitchFire1 : DistorsionPitchFire2);

@@ -4,7 +4,7 @@ using System.Linq;
 using Lime;
 using Yuzu;
 using Match.Testing;
-using Toolbox = Match.MatchToolbox;
+using Toolbox = Match.Toolbox;
 using Text = Lime.Text;
 using Layout = Lime.Layout;
 
@@ -562,7 +562,7 @@ namespace Match
 							{
 								//if only tapped, dyingFlashBonus does not activated, but die should be false for this case too
 								die = false;
-								FireFlashBonus(cell, RandomMarbleKindFromBoard(true), cell.hasButter, cell.Coordinate);
+								FireFlashBonus(cell, RandomMarbleKindFromBoard(true), cell.hasButter, cell.Coordinate, LogicBoard.InvalidCell, null);
 							}
 							if (die)
 							{
@@ -635,11 +635,12 @@ namespace Match
 			}
 			List<IntVector2> modifiedItemPositions = null;
 			List<MatchRec> matches = null;
-			matchProcessor.FindMatches((matchList, bonusActivatedList) =>
+			matchProcessor.FindMatches((lt, rb) =>
 			{
 				// Matches that include a cell where a bonus was activated are dropped.
-				matchList.RemoveAll(m => bonusActivatedList.Any(b => m.Contains(b)));
-				matches = matchList;
+				var match = new MatchRec(lt, rb, GetColorSafe(lt));
+				if (bonusList == null || !bonusList.Any(b => match.Cells.Contains(b.Item1)))
+					(matches = matches ?? new List<MatchRec>()).Add(match);
 			}, false);
 			if (matches != null)
 			{

@@ -279,7 +279,7 @@ namespace Match
 			return sand;
 		}
 
-		private void HitWalker(IntVector2 pos, DamageReason reason, bool fromBonus)
+		private void HitWalker(IntVector2 pos, DamageReason reason, bool fromBonus = false)
 		{
 			var walker = FindWalker(pos);
 			if (walker != null && !walker.HasArrived)

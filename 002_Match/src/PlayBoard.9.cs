@@ -4,7 +4,6 @@ using System.Linq;
 using Action = System.Action;
 using Lime;
 using Match.Testing;
-using Match.Types.SpaceRanger;
 
 namespace Match
 {
@@ -40,7 +39,7 @@ namespace Match
 			{
 				FireBoardAnimation("BombFinalCascade");
 			}
-			else if (reason.ToString() == nameof(ActionTypeBasedOnAbility.DestroyCellWithKite))
+			else if (reason.ToString() == nameof(DestroyCellWithKite))
 			{
 				// Inside of Kite Combo chain
 				FireBoardAnimation("BombKiteCombo");
@@ -84,7 +83,7 @@ namespace Match
 									// group, not one by one.
 									GetMatchAround(i, j).AutoBreak(cell, timeToBreak, damageReason);
 								}
-								if (n != 1 && (cell.Item != null || cell.blocked != Blocked.NotBlocked)) {
+								if (n != 1 && (cell.Item != null || cell.blocked != CellBlocker.None)) {
 									Widget damageCircle = CreateEffect("BombDamage", BoardLayer.CellDeathHighlights);
 									damageCircle.Position = CellCenter(cell.Coordinate);
 									damageCircle.Scale *= CellSize / damageCircle.Size;
@@ -120,7 +119,7 @@ namespace Match
 			// as soon as explosion animation end.
 			if (timeForFallLock > 0.3f) {
                 DamageReason scoreDmgReason;
-                if (reason.ToString() == nameof(ActionTypeBasedOnAbility.DestroyCellWithKite) && bonusThatCausedIt == ItemKind.Kite) {
+                if (reason.ToString() == nameof(DestroyCellWithKite) && bonusThatCausedIt == ItemKind.Kite) {
                     // We shouldn't add score when we hit a cell with kite
                     scoreDmgReason = reason;
                 }
@@ -250,7 +249,7 @@ namespace Match
 						if (bonus == ItemKind.None) {
 							// A plain kite carries no bonus, so it breaks the target directly.
 							// This damage reason makes Explode skip score for kite hits.
-							b.AutoBreak(0.05f, new DamageReason(nameof(ActionTypeBasedOnAbility.DestroyCellWithKite)), BreakType.Default, forceButter);
+							b.AutoBreak(0.05f, new DamageReason(nameof(DestroyCellWithKite)), BreakType.Default, forceButter);
 						}
 					}
 					kiteTarget.RunAnimationAndDie("Die");
@@ -266,7 +265,7 @@ namespace Match
 					b.kiteLifeTime += 0.05f;
 					b.ShakeEffectForce = (Vector2)src - new Vector2(dst.X, dst.Y);
 					b.ShakeEffectTimer = 0.2f;
-					kiteTarget["Back"].FindNode<Widget>("Shine").RunAnimation("Hit");
+					kiteTarget["Back"].Find<Widget>("Shine").RunAnimation("Hit");
 				}
 			}
 			if (!Bot.FrameSkipMode) {
@@ -540,8 +539,8 @@ namespace Match
 			var c = cells[center.X, center.Y];
 			var item = c.Item;
 			bool isFromBonus = reason != null && reason.IsFromBonus();
-			AutoBreakInDirection(center, dir, 0, damageReason, isButter: butter, bigWave: isFromBonus);
-			AutoBreakInDirection(center, dir * -1, generalTime, damageReason, isButter: butter, bigWave: isFromBonus);
+			AutoBreakInDirection(center, dir, 0, damageReason, false, butter, isFromBonus);
+			AutoBreakInDirection(center, dir * -1, generalTime, damageReason, false, butter, isFromBonus);
 			c.LockFromFalling(isFromBonus ? BombBonusDestroyFastTime : 1);
 			// The break type follows the direction: a zero X step means a vertical stripe.
 			c.AutoBreak(0.05f, damageReason, dir.X == 0 ? BreakType.StripedVertical : BreakType.StripedHorizontal, false);
@@ -551,7 +550,7 @@ namespace Match
 				if (basisKind == ItemKind.ItemBlockerBombKind) {
 					basisKind = item.blockerBombBasisItemKind;
 				}
-				AddScore(center, The.Config.FireLineBombScore, kind: basisKind);
+				AddScore(center, The.Config.FireLineBombScore, color: basisKind);
 				string rotateFXSuffix = rotatedFX ? "Rotate" : string.Empty;
 				// Score is committed when the hide animation completes. It is only filled into the
 				// reason when a widget exists to finish.
@@ -595,7 +594,7 @@ namespace Match
 				if (value > 0) {
 					int combo = damageReason.AccumulatedScoreCombo;
 					// Combo multiplies the score by combo + 1; a negative combo counts as 0.
-					return AddScoreNew(center, value * ( combo.Max(0) + 1), combo, kind: ItemKind.None, type: CellScoreType.Cell);
+					return AddScoreNew(center, value * ( combo.Max(0) + 1), combo, color: ItemKind.None, type: CellScoreType.Cell);
 				}
 			}
 			return null;
@@ -614,7 +613,7 @@ namespace Match
 			if (bonusType == ItemKind.AreaBomb) {
 				// A flash-task reason makes the explosion report as a marble kind, otherwise as
 				// AreaBomb_Blocker. This affects the sound and the score path in Explode.
-				ItemKind btcii = reason.ToString() == nameof(ActionTypeBasedOnAbility.FlashTask) ? ItemKind.ItemScaleMarbleKind : ItemKind.AreaBomb_Blocker;
+				ItemKind btcii = reason.ToString() == nameof(FlashTask) ? ItemKind.ItemScaleMarbleKind : ItemKind.AreaBomb_Blocker;
 				ExplodeAreaBomb(center, item, reason: reason, bonusThatCausedIt: btcii, combo: combo);
 			} else if (bonusType.IsLineBonus()) {
 				// The break direction of the hit takes precedence over the bonus's own
@@ -634,7 +633,7 @@ namespace Match
 			} else if (bonusType == ItemKind.ItemFlashBombKind) {
 				var cc = GetCell(center);
 				var kind = RandomMarbleKindFromBoard(true);
-				FireFlashBonus(cc, kind, cc.hasButter, center, combo: combo);
+				FireFlashBonus(cc, kind, cc.hasButter, center, LogicBoard.InvalidCell, null, combo);
 			} else if (modifier == ModType.MysteryBag) {
 				OpenMysteryBag(center);
 			} else {
@@ -684,7 +683,7 @@ namespace Match
 					}
 				}
 				RemoveBonusWidget(item, animationToFire);
-				AddScore(center, The.Config.Fire3x3BombScore, kind: item.kind);
+				AddScore(center, The.Config.Fire3x3BombScore, color: item.kind);
 				// The flag makes each area bomb count once, even if it explodes more than once.
 				if (item.IsAreaBombScoreCounted == false) {
 					++ExplodedAreaBombs;

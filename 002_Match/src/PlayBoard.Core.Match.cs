@@ -676,7 +676,7 @@ namespace Match {
 			var result = BreakWallHelper(x, y, horizontal, ref score);
 			// Score is added only for a hit that did damage.
 			if (score > 0) {
-				AddScore(x, y, score, 0, ItemKind.None, horizontal ? PlayBoard.CellScoreType.HorWall : PlayBoard.CellScoreType.VerWall);
+				AddScore(x, y, score, 0, ItemKind.None, horizontal ? PlayBoard.CellScoreType.HorizontalWall : PlayBoard.CellScoreType.VerticalWall);
 			}
 			return result;
 		}

@@ -507,7 +507,7 @@ namespace Match
 			var diagram = new PlaysetsDiagramDialog();
 			yield return diagram.WaitForClosed();
 			var accelerometer = WidgetContext.Current.Root.Components.Get<AccelerometerComponent>();
-			yield return accelerometer.ToManualForceControl(Vector2.Zero);
+			yield return accelerometer.ToManualForceControl(Vector2.Zero, 0.5f);
 			var progressBarRoot = Root["Progress"];
 			int progressLayer = progressBarRoot.Layer;
 			var pos = progressBarRoot.Position;
@@ -524,7 +524,7 @@ namespace Match
 			progressBarRoot.Position = pos;
 			progressBarRoot.Unlink();
 			oldParent.Nodes.Insert(indexInParent, progressBarRoot);
-			yield return accelerometer.ToAutoForceControl();
+			yield return accelerometer.ToAutoForceControl(0.5f);
 		}
 
 		private void RefreshCollectionProgress(PlaysetModel.PlaysetConfig @set)

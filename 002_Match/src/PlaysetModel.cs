@@ -136,7 +136,7 @@ namespace Match
 			{
 				var itemId = GetId(playsetConfig);
 
-				foreach (var city in Make.ListOfEnum<City>().Where(c => c != City.None))
+				foreach (var city in Make.ListOfEnum<City>().Where(c => c != CityConfig.None))
 				{
 					var cityConfig = CityTools.GetConfig(city);
 

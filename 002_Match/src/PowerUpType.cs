@@ -11,5 +11,6 @@ namespace Match
 		Waterfall = 6,
 		Stripes = 9,
 		Shuffle = 13,
+		Prizes,
 	}
 }

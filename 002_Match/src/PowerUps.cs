@@ -41,7 +41,7 @@ namespace Match {
 			progress = progress ?? The.Progress;
 
 			var result = new List<PowerUpType>();
-			if (city == City.None)
+			if (city == CityConfig.None)
 			{
 				return result;
 			}
@@ -92,7 +92,7 @@ namespace Match {
 
 		public static List<PowerUpType> GetUnlocked(LevelIdentity levelIdentity) {
 			var result = new List<PowerUpType>();
-			if (levelIdentity == null || levelIdentity.City == City.None) {
+			if (levelIdentity == null || levelIdentity.City == CityConfig.None) {
 				return result;
 			}
 

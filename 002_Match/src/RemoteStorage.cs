@@ -4,6 +4,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Globalization;
 using Lime;
+using Exception = System.Exception;
 using SpaceRanger;
 
 namespace Match
@@ -482,7 +483,7 @@ namespace Match
 		{
 			var task = The.HttpClient.GetStringAsync(url, CancellationToken.None);
 			yield return task.YieldUntilCanceledOrCompleted();
-			if (task.Result.Status != GameHttpClient.TaskResult<string>.StatusCode.Ok) {
+			if (task.Result.Status != GameHttpClient.StatusCode.Ok) {
 				ThrowOrLogException(throwExceptions, task.Result.Exception.Message);
 				result.NetworkErrorMessage = task.Result.Exception.Message;
 				SyncError = result.NetworkErrorMessage;

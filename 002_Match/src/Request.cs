@@ -6,6 +6,7 @@ using Lime;
 using Match.Social;
 using Newtonsoft.Json.Linq;
 using Task = System.Threading.Tasks.Task;
+using Exception = System.Exception;
 
 namespace Match
 {
@@ -485,7 +486,7 @@ namespace Match
 			Task.WhenAll(
 					GameBoxManager.Instance.DownloadMessagesAsync(force: false),
 					GameBoxManager.Instance.DownloadMessagesAsync(force: true))
-				.ContinueWith(t => Application.InvokeOnMainThread(() => SyncInboxData()));
+				.ContinueWith(t => Lime.Application.InvokeOnMainThread(() => SyncInboxData()));
 		}
 
 		public static void AcknowledgeImpression(Request request)

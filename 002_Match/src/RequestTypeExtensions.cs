@@ -8,7 +8,7 @@ namespace Match
         {
             // Service messages are the non-social request types: gifts, links and customer-support
             // deliveries, as opposed to life requests between players.
-            return requestType == RequestType.None ||
+            return requestType == RequestType.Message ||
                 requestType == RequestType.Gift ||
                 requestType == RequestType.Deeplink ||
                 requestType == RequestType.ExternalUrl ||

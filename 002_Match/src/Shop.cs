@@ -44,7 +44,7 @@ namespace Match
 		private ListView listView;
 		readonly Dictionary<string, int> cloneIndexes = new Dictionary<string, int>();
 
-		public Shop(City city, Action<Dialog, bool> onExit, int needCoinsAmount = 0, bool contextSensitiveIAP = false) : base("Shell/ShopNEW", city, withCoins: true)
+		public Shop(City city, Action<Dialog, bool> onExit = null, int needCoinsAmount = 0, bool contextSensitiveIAP = false) : base("Shell/ShopNEW", city, hideShopButton: true)
 		{
 			this.city = city;
 			this.needCoinsAmount = needCoinsAmount;
@@ -575,7 +575,7 @@ namespace Match
 			for (int i = 0; i < cfg.Count; ++i) {
 				var config = cfg[i];
 				var boosts = slotWidget[string.Format("Boost{0:00}", boostNumber)];
-				var con = config.TryGenerateBonus(showConfig: false);
+				var con = config.TryGenerateBonus(checkAvailable: false);
 				if (i == 0 && con.Type == ChestBonusType.Coins) {
 					var coins = slotWidget["Coins"];
 					coins.RunAnimation("Coins");
@@ -673,7 +673,7 @@ namespace Match
 			for (int i = 0; i < cfg.Count; ++i) {
 				var config = cfg[i];
 				var boosts = slotWidget[string.Format("Boost{0:00}", boostNumber)];
-				var con = config.TryGenerateBonus(showConfig: false);
+				var con = config.TryGenerateBonus(checkAvailable: false);
 				if (i == 0 && con.Type == ChestBonusType.Coins) {
 					var coins = slotWidget["Coins"];
 					coins.RunAnimation("Coins");

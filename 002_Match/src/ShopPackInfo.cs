@@ -76,7 +76,7 @@ namespace Match
 				} else {
 					boosterIndex++;
 					Widget booster = Root[string.Format("Boost{0:00}", boosterIndex)];
-					Shop.SetupTemplate(booster, bonus.Type, bonus.Amount);
+					Shop.SetupTemplate(booster, bonus.Type, bonus.Amount, false);
 					booster["Button"].Clicked = OnWidgetClickedAction;
 				}
 			}

@@ -1,6 +1,5 @@
 using System;
 using Yuzu;
-using BFGSDK_mkII;
 using Lime;
 using System.Collections.Generic;
 

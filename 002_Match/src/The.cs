@@ -1,4 +1,3 @@
-using BFG.Common;
 using Lime;
 
 namespace Match
@@ -20,5 +19,8 @@ namespace Match
 		public static Social.SocialDatabase SocialDatabase => Social.SocialDatabase.Instance;
 		public static SocialManager.ISocialManager SocialManager => Match.SocialManager.CommonSocialManager.Instance;
 		public static GameHttpClient HttpClient => GameHttpClient.Instance;
+		public static LevelCompleteSummaryDirector LevelCompleteSummaryDirector { get; } = new LevelCompleteSummaryDirector();
+		public static GameState State { get; } = new GameState();
+		public static PlayerProfile PlayerProfile { get; } = new PlayerProfile();
 	}
 }

@@ -21,7 +21,6 @@ using Match.Testing;
 using Match.Testing.Flow;
 using Match.Tutorial;
 using RainbowDash;
-using ServerShared.Ids;
 using SpaceRanger;
 using Yuzu;
 using Console = System.Console;
@@ -571,11 +570,11 @@ namespace Match
 			});
 			toolbox.Item("Load local Config.txt", () =>
 			{
-				The.Config.Reload(localOnly: true);
+				The.Config.Reload(onlyLocal: true);
 			});
 			toolbox.Item("Reload Configs", () => 
 			{
-				The.Config.Reload(localOnly: false);
+				The.Config.Reload(onlyLocal: false);
 			});
 			toolbox.Item(DisableCustomPlacements ? "Enable custom placements" : "Disable custom placements", () =>
 			{
@@ -625,9 +624,9 @@ namespace Match
 					}
 				}
 			});
-			notifications.Item("Schedule all available notifications in 10 seconds", () => LocalNotifications.Schedule(ignoreFrequency: true, schedulePersonalized: false));
+			notifications.Item("Schedule all available notifications in 10 seconds", () => LocalNotifications.Schedule(speedup: true));
 			notifications.Item("Clear Sessions History", () => The.ApplicationData.SessionHistory.Clear());
-		    notifications.Item("Fill surrogate sessions history.", () => { The.ApplicationData.SessionHistory = LocalNotifications.SessionHistory.GenerateSessionHistoryFixture(14); });
+		    notifications.Item("Fill surrogate sessions history.", () => { The.ApplicationData.SessionHistory = LocalNotifications.SessionHistory.GenerateSessionHistoryFixture(14, 0); });
 		    notifications.Item("Display Session History", () => new LocalNotifications.SessionHistoryDialog());
 			var personalizedAction = The.Config.PersonalizedNotificationsEnabled ? "Disable" : "Enable";
 			notifications.Item($"{personalizedAction} personalized notifications", () => The.Config.PersonalizedNotificationsEnabled = !The.Config.PersonalizedNotificationsEnabled);
@@ -683,7 +682,7 @@ namespace Match
 			return (x + y / 2) / y * y;
 		}
 
-		public static void DeleteAllParticles(Node n)
+		public static void DeleteAllParticles(this Node n)
 		{
 			if (n is ParticleEmitter)
 				(n as ParticleEmitter).DeleteAllParticles();
@@ -783,7 +782,7 @@ namespace Match
 			return GetExecutionEnvironment() == ExecutionEnvironment.QA;
 		}
 		
-		public static IEnumerator<object> ExecuteLocked(object obj, Action actionToExecute)
+		public static IEnumerator<object> ExecuteLocked(this object obj, Action actionToExecute)
 		{
 			while (!Monitor.TryEnter(obj))
 				yield return null;
@@ -856,7 +855,7 @@ namespace Match
 			return result;
 		}
 
-		public static bool AreByteArraysEqual(byte[] ar1, byte[] ar2)
+		public static bool AreByteArraysEqual(this byte[] ar1, byte[] ar2)
 		{
 			if (ar1.Length != ar2.Length)
 				return false;
@@ -1599,7 +1598,7 @@ namespace Match
 			}
 		}
 
-		public static void AdjustForLength(Node node, string text)
+		public static void AdjustForLength(this Node node, string text)
 		{
 			var length = text.Length.Clamp(1, 4);
 			if (length == 1)
@@ -1775,7 +1774,7 @@ namespace Match
 			return float.IsNaN(value) || float.IsInfinity(value);
 		}
 		
-		public static string FormatBytes(long size)
+		public static string FormatBytes(this long size)
 		{
 			if (size < 1024)
 				return $"{size} bytes";
@@ -1800,7 +1799,7 @@ namespace Match
 			list.Add(item);
 		}
 
-		public enum EtchTexture { Rex, ThumbUp, Idea, Gun, Exclamation, ExchangeMachine, Shuffle }
+		public enum EtchTexture { Rex, ThumbUp, Idea, Gun, Exclamation, ExchangeMachine, Shuffle, IdeaExchangeMachine, ColorMachineRed }
 		public static void SetEtchTexture(Widget etch, EtchTexture texture, bool animated = false)
 		{
 			var etchScreenMesh = etch.Find<Mesh3D>("Model3D/Screen");
@@ -2121,7 +2120,7 @@ namespace Match
 			return owner.Descendants.Where(NodeIsShadow);
 		}
 
-		public static void ForEachShadowNode(Node owner, Action<Node> action)
+		public static void ForEachShadowNode(this Node owner, Action<Node> action)
 		{
 			foreach (Node node in EnumerateShadowsNodes(owner))
 			{
@@ -2129,7 +2128,7 @@ namespace Match
 			}
 		}
 
-		public static void ForEachShadowNodeSetVisible(Node owner, bool value)
+		public static void ForEachShadowNodeSetVisible(this Node owner, bool value)
 		{
 			foreach (Node node in EnumerateShadowsNodes(owner))
 			{
@@ -2142,7 +2141,7 @@ namespace Match
 			return node is FakeShadows || ((node.Components.Count > 0 && node.Components.Get<QualityRequirementsComponent>() is { } r ) &&  r.Shadows != QualityRequirements.Pass);
 		}
 
-		public static void ShadowNodeSetVisible(Node shadow, bool value)
+		public static void ShadowNodeSetVisible(this Node shadow, bool value)
 		{
 			switch (shadow)
 			{
@@ -2157,7 +2156,7 @@ namespace Match
 			}
 		}
 
-		public static void ShadowNodeSetColor(Node shadow, Color4 value)
+		public static void ShadowNodeSetColor(this Node shadow, Color4 value)
 		{
 			switch (shadow)
 			{
@@ -2172,7 +2171,7 @@ namespace Match
 			}
 		}
 
-		public static bool ShadowNodeGetVisible(Node shadow)
+		public static bool ShadowNodeGetVisible(this Node shadow)
 		{
 			switch (shadow)
 			{
@@ -2185,7 +2184,7 @@ namespace Match
 			}
 		}
 
-		public static Color4 ShadowNodeGetColor(Node shadow)
+		public static Color4 ShadowNodeGetColor(this Node shadow)
 		{
 			switch (shadow)
 			{

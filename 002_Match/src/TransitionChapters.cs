@@ -2,6 +2,7 @@ using Lime;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Exception = System.Exception;
 
 namespace Match
 {

@@ -177,7 +177,7 @@ namespace Match
 			float targetPos = teaserPos + yOffset;
 			
 			using (new LockingFrame(The.World)) {
-				camera.ZoomAndFlyTo(new Lime.Vector2(map.Width * .5f, targetPos));
+				camera.ZoomAndFlyTo(new Lime.Vector2(map.Width * .5f, targetPos), -1);
 				yield return Task.WaitWhile(() => camera.IsInFlight);
 			}
 

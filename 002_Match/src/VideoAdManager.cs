@@ -9,6 +9,7 @@ using Com.Ironsource.Mediationsdk.Logger;
 using Com.Ironsource.Mediationsdk.Model;
 using Com.Ironsource.Mediationsdk.Sdk;
 using RainbowDash;
+using Lime;
 
 namespace Match {
 	public class VideoAdManager

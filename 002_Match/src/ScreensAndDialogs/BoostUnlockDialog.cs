@@ -18,8 +18,8 @@ namespace Match.ScreensAndDialogs
         /// </summary>
         public static bool NeedShow(LevelIdentity levelIdentity)
         {
-            return Boosters.UnlockLevels.Any(b => Boosters.IsFree(b.Key, levelIdentity, isAlreadyCompleted: true) && Boosters.GetCount(b.Key) >= Amount) || 
-                PowerUps.UnlockLevels.Any(b => PowerUps.IsFree(b.Key, levelIdentity, isAlreadyCompleted: true) && PowerUps.GetCount(b.Key) >= Amount);
+            return Boosters.UnlockLevels.Any(b => Boosters.IsFree(b.Key, levelIdentity, notCurrentWorksToo: true) && Boosters.GetCount(b.Key) >= Amount) || 
+                PowerUps.UnlockLevels.Any(b => PowerUps.IsFree(b.Key, levelIdentity, notCurrentWorksToo: true) && PowerUps.GetCount(b.Key) >= Amount);
         }
 
         public BoostUnlockDialog(LevelIdentity levelIdentity) : base("Shell/BoostUnlockDialog", "Show", Layer.Dialog)
@@ -28,7 +28,7 @@ namespace Match.ScreensAndDialogs
             // The last matching booster wins, and any matching power-up after it overrides it.
             foreach (var boosterLevel in Boosters.UnlockLevels)
             {
-                if (Boosters.IsFree(boosterLevel.Key, levelIdentity, isAlreadyCompleted: true))
+                if (Boosters.IsFree(boosterLevel.Key, levelIdentity, notCurrentWorksToo: true))
                 {
                     type = boosterLevel.Key.ToString();
                 }
@@ -37,7 +37,7 @@ namespace Match.ScreensAndDialogs
 
             foreach (var powerupLevel in PowerUps.UnlockLevels)
             {
-                if (PowerUps.IsFree(powerupLevel.Key, levelIdentity, isAlreadyCompleted: true))
+                if (PowerUps.IsFree(powerupLevel.Key, levelIdentity, notCurrentWorksToo: true))
                 {
                     type = powerupLevel.Key.ToString();
                 }

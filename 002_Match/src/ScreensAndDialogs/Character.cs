@@ -29,5 +29,6 @@ namespace Match.ScreensAndDialogs
 		Zurg,
 		Combat_Carl,
 		Mr_Shark,
+		Klare,
 	}
 }

@@ -12,7 +12,9 @@ namespace Match.ScreensAndDialogs
         public enum ExitButtonType
         {
             None,
-            Map
+            Map,
+            Quit = Map,
+            Back = Map
         }
 
         public static readonly VolumeManager Volume = new VolumeManager();
@@ -110,6 +112,7 @@ namespace Match.ScreensAndDialogs
 
         public bool Opened { get; private set; }
         public bool DisableClicks { get; set; }
+        public IconType Icon { get; set; }
 
         public InGameMenuControl(
             Widget rootWidget,

@@ -30,7 +30,7 @@ namespace Match.ScreensAndDialogs
 			if (isHard)
 				Root.RunAnimation("HardLevel", "Difficulty");
 
-			DailyEventInfo dailyEvent = rewards.dailyEvent;
+			DailyEvent dailyEvent = rewards.dailyEvent;
 			if (dailyEvent != null && dailyEvent.IsCompleted() && dailyEvent.IsGoldFever)
 			{
 				int rewardAmount = dailyEvent.GoldFeverReward;

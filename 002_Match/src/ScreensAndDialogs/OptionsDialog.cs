@@ -167,7 +167,7 @@ namespace Match.ScreensAndDialogs
 				Close();
 				// Options reopens with language selection allowed, since this branch is reached
 				// only when it was allowed.
-				new SelectLang(() => { new Options(true); }, distance: 0);
+				new SelectLang(() => { new Options(true); }, scrollPosition: 0);
 			}
 			else
 			{

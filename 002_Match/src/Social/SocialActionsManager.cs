@@ -91,7 +91,7 @@ namespace Match.Social
 			yield return RemoteStorage.DownloadGameProgressByFacebookId(friend.Id, result, false);
 
 			GameProgress gameProgress;
-			if (result.Status == GameHttpClient.RequestResult.OK &&
+			if (result.Status == RemoteStorage.GameProgressDownloadResult.StatusCode.Ok &&
 				RemoteStorage.TryDecompressGameProgress(result.CompressedData, out gameProgress, false)) {
 				gameProgress.Upgrade(string.Format("fb{0} - {1}", friend.Id, friend.Name));
 				friend.GameProgress = gameProgress;
@@ -126,7 +126,7 @@ namespace Match.Social
 		private static async Task RefreshUserAvatarAsync(SocialUser user)
 		{
 			var result = await The.HttpClient.GetBytesAsync(user.PictureURL);
-			if (result.Status == GameHttpClient.RequestResult.OK && result.Value != null) {
+			if (result.Status == GameHttpClient.StatusCode.Ok && result.Value != null) {
 				user.AvatarTimestamp = DateTime.Now;
 				user.AvatarBitmap = result.Value;
 				user.InvalidateAvatarTexture();

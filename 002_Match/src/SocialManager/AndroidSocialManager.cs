@@ -55,13 +55,13 @@ namespace Match.SocialManager
             if (!Toolbox.IsNetworkAvailable())
             {
                 Logger.Write("show login/status - no network");
-                WorkFlow.Add(The.ApplicationData.ShowNetworkErrorMessage());
+                WorkFlow.Add(The.ApplicationData.ShowNetworkErrorMessage(false));
                 return;
             }
             if (!RaveUsersProxy.Current.IsRaveInitialized)
             {
                 Logger.Write("show login/status - Rave isn't initialized");
-                WorkFlow.Add(The.ApplicationData.ShowServersAreUnreachableErrorMessage());
+                WorkFlow.Add(The.ApplicationData.ShowServersAreUnreachableErrorMessage(false));
                 return;
             }
             if(!IsLoggedIn)
@@ -255,7 +255,7 @@ namespace Match.SocialManager
             if (!Toolbox.IsNetworkAvailable())
             {
                 Logger.Write("connect to facebook - no network");
-                WorkFlow.Add(The.ApplicationData.ShowNetworkErrorMessage());
+                WorkFlow.Add(The.ApplicationData.ShowNetworkErrorMessage(false));
                 return;
             }
 
@@ -305,7 +305,7 @@ namespace Match.SocialManager
             }
             catch (Exception ex)
             {
-                Debug.Write("Rave exception: {0}", ex);
+                Lime.Debug.Write("Rave exception: {0}", ex);
             }
         }
 
@@ -678,7 +678,7 @@ namespace Match.SocialManager
                 yield break;
             }
 
-            Debug.Write("Sharing facebook video...");
+            Lime.Debug.Write("Sharing facebook video...");
             byte[] data = System.IO.File.ReadAllBytes(video);
             Bundle parameters = new Bundle();
             parameters.PutByteArray("video.mp4", data);
@@ -693,12 +693,12 @@ namespace Match.SocialManager
                 GraphResponse response = request.ExecuteAndWait();
                 if (response.Error == null)
                 {
-                    Debug.Write("Video sharing complete: {0}", response.JSONObject);
+                    Lime.Debug.Write("Video sharing complete: {0}", response.JSONObject);
                     return (string)response.JSONObject.GetString("id");
                 }
                 else
                 {
-                    Debug.Write("Error during posting video : {0}", response.Error);
+                    Lime.Debug.Write("Error during posting video : {0}", response.Error);
                     return null;
                 }
             });
@@ -724,11 +724,11 @@ namespace Match.SocialManager
                         GraphResponse response = setTagsRequest.ExecuteAndWait();
                         if (response.Error == null)
                         {
-                            Debug.Write("Adding user tag {0} to Video {1} is complete", userId, videoId);
+                            Lime.Debug.Write("Adding user tag {0} to Video {1} is complete", userId, videoId);
                         }
                         else
                         {
-                            Debug.Write("Error during setting video tags : {0}", response.Error);
+                            Lime.Debug.Write("Error during setting video tags : {0}", response.Error);
                         }
                     });
                     setTagsTask.Start();
@@ -751,17 +751,17 @@ namespace Match.SocialManager
                 FacebookCallback<LoginResult> callback = new FacebookCallback<LoginResult>();
                 callback.HandleCancel += () =>
                 {
-                    Debug.Write("publish_actions request canceled");
+                    Lime.Debug.Write("publish_actions request canceled");
                     completed = true;
                 };
                 callback.HandleSuccess += (result) =>
                 {
-                    Debug.Write("publish_actions requested : {0}", result.ToString());
+                    Lime.Debug.Write("publish_actions requested : {0}", result.ToString());
                     completed = true;
                 };
                 callback.HandleError += (e) =>
                 {
-                    Debug.Write("Error during requesting publish_actions: {0}", e.ToString());
+                    Lime.Debug.Write("Error during requesting publish_actions: {0}", e.ToString());
                     completed = true;
                 };
                 loginManager.RegisterCallback(Application.Instance.facebookCallbackMananger, callback);

@@ -288,7 +288,7 @@ namespace Match.SocialManager
                 {
                     Logger.Write("Loading avatar");
                     var request = await (The.HttpClient.GetBytesAsync(pictureURL));
-                    if(request.Status == GameHttpClient.ResultStatus.OK)
+                    if(request.Status == GameHttpClient.StatusCode.Ok)
                     {
                         lock (The.SocialDatabase)
                         {

@@ -19,7 +19,7 @@ namespace Match.Statistics
 	    public GroupBalances([CanBeNull] Rewards rewards) : base("balances")
 	    {
 	        int goldBalance = The.Progress.Gold;
-	        int resourceBalance = The.Progress.GetCurrentCity().Data().Resources[ResourceType.Resource1]
+	        int resourceBalance = The.Progress.GetCurrentCity().Data(The.Progress).Resources[ResourceType.Resource1]
 	                              + (rewards != null
 	                                     ? rewards.resources[ResourceType.Resource1]
 	                                     : 0);

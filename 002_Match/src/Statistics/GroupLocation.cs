@@ -33,7 +33,7 @@ namespace Match.Statistics
                     // Levels from every city ordered before this one are added up. For example,
                     // earlier cities with 30 and 40 levels give an offset of 70.
                     if (c < city)
-                        overallLevel += c.Config().Levels.Count;
+                        overallLevel += c.GetConfig().Levels.Count;
                 }
                 // Bonus cities get no overall level number.
                 if (!city.Meta().IsBonus)
@@ -46,10 +46,10 @@ namespace Match.Statistics
             // A missing or out-of-range scene index falls back to the first key building that
             // unlocks after the current level. If there is none, the result is null and the scene
             // is left out.
-            if (!sceneKbIndex.HasValue || city.Config().KeyBuildings.Count <= sceneKbIndex.Value) {
-                sceneKbIndex = (from kb in city.Config().KeyBuildings
+            if (!sceneKbIndex.HasValue || city.GetConfig().KeyBuildings.Count <= sceneKbIndex.Value) {
+                sceneKbIndex = (from kb in city.GetConfig().KeyBuildings
                                 where kb.UnlockingLevel > li.Index
-                                select (int?) city.Config().KeyBuildings.ToList().IndexOf(kb))
+                                select (int?) city.GetConfig().KeyBuildings.ToList().IndexOf(kb))
                                 .FirstOrDefault();
             }
             if (sceneKbIndex.HasValue)
@@ -66,12 +66,12 @@ namespace Match.Statistics
 
             // The scene is the first key building whose unlocking level has not been passed yet.
             // It moves one step forward if the next building's level has already been started.
-            var sceneKB = city.Config().KeyBuildings.FirstOrDefault(kb => kb.UnlockingLevel >= city.Data().Levels.Count);
+            var sceneKB = city.GetConfig().KeyBuildings.FirstOrDefault(kb => kb.UnlockingLevel >= city.Data(The.Progress).Levels.Count);
             if (sceneKB != null)
             {
-                int kbIndex = city.Config().KeyBuildings.ToList().IndexOf(sceneKB);
-                if(kbIndex + 1 < city.Config().KeyBuildings.Count)
-                    if (city.Data().KeyBuildings[kbIndex + 1].IsLevelForThisKBEverStarted)
+                int kbIndex = city.GetConfig().KeyBuildings.ToList().IndexOf(sceneKB);
+                if(kbIndex + 1 < city.GetConfig().KeyBuildings.Count)
+                    if (city.Data(The.Progress).KeyBuildings[kbIndex + 1].IsLevelForThisKBEverStarted)
                         kbIndex++;
 
                 Json["scene"] = CreateSubgroupScene(city, kbIndex, null);
@@ -81,7 +81,7 @@ namespace Match.Statistics
         private Dictionary<string, object> CreateSubgroupWorld(City city, GameScreen gs)
         {
             var result = new Dictionary<string, object>();
-            var data = city.Data();
+            var data = city.Data(The.Progress);
             // This has a side effect: the first time it runs, the city's first attempt date is set
             // to the current time and stored.
             if(!data.FirstAttemptDate.HasValue)
@@ -102,7 +102,7 @@ namespace Match.Statistics
                 }
                 result["cur_world_level"] = GetLevelNumberInWorld(currentLevelIdentity) + 1;
             }
-            result["max_world_level"] = city.Data().Levels.Count;
+            result["max_world_level"] = city.Data(The.Progress).Levels.Count;
             result["class"] = city.Meta().IsBonus ? "bonus" : "main";
             result["type"] = city.Meta().IsBonus ? "unlock" : "progression";
             result["min_attempt_date"] = data.FirstAttemptDate.Value.ToString("yyyy-MM-dd");
@@ -120,8 +120,8 @@ namespace Match.Statistics
             // scene starts at 0.
             int firstLevelInScene = kbIndex == 0
                 ? 0
-                : city.Config().KeyBuildings.ToList()[kbIndex - 1].UnlockingLevel;
-            var data = city.Data();
+                : city.GetConfig().KeyBuildings.ToList()[kbIndex - 1].UnlockingLevel;
+            var data = city.Data(The.Progress);
 
             List<Objective> sceneObjectives = Kontagent.GetSceneObjectives(city, kbIndex, firstLevelInScene);
 
@@ -151,8 +151,8 @@ namespace Match.Statistics
                 result["cur_scene_level"] = GetLevelNumberInWorld(levelIdentity) - firstLevelInScene + 1;
             // Capped by how many levels the city data holds. For example, a start of 10, an unlock
             // level of 20 and 15 levels gives min(5, 10) = 5.
-            result["max_scene_level"] = Math.Min(city.Data().Levels.Count - firstLevelInScene,
-                city.Config().KeyBuildings.ToList()[kbIndex].UnlockingLevel - firstLevelInScene);
+            result["max_scene_level"] = Math.Min(city.Data(The.Progress).Levels.Count - firstLevelInScene,
+                city.GetConfig().KeyBuildings.ToList()[kbIndex].UnlockingLevel - firstLevelInScene);
             result["class"] = "main";
             result["type"] = "progression";
             result["min_attempt_date"] = date.Value.ToString("yyyy-MM-dd");
@@ -164,7 +164,7 @@ namespace Match.Statistics
         private Dictionary<string, object> CreateSubgroupTier(GameScreen gs)
         {
             var result = new Dictionary<string, object>();
-            var data = gs.City.Data();
+            var data = gs.City.Data(The.Progress);
             var currentLevelIndex = gs.levelIdentity;
             if (gs.City.Meta().IsBonus && currentLevelIndex.KbIndex.HasValue)
             {
@@ -244,9 +244,9 @@ namespace Match.Statistics
 	    private float GetLevelNumberInWorld(LevelIdentity levelIdentity)
 	    {
 	        if (levelIdentity.KbIndex.HasValue &&
-	            levelIdentity.City.Config().KeyBuildings.Count > levelIdentity.KbIndex)
+	            levelIdentity.City.GetConfig().KeyBuildings.Count > levelIdentity.KbIndex)
 	        {
-	            return (levelIdentity.City.Config().KeyBuildings[levelIdentity.KbIndex.Value].UnlockingLevel + 1.0f / 10 - 1);
+	            return (levelIdentity.City.GetConfig().KeyBuildings[levelIdentity.KbIndex.Value].UnlockingLevel + 1.0f / 10 - 1);
 	        }
 	        else
 	        {

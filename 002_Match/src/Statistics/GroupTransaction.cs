@@ -1,3 +1,5 @@
+using Lime;
+
 namespace Match.Statistics
 {
     public class GroupTransaction : StatGroup

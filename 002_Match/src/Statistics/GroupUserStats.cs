@@ -17,7 +17,7 @@ namespace Match.Statistics
         {
             var currentCity = progress.GetCurrentCity();
             var cityData = currentCity.Data(progress);
-            var cityConfig = currentCity.Config();
+            var cityConfig = currentCity.GetConfig();
 
             int overallMax = 0;
             int worldsStart = 0;
@@ -37,7 +37,7 @@ namespace Match.Statistics
                 // Start, complete and attempt totals are counted across every available city.
                 if (c < currentCity)
                 {
-                    overallMax += c.Config().Levels.Count;
+                    overallMax += c.GetConfig().Levels.Count;
                 }
 
                 var cData = c.Data(progress);
@@ -68,7 +68,7 @@ namespace Match.Statistics
             var firstNotBuiltKb = cityData.KeyBuildings.FirstOrDefault(kb => !kb.IsBuilt);
             if (firstNotBuiltKb != null)
             {
-                maxMainLevelInWorld = currentCity.Config().KeyBuildings[cityData.KeyBuildings.IndexOf(firstNotBuiltKb)].UnlockingLevel;
+                maxMainLevelInWorld = currentCity.GetConfig().KeyBuildings[cityData.KeyBuildings.IndexOf(firstNotBuiltKb)].UnlockingLevel;
             }
 
             bool haveUnlockedNewLevelToPlay = finishedMainLevel < maxMainLevelInWorld;

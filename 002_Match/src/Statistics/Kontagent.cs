@@ -42,6 +42,7 @@ namespace Match.Statistics
             Iap,
             Session,
             AbTest,
+            Share,
         }
 
         public enum Location
@@ -98,7 +99,7 @@ namespace Match.Statistics
                 new GroupStandard(), group, new GroupUserStats(The.Progress), new GroupBalances(), new GroupFlags(), new GroupAbTest(), new GroupTransaction(spend, collect, isFree, isIap));
         }
 
-        public static void FireGoldChangedEvent(Location location, int value, string spend, string collect, bool isFree, bool isIap)
+        public static void FireGoldChangedEvent(Location location, int value, string spend = "", string collect = "", bool isFree = false, bool isIap = false)
         {
             // A zero change records nothing and sends no event.
             if (value != 0)
@@ -119,7 +120,7 @@ namespace Match.Statistics
             }
         }
 
-        public static void FireResourceChangedEvent(Location location, int value, string spend, string collect, bool isFree)
+        public static void FireResourceChangedEvent(Location location, int value, string spend = "", string collect = "", bool isFree = false)
         {
             if (value != 0)
             {
@@ -133,7 +134,7 @@ namespace Match.Statistics
             }
         }
 
-        public static void FireBoosterOrPowerupChangedEvent(Location location, int value, string spend, string collect, bool isFree, bool isIap)
+        public static void FireBoosterOrPowerupChangedEvent(Location location, int value, string spend = "", string collect = "", bool isFree = false, bool isIap = false)
         {
             if (value < 0)
             {

@@ -669,7 +669,7 @@ namespace Match.Tutorial
 		private void TutorialWalkerSmart_FindMove(out PlayBoard.FoundMove move, out Walker walker)
 		{
 			walker = null;
-			move = new PlayBoard.FoundMove(LogicBoard.InvalidCell, PlayBoard.MoveType.VerticalSwap);
+			move = new PlayBoard.FoundMove(LogicBoard.InvalidCell, PlayBoard.MoveType.VerticalSwap, 0);
 
 			List<Walker> allWalkers = null;
 			List<IntVector2> matchCells;

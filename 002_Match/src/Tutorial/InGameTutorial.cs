@@ -348,7 +348,7 @@ namespace Match.Tutorial
 		/// </summary>
 		public bool ShowKbTutorialsIfRequired()
 		{
-			if (gameScreen.City == City.None)
+			if (gameScreen.City == CityConfig.None)
 			{
 				return false;
 			}

@@ -486,6 +486,8 @@ namespace Lime
 		int Count { get; }
 		IKeyframe this[int index] { get; }
 		void Clear();
+		void Add(IKeyframe key);
+		bool Remove(IKeyframe key);
 	}
 
 	internal class KeyframeListView<T> : IKeyframeList
@@ -500,6 +502,8 @@ namespace Lime
 		public int Count => keys.Count;
 		public IKeyframe this[int index] => keys[index];
 		public void Clear() => keys.Clear();
+		public void Add(IKeyframe key) => keys.Add((Keyframe<T>)key);
+		public bool Remove(IKeyframe key) => key is Keyframe<T> k && keys.Remove(k);
 		public IEnumerator<IKeyframe> GetEnumerator() => keys.Cast<IKeyframe>().GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
@@ -729,6 +733,13 @@ namespace Lime
 		{
 			animator.Owner = owner;
 			list.Add(animator);
+		}
+
+		public void AddRange(IEnumerable<IAnimator> animators)
+		{
+			foreach (var a in animators.ToList()) {
+				Add(a);
+			}
 		}
 
 		public bool Remove(IAnimator animator) => list.Remove(animator);

@@ -496,6 +496,8 @@ namespace Lime
 
 		public static string Format(this string format, params object[] args) => string.Format(format, args);
 
+		public static bool IsNullOrWhiteSpace(this string text) => string.IsNullOrWhiteSpace(text);
+
 		public static bool HasJapaneseSymbols(this string text, int start = 0, int length = -1) => false;
 	}
 }

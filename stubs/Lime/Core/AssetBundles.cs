@@ -16,6 +16,7 @@ namespace Lime
 
 	public abstract class AssetBundle : IDisposable
 	{
+		[ThreadStatic]
 		private static AssetBundle current;
 
 		public static bool Initialized => current != null;

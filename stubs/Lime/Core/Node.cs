@@ -636,7 +636,7 @@ namespace Lime
 
 		public static T CreateFromAssetBundle<T>(string path, T instance = null, object persistence = null, bool ignoreExternals = false) where T : Node, new()
 		{
-			return (T)CreateFromAssetBundle(path, instance ?? new T(), persistence, ignoreExternals);
+			return (T)CreateFromAssetBundle(path, (Node)(instance ?? new T()), persistence, ignoreExternals);
 		}
 
 		internal void LoadBlankScene(string path)
@@ -805,7 +805,7 @@ namespace Lime
 			AddSelfAndChildrenToRenderChain(chain, Layer);
 		}
 
-		protected internal void AddSelfAndChildrenToRenderChain(RenderChain chain, int layer)
+		public void AddSelfAndChildrenToRenderChain(RenderChain chain, int layer)
 		{
 			var savedLayer = chain.CurrentLayer;
 			if (layer != 0) {

@@ -80,6 +80,8 @@ namespace Lime
 		{
 		}
 
+		public void Advance() => Advance(current?.Delta ?? 0);
+
 		public void Advance(float delta)
 		{
 			if (Completed) {

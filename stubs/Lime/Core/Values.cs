@@ -290,6 +290,21 @@ namespace Lime
 		public int Height;
 	}
 
+	public struct BitSet32
+	{
+		public uint Value;
+
+		public static BitSet32 Full => new BitSet32 { Value = uint.MaxValue };
+
+		public bool All => Value == uint.MaxValue;
+
+		public bool this[int bit]
+		{
+			get => (Value & (1u << bit)) != 0;
+			set => Value = value ? Value | (1u << bit) : Value & ~(1u << bit);
+		}
+	}
+
 	public struct Quadrangle
 	{
 		public Vector2 V1;

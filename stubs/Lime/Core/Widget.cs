@@ -138,8 +138,19 @@ namespace Lime
 		public float MinMaxWidth { set { MinWidth = value; MaxWidth = value; } }
 		public float MinMaxHeight { set { MinHeight = value; MaxHeight = value; } }
 		public Thickness Padding { get; set; }
-		public ILayout Layout { get; set; }
+		private ILayout layout;
+		public ILayout Layout
+		{
+			get => layout ??= new Layout { Owner = this };
+			set {
+				layout = value;
+				if (value != null) {
+					value.Owner = this;
+				}
+			}
+		}
 		public LayoutCell LayoutCell { get; set; }
+		public LayoutManager LayoutManager => new LayoutManager(this);
 		public virtual ITexture Texture { get; set; }
 		public virtual string Text { get; set; }
 
@@ -425,7 +436,7 @@ namespace Lime
 				return;
 			}
 			tapPending = false;
-			if (!GloballyVisible || !GloballyEnabled || IsDisposed || !WidgetInput.IsInScope(this)) {
+			if (!GloballyVisible || !GloballyEnabled || IsDisposed || !WidgetInput.IsInScope(this) || this is Button b && !b.EnableMask.All) {
 				return;
 			}
 			clickedFrame = frame;
@@ -462,6 +473,7 @@ namespace Lime
 			clone.gestures = null;
 			clone.tapPending = false;
 			clone.clickedFrame = -1;
+			clone.layout = layout is Layout l ? l.CloneFor(clone) : null;
 			if (gestures != null) {
 				foreach (var g in gestures) {
 					if (g is ClickGesture) {
@@ -535,6 +547,13 @@ namespace Lime
 			InvalidateArrangement();
 		}
 
+		internal Layout CloneFor(Widget owner)
+		{
+			var clone = (Layout)MemberwiseClone();
+			clone.Owner = owner;
+			return clone;
+		}
+
 		protected List<Widget> GetChildren() => Owner?.Nodes.OfType<Widget>().Where(w => w.Visible && !(w.LayoutCell?.Ignore ?? false)).ToList() ?? new List<Widget>();
 
 		public static void LayoutWidgetWithinCell(Widget widget, Vector2 position, Vector2 size, Vector2 alignment, List<Rectangle> debugRectangles = null)
@@ -588,6 +607,36 @@ namespace Lime
 	public class VBoxLayout : LinearLayout
 	{
 		public VBoxLayout() : base(LayoutDirection.TopToBottom) { }
+	}
+
+	/// <summary>
+	/// Brings the layouts of a widget and its descendants up to date: constraints first, then
+	/// arrangement, parents before children.
+	/// </summary>
+	public class LayoutManager
+	{
+		private readonly Widget root;
+
+		public LayoutManager(Widget root)
+		{
+			this.root = root;
+		}
+
+		public void Layout()
+		{
+			var widgets = new List<Widget> { root };
+			widgets.AddRange(root.Descendants.OfType<Widget>());
+			foreach (var w in widgets) {
+				if (!w.Layout.ConstraintsValid) {
+					w.Layout.MeasureSizeConstraints();
+				}
+			}
+			foreach (var w in widgets) {
+				if (!w.Layout.ArrangementValid) {
+					w.Layout.ArrangeChildren();
+				}
+			}
+		}
 	}
 
 	public class Frame : Widget
@@ -693,7 +742,7 @@ namespace Lime
 	{
 		private string text;
 
-		public bool EnableMask { get; set; } = true;
+		public BitSet32 EnableMask = BitSet32.Full;
 
 		public Button()
 		{

@@ -231,7 +231,7 @@ namespace Match.Analytics.Types
 
 		    Lime.Logger.Write("Send level statistic to " + url);
 		    var result = await The.HttpClient.PostString(url, json, System.Threading.CancellationToken.None);
-		    if (result.Status == GameHttpClient.ResultStatus.Success)
+		    if (result.Status == GameHttpClient.StatusCode.Ok)
 		    {
 			    System.Console.WriteLine(result.Value);
 		    }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Lime;
+using Exception = System.Exception;
 
 namespace Match.ScreensAndDialogs.Editor
 {

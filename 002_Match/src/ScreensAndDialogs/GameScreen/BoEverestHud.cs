@@ -156,7 +156,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				return 1;
 			}
 
-			var remain = goals.Sum(g => g.Target - g.GetCurrent());
+			var remain = goals.Sum(g => g.Target - g.GetCurrent(true, true));
 			return 1 - (float)remain / total;
 		}
 	}

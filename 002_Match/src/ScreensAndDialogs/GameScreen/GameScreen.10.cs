@@ -109,7 +109,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				var flyingObjectProto = (collectedResource.kind == ItemKind.ItemMarble1)
 					? flyingMarbleProto
 					: (collectedResource.kind == ItemKind.ItemMarble2) ? flyingMarbleProto : flyingMarbleProto;
-				var toCollectCount = board.NumCells(true, i => i.kind == kind);
+				var toCollectCount = board.EnumerateItems().Count(i => i.kind == kind);
 				var collectedCount = 0;
 				var flyingContainer = Root["FlyingAnimations"];
 
@@ -129,15 +129,15 @@ namespace Match.ScreensAndDialogs.GameScreen
 					// Relative order in the parent, from 1/n up to 1. With 4 nodes the first gets
 					// 0.25 and an animation speed of 0.875, the last gets 1.0 and a speed of 0.5,
 					// so later nodes fly more slowly.
-					var index = (flyingObject.Parent.IndexOf(flyingObject) + 1) / (float)flyingObject.Parent.Nodes.Count;
+					var index = (flyingObject.Parent.Nodes.IndexOf(flyingObject) + 1) / (float)flyingObject.Parent.Nodes.Count;
 					// Each flyer jumps to the container centre and flies back to the position it
 					// held before, which was saved as the target just above.
-					flyingObject.Position = flyingObject.Parent.Size.Floor() * 0.5f;
-					flyingObject.Scale = 1;
-					flyingObject.LayerIndex = 10;
+					flyingObject.Position = flyingObject.ParentWidget.Size.Floor() * 0.5f;
+					flyingObject.Scale = Vector2.One;
+					flyingObject.Layer = 10;
 					// Started on the next frame so the position, scale and layer set above are
 					// already applied before the animation begins.
-					ApplicationInternal.InvokeOnNextFrame(() => {
+					ApplicationInternal.InvokeOnNextUpdate(() => {
 						flyingObject.RunAnimation("_ResourceCollected_", t => {
 							t.Curve = AnimationCurve.EaseInOut;
 							t.Duration = 1f;
@@ -149,8 +149,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 
 				// This result is discarded; only the enumeration in the loop below acts on the
 				// items.
-				board.EnumerateItems(item => item.kind == kind);
-				foreach (var item in board.EnumerateItems(item => item.kind == kind)) {
+				board.EnumerateItems().Where(item => item.kind == kind);
+				foreach (var item in board.EnumerateItems().Where(item => item.kind == kind)) {
 					item.NormalizeAnimationAndScale();
 
 					if (kind == ItemKind.ItemMarble3 && item.kind == ItemKind.ItemMarble2) {
@@ -167,7 +167,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						// so it can fire several times before that.
 						item.FlyListener = () => {
 							if (item.ReadyForCollecting()) {
-								item.Cell.Explode(c => true, false);
+								item.cell.Explode(c => true, false);
 								item.FlyListener = null;
 							}
 						};
@@ -182,14 +182,14 @@ namespace Match.ScreensAndDialogs.GameScreen
 				var soupMarble = flyingObjectsWidget
 					.PullFromCache(soupMarbleProto.GetType(), () => soupMarbleProto.Clone() as Widget);
 				soupMarble.Position = pos;
-				soupMarble.LayerIndex = 30;
-				soupMarble.Scale = 1;
+				soupMarble.Layer = 30;
+				soupMarble.Scale = Vector2.One;
 				soupMarble.RunAnimation("Fly");
 				var winSoupTarget = GetMarbleTarget(ItemKind.ItemMarble1);
 				winSoupTarget.BoundFlyingMarbles = true;
 				soupMarble.AnimationStopped += () => {
-					Tasks.Add(new SoupMarblesFlewIn(winSoupTarget, item, soupMarble, flyingObjectsWidget));
-					_soundPlayer.Play("ResourceCollected");
+					Root.Tasks.Add(new SoupMarblesFlewIn(winSoupTarget, item, soupMarble, flyingObjectsWidget));
+					The.SoundManager.PlaySound("ResourceCollected");
 					winSoupTarget.AnimateToState("Collected");
 				};
 			};
@@ -202,22 +202,22 @@ namespace Match.ScreensAndDialogs.GameScreen
 					.PullFromCache(flyingCornerstoneProto.GetType(), () => flyingCornerstoneProto.Clone() as Widget);
 				obsStone.Layer += 11;
 				obsStone.Scale = ConfigureInstanceScale(1);
-				// Depends on Goals holding at least two entries, and on the second one having at
-				// least one finding, whenever a cornerstone drops.
-				var sitWidget = Goals[1].Findings[0].Widget.Parent;
-				obsStone.TransformLocalToWorld.T = sitWidget.GlobalPosition;
+				// Depends on Goals holding at least two entries, and on the second one being
+				// shown, whenever a cornerstone drops.
+				var sitWidget = Goals[1].View.ParentWidget;
+				obsStone.Position = sitWidget.GlobalPosition;
 				obsStone.RunAnimation("Fly");
 				var t = GetMarbleTarget(ItemKind.ItemMarble2);
 				t.BoundFlyingMarbles = true;
 				obsStone.AnimationStopped += () => {
-					Tasks.Add(new CornerStonesFlewIn(t, item, obsStone, flyingObjectsWidget));
+					Root.Tasks.Add(new CornerStonesFlewIn(t, item, obsStone, flyingObjectsWidget));
 					t.AnimateToState("Collected");
 				};
 			};
 			board.EggCollected = (pos) => {
 				var eggProto = flyingObjectsWidget
 					.PullFromCache(flyingEggProto.GetType(), () => flyingEggProto.Clone() as Widget);
-				eggProto.TransformLocalToWorld.T = pos;
+				eggProto.Position = pos;
 				eggProto.RunAnimation("Fly");
 				return eggProto;
 			};
@@ -259,7 +259,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 					&& The.State.Data.FriendsChibi.ContainsKey(walkerToKBChar[walker.Graphic.Id])
 					&& The.State.Data.FriendsChibi[walkerToKBChar[walker.Graphic.Id]] == ChibiState.AVAILABLE
 				) ? walker.Graphic.GlobalPosition : flyingWalker.Position;
-				flyingWalker.LayerIndex = 30;
+				flyingWalker.Layer = 30;
 				flyingWalker.Scale = ConfigureInstanceScale(1);
 				flyingWalker.RunAnimation("Fly");
 				// When walkers fly to friend characters, the indexer presumes the walker id is in
@@ -267,7 +267,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				var target = walkersInKBChars ? friendsBar[walkerToKBChar[walker.Graphic.Id].ToString()] :goalsAndLimits["Goal2"]["TargetContainer"];
 				target.BoundFlyingMarbles = true;
 				flyingWalker.AnimationStopped += () => {
-					Tasks.Add(new WalkersFlewIn(target, null, flyingWalker, flyingObjectsWidget));
+					Root.Tasks.Add(new WalkersFlewIn(target, null, flyingWalker, flyingObjectsWidget));
 					target.AnimateToState("Collected");
 				};
 			};
@@ -284,18 +284,18 @@ namespace Match.ScreensAndDialogs.GameScreen
 					return;
 				}
 
-				var bonusDropPos = item.Position;
+				var bonusDropPos = item.position;
 				// Moves from board space to the space of the next board. Only the transform gets
 				// the offset: Position is restored to the drop point, and finalPosition is the
 				// shifted value.
 				var nextBoardOffset =
 					new Vector2(flyingAnimsContainer.LocalToWorldTransform.T.X, 0) - boardPlaceholder.LocalPosition;
-				item.Position += nextBoardOffset;
-				var finalPosition = item.Position;
-				item.Position = bonusDropPos;
+				item.position += nextBoardOffset;
+				var finalPosition = item.position;
+				item.position = bonusDropPos;
 				item.TransformLocalToWorld.T += nextBoardOffset;
 				item.SwitchToState("Collectable");
-				item.Scale = new Vector2(0.1f, 0.1f);
+				item.zoomInFactor = 0.1f;
 				var bonusTarget = GetBonusLevelTarget();
 				bonusTarget.BeginWiggle();
 				item.RunAnimation("Fly", t => {
@@ -306,7 +306,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						item.FlyListener = null;
 						if (item.ReadyForCollecting()) {
 							INativePlatform.Instance.Vibrate();
-							The.SoundPlayer.Play("RayCollect");
+							The.SoundManager.PlaySound("RayCollect");
 							bonusTarget.EndWiggle();
 							// Any value other than zero marks the target as having collected
 							// something this turn.
@@ -325,29 +325,29 @@ namespace Match.ScreensAndDialogs.GameScreen
 				// Picks the first Marble1 whose component has not yet shown its spirit, so the
 				// effect plays no more than once per marble.
 				var marbleItem = (
-					from marble in board.EnumerateItems(item => item.Kind == ItemKind.ItemMarble1)
-					where !marble.Widget.Components.Get<MarbleAnimationComponent>().HasShownSpirit
+					from marble in board.EnumerateItems().Where(item => item.kind == ItemKind.ItemMarble1)
+					where marble.widget?.Components.GetOrAdd<MarbleAnimationComponent>().HasShownSpirit == false
 					select marble
 				).FirstOrDefault();
 				if (marbleItem == null) {
 					return;
 				}
 
-				Tasks.Add(DoMarblesMatchedEffect(marbleItem));
+				Root.Tasks.Add(DoMarblesMatchedEffect(marbleItem));
 			};
 
 			board.OnFireBonus = item => {
-				var position = item.Position;
+				var position = item.position;
 				var effect = boardPlaceholder["ChargeBonusEffect"];
-				effect.IgnoreLayout = true;
+				effect.LayoutCell = new LayoutCell { Ignore = true };
 				effect.Position = position;
 				effect.RunAnimation("Start");
 				effect.AnimationStopped += () => effect.UnlinkAndDispose();
 			};
 
 			board.OnFireBonusOnBonus = (item, affectedBonus) => {
-				var startPosition = item.Position;
-				var endPosition = affectedBonus.Position;
+				var startPosition = item.position;
+				var endPosition = affectedBonus.position;
 				var start = boardPlaceholder["ChargeBonusEffectStart"];
 				var end = boardPlaceholder["ChargeBonusEffectEnd"];
 				start.RunAnimation("Init");
@@ -368,7 +368,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				};
 			};
 			board.OnFireBoardAnimation = (animation, duration, reverse) => {
-				var charge = board.Content.Layers["Charge"];
+				var charge = board.Content["Charge"];
 				var animationCounter = charge.Add();
 				animationCounter.LoadAnimation("Default");
 				animationCounter.PlayAnimation(animation, t => {
@@ -380,9 +380,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 					// Offsets are measured in cells from CenterCell. Items within two cells on
 					// both axes react; "Left"/"Right" is added only while the item is less than
 					// one cell above the centre.
-					var distanceX = (item.Cell.CenterPosition.X - CenterCell.CenterPosition.X) /
+					var distanceX = (board.CellCenter(item.cell.Position).X - CenterCell.CenterPosition.X) /
 						board.CellSize.X;
-					var distanceY = (item.Cell.CenterPosition.Y - CenterCell.CenterPosition.Y) /
+					var distanceY = (board.CellCenter(item.cell.Position).Y - CenterCell.CenterPosition.Y) /
 						board.CellSize.Y;
 					var eyes = "Normal";
 					if (distanceX < 0 && distanceY > -1) {
@@ -410,7 +410,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			};
 			board.OnAllMovesFound = (bool onlyNormalTiles) => {
 			};
-			board.OnGameScreenBallAnimation += NormalFlyingBonusTarget;
+			board.OnGameScreenBallAnimation += OnBallAnimationStarted;
 			board.HaveItemGoalCallback = (kind) => {
 				// Returns true only while a matching resource goal exists, is still short of its
 				// target, and the level scenario has not finished.
@@ -418,13 +418,13 @@ namespace Match.ScreensAndDialogs.GameScreen
 					g => g.Type >= GoalType.Res1 && g.Type <= GoalType.Res3 && g.Type == kind.ToGoalType());
 
 				return itemGoals.Count() > 0
-					&& itemGoals.First().Target > itemGoals.First().GetCurrentResult()
+					&& itemGoals.First().Target > itemGoals.First().GetCurrent(false, false)
 					&& !levelScenario.LevelFinished;
 			}; 
 			
-			board.OnStartExtraComboHighlight = (kind1, kind2) => DescendantsOf<HighlightEffect>("ExtraComboHighlight")
+			board.OnStartExtraComboHighlight = (kind1, kind2) => Root.DescendantsOf<HighlightEffect>("ExtraComboHighlight")
 				.ForEach(e => e.KindToPulse = kind1, e => e.KindToPulse = kind2);
-			board.OnEraseComboHighlight = () => DescendantsOf<HighlightEffect>("ExtraComboHighlight").ForEach(e => e.KindToPulse = ItemKind.None);
+			board.OnEraseComboHighlight = () => Root.DescendantsOf<HighlightEffect>("ExtraComboHighlight").ForEach(e => e.KindToPulse = ItemKind.None);
 
 			// Goals from an earlier run of this screen are reset before the list is rebuilt.
 			foreach (var goal in Goals) {
@@ -432,7 +432,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			}
 			Goals.Clear();
 			if (Info.scoreGoal > 0) {
-				scoreGoal = new BoardGoal(GoalType.Score, Info.scoreGoal, () => 1, () => 1) {
+				scoreGoal = new BoardGoal(GoalType.Score, Info.scoreGoal, GetScoreCount, GetScoreRemaining) {
 					GoalTextProvider = () => "1"
 				};
 				Goals.Add(scoreGoal);
@@ -448,8 +448,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			// The butter goal is always added. When its target is already met it is dropped by the
 			// completion filter further down, as any other goal would be.
 			Goals.Add(new BoardGoal(GoalType.Butter, fillWithButterGoal, GetTilesFilledWithButter,
-				() => board
-					.NumCells(false, i => i.ItemKind != ItemKind.ItemEmpty && i.buttered == ButterType.None)));
+				GetButterRemaining));
 			yield return null;
 
 			if (deliverStoneGoal > 0) {
@@ -466,7 +465,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						int id = iGroup;
 						int target = board.NumCornerstones(false, id);
 						var goal = new BoardGoal(GoalType.Drop, target,
-							() => GetDeliveredStones(id),
+							() => target - board.NumCornerstones(false, id),
 							() => board.NumCornerstones(false, id));
 						goal.GoalId = id;
 						Goals.Add(goal);
@@ -483,7 +482,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						int id = iGroup;
 						int target = board.NumWalkers(false, id);
 						var bGoal = new BoardGoal(GoalType.Walker, target,
-							() => GetDeliveredWalkers(id),
+							() => target - board.NumWalkers(false, id),
 							() => board.NumWalkers(false, id));
 						bGoal.GoalId = id;
 						Goals.Add(bGoal);
@@ -494,65 +493,65 @@ namespace Match.ScreensAndDialogs.GameScreen
 			Goals.Add(new BoardGoal(GoalType.MatchAround, clearWallsGoal, GetMatchAroundTotalDamage,
 				board.NumSpecialWalls));
 			Goals.Add(new BoardGoal(GoalType.Res1, Info.resource1Goal,
-				() => board.NumCells(true, i => i.kind == ItemKind.ItemMarble1),
-				() => board.NumCells(false, i => i.kind == ItemKind.ItemMarble1)));
+				GetResource1Count,
+				GetResource1Remaining));
 			Goals.Add(new BoardGoal(GoalType.Res2, Info.resource2Goal,
-				() => board.NumCells(true, i => i.kind == ItemKind.ItemMarble2),
-				() => board.NumCells(false, i => i.kind == ItemKind.ItemMarble2)));
+				GetResource2Count,
+				GetResource2Remaining));
 			Goals.Add(new BoardGoal(GoalType.Res3, Info.resource3Goal,
-				() => board.NumCells(true, i => i.kind == ItemKind.ItemMarble3),
-				() => board.NumCells(false, i => i.kind == ItemKind.ItemMarble3)));
+				GetResource3Count,
+				GetResource3Remaining));
 			Goals.Add(new BoardGoal(GoalType.BonusLine, Info.LineBonusGoal,
-				() => board.NumCells(true, i => i.kind == ItemKind.ItemRocket),
-				() => board.NumCells(false, i => i.kind == ItemKind.ItemRocket)));
+				GetLineBombsCount,
+				GetLineBombsRemaining));
 			Goals.Add(new BoardGoal(GoalType.BonusBomb, Info.BombBonusGoal,
-				() => board.NumCells(true, i => i.kind == ItemKind.ItemBomb),
-				() => board.NumCells(false, i => i.kind == ItemKind.ItemBomb)));
+				GetAreaBombsCount,
+				GetAreaBombsRemaining));
 			Goals.Add(new BoardGoal(GoalType.BonusKite, Info.KiteBonusGoal,
-				() => board.NumCells(true, i => i.Kind == ItemKind.ItemPropeller),
-				() => board.NumCells(false, i => i.Kind == ItemKind.ItemPropeller)));
+				GetKitesCount,
+				GetKitesRemaining));
 			Goals.Add(new BoardGoal(GoalType.BonusLightning, Info.LightningBonusGoal,
-				() => board.NumCells(true, i => i.kind == ItemKind.ItemLightning),
-				() => board.NumCells(false, i => i.kind == ItemKind.ItemLightning)));
+				GetLightningBoltsCount,
+				GetLightningBoltsRemaining));
 			Goals.Add(new BoardGoal(GoalType.Trash, Info.TrashGoal,
-				() => board.NumCells(true, i => i.kind == ItemKind.ItemTrash1Kind),
-				() => board.NumCells(false, i => i.kind == ItemKind.ItemTrash1Kind)));
+				GetTrashCount,
+				GetTrashRemaining));
 			Goals.Add(new BoardGoal(GoalType.Obstacle, Info.ObstacleGoal,
-				() => board.NumCells(true, i => i.content == TileContent.Obstacle),
+				GetObstacleCount,
 				GetObstacleHitPoints));
 			Goals.Add(new BoardGoal(GoalType.Waffle, Info.WaffleGoal,
-				() => board.NumCells(true, i => i.content == TileContent.Waffle),
+				GetWafflesCount,
 				GetWafflesHitPoints));
 			Goals.Add(new BoardGoal(GoalType.Ice, Info.IceGoal,
-				() => board.NumCells(true, i => i.content == TileContent.Ice),
+				GetIceCount,
 				GetIceHitPoints));
 			Goals.Add(new BoardGoal(GoalType.Wall, Info.WallGoal,
-				() => board.NumCells(true, i => i.content == TileContent.Wall),
+				GetWallCount,
 				GetWallHitPoints));
 			Goals.Add(new BoardGoal(GoalType.Eggs, eggsGoal,
-				() => board.NumCells(true, i => i.content == TileContent.Egg),
+				GetEggsCount,
 				GetEggsHitPoints));
 			if (Info.MarbleKindGoal > 0) {
 				var internalKind = LevelInfo.TransformSavedItemKind(Info.MarbleKindGoal);
 				var goal = new BoardGoal(internalKind, Info.MarbleCountGoal,
-					() => board.NumCells(true, i => i.kind == internalKind),
-					() => board.NumCells(false, i => i.kind == internalKind));
+					() => GetMarbleCount(internalKind),
+					() => GetMarbleRemaining(internalKind));
 				board.RegisterGoalItemKind(internalKind);
 				Goals.Add(goal);
 			}
 			if (Info.MarbleKindGoal2 > 0) {
 				var internalKind = LevelInfo.TransformSavedItemKind(Info.MarbleKindGoal2);
 				var goal = new BoardGoal(internalKind, Info.MarbleCountGoal2,
-					() => board.NumCells(true, i => i.kind == internalKind),
-					() => board.NumCells(false, i => i.kind == internalKind));
+					() => GetMarbleCount(internalKind),
+					() => GetMarbleRemaining2(internalKind));
 				board.RegisterGoalItemKind(internalKind);
 				Goals.Add(goal);
 			}
 			if (Info.DesertGoal) {
-				Goals.Add(new BoardGoal(GoalType.Desert, board.NumCells(false), () => 0, () => 0));
+				Goals.Add(new BoardGoal(GoalType.Desert, board.NumCells(false), GetNonDesertCellsCount, GetDesertCellsCount));
 			}
 			if (Info.SandGoal) {
-				Goals.Add(new BoardGoal(GoalType.Sand, board.NumCells(false), () => 0, () => 0));
+				Goals.Add(new BoardGoal(GoalType.Sand, board.NumCells(false), GetNonSandCellsCount, GetSandTilesCount));
 			}
 
 			// Goals are updated first so that already completed ones, such as those with a zero
@@ -604,8 +603,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 			var goalSummary = new System.Text.StringBuilder();
 			foreach (var goal in Goals) {
 				// Inside the lambda, goal is the foreach variable, which in C# 5 and later is a
-				// fresh variable on each pass, so each goal counts its own kind.
-				goal.SuspendedCount = () => board.NumSuspended(goal.Kind);
+				// fresh variable on each pass, so each goal counts its own flyers.
+				goal.SuspendedCount = () => GetSuspendedCount(goal);
 				goal.Completed += Goal_Completed;
 				goalSummary.Append($"{goal.Type}: {goal.Target}, ");
 			}
@@ -649,17 +648,17 @@ namespace Match.ScreensAndDialogs.GameScreen
 				// The purchase dialog opens with no return, so execution still reaches the state
 				// check below on the same click.
 				if (!e.AvailableInventory && e.FullPrice == 0) {
-					var isFreePower = PowerUps.IsFreePowerUpAvailable(e.Type);
-					var defaultPrice = PowerUps.GetPowerUpCost(e.Type);
+					var isFreePower = powerUpsController.IsFree(e.PowerUp);
+					var defaultPrice = e.PowerUp.GetPackPrices()[0] / e.PowerUp.GetPackQuantities()[0];
 					UIDialogManager.ShowDialog(City.GetSpecificDialog<PowerUpDialog>(), (args) => {
-						args[PowerUpDialog.TYPE_ARG] = e.Type;
+						args[PowerUpDialog.TYPE_ARG] = e.PowerUp;
 						args[PowerUpDialog.QUANTITIY_ARG] = 1;
 						args[PowerUpDialog.PRICE_ARG] = isFreePower ? 0 : (float)defaultPrice;
 						args[PowerUpDialog.CALLBACK_ARG] = (Action<int, int>)((quantity, price) => {
-							PowerUps.Add(e.Type, quantity, Match.Statistics.Kontagent.Location.Match3, false, false,
+							PowerUps.Add(e.PowerUp, quantity, Match.Statistics.Kontagent.Location.Match3, false, false,
 								null);
 							The.ApplicationData.Save(null);
-							PowerUpsController.UpdatePowerUpCount(e.Button, e.Type);
+							PowerUpsController.UpdatePowerUpCount(e.View, e.PowerUp);
 						});
 					});
 				}
@@ -669,8 +668,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 					return;
 				}
 
-				Widget button = e.Button;
-				PowerUpType type = e.Type;
+				Widget button = e.View;
+				PowerUpType type = e.PowerUp;
 				switch (type) {
 					case PowerUpType.Shovel:
 						StartPaintTileMode(cellPos => {

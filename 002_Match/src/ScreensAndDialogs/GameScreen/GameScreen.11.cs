@@ -11,7 +11,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 		{
 			yield return 0.3f;
 			board.FinalCascadeActive = true;
-			yield return Task.WaitWhile(() => Timeline.IsPlaying);
+			yield return Task.WaitWhile(() => Root.IsRunning);
 			if (kbChars != null) {
 				if (kbChars.Left.DoneAnimation != null) {
 					kbChars.Left.RunAnimation(kbChars.Left.DoneAnimation);
@@ -167,6 +167,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 			Won,
 			WaitingFreezerPowerUp,
 			Reshuffling,
+			Testing,
+			SpecialTurn,
 		}
 
 		private enum TimeFrozenType

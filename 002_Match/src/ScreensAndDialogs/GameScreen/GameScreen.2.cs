@@ -211,9 +211,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 			// number of non-goal main items moves out to keep the main group at three characters.
 			// Goal items already in the main group are placed first. Any goal items left over that
 			// don't fit stay in the other group.
-			var goalItemsFromOther = TakeGoalItems(ref otherItems, goal1, goal2);
+			var goalItemsFromOther = ExtractGoalMarbles(ref otherItems, goal1, goal2);
 			if (!string.IsNullOrEmpty(goalItemsFromOther)) {
-				var goalItemsFromMain = TakeGoalItems(ref mainItems, goal1, goal2);
+				var goalItemsFromMain = ExtractGoalMarbles(ref mainItems, goal1, goal2);
 				var count = Math.Min(goalItemsFromOther.Length, mainItems.Length);
 				var newMainItems = goalItemsFromMain + mainItems.Substring(count) + goalItemsFromOther.Substring(0, count);
 				var newOtherItems = otherItems + mainItems.Substring(0, count) + goalItemsFromOther.Substring(count);

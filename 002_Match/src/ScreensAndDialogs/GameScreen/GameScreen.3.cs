@@ -35,14 +35,14 @@ namespace Match.ScreensAndDialogs.GameScreen
 		{
 			var cell = board.GetCell(pos);
 			var item = cell.Item;
-			return item != null && item.kind >= 0 && !item.HaveKey && item.modifier == ItemModifier.None && !item.predefined && cell.blocked == CellBlocker.None && cell.blockedByTornado == 0 && !cell.isLockedByLongboard && !IsGoalItem(item.kind) && !HasBonusNear(pos);
+			return item != null && item.kind >= 0 && !item.HaveKey && item.modifier == ModType.None && !item.predefined && cell.blocked == CellBlocker.None && cell.blockedByTornado == 0 && !cell.isLockedByLongboard && !IsGoalItem(item.kind) && !HasBonusNear(pos);
 		}
 
 		private bool CanPlaceBonusHereStrict(IntVector2 pos)
 		{
 			var cell = board.GetCell(pos);
 			var item = cell.Item;
-			return item != null && item.kind >= 0 && !item.HaveKey && item.modifier == ItemModifier.None && cell.blocked == CellBlocker.None && cell.blockedByTornado == 0 && !cell.isLockedByLongboard && !HasBonusNear(pos) && !IsGoalItem(item.kind);
+			return item != null && item.kind >= 0 && !item.HaveKey && item.modifier == ModType.None && cell.blocked == CellBlocker.None && cell.blockedByTornado == 0 && !cell.isLockedByLongboard && !HasBonusNear(pos) && !IsGoalItem(item.kind);
 		}
 
 		private bool CanPlaceBonusHereLoose(IntVector2 pos)
@@ -50,7 +50,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			var cell = board.GetCell(pos);
 			var item = cell.Item;
 			// Empty cells are allowed here, unlike the strict checks.
-			return ((item == null || item != null && item.kind >= 0 && !item.HaveKey && item.modifier == ItemModifier.None) && cell.blocked == CellBlocker.None && cell.blockedByTornado == 0 && !cell.isLockedByLongboard);
+			return ((item == null || item != null && item.kind >= 0 && !item.HaveKey && item.modifier == ModType.None) && cell.blocked == CellBlocker.None && cell.blockedByTornado == 0 && !cell.isLockedByLongboard);
 		}
 
 		private IEnumerator<object> SetupBoard()
@@ -100,6 +100,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			}
 			board.IsGoalNotAchieved = IsGoalNotAchieved;
 			board.IsSingleGoalLeft = IsSingleGoalLeft;
+			board.Goals = Goals;
 			board.CalcGoalBasedCellPriorityForKite = CalcGoalBasedCellPriorityForKite;
 			board.GetGoalTypeForKite = GetGoalTypeForKite;
 			board.HandleWindPowerup = SwapItemsByClaw;
@@ -742,17 +743,13 @@ namespace Match.ScreensAndDialogs.GameScreen
 						}
 						foreach (var booster in variant)
 						{
-							if (Boosters.Spend(booster, -1, levelIdentity))
-							{
-								saveProgress = true;
-								OnBoosterStats(levelIdentity, booster);
-							}
+							SpendBooster(booster, ref saveProgress);
 						}
 						break;
 					}
 				}
 			}
-			// Progress is saved only when at least one Spend call reported a change.
+			// Progress is saved only when at least one booster was spent.
 			if (saveProgress)
 			{
 				The.ApplicationData.Save();

@@ -461,7 +461,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 					return;
 				}
 				button["PlusGroup"].RunAnimation("Start");
-				PowerUps.ShowPacksPurchaseDialog(city, type, (i, power, prices, isfl) => { });
+				PowerUps.ShowPacksPurchaseDialog(city, type, (quantity, price) => { });
 				return;
 			}
 			// Each block toggles its own booster and switches all the others off. Pressing a
@@ -475,7 +475,6 @@ namespace Match.ScreensAndDialogs.GameScreen
 						if (state == State.Idle || state == State.TurnProcessing || state == State.Tutorial) {
 							state = State.TurnProcessing;
 							TakeOnePowerUp(button, type);
-							board.DestroyCell(pos, true, true);
 						}
 						powerUpsController.SetDefault(powerUpButton);
 						HideSelectedBoosterInfo(PowerUpType.Shovel);
@@ -495,9 +494,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						if (state == State.Idle || state == State.TurnProcessing || state == State.Tutorial) {
 							state = State.TurnProcessing;
 							TakeOnePowerUp(button, type);
-							if (board.RunWaterfallEffect(pos)) {
-								LifecycleTracker.Get(this).WaterfallActivated();
-							}
+							LifecycleTracker.Get(this).WaterfallActivated();
 						}
 						powerUpsController.SetDefault(powerUpButton);
 						HideSelectedBoosterInfo(PowerUpType.Waterfall);
@@ -517,7 +514,6 @@ namespace Match.ScreensAndDialogs.GameScreen
 						if (state == State.Idle || state == State.TurnProcessing || state == State.Tutorial) {
 							state = State.TurnProcessing;
 							TakeOnePowerUp(button, type);
-							board.RunStripesEffect(pos);
 						}
 						powerUpsController.SetDefault(powerUpButton);
 						HideSelectedBoosterInfo(PowerUpType.Stripes);
@@ -537,7 +533,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						if (state == State.Idle || state == State.TurnProcessing || state == State.Tutorial) {
 							state = State.TurnProcessing;
 							TakeOnePowerUp(button, type);
-							board.RunEarthquakeEffect(pos);
+							boardPlaceholder.RunAnimation("Earthquake");
 						}
 						powerUpsController.SetDefault(powerUpButton);
 						HideSelectedBoosterInfo(PowerUpType.Earthquake);
@@ -557,7 +553,6 @@ namespace Match.ScreensAndDialogs.GameScreen
 						if (state == State.Idle || state == State.TurnProcessing || state == State.Tutorial) {
 							state = State.TurnProcessing;
 							TakeOnePowerUp(button, type);
-							board.RunWindEffect(pos);
 						}
 						powerUpsController.SetDefault(powerUpButton);
 						HideSelectedBoosterInfo(PowerUpType.Wind);
@@ -577,7 +572,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						if (state == State.Idle || state == State.TurnProcessing || state == State.Tutorial) {
 							state = State.TurnProcessing;
 							TakeOnePowerUp(button, type);
-							board.RunShuffleEffect(pos);
+							board.ShuffleTheBestWay();
 						}
 						powerUpsController.SetDefault(powerUpButton);
 						HideSelectedBoosterInfo(PowerUpType.Shuffle);
@@ -701,8 +696,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 					var end = boardContainer.CalcTransitionToSpaceOf(ani) * board.CellCenter(cellIndex);
 					spline.Find<SplinePoint>("End").Position = end / spline.Size;
 					Root.Tasks.Add(Toolbox.Timer(delayTime, () => {
-						ani.Marker(MarkerIds.Start).Play();
-						ani.Tasks.Add(Toolbox.VoiceTimer(3.5f, () => ani.UnlinkAndDispose()));
+						ani.RunAnimation(MarkerIds.Start);
+						ani.Tasks.Add(Toolbox.Timer(3.5f, () => ani.UnlinkAndDispose()));
 					}));
 
 					count++;

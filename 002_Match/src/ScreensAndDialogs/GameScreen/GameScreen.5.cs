@@ -110,7 +110,7 @@ namespace Match.ScreensAndDialogs.GameScreen {
 
         private void UnlockAllPowerUps() {
             PowerUps.UnlockAllCheat = true;
-            var newController = new PowerUpsController(this, createHammer: false);
+            var newController = new PowerUpsController(this, hideControls: false);
             // The new controller keeps the old click handler, and the orientation refresh lays out
             // its buttons.
             newController.ButtonClicked = powerUpsController.ButtonClicked;

@@ -129,7 +129,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			// The Root.Scene check skips this work once the screen has left the scene tree.
 			gameScreen.inGameMenuControl.WillShow += new System.Action(delegate()
 			{
-				if (gameScreen.Root.Scene != null)
+				if (gameScreen.Root.Parent != null)
 				{
 					// ?? keeps the earliest timestamp; later pauses don't overwrite it.
 					gameScreen.gameWasLastPlayed = (gameScreen.gameWasLastPlayed ?? System.DateTime.UtcNow.ToJsonTimestampString());
@@ -147,7 +147,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			{
 				// The isInGameMenuVisible check makes resume run only after a matching WillShow,
 				// so the board is never resumed twice.
-				if (gameScreen.Root.Scene != null && gameScreen.isInGameMenuVisible)
+				if (gameScreen.Root.Parent != null && gameScreen.isInGameMenuVisible)
 				{
 					gameScreen.gameWasLastPlayed = (gameScreen.gameWasLastPlayed ?? System.DateTime.UtcNow.ToJsonTimestampString());
 					gameScreen.isInGameMenuVisible = false;
@@ -167,7 +167,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			});
 			gameScreen.inGameMenuControl.OptionsShowing += new System.Action(delegate()
 			{
-				if (gameScreen.Root.Scene != null)
+				if (gameScreen.Root.Parent != null)
 				{
 					gameScreen.inGameMenuControl.Icon = IconType.InGameOptions;
 				}

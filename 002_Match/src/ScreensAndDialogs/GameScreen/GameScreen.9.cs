@@ -65,7 +65,7 @@ namespace Match.ScreensAndDialogs.GameScreen
                     // When a character already occupies the right slot, the new one is set only
                     // after the hide animation stops, so the swap never shows mid-hide; an empty
                     // slot is filled at once.
-                    if (slot.CurrentCharacter != KBChar.None)
+                    if (slot.CurrentCharacter != Character.None)
                     {
                         slot.Hide().AnimationStopped += () =>
                         {
@@ -350,8 +350,8 @@ namespace Match.ScreensAndDialogs.GameScreen
             // groups show the two combined kinds.
             activeExtraComboHighlight = Root["BonusComboTip"];
             activeExtraComboHighlight.RunAnimation("Show");
-            UpdateComboHighlightItems(kind1, activeExtraComboHighlight["LeftBonuses"]);
-            UpdateComboHighlightItems(kind2, activeExtraComboHighlight["RightBonuses"]);
+            ShowBonusKindIcon(kind1, activeExtraComboHighlight["LeftBonuses"]);
+            ShowBonusKindIcon(kind2, activeExtraComboHighlight["RightBonuses"]);
         }
 
         private void UnhighlightBonus()

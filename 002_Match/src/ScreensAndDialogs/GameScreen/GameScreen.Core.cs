@@ -252,6 +252,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 		/// </summary>
 		IEnumerator<object> DoMarblesMatchedEffect(Item marble)
 		{
+			if (marble.widget != null) {
+				marble.widget.Components.GetOrAdd<MarbleAnimationComponent>().HasShownSpirit = true;
+			}
 			var target = GetMarbleTarget(marble.kind);
 			if (Bot.FrameSkipMode || target == null || flyingMarbleProto == null) {
 				yield break;

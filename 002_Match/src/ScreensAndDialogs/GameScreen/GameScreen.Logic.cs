@@ -404,13 +404,13 @@ namespace Match.ScreensAndDialogs.GameScreen
 			anim.Visible = false;
 			flyingAnimsContainer.AddNode(anim);
 			// replace ShipPieces animation on Grand Canyon 4 with FlyingSaucer
-			if ((city == Match.City.GrandCanyon && Help.CurrentLevelIndex == 3) || city == Match.City.PlanetPizza && Help.CurrentLevelIndex == 3) {
+			if ((city == Match.City.GrandCanyon && levelIdentity.KbIndex == 3) || city == Match.City.PlanetPizza && levelIdentity.KbIndex == 3) {
 				ExplodeHiddenObjectItems(ho, 2.9f);
 				Root.Tasks.Add(AnimateHiddenObjectFlyOverTask(ho, anim));
 				// These levels use the fly-over animation and return early, so the longboard panel
 				// delay below does not apply to them.
 				return;
-			} else if (city == Match.City.SpaceStation && Help.CurrentLevelIndex == 2) {
+			} else if (city == Match.City.SpaceStation && levelIdentity.KbIndex == 2) {
 				// kb3 containter with Mr. Potatoe. Explode all items
 				ExplodeHiddenObjectItems(ho, 666f);
 				Root.Tasks.Add(SS_KB3_AnimateHiddenObjectFlyTask(ho, anim));
@@ -717,7 +717,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			// current tracks how many Drop increments have played; several drops at once play the
 			// animation once for each, back to back.
 			for (int current = 0; ; ) {
-				if (current < goal.GetCurrent()) {
+				if (current < goal.GetCurrent(true, true)) {
 					lockWinningAnimations = true;
 					ani.Visible = true;
 					yield return ani.RunAnimation("Start1");
@@ -737,19 +737,19 @@ namespace Match.ScreensAndDialogs.GameScreen
 			var topChars = kbChars.Right;
 			// Every stage also passes when forceCheatWin is set, so the sequence does not hang
 			// during cheat wins.
-			yield return Task.WaitWhile(() => goal.GetCurrent() < 1 && !forceCheatWin);
+			yield return Task.WaitWhile(() => goal.GetCurrent(true, true) < 1 && !forceCheatWin);
 			topChars.CurrentCharacter = Character.Aliens;
 			lockWinningAnimations = true;
 			topChars.RunAnimation("Aliens1");
 			yield return topChars.Show();
 			lockWinningAnimations = false;
 
-			yield return Task.WaitWhile(() => goal.GetCurrent() < 2 && !forceCheatWin);
+			yield return Task.WaitWhile(() => goal.GetCurrent(true, true) < 2 && !forceCheatWin);
 			lockWinningAnimations = true;
 			yield return topChars.RunAnimation("Aliens2");
 			lockWinningAnimations = false;
 
-			yield return Task.WaitWhile(() => goal.GetCurrent() < 3 && !forceCheatWin);
+			yield return Task.WaitWhile(() => goal.GetCurrent(true, true) < 3 && !forceCheatWin);
 			lockWinningAnimations = true;
 			yield return topChars.RunAnimation("Aliens3");
 			lockWinningAnimations = false;
@@ -759,7 +759,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 		{
 			var goal = Goals.Find(g => g.Type == GoalType.Drop);
 			var topChars = kbChars.Right;
-			yield return Task.WaitWhile(() => goal.GetCurrent() < 1 && !forceCheatWin);
+			yield return Task.WaitWhile(() => goal.GetCurrent(true, true) < 1 && !forceCheatWin);
 			topChars.CurrentCharacter = Character.Peas;
 			lockWinningAnimations = true;
 			// Show is not awaited, so the reveal and Peas01 play together.
@@ -767,12 +767,12 @@ namespace Match.ScreensAndDialogs.GameScreen
 			yield return topChars.RunAnimation("Peas01");
 			lockWinningAnimations = false;
 
-			yield return Task.WaitWhile(() => goal.GetCurrent() < 2 && !forceCheatWin);
+			yield return Task.WaitWhile(() => goal.GetCurrent(true, true) < 2 && !forceCheatWin);
 			lockWinningAnimations = true;
 			yield return topChars.RunAnimation("Peas02");
 			lockWinningAnimations = false;
 
-			yield return Task.WaitWhile(() => goal.GetCurrent() < 3 && !forceCheatWin);
+			yield return Task.WaitWhile(() => goal.GetCurrent(true, true) < 3 && !forceCheatWin);
 			lockWinningAnimations = true;
 			yield return topChars.RunAnimation("Peas03");
 			lockWinningAnimations = false;

@@ -282,8 +282,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 									isBeingClosed = false;
 									state = isWoF ? State.WonCascade : State.Lose;
 									board.LosingPowerUpIndex = null;
-									LevelCompleted?.Invoke(this, new LevelCompleteArgs());
-									LevelPlaySummary.FinishReasonsDescription = Match.Analytics.Types.FinishReasonFlags.Lost;
+									Root.Tasks.Add(ShowLoseBar(loseType == EndOfLimits.Type.Bomb, takeLifeOnExit));
+									LevelPlaySummary.FinishReasonsDescription = Match.Analytics.Types.FinishReasonFlags.None;
 								};
 								var oldMusic = The.SoundManager.StopMusic(0.5f);
 								if (loseType != EndOfLimits.Type.Unknown && !Bot.IsBotTestActive)
@@ -309,7 +309,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 													turnLimit += gain;
 													TotalGainedMoves += gain;
 													goalsAndLimits["AddFX"].RunAnimation("Start");
-													The.SoundManager.PlaySound(ItemLions.WillOfFate.Is() ? "MovesATemplesFlower" : "+5Moves");
+													The.SoundManager.PlaySound(isWoF ? "MovesATemplesFlower" : "+5Moves");
 													handler = true;
 												}
 												else
@@ -725,10 +725,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				yield return The.LevelCompleteSummaryDirector.Update(0.15f);
 			}
 
-			LevelCompleted?.Invoke(this, new LevelCompleteArgs 
-			{
-				Summary = goals
-			});
+			yield return FinalCascadeTask(movesLeft);
 		}
 
 		void SetAnimationSpeed(float speed) 
@@ -1018,8 +1015,8 @@ namespace Match.ScreensAndDialogs.GameScreen
 			yield return ChangeBoardOpacityTask(1f);
 			if (state == State.LevelTransition)
 			{
-				// The new board may already be settling, so it goes to GimmeItem and not Idle.
-				state = board.IsProcessingTurn() ? State.GimmeItem : State.Idle;
+				// The new board may already be settling, so it goes to TurnProcessing and not Idle.
+				state = board.IsProcessingTurn() ? State.TurnProcessing : State.Idle;
 			}
 			BoardSwitched?.Invoke();
 		}

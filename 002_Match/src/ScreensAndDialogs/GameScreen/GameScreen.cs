@@ -301,7 +301,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 					}
 				},
 				{
-					WoodyState.NoMoves,
+					WoodyState.Thinking,
 					new WoodyStateDesc {
 						StartActions = new [] { "NoMovesStart" },
 						EndActions = new [] { "NoMovesEnd" },

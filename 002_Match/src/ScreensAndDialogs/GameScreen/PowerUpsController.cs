@@ -228,6 +228,13 @@ namespace Match.ScreensAndDialogs.GameScreen
 			powerUpButton.Btn.Clicked = () => ButtonClicked?.Invoke(this, powerUpButton);
 		}
 
+		public void SetDefault(PowerUpButton button)
+		{
+			if (activeButton == button) {
+				Deactivate();
+			}
+		}
+
 		public bool IsFree(PowerUpType type)
 		{
 			return freePowerUps.Contains(type);
@@ -247,5 +254,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 		public PowerUpType PowerUp { get; private set; }
 		public Widget View { get; private set; }
 		public Button Btn { get; private set; }
+		public bool AvailableInventory => PowerUps.GetCount(PowerUp) > 0;
+		public int FullPrice => PowerUps.GetPackPrices(PowerUp)[0];
 	}
 }

@@ -16,7 +16,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 		{
 			if (Toolbox.IsInEditor())
 			{
-				if (currentLevel == null || currentLevel.City == City.All)
+				if (currentLevel == null || !currentLevel.City.IsDefined())
 				{
 					return false;
 				}
@@ -40,7 +40,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				}
 				return true;
 			}
-			return The.Progress.GetCityData(City.AndysRoom).IsLevelUnlocked(UnlockLevel);
+			return The.Progress.GetCityData(City.AndysRoom).IsLevelUnlocked(UnlockLevel, null);
 		}
 
 		private readonly Lime.Widget scoreText;
@@ -182,7 +182,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 		private int RoundScore(int score)
 		{
 			int scoreRounder = (score < 50000) ? ((score < 5000) ? 50 : 500) : 5000;
-			return Toolbox.RoundTo<int>(score, scoreRounder);
+			return Toolbox.RoundTo(score, scoreRounder);
 		}
 	}
 }

@@ -174,7 +174,7 @@ namespace Match.ScreensAndDialogs.Map
         {
             using (new LockingFrame(The.World))
             {
-                var empiresBullet = bullets.GetBullet(1);
+                var empiresBullet = bullets.GetBullet(1, null);
                 empiresBullet.RefreshVisualsForCurrentTier();
 
                 RefreshMoneyWithDefferedGoldBunchIncome(rewards.goldBunch, rewards.isHardLevelReward, true);
@@ -190,7 +190,7 @@ namespace Match.ScreensAndDialogs.Map
                 Bullets.Bullet lastBullet = bullets.LastEnabled;
                 // Set before the avatar flight starts.
                 The.Progress.LocalNotificationsConfirmationCounter = 2;
-                Widget rewardWidget = lastBullet.FlyAvatarFrom(bullets.GetPreviousBullet(lastBullet), silent: true);
+                Widget rewardWidget = lastBullet.FlyAvatarFrom(bullets.GetPreviousBullet(lastBullet), showMarkAtEnd: false);
                 // The reward flight is created now but held paused until the camera reaches the
                 // last bullet.
                 rewardWidget.IsRunning = false;

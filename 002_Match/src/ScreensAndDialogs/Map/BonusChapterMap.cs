@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Lime;
 using Match.ScreensAndDialogs.GameScreen;
-using BattleForGooServices;
 using System;
 using Match.Statistics;
 using System.Linq;
@@ -50,7 +49,7 @@ namespace Match.ScreensAndDialogs.Map
 		protected override void ArrivalAnimationBegun()
 		{
 			base.ArrivalAnimationBegun();
-			keyBuildings.UpdateStates(isAnimationDisplayedByNormalMeans: false);
+			keyBuildings.UpdateStates(false);
 		}
 
 		protected override void BulletClicked(int level, int? sublevel, bool requiredSnapshot = true, bool skipSound = false)
@@ -144,18 +143,18 @@ namespace Match.ScreensAndDialogs.Map
 					var startLevelDialog = new StartLevelDialog(
 						() => {
 							isPlayClicked = true;
-							var tierLevel = levels.GetLevel(level);
+							var tierLevel = levels.GetLevel(level, null);
 							tierLevel.IsKBLevel = true;
 
 							return new KeyBuildingLevelTracker(City, levels, tierLevel, level, Close, GetOutroKBScenario(level), 
 							                                   CityExtensions.GetKBCharsConfig(City, level),
 							                                   level >= cityData.Levels.Count,
-							                                   onLevelCompleteWasShown: onLevelCompleted
+							                                   beforeMapCreationHandler: onLevelCompleted
 							                                  ).GameScreen;
 						},
 						() => { RefreshMoneyAndResources(true); },
-						new TierIdentity(City, level, sublevel),
-						levels.GetLevel(level)[0],
+						new TierIdentity(City, level, sublevel, null, 0),
+						levels.GetLevel(level, null)[0],
 						null
 					);
 					startLevelDialog.AssignMapSnapshot();
@@ -175,7 +174,7 @@ namespace Match.ScreensAndDialogs.Map
 		protected void LevelComplete (int levelIndex, GameScreen.GameScreen gameScreen) {
 			The.ApplicationData.GiveFreeMovesTimeStamp = TimeServer.GetTime();
 			LevelStats userLevel;
-			if (cityData.IsLevelCurrent(levelIndex)) {
+			if (cityData.IsLevelCurrent(levelIndex, null)) {
 				userLevel = new LevelStats {
 					FirstAttemptDate = DateTime.Now,
 					tier = 1,
@@ -190,7 +189,7 @@ namespace Match.ScreensAndDialogs.Map
 
 				The.Progress.LastProgressAdvanceTimestamp = TimeServer.GetTime();
 			} else {
-				userLevel = cityData.GetLevel(levelIndex);
+				userLevel = cityData.GetLevel(levelIndex, null);
 				userLevel.alreadyCompleteReplays++;
 				userLevel.attempts = 0;
 				// On a replay the attempt counter is reset and only a better score replaces the
@@ -206,8 +205,8 @@ namespace Match.ScreensAndDialogs.Map
 
 			var session = gameScreen.SessionData;
 			Kontagent.FireEvent(Kontagent.Category.Saga, "level", "complete",
-			                     action: Kontagent.StatsAction.End,
-			                     statGroups: new StatGroup[] {
+			                     Kontagent.StatsAction.End, 0,
+			                     new StatGroup[] {
 					new GroupStandard(),
 					new GroupLocation(gameScreen),
 					new GroupUserStats(The.Progress),
@@ -228,7 +227,7 @@ namespace Match.ScreensAndDialogs.Map
 		public override void ConstructKeyBuilding(int buildingId, KBDialogScenario kbDialogScenario)
 		{
 			// Given zero gold and empty resources, so only the reward flow is triggered.
-			HandleGoldAndResourcesReward(buildingId, null, 0, new Resources(), zeroBulletCase: false, isFotonRequired: true, requiredSnapshot: false);
+			HandleGoldAndResourcesReward(buildingId, null, 0, new Resources(), false, true, false);
 
 			if (isProgressAdvanced) {
 				Root.Tasks.Add(ExecuteTaskWithLockingFrame(ConstructKeyBuildingTask(buildingId)));
@@ -279,7 +278,7 @@ namespace Match.ScreensAndDialogs.Map
 					// than its current Y.
 					var pos = avatarCamera.CalcTransitionToSpaceOf(map["Map"]) * (avatarCamera.Size * 0.5f);
 					pos = new Vector2(pos.X, camera.Position.Y > pos.Y ? pos.Y : camera.Position.Y);
-					camera.SetView(pos, The.Config.MapScaleMin, The.Config.MapScaleMin, isIdempotent: true);
+					camera.SetView(pos, The.Config.MapScaleMin, The.Config.MapScaleMin, true);
 					yield return null;
 				}
 			
@@ -359,7 +358,7 @@ namespace Match.ScreensAndDialogs.Map
 
 		protected void SetCameraOnCurrentKB(Widget kbWidget) {
 			var pos = kbWidget.CalcPositionInSpaceOf(map["Map"]);
-			camera.SetView(pos, The.Config.MapScaleMin, The.Config.MapScaleMin, isIdempotent: true);
+			camera.SetView(pos, The.Config.MapScaleMin, The.Config.MapScaleMin, true);
 			camera.Update(0);
 		}
 

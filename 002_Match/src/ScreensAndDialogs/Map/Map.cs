@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Match.ScreensAndDialogs.GameScreen;
-using Match.ScreensAndDialogs.GameScreen.LevelGoal;
 using Match.ScreensAndDialogs.Map;
 using Match.ScreensAndDialogs.SceneElements;
 using Match.Social;
@@ -801,7 +800,7 @@ namespace Match.ScreensAndDialogs.Map
 				highlighting.Init(highlightSettings);
 				highlightSettings = null;
 
-				yield return Toolbox.FadeIn(highlighting.Root, baseColor);
+				yield return Toolbox.FadeIn(highlighting.Root, baseColor, 0.25f);
 				highlightTimer = 3f;
 				// Shown for 3 seconds, or until a tap or a new highlight request arrives.
 				while (highlightTimer > 0f && !(Input.WasMousePressed() || highlightSettings != null))
@@ -1046,7 +1045,7 @@ namespace Match.ScreensAndDialogs.Map
 				camera.SetView(targetCameraPosition, The.Config.MapScaleMin, The.Config.MapScaleMin);
 			}
 	
-			Root["BtnBuyCoins"].Visible = !Shop.IsEmptyAndUnderage();
+			Root["BtnBuyCoins"].Visible = !Shop.IsEmptyAndUnderage((int) IapIndex.Coins);
 			Root["BtnBuyCoins"].Clicked = OnBtnStoreClick;
 			livesControl = new LivesControl(Root["LivesGroup"]["Lives"], OnBtnLivesClick);
 			keyBuildings = new KeyBuildings(
@@ -1496,7 +1495,7 @@ namespace Match.ScreensAndDialogs.Map
 			// only animate the cost.
 			cityData.KeyBuildings[buildingId].State = KbState.ReachedAndCollected;
 			cityData.Resources.Substract(config.Cost);
-			Kontagent.FireResourceChangedEvent(Kontagent.Location.Map, -config.Cost[ResourceType.Resource1], "res1", "");
+			Kontagent.FireResourceChangedEvent(Kontagent.Location.Map, -config.Cost[ResourceType.Resource1], "res1", "", false);
 			RefreshMoneyAndResources();
 			var isFinished = false;
 			int collectedCount = 0;
@@ -1582,10 +1581,10 @@ namespace Match.ScreensAndDialogs.Map
 						buildingId,
 						Close,
 						GetOutroKBScenario(buildingId),
-						City.GetKBCharsConfig(buildingId));
+						City.GetKBCharsConfig(buildingId), false, null);
 					gameScreen = tracker.GameScreen;
 					return gameScreen;
-				}, () => RefreshMoneyAndResources(), new TierIdentity(City, 0, buildingId), levels.KeyBuildings[buildingId][0],
+				}, () => RefreshMoneyAndResources(), new TierIdentity(City, 0, buildingId, null, 0), levels.KeyBuildings[buildingId][0],
 				GetIntroKBScenario(buildingId).Cues.Last().Character, GetIntroKBScenario(buildingId).Cues.Last().ShowHandler);
 			startLevelDialog.AssignMapSnapshot();
 			bool closed = false;
@@ -2215,7 +2214,7 @@ namespace Match.ScreensAndDialogs.Map
 					if (!giftBoxes.Any(gb => gb.Data.State == GiftBoxState.Reached))
 					{
 						var bullet = currentBullet;
-						BulletClicked(bullet.Index, skipSound: true);
+						BulletClicked(bullet.Index, null, skipSound: true);
 					}
 				}
 			}

@@ -34,7 +34,7 @@ namespace Match.ScreensAndDialogs.Map
 		protected override void ArrivalAnimationBegun()
 		{
 			base.ArrivalAnimationBegun();
-			keyBuildings.UpdateStates(onlyStaticState: false);
+			keyBuildings.UpdateStates(false);
 		}
 
 		protected override void ArrivalAnimationFinished()

@@ -1,4 +1,3 @@
-using BFG;
 using Orange;
 
 namespace Match.ScreensAndDialogs.Map

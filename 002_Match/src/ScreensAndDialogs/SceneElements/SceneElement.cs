@@ -14,5 +14,17 @@ namespace Match.ScreensAndDialogs.SceneElements
 				root.RunAnimation(animation);
 			}
 		}
+
+		/// <summary>
+		/// The screen holding the element pauses or resumes; the element's own tasks follow.
+		/// </summary>
+		public virtual void OnPause(bool paused)
+		{
+			if (paused) {
+				Root.Tasks.Stop();
+			} else {
+				Root.Tasks.Resume();
+			}
+		}
 	}
 }

@@ -8,6 +8,7 @@ using Android.Widget;
 using Java.Lang;
 
 using NotificationBuilder = Android.Support.V4.App.NotificationCompat.Builder;
+using Resource = Match.Resource;
 
 namespace SpaceRanger.Android
 {

@@ -1,0 +1,44 @@
+using System;
+using Lime;
+
+namespace Match.ScreensAndDialogs
+{
+	public partial class Options : Dialog
+	{
+		/// <summary>
+		/// Opens the options over whatever is shown. onBack runs once when the dialog is left with
+		/// its back button; closeOnLoggedOut closes it when the player logs out meanwhile.
+		/// </summary>
+		public Options(bool allowLanguageSelection = false, Action onBack = null, bool closeOnLoggedOut = false)
+			: base("Shell/Options")
+		{
+			FtueTracker.Instance.Log(FtueTracker.Screen.Options);
+			this.allowLanguageSelection = allowLanguageSelection;
+			this.onBack = onBack;
+			this.closeOnLoggedOut = closeOnLoggedOut;
+			Scene = new OptionsDialog.OptionsScene(Root);
+
+			Scene.BackButton.Clicked += () => HandleAndroidBackButton();
+			Scene.NotificationsButton.Clicked += NotificationsButton_Clicked;
+			Scene.LanguagesButton.Clicked += LanguagesButton_Clicked;
+			Scene.CreditsButton.Clicked += CreditsButton_Clicked;
+			Scene.BookmarkOptions.Clicked += BookmarkOptions_Clicked;
+			Scene.BookmarkCustomize.Clicked += BookmarkCustomize_Clicked;
+			Scene.WoodyVoiceButton.Clicked += () => VoicePackOnChange(false);
+			Scene.AliensVoiceButton.Clicked += () => VoicePackOnChange(true);
+			Scene.FacebookLoggedInButton.Clicked += FacebookButton_Clicked;
+			Scene.FacebookLoggedOutButton.Clicked += FacebookButton_Clicked;
+
+			BookmarkOptions_Clicked();
+			VoicePackOnChange(The.Progress.AlienRewardsActivated);
+			UpdateNotificationsButtonState();
+
+			The.SocialManager.LoggedOut += OnLoggedOut;
+			if (Scene.FacebookGroup != null) {
+				The.SocialManager.Synced += SyncFinished;
+				FillFacebookInfo();
+				Root.Updating += UpdatingSocial;
+			}
+		}
+	}
+}
