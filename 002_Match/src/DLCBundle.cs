@@ -30,7 +30,7 @@ namespace Match
 		public static string GetNetStoragePath()
 		{
 			if (UseLocalServer)
-				return "http://192.168.0.36/dlc_bronzecowboy/";
+				return Globals.GameServer + "/dlc_bronzecowboy/";
 			return RemoteStorage.AssetServerUrl + "release/DLC/";
 		}
 

@@ -69,7 +69,7 @@ namespace Match
 
             // Token, code and user id are concatenated unescaped; a promo code containing '/' or
             // '?' changes the path or query and therefore the signature.
-            var url = "https://api.promo.example/redemption/v1/gameTokens/" + gameServiceToken + "/promotions/" + promoCode + "/users/" + currentUserRaveId;
+            var url = Globals.GameServer + "/redemption/v1/gameTokens/" + gameServiceToken + "/promotions/" + promoCode + "/users/" + currentUserRaveId;
 
             var response = await The.HttpClient.GetStringAsync(GetPromoRequestMessage(url));
             // A null value ends redemption here, and the caller grants nothing.

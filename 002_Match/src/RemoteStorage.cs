@@ -56,23 +56,23 @@ namespace Match
 		public static string GetServerUrl()
 		{
 			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.QA) {
-				return "https://qa.progress-server.example/php331";
+				return Globals.GameServer + "/qa/php331";
 			}
 			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.Stage) {
-				return "https://stage.progress-server.example/php33";
+				return Globals.GameServer + "/stage/php33";
 			}
-			return "https://progress-server.example/php33";
+			return Globals.GameServer + "/php33";
 		}
 
 		private static string GetAssetServerUrl()
 		{
 			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.QA) {
-				return "https://qa.assets-cdn.example/php331/assets/";
+				return Globals.GameServer + "/qa/php331/assets/";
 			}
 			if (Toolbox.GetExecutionEnvironment() == ExecutionEnvironment.Stage) {
-				return "https://stage.assets-cdn.example/php33/assets/";
+				return Globals.GameServer + "/stage/php33/assets/";
 			}
-			return "https://assets-cdn.example/php33/assets/";
+			return Globals.GameServer + "/php33/assets/";
 		}
 
 		/// <summary>

@@ -15,11 +15,26 @@ namespace Match
 
 		public Resources()
 		{
+			AddMissingTypes();
 		}
 
 		public Resources(Dictionary<ResourceType, int> values)
 		{
 			Values = new Dictionary<ResourceType, int>(values);
+			AddMissingTypes();
+		}
+
+		/// <summary>
+		/// Callers index Values directly, so every resource type has an entry.
+		/// </summary>
+		[YuzuAfterDeserialization]
+		public void AddMissingTypes()
+		{
+			foreach (ResourceType type in System.Enum.GetValues(typeof(ResourceType))) {
+				if (!Values.ContainsKey(type)) {
+					Values[type] = 0;
+				}
+			}
 		}
 
 		public int this[ResourceType type]

@@ -66,6 +66,7 @@ namespace Android.App
 			manifest = null;
 			resourceValues = null;
 			Application.Context = new Application ();
+			System.Threading.SynchronizationContext.SetSynchronizationContext (new MainThreadSynchronizationContext ());
 		}
 
 		internal static AndroidManifest Manifest {
@@ -173,6 +174,7 @@ namespace Android.App
 		{
 			SystemClock.Advance ((long) Math.Round (seconds * 1000));
 			FireAlarms ();
+			Looper.MainLooper.Queue.RunPosted ();
 			Looper.MainLooper.Queue.RunIdleHandlers ();
 		}
 

@@ -105,9 +105,28 @@ namespace Android.OS
 	{
 		readonly object sync = new object ();
 		readonly List<IIdleHandler> idleHandlers = new List<IIdleHandler> ();
+		readonly Queue<Action> posted = new Queue<Action> ();
 
 		internal MessageQueue ()
 		{
+		}
+
+		internal void Post (Action action)
+		{
+			lock (sync)
+				posted.Enqueue (action);
+		}
+
+		/// <summary>Runs the work posted to the main thread (its SynchronizationContext) before this frame.</summary>
+		internal void RunPosted ()
+		{
+			Action[] actions;
+			lock (sync) {
+				actions = posted.ToArray ();
+				posted.Clear ();
+			}
+			foreach (var a in actions)
+				a ();
 		}
 
 		public void AddIdleHandler (IIdleHandler handler)
@@ -139,6 +158,28 @@ namespace Android.OS
 			[Register ("queueIdle", "()Z", "")]
 			bool QueueIdle ();
 		}
+	}
+
+	/// <summary>The main thread's SynchronizationContext, as on a device: posted work runs on the main looper, on the host's frames.</summary>
+	sealed class MainThreadSynchronizationContext : System.Threading.SynchronizationContext
+	{
+		readonly System.Threading.Thread mainThread = System.Threading.Thread.CurrentThread;
+
+		public override void Post (System.Threading.SendOrPostCallback d, object state) => Looper.MainLooper.Queue.Post (() => d (state));
+
+		public override void Send (System.Threading.SendOrPostCallback d, object state)
+		{
+			if (System.Threading.Thread.CurrentThread == mainThread) {
+				d (state);
+				return;
+			}
+			using (var done = new System.Threading.ManualResetEventSlim ()) {
+				Post ((s) => { try { d (s); } finally { done.Set (); } }, state);
+				done.Wait ();
+			}
+		}
+
+		public override System.Threading.SynchronizationContext CreateCopy () => this;
 	}
 
 	/// <summary>The policies are kept; this device reports no violations of its own.</summary>

@@ -573,7 +573,7 @@ namespace Lime
 					n = found;
 					continue;
 				}
-				var blank = CreateBlank(last ? type : typeof(Frame));
+				var blank = CreateBlank(last ? type : typeof(Button));
 				blank.Id = ids[i];
 				blank.isBlank = true;
 				n.Nodes.Add(blank);
@@ -584,8 +584,11 @@ namespace Lime
 
 		private static Node CreateBlank(Type type)
 		{
-			if (type.IsAbstract || type == typeof(Widget) || type == typeof(Node)) {
-				return type.IsAssignableFrom(typeof(Frame)) ? new Frame() : throw new Exception("Can't create blank {0}", type.Name);
+			if (type.IsAssignableFrom(typeof(Button))) {
+				return new Button();
+			}
+			if (type.IsAbstract) {
+				throw new Exception("Can't create blank {0}", type.Name);
 			}
 			var ctor = type.GetConstructor(Type.EmptyTypes);
 			if (ctor == null) {

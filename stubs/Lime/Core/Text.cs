@@ -57,7 +57,7 @@ namespace Lime
 		public Vector2 WorldPos { get; set; }
 	}
 
-	public abstract class TextBase : Widget, IText
+	public abstract class TextBase : Image, IText
 	{
 		private string text = string.Empty;
 
@@ -140,7 +140,7 @@ namespace Lime
 		}
 	}
 
-	public class RichText : TextBase
+	public class RichText : SimpleText
 	{
 		public static string Escape(string text)
 		{

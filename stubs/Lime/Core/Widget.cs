@@ -686,7 +686,9 @@ namespace Lime
 		D,
 	}
 
-	public class Image : Widget, IImageCombinerArg
+	// Scenes are blank here, so a widget that a lookup adds (a blank Button, see Node.CreateBlank)
+	// must answer to every cast the game makes of it: Frame, Image, the texts and Button are one line.
+	public class Image : Frame, IImageCombinerArg
 	{
 		private bool skipRender;
 
@@ -738,7 +740,7 @@ namespace Lime
 		}
 	}
 
-	public class Button : Widget
+	public class Button : RichText
 	{
 		private string text;
 

@@ -24,7 +24,7 @@ namespace Match.Analytics.Types
 	    }
 
 	    private static readonly string settingsFile;
-	    const string serverUrl = "http://stats.example/bc_sandbox/register.php";
+	    static readonly string serverUrl = Globals.GameServer + "/bc_sandbox/register.php";
 
 	    public static bool Enabled;
 	    public static bool IsEnabledForBot;
