@@ -31,6 +31,7 @@ namespace Host
 				switch (parts[0]) {
 					case "screen": PrintScreen(); break;
 					case "tap": Tap(arg); break;
+					case "type": Window.Current?.Input.TypeText(arg ?? ""); break;
 					case "back": AndroidHost.Back(); break;
 					case "wait": Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); continue;
 					case "pause": AndroidHost.Pause(); break;
@@ -64,11 +65,17 @@ namespace Host
 			throw new DirectoryNotFoundException("002_Match not found; set MATCH_APP_FOLDER");
 		}
 
+		/// <summary>Runs frames for this many seconds, paced to the wall clock as on a device, so the work the game leaves to other threads keeps up.</summary>
 		static void Run(float seconds)
 		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
 			for (var t = 0f; t < seconds && AndroidHost.Activity != null; t += Step) {
 				AndroidHost.Frame(Step);
 				ActivityDelegate.Instance?.RunFrame(Step);
+				var ahead = t + Step - (float)clock.Elapsed.TotalSeconds;
+				if (ahead > 0) {
+					System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
+				}
 			}
 		}
 

@@ -613,7 +613,8 @@ namespace Lime
 					return path + ext;
 				}
 			}
-			return null;
+			// No file: the path stands for the blank scene that loading it gives.
+			return path;
 		}
 
 		/// <summary>
