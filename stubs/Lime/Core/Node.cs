@@ -126,7 +126,18 @@ namespace Lime
 		public T GetComponent<T>() where T : class => Components.Get<T>();
 		public List<Folder> Folders { get; set; } = new List<Folder>();
 		public Node3D AsNode3D => this as Node3D;
-		public Widget ParentWidget => Parent as Widget;
+		/// <summary>The nearest widget above this node (a blank scene may put a widget straight under a 3D node).</summary>
+		public Widget ParentWidget
+		{
+			get {
+				for (var n = Parent; n != null; n = n.Parent) {
+					if (n is Widget w) {
+						return w;
+					}
+				}
+				return null;
+			}
+		}
 		public Node FirstChild => Nodes.Count > 0 ? Nodes[0] : null;
 		public Node LastChild => Nodes.Count > 0 ? Nodes[Nodes.Count - 1] : null;
 

@@ -742,7 +742,7 @@ namespace Lime
 
 	public class Button : RichText
 	{
-		private string text;
+		private string text = string.Empty;
 
 		public BitSet32 EnableMask = BitSet32.Full;
 
