@@ -92,7 +92,7 @@ namespace Host
 					continue;
 				}
 				var text = (widget as IText)?.Text;
-				Console.WriteLine(text == null ? widget.Id : widget.Id + ": " + text);
+				Console.WriteLine(string.IsNullOrEmpty(text) ? widget.Id : widget.Id + ": " + text);
 			}
 		}
 
