@@ -164,15 +164,21 @@ namespace Lime
 
 		public static string FixAntPath(string path) => path?.Replace('\\', '/');
 
+		/// <summary>
+		/// A marker that no scene supplied sits at frame 0, before the Stop marker that ends the blank
+		/// animation one frame later (or after its animators' keys).
+		/// </summary>
 		internal Marker AddBlankMarker(string id, bool first)
 		{
-			var m = new Marker(id, 0);
-			if (first) {
-				m.Owner = Markers;
-				Markers.Insert(0, m);
-			} else {
-				Markers.Add(m);
+			var end = Markers.LastOrDefault(m => m.Id == null && m.Action == MarkerAction.Stop);
+			if (end == null) {
+				var frame = Math.Max(1, EffectiveAnimators.Select(a => a.Duration).DefaultIfEmpty(0).Max());
+				end = new Marker(null, frame, MarkerAction.Stop);
+				Markers.Add(end);
 			}
+			var m = new Marker(id, 0);
+			m.Owner = Markers;
+			Markers.Insert(first ? 0 : Markers.IndexOf(end), m);
 			return m;
 		}
 
@@ -232,7 +238,7 @@ namespace Lime
 			if (!IsRunning) {
 				return;
 			}
-			if (OwnerIsBlank && !EffectiveAnimators.Any()) {
+			if (OwnerIsBlank && !EffectiveAnimators.Any(a => a.Keys.Count > 0)) {
 				PassBlankMarkers();
 				return;
 			}

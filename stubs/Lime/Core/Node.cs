@@ -587,10 +587,21 @@ namespace Lime
 				var blank = CreateBlank(last ? type : typeof(Button));
 				blank.Id = ids[i];
 				blank.isBlank = true;
+				blank.AddBlankTracks();
 				n.Nodes.Add(blank);
 				n = blank;
 			}
 			return n;
+		}
+
+		/// <summary>
+		/// A blank node has the tracks a scene node has, with no keys: the Trigger track.
+		/// </summary>
+		private void AddBlankTracks()
+		{
+			if (!Animators.TryFind("Trigger", out _)) {
+				Animators.Add(new Animator<string> { TargetPropertyPath = "Trigger" });
+			}
 		}
 
 		private static Node CreateBlank(Type type)
@@ -658,6 +669,7 @@ namespace Lime
 		{
 			isBlank = true;
 			ContentsPath = path;
+			AddBlankTracks();
 			if (!Components.Contains<AssetBundlePathComponent>()) {
 				Components.Add(new AssetBundlePathComponent(path));
 			}
