@@ -363,6 +363,10 @@ namespace Match
 				{
 					Progress = new GameProgress();
 					Progress.Init();
+					// A reset skips the intro, as the ResetGameProgress flag does; ResetForTutorial
+					// starts over with it.
+					if (newProgressAction == NewProgressAction.Reset)
+						Progress.IntroShown = true;
 					Logger.Write("Created fresh progress for user {0}", owner);
 				}
 
