@@ -194,8 +194,6 @@ namespace Android.OS
 
 		public static void SetThreadPolicy (ThreadPolicy policy) => CurrentThreadPolicy = policy;
 		public static void SetVmPolicy (VmPolicy policy) => CurrentVmPolicy = policy;
-		public static ThreadPolicy GetThreadPolicy () => CurrentThreadPolicy;
-		public static VmPolicy GetVmPolicy () => CurrentVmPolicy;
 
 		[Register ("android/os/StrictMode$OnThreadViolationListener", "", "")]
 		public interface IOnThreadViolationListener : IJavaObject
@@ -211,57 +209,23 @@ namespace Android.OS
 
 		public sealed class ThreadPolicy : Java.Lang.Object
 		{
-			internal ThreadPolicy (Builder b)
-			{
-				DetectsAll = b.detectAll;
-				PenaltyLog = b.penaltyLog;
-				Executor = b.executor;
-				Listener = b.listener;
-			}
-
-			public bool DetectsAll { get; }
-			public bool PenaltyLog { get; }
-			public Java.Util.Concurrent.IExecutor Executor { get; }
-			public IOnThreadViolationListener Listener { get; }
-
 			public sealed class Builder : Java.Lang.Object
 			{
-				internal bool detectAll, penaltyLog;
-				internal Java.Util.Concurrent.IExecutor executor;
-				internal IOnThreadViolationListener listener;
-
-				public Builder DetectAll () { detectAll = true; return this; }
-				public Builder PenaltyLog () { penaltyLog = true; return this; }
-				public Builder PenaltyListener (Java.Util.Concurrent.IExecutor executor, IOnThreadViolationListener listener) { this.executor = executor; this.listener = listener; return this; }
-				public ThreadPolicy Build () => new ThreadPolicy (this);
+				public Builder DetectAll () => this;
+				public Builder PenaltyLog () => this;
+				public Builder PenaltyListener (Java.Util.Concurrent.IExecutor executor, IOnThreadViolationListener listener) => this;
+				public ThreadPolicy Build () => new ThreadPolicy ();
 			}
 		}
 
 		public sealed class VmPolicy : Java.Lang.Object
 		{
-			internal VmPolicy (Builder b)
-			{
-				DetectsAll = b.detectAll;
-				PenaltyLog = b.penaltyLog;
-				Executor = b.executor;
-				Listener = b.listener;
-			}
-
-			public bool DetectsAll { get; }
-			public bool PenaltyLog { get; }
-			public Java.Util.Concurrent.IExecutor Executor { get; }
-			public IOnVmViolationListener Listener { get; }
-
 			public sealed class Builder : Java.Lang.Object
 			{
-				internal bool detectAll, penaltyLog;
-				internal Java.Util.Concurrent.IExecutor executor;
-				internal IOnVmViolationListener listener;
-
-				public Builder DetectAll () { detectAll = true; return this; }
-				public Builder PenaltyLog () { penaltyLog = true; return this; }
-				public Builder PenaltyListener (Java.Util.Concurrent.IExecutor executor, IOnVmViolationListener listener) { this.executor = executor; this.listener = listener; return this; }
-				public VmPolicy Build () => new VmPolicy (this);
+				public Builder DetectAll () => this;
+				public Builder PenaltyLog () => this;
+				public Builder PenaltyListener (Java.Util.Concurrent.IExecutor executor, IOnVmViolationListener listener) => this;
+				public VmPolicy Build () => new VmPolicy ();
 			}
 		}
 	}
