@@ -6,8 +6,6 @@ namespace Com.Dalrivel.Bfglib.Replacements
 {
 	public static class JavaClasses
 	{
-		static bool registered;
-
 		[ModuleInitializer]
 		internal static void RegisterOnLoad()
 		{
@@ -15,17 +13,11 @@ namespace Com.Dalrivel.Bfglib.Replacements
 		}
 
 		/// <summary>
-		/// Registers every replacement once. It runs when this library is loaded; a host or a test
+		/// Registers every replacement (again is harmless). It runs when this library is loaded; a host or a test
 		/// that reaches the bindings first calls it itself.
 		/// </summary>
 		public static void Register()
 		{
-			lock (typeof(JavaClasses)) {
-				if (registered) {
-					return;
-				}
-				registered = true;
-			}
 			JavaReplacements.Register("com/dalrivel/bfglib/lorvozaManager", typeof(LorvozaManagerJava));
 			JavaReplacements.Register("com/dalrivel/bfglib/lorvozaActivity", typeof(LorvozaActivityJava));
 			JavaReplacements.Register("com/dalrivel/bfglib/bfgreporting/lorvozaRave", typeof(LorvozaRaveJava));

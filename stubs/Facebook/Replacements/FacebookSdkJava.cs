@@ -28,8 +28,6 @@ namespace Xamarin.Facebook.Replacements
 
 	public static class JavaClasses
 	{
-		static bool registered;
-
 		[ModuleInitializer]
 		internal static void RegisterOnLoad()
 		{
@@ -38,12 +36,6 @@ namespace Xamarin.Facebook.Replacements
 
 		public static void Register()
 		{
-			lock (typeof(JavaClasses)) {
-				if (registered) {
-					return;
-				}
-				registered = true;
-			}
 			JavaReplacements.Register("com/facebook/FacebookSdk", typeof(FacebookSdkJava));
 		}
 	}
