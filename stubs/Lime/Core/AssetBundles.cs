@@ -1,7 +1,8 @@
-// Stand-in for the Lime engine: asset bundles over folders of plain files.
+// Stand-in for the Lime engine: asset bundles over folders of plain files, and packed bundles as zips of them.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 
 namespace Lime
@@ -120,19 +121,16 @@ namespace Lime
 		public override IEnumerable<string> EnumerateFiles(string path = null, string extension = null)
 		{
 			if (!Directory.Exists(Root)) {
-				yield break;
+				return Enumerable.Empty<string>();
 			}
+			return Filter(Directory.EnumerateFiles(Root, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(Root, f).Replace('\\', '/')), path, extension);
+		}
+
+		protected static IEnumerable<string> Filter(IEnumerable<string> files, string path, string extension)
+		{
 			var prefix = Normalize(path) ?? string.Empty;
-			foreach (var f in Directory.EnumerateFiles(Root, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)) {
-				var rel = Path.GetRelativePath(Root, f).Replace('\\', '/');
-				if (!rel.StartsWith(prefix, StringComparison.Ordinal)) {
-					continue;
-				}
-				if (extension != null && !rel.EndsWith(extension, StringComparison.OrdinalIgnoreCase)) {
-					continue;
-				}
-				yield return rel;
-			}
+			return files.Where(f => f.StartsWith(prefix, StringComparison.Ordinal) && (extension == null || f.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
+				.OrderBy(f => f, StringComparer.Ordinal);
 		}
 
 		public override void DeleteFile(string path) => File.Delete(Full(path));
@@ -148,9 +146,10 @@ namespace Lime
 	}
 
 	/// <summary>
-	/// A packed bundle, here a folder of plain files. A name that is an existing folder is used as is;
-	/// any other name is a folder under <see cref="BundlesRoot"/>: LIME_BUNDLES_DIR when set, else the
-	/// "Bundles" folder of the Android host's app folder, else "Bundles" beside the application.
+	/// A packed bundle: a zip of the bundle's plain files, or a folder of them. A name that is an existing
+	/// file or folder is used as is; any other name is under <see cref="BundlesRoot"/>: LIME_BUNDLES_DIR
+	/// when set, else the "Bundles" folder of the Android host's app folder, else "Bundles" beside the
+	/// application. A zip is read only.
 	/// </summary>
 	public class PackedAssetBundle : FolderAssetBundle
 	{
@@ -174,24 +173,117 @@ namespace Lime
 
 		public string Name { get; }
 
-		public PackedAssetBundle(string resourceId, string assemblyName = null) : base(ResolveFolder(resourceId))
+		private readonly ZipArchive zip;
+		private readonly Dictionary<string, ZipArchiveEntry> entries;
+
+		public PackedAssetBundle(string resourceId, string assemblyName = null) : base(Resolve(resourceId))
 		{
 			Name = resourceId;
+			if (File.Exists(Root)) {
+				zip = new ZipArchive(new FileStream(Root, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Delete));
+				entries = zip.Entries.Where(e => !e.FullName.EndsWith("/")).ToDictionary(e => Normalize(e.FullName));
+			}
 		}
 
 		public PackedAssetBundle(string path, AssetBundleFlags flags) : this(path)
 		{
 		}
 
-		private static string ResolveFolder(string name)
+		private static string Resolve(string name)
 		{
-			if (Directory.Exists(name)) {
+			if (Directory.Exists(name) || File.Exists(name)) {
 				return name;
 			}
 			return Path.Combine(BundlesRoot, name);
 		}
 
-		public static bool IsBundleCorrupted(string path) => !Directory.Exists(ResolveFolder(path));
+		private ZipArchiveEntry Entry(string path) =>
+			entries.TryGetValue(Normalize(path), out var e) ? e : throw new FileNotFoundException($"Asset '{path}' doesn't exist", path);
+
+		public override Stream OpenFile(string path, FileMode mode = FileMode.Open)
+		{
+			if (zip == null) {
+				return base.OpenFile(path, mode);
+			}
+			if (mode != FileMode.Open) {
+				throw new NotSupportedException("A packed bundle is read only");
+			}
+			var entry = Entry(path);
+			var copy = new MemoryStream();
+			lock (zip) {
+				using (var s = entry.Open()) {
+					s.CopyTo(copy);
+				}
+			}
+			copy.Position = 0;
+			return copy;
+		}
+
+		public override bool FileExists(string path) => zip == null ? base.FileExists(path) : !string.IsNullOrEmpty(path) && entries.ContainsKey(Normalize(path));
+		public override IEnumerable<string> EnumerateFiles(string path = null, string extension = null) => zip == null ? base.EnumerateFiles(path, extension) : Filter(entries.Keys, path, extension);
+		public override DateTime GetFileLastWriteTime(string path) => zip == null ? base.GetFileLastWriteTime(path) : Entry(path).LastWriteTime.UtcDateTime;
+		public override int GetFileSize(string path) => zip == null ? base.GetFileSize(path) : (int)Entry(path).Length;
+
+		public override void DeleteFile(string path)
+		{
+			if (zip != null) {
+				throw new NotSupportedException("A packed bundle is read only");
+			}
+			base.DeleteFile(path);
+		}
+
+		public override void ImportFile(string path, Stream stream, int reserve, string sourceExtension, DateTime time, AssetAttributes attributes, byte[] cookingRulesSHA1)
+		{
+			if (zip != null) {
+				throw new NotSupportedException("A packed bundle is read only");
+			}
+			base.ImportFile(path, stream, reserve, sourceExtension, time, attributes, cookingRulesSHA1);
+		}
+
+		public override void Dispose()
+		{
+			zip?.Dispose();
+			base.Dispose();
+		}
+
+		/// <summary>
+		/// A folder is sound; a file is sound when it opens as a zip and every file in it reads back with
+		/// its checksum (CRC-32).
+		/// </summary>
+		public static bool IsBundleCorrupted(string path)
+		{
+			var full = Resolve(path);
+			if (Directory.Exists(full)) {
+				return false;
+			}
+			try {
+				using (var archive = ZipFile.OpenRead(full)) {
+					return archive.Entries.Any(e => {
+						using (var s = e.Open()) {
+							return Crc32(s) != e.Crc32;
+						}
+					});
+				}
+			} catch (System.Exception e) when (e is IOException || e is InvalidDataException || e is UnauthorizedAccessException) {
+				return true;
+			}
+		}
+
+		private static uint Crc32(Stream stream)
+		{
+			var crc = 0xFFFFFFFFu;
+			var buffer = new byte[81920];
+			int n;
+			while ((n = stream.Read(buffer, 0, buffer.Length)) > 0) {
+				for (var i = 0; i < n; i++) {
+					crc ^= buffer[i];
+					for (var k = 0; k < 8; k++) {
+						crc = (crc >> 1) ^ (0xEDB88320u & (uint)-(int)(crc & 1));
+					}
+				}
+			}
+			return ~crc;
+		}
 	}
 
 	[Flags]
