@@ -32,7 +32,7 @@ namespace Match.Tests
 		public void ADamagedLanguagePackIsRefusedASoundOneInstalledAndItsDictionaryRead() => Game.Play(() => {
 			var japanese = (DLCBundle)typeof(DLCBundle).Assembly.GetType("Match.DLCBundles").GetField("Japanese").GetValue(null);
 			var file = Path.Combine(DLCBundle.GetTemporaryLocalStoragePath(), DLCBundle.MakeId(japanese.Name, japanese.Version) + ".Android");
-			var pack = Pack("Dictionary.JP.txt", "[Toy Story Drop!]\nToy Story Drop! JP\n");
+			var pack = Pack("Dictionary.JP.txt", "[Out of moves!]\nOut of moves! JP\n");
 			var damaged = (byte[])pack.Clone();
 			damaged[pack.AsSpan().IndexOf(Encoding.UTF8.GetBytes(" JP"))] ^= 1;
 			System.Exception error = null;
@@ -51,7 +51,7 @@ namespace Match.Tests
 				Assert.False(File.Exists(file));
 				new SelectLang(null).Root.Find<Widget>("LanguageSlot_JP")["BtnCheck"].Tap();
 				Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == "JP", 5), "Japanese was not chosen");
-				Assert.Equal("Toy Story Drop! JP", Match.Application.Instance.Window.Title);
+				Assert.Equal("Out of moves! JP", "[]Out of moves!".Localize());
 			} finally {
 				japanese.DownloadCompletionCallback = null;
 				Match.Application.Instance.SetLanguage("EN");

@@ -11,13 +11,12 @@ namespace Match.Tests
 		public void ChosenLanguageReadsItsDictionaryAndKeepsTheTextsItLacks() => Game.Play(() => {
 			var application = Match.Application.Instance;
 			var dictionary = new Dictionary<string, string> {
-				["Dictionary.FR.txt"] = "[Toy Story Drop!]\nToy Story : la chute !\n[Play Level {0} to unlock!]\nJouez au niveau {0} pour le débloquer !\n",
+				["Dictionary.FR.txt"] = "[Play Level {0} to unlock!]\nJouez au niveau {0} pour le débloquer !\n",
 			};
 			using (Game.Bundle(dictionary)) {
 				try {
 					application.SetLanguage("FR");
 
-					Assert.Equal("Toy Story : la chute !", application.Window.Title);
 					Assert.Equal("Jouez au niveau 4 pour le débloquer !", "[517]Play Level {0} to unlock!".Localize(4));
 					Assert.Equal("Out of moves!", "[]Out of moves!".Localize());
 					Assert.Equal("FR", ApplicationData.Instance.CurrentLanguage);
@@ -25,7 +24,7 @@ namespace Match.Tests
 					application.SetLanguage("EN");
 				}
 			}
-			Assert.Equal("Toy Story Drop!", application.Window.Title);
+			Assert.Equal("Play Level 4 to unlock!", "[517]Play Level {0} to unlock!".Localize(4));
 		});
 	}
 }

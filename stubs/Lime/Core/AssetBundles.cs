@@ -259,30 +259,16 @@ namespace Lime
 			try {
 				using (var archive = ZipFile.OpenRead(full)) {
 					return archive.Entries.Any(e => {
+						var crc = new System.IO.Hashing.Crc32();
 						using (var s = e.Open()) {
-							return Crc32(s) != e.Crc32;
+							crc.Append(s);
 						}
+						return crc.GetCurrentHashAsUInt32() != e.Crc32;
 					});
 				}
 			} catch (System.Exception e) when (e is IOException || e is InvalidDataException || e is UnauthorizedAccessException) {
 				return true;
 			}
-		}
-
-		private static uint Crc32(Stream stream)
-		{
-			var crc = 0xFFFFFFFFu;
-			var buffer = new byte[81920];
-			int n;
-			while ((n = stream.Read(buffer, 0, buffer.Length)) > 0) {
-				for (var i = 0; i < n; i++) {
-					crc ^= buffer[i];
-					for (var k = 0; k < 8; k++) {
-						crc = (crc >> 1) ^ (0xEDB88320u & (uint)-(int)(crc & 1));
-					}
-				}
-			}
-			return ~crc;
 		}
 	}
 
