@@ -3,6 +3,7 @@
 // (see README.md, "Start").
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Android.App;
@@ -22,28 +23,29 @@ namespace Host
 			AndroidHost.Launch(typeof(Match.MainActivity));
 			Run(StartSeconds);
 			string line;
-			while ((line = Console.In.ReadLine()) != null) {
+			while (AndroidHost.Activity != null && (line = Console.In.ReadLine()) != null) {
 				var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
 				if (parts.Length == 0) {
 					continue;
 				}
 				var arg = parts.Length > 1 ? parts[1].Trim() : null;
+				var seconds = SettleSeconds;
 				switch (parts[0]) {
 					case "screen": PrintScreen(); break;
 					case "tap": Tap(arg); break;
+					case "drag": Drag(arg); break;
 					case "type": Window.Current?.Input.TypeText(arg ?? ""); break;
+					case "key": PressKey(arg); break;
+					case "touch": Touch(int.Parse(arg)); break;
 					case "back": AndroidHost.Back(); break;
-					case "wait": Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); continue;
+					case "wait": seconds = float.Parse(arg, CultureInfo.InvariantCulture); break;
 					case "pause": AndroidHost.Pause(); break;
 					case "resume": AndroidHost.Resume(); break;
 					case "open": AndroidHost.OpenUrl(arg); break;
 					case "quit": AndroidHost.Quit(); return 0;
 					default: Console.WriteLine("unknown command: " + parts[0]); break;
 				}
-				if (AndroidHost.Activity == null) {
-					return 0;
-				}
-				Run(SettleSeconds);
+				Run(seconds);
 			}
 			AndroidHost.Quit();
 			return 0;
@@ -96,18 +98,55 @@ namespace Host
 			}
 		}
 
-		/// <summary>Taps the visible widget with this id, looking in the topmost dialog first.</summary>
-		static void Tap(string id)
+		/// <summary>
+		/// The visible widget with this id, looking in the input scope and the topmost dialog first; for
+		/// "A/B", the widget at path B under the first visible A.
+		/// </summary>
+		static Widget FindVisible(string id)
 		{
-			var roots = Match.Dialog.VisibleDialogs.AsEnumerable().Reverse().Select(d => (Node)d.Root).Concat(new Node[] { Match.Application.Instance?.World });
-			var widget = roots.Where(r => r != null)
-				.SelectMany(r => r.Descendants.OfType<Widget>())
-				.FirstOrDefault(w => w.Id == id && w.GloballyVisible);
-			if (widget == null) {
-				Console.WriteLine("no visible widget: " + id);
-				return;
+			var roots = WidgetInput.InputScopeStack.AsEnumerable().Reverse()
+				.Concat(Match.Dialog.VisibleDialogs.AsEnumerable().Reverse().Select(d => d.Root))
+				.Concat(new[] { Match.Application.Instance?.World })
+				.Where(r => r != null).ToList();
+			Widget Find(string wanted) => roots.SelectMany(r => r.Descendants.OfType<Widget>()).FirstOrDefault(w => w.Id == wanted && w.GloballyVisible);
+			var widget = Find(id);
+			var slash = id.IndexOf('/');
+			if (widget == null && slash > 0) {
+				widget = Find(id.Substring(0, slash))?.TryFind<Widget>(id.Substring(slash + 1));
 			}
-			widget.Tap();
+			if (widget == null || !widget.GloballyVisible) {
+				Console.WriteLine("no visible widget: " + id);
+				return null;
+			}
+			return widget;
+		}
+
+		static void Tap(string id) => FindVisible(id)?.Tap();
+
+		/// <summary>"ID DX DY": a finger drags the widget by DX, DY.</summary>
+		static void Drag(string arg)
+		{
+			var parts = arg.Split(' ');
+			var n = parts.Length;
+			FindVisible(string.Join(" ", parts.Take(n - 2)))?.Drag(new Vector2(float.Parse(parts[n - 2], CultureInfo.InvariantCulture), float.Parse(parts[n - 1], CultureInfo.InvariantCulture)));
+		}
+
+		/// <summary>A hardware key (a name of Lime.Key, e.g. F1) is pressed and released.</summary>
+		static void PressKey(string name)
+		{
+			if (Enum.TryParse<Key>(name, true, out var key)) {
+				Window.Current?.Input.PressKey(key);
+			} else {
+				Console.WriteLine("unknown key: " + name);
+			}
+		}
+
+		/// <summary>N fingers touch the screen at once and lift.</summary>
+		static void Touch(int fingers)
+		{
+			for (var i = 0; i < fingers; i++) {
+				Window.Current?.Input.PressKey(Key.Touch0 + i);
+			}
 		}
 	}
 }

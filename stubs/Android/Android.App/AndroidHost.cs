@@ -13,7 +13,8 @@ namespace Android.App
 	/// <summary>
 	/// What the device does for the host: Start (the app folder, e.g. 002_Match), Launch (create the
 	/// activity and run create, start, resume, focus), Pause/Resume, Back, OpenUrl (a VIEW intent),
-	/// Frame (the clock moves on, due alarms fire, the main looper's idle handlers run), Quit (pause, stop, destroy).
+	/// Frame (a finishing activity ends, the clock moves on, due alarms fire, the main looper's idle
+	/// handlers run), Quit (pause, stop, destroy).
 	/// Private storage lives under the folder named by MATCH_APP_STORAGE, else under the user's local
 	/// application data.
 	/// </summary>
@@ -137,12 +138,17 @@ namespace Android.App
 			FinishIfAsked ();
 		}
 
+		/// <summary>A link opened outside the app: it reaches the activity only if one of its intent filters matches it.</summary>
 		public static void OpenUrl (string url)
 		{
 			var a = Activity;
 			if (a == null)
 				return;
-			var intent = new Intent (Intent.ActionView, Android.Net.Uri.Parse (url)).AddCategory (Intent.CategoryBrowsable);
+			var intent = new Intent (Intent.ActionView, Android.Net.Uri.Parse (url)).AddCategory (Intent.CategoryBrowsable).AddCategory (Intent.CategoryDefault);
+			if (!a.GetType ().GetCustomAttributes (typeof (IntentFilterAttribute), true).Cast<IntentFilterAttribute> ().Any (f => Matches (f, intent))) {
+				Output ("[device] no activity handles " + intent);
+				return;
+			}
 			if (resumed)
 				a.OnPause ();
 			a.Intent = intent;
@@ -163,15 +169,33 @@ namespace Android.App
 			Activity = null;
 		}
 
+		/// <summary>An intent filter's test: the action, every category, and the data's scheme, host (* for any) and path.</summary>
+		static bool Matches (IntentFilterAttribute filter, Intent intent)
+		{
+			var data = intent.Data;
+			if (!filter.Actions.Contains (intent.Action) || !intent.Categories.All (c => filter.Categories?.Contains (c) == true))
+				return false;
+			if (filter.DataScheme == null || data == null)
+				return filter.DataScheme == null && data == null;
+			if (!string.Equals (filter.DataScheme, data.Scheme, StringComparison.OrdinalIgnoreCase))
+				return false;
+			if (filter.DataHost == null)
+				return true;
+			if (filter.DataHost != "*" && !string.Equals (filter.DataHost, data.Host, StringComparison.OrdinalIgnoreCase))
+				return false;
+			return (filter.DataPath == null || data.Path == filter.DataPath) && (filter.DataPathPrefix == null || data.Path?.StartsWith (filter.DataPathPrefix, StringComparison.Ordinal) == true);
+		}
+
 		static void FinishIfAsked ()
 		{
 			if (Activity != null && Activity.IsFinishing)
 				Quit ();
 		}
 
-		/// <summary>One frame of the device: the clock moves on, due alarms fire, the main looper's idle handlers run.</summary>
+		/// <summary>One frame of the device: an activity that asked to finish in the last frame ends, the clock moves on, due alarms fire, the main looper's idle handlers run.</summary>
 		public static void Frame (double seconds)
 		{
+			FinishIfAsked ();
 			SystemClock.Advance ((long) Math.Round (seconds * 1000));
 			FireAlarms ();
 			Looper.MainLooper.Queue.RunPosted ();

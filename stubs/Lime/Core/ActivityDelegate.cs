@@ -25,6 +25,8 @@ namespace Lime
 
 		public static ActivityDelegate Instance { get; private set; }
 
+		internal bool IsResumed { get; private set; }
+
 		public Activity Activity { get; private set; }
 		public View GameView { get; private set; }
 
@@ -57,12 +59,14 @@ namespace Lime
 
 		public void OnResume()
 		{
+			IsResumed = true;
 			(Window.Current as Window)?.Activate();
 			Resumed?.Invoke(Activity);
 		}
 
 		public void OnPause()
 		{
+			IsResumed = false;
 			(Window.Current as Window)?.Deactivate();
 			Paused?.Invoke(Activity);
 		}

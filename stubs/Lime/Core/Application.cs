@@ -159,7 +159,8 @@ namespace Lime
 
 	/// <summary>
 	/// The window; the host drives it: <see cref="RunFrame"/> once a frame, <see cref="Activate"/>,
-	/// <see cref="Deactivate"/>, <see cref="Resize"/> and <see cref="Close"/> as the device does.
+	/// <see cref="Deactivate"/>, <see cref="Resize"/> and <see cref="Close"/> as the device does. A window
+	/// made while the activity is in the foreground is active.
 	/// </summary>
 	public class Window : IWindow
 	{
@@ -199,6 +200,7 @@ namespace Lime
 			Fullscreen = options.FullScreen;
 			Title = options.Title;
 			clientSize = options.ClientSize;
+			Active = ActivityDelegate.Instance?.IsResumed ?? false;
 			Current = this;
 		}
 

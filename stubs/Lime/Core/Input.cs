@@ -23,7 +23,8 @@ namespace Lime
 
 	/// <summary>
 	/// Window input state. The host presses keys (<see cref="PressKey"/>), taps widgets
-	/// (<see cref="Widget.Tap"/>) and types text; the changes take effect at the start of the next frame.
+	/// (<see cref="Widget.Tap"/>), drags them (<see cref="Widget.Drag"/>) and types text; the changes take
+	/// effect at the start of the next frame, and a press or release is seen by that frame's first update only.
 	/// </summary>
 	public class WindowInput
 	{
@@ -36,6 +37,7 @@ namespace Lime
 		private readonly List<(Key key, bool press)> pending = new List<(Key, bool)>();
 		private readonly List<Key> releaseNextFrame = new List<Key>();
 		private readonly Vector2[] touchPositions = new Vector2[4];
+		private readonly Queue<Action> drags = new Queue<Action>();
 		private string pendingText = string.Empty;
 
 		public Vector2 MousePosition { get; set; }
@@ -64,6 +66,39 @@ namespace Lime
 		{
 			lock (pending) {
 				pending.Add((key, pressed));
+			}
+		}
+
+		/// <summary>
+		/// A finger drags from one point to another: it goes down at the next frame (the gesture, if
+		/// any, begins), moves the frame after (the gesture is recognized and changes), and lifts the
+		/// frame after that (the gesture ends).
+		/// </summary>
+		internal void Drag(Vector2 from, Vector2 to, DragGesture gesture)
+		{
+			lock (pending) {
+				drags.Enqueue(() => {
+					SetTouchPosition(0, from);
+					Press(Key.Mouse0, true);
+					Press(Key.Touch0, true);
+					gesture?.Begin(from);
+				});
+				drags.Enqueue(() => {
+					SetTouchPosition(0, to);
+					gesture?.Move(to);
+				});
+				drags.Enqueue(() => {
+					Press(Key.Mouse0, false);
+					Press(Key.Touch0, false);
+					gesture?.End();
+				});
+			}
+		}
+
+		private void Press(Key key, bool press)
+		{
+			if (press ? down.Add(key) : down.Remove(key)) {
+				(press ? pressedThisFrame : releasedThisFrame).Add(key);
 			}
 		}
 
@@ -108,7 +143,20 @@ namespace Lime
 				pending.AddRange(rest);
 				TextInput = pendingText;
 				pendingText = string.Empty;
+				if (drags.Count > 0) {
+					drags.Dequeue()();
+				}
 			}
+		}
+
+		/// <summary>
+		/// Between two updates of one frame: what was pressed, released or typed has been seen.
+		/// </summary>
+		internal void EndUpdate()
+		{
+			pressedThisFrame.Clear();
+			releasedThisFrame.Clear();
+			TextInput = string.Empty;
 		}
 
 		public bool IsKeyPressed(Key key) => down.Contains(key) && !consumed.Contains(key);
@@ -145,9 +193,7 @@ namespace Lime
 			public void SetKeyState(Key key, bool value) => input.SetKeyState(key, value);
 			public void SetMousePosition(Vector2 position) => input.MousePosition = position;
 
-			public void OnBetweenFrames(float delta)
-			{
-			}
+			public void OnBetweenFrames(float delta) => input.EndUpdate();
 		}
 	}
 
@@ -295,14 +341,14 @@ namespace Lime
 	}
 
 	/// <summary>
-	/// A drag: the host's taps are not drags, so it recognizes only what the host feeds through
-	/// <see cref="Drag"/>.
+	/// A drag, recognized from what the host feeds through <see cref="WindowInput.Drag"/>: a finger goes
+	/// down, moves once and lifts, one frame each.
 	/// </summary>
 	public class DragGesture : Gesture
 	{
 		private long beganFrame = -1;
+		private long recognizedFrame = -1;
 		private long endedFrame = -1;
-		private long changedFrame = -1;
 		private bool dragging;
 
 		public int ButtonIndex { get; }
@@ -321,23 +367,35 @@ namespace Lime
 			Direction = direction;
 		}
 
-		public void Drag(Vector2 from, Vector2 to)
+		internal void Begin(Vector2 position)
 		{
-			var frame = Application.FrameIndex + 1;
-			MousePressPosition = from;
-			MousePosition = to;
-			beganFrame = changedFrame = endedFrame = frame;
+			MousePressPosition = MousePosition = position;
+			beganFrame = Application.FrameIndex;
 			Began?.Invoke();
+		}
+
+		internal void Move(Vector2 position)
+		{
+			var along = position - MousePressPosition;
+			MousePosition = MousePressPosition + (Direction == DragDirection.Horizontal ? new Vector2(along.X, 0) : Direction == DragDirection.Vertical ? new Vector2(0, along.Y) : along);
+			recognizedFrame = Application.FrameIndex;
+			dragging = true;
 			Recognized?.Invoke();
 			Changed?.Invoke();
+		}
+
+		internal void End()
+		{
+			endedFrame = Application.FrameIndex;
+			dragging = false;
 			Ended?.Invoke();
 		}
 
 		public bool WasBegan() => beganFrame == Application.FrameIndex;
-		public bool WasRecognized() => beganFrame == Application.FrameIndex;
+		public bool WasRecognized() => recognizedFrame == Application.FrameIndex;
 		public bool IsRecognizing() => dragging;
-		public bool IsChanging() => changedFrame == Application.FrameIndex;
-		public bool WasChanged() => changedFrame == Application.FrameIndex;
+		public bool IsChanging() => WasChanged();
+		public bool WasChanged() => recognizedFrame == Application.FrameIndex;
 		public bool WasEnded() => endedFrame == Application.FrameIndex;
 
 		internal override void OnTap(long frame)

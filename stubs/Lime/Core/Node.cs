@@ -516,7 +516,7 @@ namespace Lime
 				return null;
 			}
 			var n = this;
-			foreach (var id in path.Split('/')) {
+			foreach (var id in Ids(path)) {
 				n = n.FindById(id);
 				if (n == null) {
 					return null;
@@ -524,6 +524,9 @@ namespace Lime
 			}
 			return n;
 		}
+
+		/// <summary>A path's ids; "@" before an id (look for it at any depth) is how every id is looked for here.</summary>
+		private static string[] Ids(string path) => path.Split('/').Select(id => id.TrimStart('@')).ToArray();
 
 		public Node FindNode(string path)
 		{
@@ -575,7 +578,7 @@ namespace Lime
 			if (!IsBlankScene) {
 				throw new Exception("'{0}' not found in {1}", path, ToString());
 			}
-			var ids = path.Split('/');
+			var ids = Ids(path);
 			var n = this;
 			for (var i = 0; i < ids.Length; i++) {
 				var last = i == ids.Length - 1;

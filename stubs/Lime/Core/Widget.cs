@@ -446,6 +446,21 @@ namespace Lime
 
 		public bool WasClicked() => clickedFrame >= 0 && clickedFrame == Application.FrameIndex;
 
+		/// <summary>
+		/// A finger drags this widget by the delta from its centre (see <see cref="WindowInput.Drag"/>):
+		/// the drag gesture of the widget or of the nearest widget above it follows, if the widget can
+		/// take input now.
+		/// </summary>
+		public void Drag(Vector2 delta)
+		{
+			if (!GloballyVisible || !GloballyEnabled || !WidgetInput.IsInScope(this)) {
+				return;
+			}
+			var gesture = Ancestors.Prepend(this).OfType<Widget>().SelectMany(w => w.gestures ?? Enumerable.Empty<Gesture>()).OfType<DragGesture>().FirstOrDefault();
+			var from = LocalToWorldTransform.TransformVector(size / 2);
+			Window.Current?.Input.Drag(from, from + delta, gesture);
+		}
+
 		public void SetFocus() => Focused = this;
 		public void RevokeFocus()
 		{
@@ -765,9 +780,36 @@ namespace Lime
 		}
 	}
 
+	/// <summary>
+	/// A slider: a drag along it moves the value by the dragged share of its width.
+	/// </summary>
 	public class Slider : Widget
 	{
 		private float value;
+
+		public Slider()
+		{
+			AddDragGesture();
+		}
+
+		private void AddDragGesture()
+		{
+			var drag = new DragGesture(0, DragDirection.Horizontal);
+			var last = Vector2.Zero;
+			drag.Began += () => last = drag.MousePosition;
+			drag.Changed += () => {
+				Value += (drag.MousePosition.X - last.X) / Width * (RangeMax - RangeMin);
+				last = drag.MousePosition;
+			};
+			Gestures.Add(drag);
+		}
+
+		protected override Node CloneInternal()
+		{
+			var clone = (Slider)base.CloneInternal();
+			clone.AddDragGesture();
+			return clone;
+		}
 
 		public float RangeMin { get; set; }
 		public float RangeMax { get; set; } = 100;

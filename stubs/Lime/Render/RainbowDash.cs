@@ -5,14 +5,19 @@ using Lime;
 
 namespace RainbowDash
 {
+	/// <summary>
+	/// Shown, the menu lies over the container and takes the input scope; it is hidden when asked or
+	/// when its root is disposed with the container's content.
+	/// </summary>
 	public class Menu
 	{
 		private readonly Widget container;
 		private readonly int layer;
 		private readonly List<Section> sections = new List<Section>();
+		private bool shown;
 
 		public Frame Root { get; }
-		public bool IsShown => Root.Parent != null;
+		public bool IsShown => shown;
 
 		public event Action Hidden;
 
@@ -20,7 +25,7 @@ namespace RainbowDash
 		{
 			this.container = container;
 			this.layer = layer;
-			Root = new Frame { Id = "RainbowDashMenu", Layer = layer };
+			Root = new MenuFrame(this) { Id = "RainbowDashMenu", Layer = layer };
 		}
 
 		public Section Section(string header = null)
@@ -33,17 +38,37 @@ namespace RainbowDash
 
 		public void Show()
 		{
-			if (!IsShown) {
+			if (!shown) {
+				shown = true;
 				Root.Size = container.Size;
 				container.PushNode(Root);
+				Root.Input.RestrictScope();
 			}
 		}
 
 		public void Hide()
 		{
-			if (IsShown) {
+			if (shown) {
+				shown = false;
+				Root.Input.DerestrictScope();
 				Root.Unlink();
 				Hidden?.Invoke();
+			}
+		}
+
+		private class MenuFrame : Frame
+		{
+			private readonly Menu menu;
+
+			public MenuFrame(Menu menu)
+			{
+				this.menu = menu;
+			}
+
+			public override void Dispose()
+			{
+				menu.Hide();
+				base.Dispose();
 			}
 		}
 	}
