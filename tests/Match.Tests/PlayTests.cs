@@ -23,7 +23,7 @@ namespace Match.Tests
 		/// Andy's Room's first level, opened from the screen that was up as the map opens one; its board
 		/// in test mode, so what falls in is the same on every run.
 		/// </summary>
-		static GameScreen Open()
+		internal static GameScreen Open()
 		{
 			CityConfig.Invalidate();
 			var levels = new LevelsGroup(City.AndysRoom);

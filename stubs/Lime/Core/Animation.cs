@@ -769,14 +769,37 @@ namespace Lime
 			return animator != null;
 		}
 
+		/// <summary>
+		/// In a blank scene a property with no track answers as a scene track with no change would: it
+		/// holds the node's current value over the one frame a blank animation lasts.
+		/// </summary>
 		public IAnimator this[string propertyPath, string animationId = null]
 		{
 			get {
 				if (TryFind(propertyPath, out var a, animationId)) {
 					return a;
 				}
-				throw new Exception("Unknown animator '{0}'", propertyPath);
+				var property = owner.IsBlankScene ? owner.GetType().GetProperty(propertyPath, BindingFlags.Public | BindingFlags.Instance) : null;
+				if (property == null || !property.CanWrite) {
+					throw new Exception("Unknown animator '{0}'", propertyPath);
+				}
+				var animator = (IAnimator)Activator.CreateInstance(typeof(Animator<>).MakeGenericType(property.PropertyType));
+				animator.TargetPropertyPath = propertyPath;
+				animator.AnimationId = animationId;
+				var value = property.GetValue(owner);
+				animator.Keys.Add(NewKey(property.PropertyType, 0, value));
+				animator.Keys.Add(NewKey(property.PropertyType, 1, value));
+				Add(animator);
+				return animator;
 			}
+		}
+
+		private static IKeyframe NewKey(Type type, int frame, object value)
+		{
+			var key = (IKeyframe)Activator.CreateInstance(typeof(Keyframe<>).MakeGenericType(type));
+			key.Frame = frame;
+			key.Value = value;
+			return key;
 		}
 
 		public IEnumerator<IAnimator> GetEnumerator() => ((IEnumerable<IAnimator>)list.ToArray()).GetEnumerator();
