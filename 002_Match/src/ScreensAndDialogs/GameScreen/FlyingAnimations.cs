@@ -140,24 +140,6 @@ namespace Match.ScreensAndDialogs.GameScreen
 		}
 	}
 
-	/// <summary>
-	/// The device services the game screen asks for directly.
-	/// </summary>
-	public interface INativePlatform
-	{
-		static INativePlatform Instance { get; set; } = new DevicePlatform();
-
-		void Vibrate();
-	}
-
-	// Stand-in for the device's vibrator: it counts the vibrations the game asked for.
-	class DevicePlatform : INativePlatform
-	{
-		public int Vibrations { get; private set; }
-
-		public void Vibrate() => Vibrations++;
-	}
-
 	public partial class GameScreen
 	{
 		static void SetProperty(Widget widget, string property, AnimationKey key)

@@ -1,4 +1,5 @@
-// Stand-in for the vendor's GameBox inbox service: there is no server, so the inbox stays empty.
+// Stand-in for the vendor's GameBox inbox service: there is no server, so the inbox stays empty. It is built
+// into the game's assembly (002_Match/Match.csproj), as it answers in the game's message type.
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
