@@ -1,6 +1,7 @@
-// Stand-in for the vendor's Java class com.dalrivel.bfglib.bfgpurchase.lorvozaPurchase: billing that answers unpaid unless a test's own call lets a purchase through.
+// Stand-in for the vendor's Java class com.dalrivel.bfglib.bfgpurchase.lorvozaPurchase: billing that answers product details from the store's catalogue (StoreCatalogue.txt) and every purchase unpaid unless a test's own call lets it through.
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Android.App;
@@ -9,8 +10,8 @@ using Android.Content;
 namespace Com.Dalrivel.Bfglib.Replacements
 {
 	/// <summary>
-	/// The billing service starts once it is set up. Product information is what the game asked
-	/// for: the product ids, with no price the stand-in could know. A purchase fails (unpaid),
+	/// The billing service starts once it is set up. Product information answers the products the game
+	/// asked for that the store's catalogue lists, with their price. A purchase fails (unpaid),
 	/// except one that a test allowed with AllowPurchase; an owned product is kept in
 	/// bfg_purchases.txt in the app's storage until it is consumed, and a restore finds it there.
 	/// </summary>
@@ -118,14 +119,33 @@ namespace Com.Dalrivel.Bfglib.Replacements
 					return null;
 				}
 			}
+			var product = Catalogue().FirstOrDefault(p => p[0] == productId.Substring(productId.LastIndexOf('.') + 1));
+			if (product == null) {
+				return null;
+			}
+			var price = decimal.Parse(product[1], CultureInfo.InvariantCulture);
 			return new Hashtable {
 				{ "productId", productId },
 				{ "title", productId },
 				{ "description", string.Empty },
-				{ "price", string.Empty },
-				{ "currency", string.Empty },
-				{ "priceMicros", string.Empty },
+				{ "price", product[1] + " " + product[2] },
+				{ "currency", product[2] },
+				{ "priceMicros", ((long)(price * 1000000)).ToString(CultureInfo.InvariantCulture) },
 			};
+		}
+
+		/// <summary>The store's products: a short id, a price and a currency a line.</summary>
+		static IEnumerable<string[]> Catalogue()
+		{
+			using (var reader = new StreamReader(typeof(LorvozaPurchaseJava).Assembly.GetManifestResourceStream("StoreCatalogue.txt"))) {
+				string line;
+				while ((line = reader.ReadLine()) != null) {
+					var fields = line.Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+					if (fields.Length == 3 && !line.StartsWith("#")) {
+						yield return fields;
+					}
+				}
+			}
 		}
 
 		public bool CanStartPurchase(string productId)
