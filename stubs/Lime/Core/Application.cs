@@ -273,10 +273,10 @@ namespace Lime
 			Input.BeginFrame();
 			var taps = WindowInput.PendingTaps.ToArray();
 			WindowInput.PendingTaps.Clear();
-			foreach (var w in taps) {
-				w.ProcessTap(Application.FrameIndex);
-			}
 			try {
+				foreach (var w in taps) {
+					w.ProcessTap(Application.FrameIndex);
+				}
 				Application.RunMainThreadActions();
 				Updating?.Invoke(delta);
 			} catch (System.Exception e) when (UnhandledExceptionOnUpdate != null) {
