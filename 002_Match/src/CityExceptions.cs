@@ -440,7 +440,7 @@ namespace Match
 
 			if (city.Meta().IsBonus)
 			{
-				return true;
+				return false;
 			}
 
 			if (city == City.AndysRoom)

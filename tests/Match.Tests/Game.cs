@@ -82,7 +82,7 @@ namespace Match.Tests
 			}
 			Environment.SetEnvironmentVariable("MATCH_APP_STORAGE", storage);
 			if (!started) {
-				Assert.True(RunUntil(() => Config != null && ApplicationData.Instance.IsInitialized && Dialog.VisibleDialogs.Any(d => !(d is Splash)), 30),
+				Assert.True(RunUntil(() => Config != null && ApplicationData.Instance.IsInitialized && ApplicationData.Instance.Progress.StartGoldInitialized && Dialog.VisibleDialogs.Any(d => !(d is Splash)), 30),
 					"the game did not reach its first screen");
 				started = true;
 			}
