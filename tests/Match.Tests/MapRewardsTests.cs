@@ -1,0 +1,317 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Lime;
+using Match.RewardDialogs;
+using Match.ScreensAndDialogs.Map;
+using Match.Tutorial;
+using Xunit;
+
+namespace Match.Tests
+{
+	/// <summary>
+	/// What the city map offers, through the classes the map builds over its scene. The map itself
+	/// stops in a blank scene (LockedMapPresenter reads the mask image of Common/LockedGroup), so
+	/// these build the same parts over the blank map scene and open what the map would open.
+	/// </summary>
+	[Collection(Game.Collection)]
+	public class MapRewardsTests
+	{
+		static GameProgress Progress => ApplicationData.Instance.Progress;
+
+		/// <summary>A city's config files: levels (their key tier), key buildings (unlocking levels, cost 10 batteries each), more JSON members, rewards file.</summary>
+		static Dictionary<string, string> CityFiles(City city, int levels, int[] buildings, string more = "", string rewards = "", int keyTier = -1)
+		{
+			string Level(string group, int i) => $"\"AnOrder\": \"{i:000}\", \"Level\": {{\"Key\": \"00000000-0000-0000-{group}-{i:000000000000}\", \"Filename\": \"\"}}";
+			var json = "{\"Version\": 1, \"Levels\": [" +
+				string.Join(", ", Enumerable.Range(1, levels).Select(i => $"{{{Level("0003", i)}, \"TierToUnlockKB\": 0, \"KeyTier\": {keyTier}}}")) + "], \"KeyBuildings\": [" +
+				string.Join(", ", buildings.Select((level, i) => $"{{{Level("0004", i + 1)}, \"Cost\": {{\"Values\": {{\"Resource1\": 10}}}}, \"UnlockingLevel\": {level}}}")) +
+				"], \"RegularMatchArounds\": [], \"Branches\": []" + (more.Contains("\"Collectibles\"") ? "" : ", \"Collectibles\": []") +
+				(more.Contains("\"Offers\"") ? "" : ", \"Offers\": []") + more + "}";
+			var name = city.ConfigName();
+			var baseName = "Levels/" + name.Split('.')[0];
+			return new Dictionary<string, string> { ["Levels/" + name] = json, [baseName + ".txt"] = rewards, [baseName + "Dialogs.cfg"] = "" };
+		}
+
+		static Dictionary<string, string> Join(params Dictionary<string, string>[] parts) =>
+			parts.SelectMany(p => p).ToDictionary(p => p.Key, p => p.Value);
+
+		/// <summary>The player's profile as it is now, put back when disposed.</summary>
+		internal static IDisposable ProgressKept()
+		{
+			var data = ApplicationData.Instance;
+			var saved = YuzuWrapper.WriteObjectToString(data.Progress, YuzuWrapper.CurrentFormat);
+			return new Restore(() => {
+				using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(saved))) {
+					data.Progress = YuzuWrapper.ReadObject<GameProgress>(stream, null);
+				}
+			});
+		}
+
+		/// <summary>
+		/// The player's progress in a city for the test: levels won (at a tier) and the key buildings'
+		/// states; the profile and the city configs as they were come back when disposed.
+		/// </summary>
+		static IDisposable Played(City city, int levelsWon, int tier, params KbState[] buildings)
+		{
+			var kept = ProgressKept();
+			var data = new CityData();
+			Progress.CityDataMap[(int)city] = data;
+			for (var i = 0; i < levelsWon; i++) {
+				data.Levels.Add(new LevelStats { tier = tier });
+			}
+			data.KeyBuildings.AddRange(buildings.Select(s => new KeyBuildingData { State = s, VisualState = s }));
+			CityConfig.Invalidate();
+			return new Restore(() => {
+				kept.Dispose();
+				CityConfig.Invalidate();
+			});
+		}
+
+		class Restore : IDisposable
+		{
+			readonly Action action;
+			public Restore(Action action) => this.action = action;
+			public void Dispose() => action();
+		}
+
+		/// <summary>The city's map scene (blank here), with the flying rewards' layer of the map screen.</summary>
+		static (Widget map, FlyingStuff flyingStuff) MapScene(City city)
+		{
+			var screen = (Widget)Node.CreateFromAssetBundle("Shell/CityMapScreen");
+			var flyingStuff = new FlyingStuff(new FlyngStuffOptions { FlyingResourcesContainer = screen["FlyingResources"], FlyingStars = screen["FlyingStars"] });
+			return ((Widget)Node.CreateFromAssetBundle(city.MapScenePath()), flyingStuff);
+		}
+
+		static void Tap(Widget button, Func<bool> done, string what)
+		{
+			button.Tap();
+			Assert.True(Game.RunUntil(done, 5), what);
+		}
+
+		/// <summary>The chapter list as the map's chapters button opens it: each page's state from the first.</summary>
+		static List<string> ChapterPages(int count)
+		{
+			var chapters = new Chapters(() => { });
+			Assert.True(Game.RunUntil(() => Dialog.Top == chapters, 5), "the chapter list did not open");
+			for (var i = 0; i < 3; i++) {
+				Tap(chapters.Root["BtnPrev"], () => true, "");
+				Game.RunUntil(() => false, 0.1f);
+			}
+			var pages = new List<string>();
+			for (var i = 0; i < count; i++) {
+				pages.Add(chapters.Root["PlayGroup"].DefaultAnimation.RunningMarkerId);
+				Tap(chapters.Root["BtnNext"], () => true, "");
+				Game.RunUntil(() => false, 0.1f);
+			}
+			chapters.Close();
+			Assert.True(Game.RunUntil(() => chapters.IsClosed, 5), "the chapter list did not close");
+			return pages;
+		}
+
+		static IDisposable CityOrder(params City[] cities)
+		{
+			Game.Config.CityOrder = cities.ToList();
+			return new Restore(() => Game.Config.Reload());
+		}
+
+		[Fact]
+		public void CityWhoseBuildingsAreAllBuiltOpensTheNextInTheChapterList() => Game.Play(() => {
+			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 }))))
+			using (CityOrder(City.AndysRoom, City.PlanetPizza))
+			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.ReachedAndCollected))
+			using (Played(City.PlanetPizza, 0, 1)) {
+				Assert.Equal(new[] { "Play", "Locked" }, ChapterPages(2));
+				Assert.Equal(City.AndysRoom, Progress.GetCurrentCity());
+
+				City.AndysRoom.Data(Progress).KeyBuildings[2].State = KbState.Built;
+
+				Assert.Equal(City.PlanetPizza, Progress.GetCurrentCity());
+				Assert.Equal(new[] { "Done", "Play" }, ChapterPages(2));
+			}
+		});
+
+		[Fact]
+		public void PlaysetCompletedByGiftsOpensItsBonusChapter() => Game.Play(() => {
+			var woody = PlaysetModel.PlaysetConfigs.Single(p => p.BonusChapter == City.GrandCanyon && p.Name == "Woody");
+			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 }))))
+			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built))
+			using (Played(City.GrandCanyon, 0, 1)) {
+				Assert.Equal("LockedBonusChapter", ChapterPages(3)[2]);
+				Assert.False(City.GrandCanyon.IsUnlocked());
+
+				foreach (var item in woody.Items) {
+					new GiftBoxReward { Type = GiftBoxRewardType.Playset, Playset = "Woody." + item.Name }.Apply();
+				}
+
+				Assert.True(woody.IsComplete());
+				Assert.True(City.GrandCanyon.IsUnlocked());
+				Assert.Equal("Play", ChapterPages(3)[2]);
+			}
+		});
+
+		[Fact]
+		public void GiftBoxReachedByTheLevelsWonGivesItsRewardsWhenOpened() => Game.Play(() => {
+			var files = CityFiles(City.AndysRoom, 6, new[] { 3 },
+				rewards: "UnlockingLevel: 2\nRewards: Coins(100), Lives(2), Shovel(1), Energy(2), InfiniteLives(15), Playset(Buzz)\nUnlockingLevel: 5\nRewards: Coins(1)\n");
+			using (Game.Bundle(files))
+			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock)) {
+				Progress.InfiniteLivesUntil = DateTime.MinValue;
+				Progress.RestoreLives();
+				Progress.AddLives(-3);
+				var (gold, shovels, energy) = (Progress.Gold, PowerUpType.Shovel.GetCount(), BoosterType.Energy.GetCount());
+				var (map, flyingStuff) = MapScene(City.AndysRoom);
+
+				var box = new GiftBoxes(City.AndysRoom, map, flyingStuff).Single();
+				WidgetContext.Current.Root.Components.Remove<GiftBox.GiftBoxAnimationComponent>();
+
+				Assert.Equal(GiftBoxState.Reached, box.Data.State);
+				Assert.Equal(GiftBoxState.Hidden, City.AndysRoom.Data(Progress).GiftBoxes[1].State);
+				// GiftBox.Take, once the map is the top dialog, shows them in GiftBoxDialog, which a blank scene stops
+				// (GiftBoxDialog.cs:231, the Win animation's ShakeScreenHere marker), then applies them.
+				box.Config.Rewards.ForEach(r => r.Apply());
+
+				Assert.Equal(gold + 100, Progress.Gold);
+				Assert.Equal(4, Progress.Lives);
+				Assert.Equal(shovels + 1, PowerUpType.Shovel.GetCount());
+				Assert.Equal(energy + 2, BoosterType.Energy.GetCount());
+				Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 14 * 60, 15 * 60);
+				Assert.True(PlaysetModel.PlaysetConfigs.Single(p => p.Name == "Buzz").IsUnlocked());
+			}
+		});
+
+		[Fact]
+		public void CollectibleWhoseKeyTiersAreAllBeatenGivesItsRewardOnce() => Game.Play(() => {
+			var files = CityFiles(City.AndysRoom, 3, new[] { 1 }, keyTier: 1, more:
+				", \"Collectibles\": [{\"KbId\": 1, \"Reward\": {\"Values\": {\"Resource1\": 5}}, \"RewardGold\": 50, \"WidgetName\": \"Quest01\", \"QuestIcon\": \"Q\", \"Char\": \"Woody\"}]");
+			using (Game.Bundle(files))
+			using (Played(City.AndysRoom, 3, 2, KbState.Built)) {
+				var gold = Progress.Gold;
+				var (map, _) = MapScene(City.AndysRoom);
+				Collectibles.CollectibleVisual claimed = null;
+				var collectible = new Collectibles(City.AndysRoom, map, c => claimed = c, null).Single();
+				Assert.Equal("Reward", map["Quest01/CollectibleBubble/Info"].DefaultAnimation.RunningMarkerId);
+
+				map["Quest01"].Clicked();
+				Assert.True(Game.RunUntil(() => Dialog.Top is ClaimRewards, 5), "the reward was not offered");
+				var dialog = Dialog.Top;
+				Tap(dialog.Root["BtnClaim"], () => dialog.IsClosed, "the reward was not claimed");
+
+				Assert.Same(collectible, claimed);
+				Assert.Equal(gold + 50, Progress.Gold);
+				Assert.Equal(5, City.AndysRoom.Data(Progress).Resources[ResourceType.Resource1]);
+				Assert.True(City.AndysRoom.Data(Progress).Collectibles.Single().IsRewarded);
+				Assert.False(map["Quest01/CollectibleBubble"].Visible);
+				map["Quest01"].Clicked();
+				Assert.False(Dialog.Top is ClaimRewards);
+			}
+		});
+
+		[Fact]
+		public void OfferReachedTradesCoinsForBatteries() => Game.Play(() => {
+			var files = CityFiles(City.AndysRoom, 3, new[] { 3 }, more:
+				", \"Offers\": [{\"Article\": {\"Values\": {\"Resource1\": 10}}, \"ArticleGold\": 0, \"Price\": {\"Values\": {}}, \"PriceGold\": 200, \"UnlockingLevel\": 1, \"WidgetName\": \"Offer01\", \"Char\": \"\"}]");
+			using (Game.Bundle(files))
+			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock)) {
+				Progress.GoldShift(200);
+				var gold = Progress.Gold;
+				var (map, _) = MapScene(City.AndysRoom);
+				Offers.OfferVisual accepted = null;
+				var offer = new Offers(City.AndysRoom, null, map, o => accepted = o, () => { }).FirstReachableAndUntaken;
+				Assert.True(offer.Widget.Visible);
+
+				offer.Button.Clicked();
+				Assert.True(Game.RunUntil(() => Dialog.Top is OfferDialog, 5), "the offer did not open");
+				var dialog = Dialog.Top;
+				Tap(dialog.Root["BtnBuy"], () => dialog.IsClosed, "the offer was not taken");
+
+				Assert.Same(offer, accepted);
+				Assert.True(offer.Data.IsAccepted);
+				Assert.Equal(gold - 200, Progress.Gold);
+				Assert.Equal(10, City.AndysRoom.Data(Progress).Resources[ResourceType.Resource1]);
+			}
+		});
+
+		[Fact]
+		public void PromoRewardsGiveTheUnlockedOnesAndAreMarkedConsumed() => Game.Play(() => {
+			using (ProgressKept()) {
+				var (gold, wind) = (Progress.Gold, PowerUpType.Wind.GetCount());
+				Progress.AlienRewardsConsumed = false;
+				Progress.InfiniteLivesUntil = DateTime.MinValue;
+				var dialog = new PromoCustomRewards();
+				Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the promo rewards did not open");
+				Tap(dialog.Root["BtnOk"], () => dialog.IsClosed, "the promo rewards did not close");
+
+				Assert.True(Progress.AlienRewardsConsumed);
+				Assert.Equal(gold + 500, Progress.Gold);
+				Assert.Equal(wind, PowerUpType.Wind.GetCount());
+				Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
+			}
+		});
+
+		[Fact]
+		public void KeyBuildingGoesFromCollectingBatteriesToBuildableAndItsBuildOpensTheNext() => Game.Play(() => {
+			using (Game.Bundle(CityFiles(City.AndysRoom, 3, new[] { 1, 3 })))
+			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock, KbState.FarAhead)) {
+				var data = City.AndysRoom.Data(Progress);
+				data.Resources.Add(ResourceType.Resource1, 4);
+				var (map, flyingStuff) = MapScene(City.AndysRoom);
+				var hints = new List<int>();
+				var built = new List<int>();
+				var buildings = new KeyBuildings(City.AndysRoom, map, map, null, null, null, null, flyingStuff, false, id => { }, built.Add, id => { },
+					(first, id) => null, () => data.Resources[ResourceType.Resource1], hints.Add);
+				var first = buildings[0];
+				Assert.Equal("4/10", first.Widget["KBTV/KBTV/KBTV/Resources/Resource1/Cost"].Text);
+				first.Button.Clicked();
+				Assert.Equal(new[] { 6 }, hints);
+
+				data.Resources.Add(ResourceType.Resource1, 6);
+				buildings.RefreshResources();
+				Assert.Equal(KbState.Collected, first.Data.State);
+				Application.Instance.World.AddNode(map);
+				try {
+					Assert.True(Game.RunUntil(() => first.Data.VisualState == KbState.ReachedAndCollected, 5), "the building did not become buildable");
+				} finally {
+					map.Unlink();
+				}
+				first.Button.Clicked();
+				Assert.Equal(new[] { 0 }, built);
+				Assert.Equal(KbState.FarAhead, buildings[1].Data.State);
+
+				// The map builds it (KeyBuildings.ConstructKeyBuildingTask) after the building's level is won.
+				first.Data.State = KbState.Built;
+				buildings.UpdateStates(false);
+				Assert.Equal(KbState.NextToUnlock, buildings[1].Data.State);
+			}
+		});
+
+		[Fact]
+		public void AchievementWhoseTargetIsReachedOffersItsClaimAndGivesTheTiersReward() => Game.Play(() => {
+			var achievement = Achievement.List.Single(a => a.Name == "StepByStep");
+			using (ProgressKept()) {
+				var energy = BoosterType.Energy.GetCount();
+				TutorialType.Achievement.SetAsShown();
+				Progress.Achievements.WinLevelsTier = 0;
+				Progress.Achievements.WinLevelsCount = Game.Config.AchievementWinLevelsTier1Target;
+				var dialog = new AchievementsDialog();
+				var slot = dialog.Root.Descendants.OfType<Widget>().First(w => w.Id == "SpecificName" && w.DefaultAnimation.RunningMarkerId == achievement.Name).ParentWidget;
+				Assert.True(Game.RunUntil(() => slot["Slot"].DefaultAnimation.RunningMarkerId == "Achieve", 5), "no claim was offered");
+				Assert.Equal("Get", slot["Level1"].DefaultAnimation.RunningMarkerId);
+				dialog.Close();
+				Assert.True(Game.RunUntil(() => dialog.IsClosed, 5), "the achievements did not close");
+
+				// The claim button shows the reward in GiftBoxDialog, which a blank scene stops (GiftBoxDialog.cs:231,
+				// the Win animation's ShakeScreenHere marker); beneath it the claim raises the tier and applies the reward.
+				Assert.True(achievement.CanBeLeveledUp);
+				achievement.IncreaseTier();
+				ChestBonusConfig.ConvertPurchases(achievement.GetCurrentTierReward(), 0, false).ForEach(r => r.Apply());
+
+				Assert.False(achievement.CanBeLeveledUp);
+				Assert.Equal(Game.Config.AchievementWinLevelsTier2Target, achievement.GetCurrentTierMaxScore());
+				Assert.Equal(energy + 1, BoosterType.Energy.GetCount());
+			}
+		});
+	}
+}

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using Com.Ironsource.Mediationsdk;
+using Lime;
+using Match.ScreensAndDialogs;
+using Match.ScreensAndDialogs.GameScreen;
+using Match.Tutorial;
+using Xunit;
+
+namespace Match.Tests
+{
+	[Collection(Game.Collection)]
+	public class RewardedVideoTests
+	{
+		static EndOfLimits OutOfMoves(GameScreen screen)
+		{
+			screen.board.TrySwapOrSwing(new IntVector2(2, 0), 1, 0);
+			Assert.True(Game.RunUntil(() => Dialog.Top is EndOfLimits, 10), "no more moves were offered");
+			var dialog = (EndOfLimits)Dialog.Top;
+			dialog.Root["BtnGiveUp"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top != dialog && !(Dialog.Top is GameScreen), 5), "giving up did nothing");
+			return Dialog.Top as EndOfLimits;
+		}
+
+		[Fact]
+		public void GivingUpOffersAVideoOnlyWhenOneIsAvailableAndWatchingItGivesTheExtraMoves() => Game.Play(() => {
+			var config = Game.Config;
+			TutorialType.OutOfMoves.SetAsShown();
+			config.RvContinuePlayingEnabled = 1;
+			config.RvTotalViewsPerDay = 10;
+			try {
+				using (MapRewardsTests.ProgressKept())
+				using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
+					Assert.Null(OutOfMoves(PlayTests.Open()));
+					Assert.IsType<LoseLevel>(Dialog.Top);
+					Dialog.Top.Root["BtnPlay"].Tap();
+					Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the level was not offered again");
+
+					IronSource.SetRewardedVideoAvailable(true);
+					var screen = PlayTests.Open();
+					var views = ApplicationData.Instance.Progress.RewardedVideoDailyViews;
+					var video = OutOfMoves(screen);
+					Assert.NotNull(video);
+					Assert.Equal("WatchVideo", video.Root["BtnBuy/CaptionMagic"].DefaultAnimation.RunningMarkerId);
+					video.Root["BtnBuy"].Tap();
+
+					Assert.True(Game.RunUntil(() => Dialog.Top == screen, 5), "the level did not go on");
+					Assert.Equal(config.RewardedVideoExtraMoves, screen.TurnsLeft);
+					Assert.Equal(views + 1, ApplicationData.Instance.Progress.RewardedVideoDailyViews);
+					Assert.False(IronSource.IsRewardedVideoAvailable);
+					screen.Close();
+				}
+			} finally {
+				IronSource.SetRewardedVideoAvailable(false);
+				config.Reload();
+				CityConfig.Invalidate();
+			}
+		});
+	}
+}
