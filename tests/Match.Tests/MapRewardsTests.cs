@@ -96,15 +96,18 @@ namespace Match.Tests
 		{
 			var chapters = new Chapters(() => { });
 			Assert.True(Game.RunUntil(() => Dialog.Top == chapters, 5), "the chapter list did not open");
-			for (var i = 0; i < 3; i++) {
-				Tap(chapters.Root["BtnPrev"], () => true, "");
+			void Turn(string button)
+			{
+				chapters.Root[button].Tap();
 				Game.RunUntil(() => false, 0.1f);
+			}
+			for (var i = 0; i < 3; i++) {
+				Turn("BtnPrev");
 			}
 			var pages = new List<string>();
 			for (var i = 0; i < count; i++) {
 				pages.Add(chapters.Root["PlayGroup"].DefaultAnimation.RunningMarkerId);
-				Tap(chapters.Root["BtnNext"], () => true, "");
-				Game.RunUntil(() => false, 0.1f);
+				Turn("BtnNext");
 			}
 			chapters.Close();
 			Assert.True(Game.RunUntil(() => chapters.IsClosed, 5), "the chapter list did not close");
