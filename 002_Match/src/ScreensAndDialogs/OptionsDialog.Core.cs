@@ -1,4 +1,5 @@
 using System;
+using Com.Dalrivel.Bfglib;
 using Lime;
 
 namespace Match.ScreensAndDialogs
@@ -22,6 +23,9 @@ namespace Match.ScreensAndDialogs
 			Scene.NotificationsButton.Clicked += NotificationsButton_Clicked;
 			Scene.LanguagesButton.Clicked += LanguagesButton_Clicked;
 			Scene.CreditsButton.Clicked += CreditsButton_Clicked;
+			Scene.SupportButton.Clicked += () => { FtueTracker.Instance.Log(FtueTracker.Action.Tap_Support); LorvozaManager.SharedInstance().ShowSupport(); };
+			Scene.TermsButton.Clicked += () => { FtueTracker.Instance.Log(FtueTracker.Action.Tap_Terms); LorvozaManager.SharedInstance().ShowTerms(); };
+			Scene.PrivacyButton.Clicked += () => { FtueTracker.Instance.Log(FtueTracker.Action.Tap_Privacy); LorvozaManager.SharedInstance().ShowPrivacy(); };
 			Scene.BookmarkOptions.Clicked += BookmarkOptions_Clicked;
 			Scene.BookmarkCustomize.Clicked += BookmarkCustomize_Clicked;
 			Scene.WoodyVoiceButton.Clicked += () => VoicePackOnChange(false);

@@ -1,4 +1,4 @@
-// Stand-in for the vendor's Java class com.dalrivel.bfglib.lorvozaManager: initialization (crash reporting, the social layer), the activities it was given, and policy consent.
+// Stand-in for the vendor's Java class com.dalrivel.bfglib.lorvozaManager: initialization (crash reporting, the social layer), the activities it was given, policy consent, and its support, terms and privacy pages as on a device with no network.
 using System.Collections.Generic;
 using Android.App;
 using Android.OS;
@@ -11,11 +11,14 @@ namespace Com.Dalrivel.Bfglib.Replacements
 	/// There is no policy dialog to show, so the policies count as completed once the manager is
 	/// initialized: a listener added before that is told then, one added after is told at once.
 	/// A policy control is accepted only when it was accepted through AcceptPolicyControl; the
-	/// answers are kept in the vendor's settings.
+	/// answers are kept in the vendor's settings. The support, terms and privacy pages are web
+	/// pages: with no network each is only logged as the page that could not be shown.
 	/// </summary>
-	public static class LorvozaManagerJava
+	public class LorvozaManagerJava
 	{
 		const string PolicyKeyPrefix = "policy_control_";
+
+		static readonly LorvozaManagerJava instance = new LorvozaManagerJava();
 
 		static readonly object sync = new object();
 		static readonly List<ILorvozaPolicyListener> policyListeners = new List<ILorvozaPolicyListener>();
@@ -82,6 +85,22 @@ namespace Com.Dalrivel.Bfglib.Replacements
 		public static void AcceptPolicyControl(string control, bool accepted)
 		{
 			BfgSettings.Set(PolicyKeyPrefix + control, accepted ? "true" : "false");
+		}
+
+		public static LorvozaManagerJava SharedInstance()
+		{
+			return instance;
+		}
+
+		public void ShowSupport() => ShowPage("support");
+
+		public void ShowTerms() => ShowPage("terms of service");
+
+		public void ShowPrivacy() => ShowPage("privacy policy");
+
+		static void ShowPage(string page)
+		{
+			BfgLog.D("lorvozaManager", "no network connection: the " + page + " page is not shown");
 		}
 	}
 }
