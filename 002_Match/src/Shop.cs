@@ -211,7 +211,7 @@ namespace Match
 
 		private static bool IsStarterPackPriceReceived()
 		{
-			return IsPurchasePriceReceived("com.dalrivel.lorsanodropgoog.starterpack1");
+			return IsPurchasePriceReceived(Purchases.StarterPackProductId);
 		}
 
 		private static bool AreAllProductsPackPricesReceived()
@@ -1091,7 +1091,7 @@ namespace Match
 					switch (Kind)
 					{
 						case SlotKind.StarterPack:
-							return "com.dalrivel.lorsanodropgoog.starterpack1";
+							return Purchases.StarterPackProductId;
 						case SlotKind.ProductPack:
 							return Purchases.ProductPackProductIds[Index];
 						case SlotKind.CoinPack:
