@@ -132,6 +132,28 @@ namespace Match.ScreensAndDialogs.GameScreen
 				limitsText.Text = flt;
 			}
 
+			// Time runs only while the player can play and sees the board, and not while it is
+			// frozen. Added time counts up on the counter; time that passes shows at once.
+			if (hasTimeLimit)
+			{
+				if ((state == State.Idle || state == State.TurnProcessing) && timeFrozen == TimeFrozenType.None && !isBoardHidden)
+				{
+					timeLimit = Math.Max(timeLimit - delta, 0);
+				}
+				visibleTimeLimit = Math.Min(timeLimit, visibleTimeLimit + delta * BonusTime);
+				if (timeLimit == 0)
+				{
+					criticalState = true;
+					if (board.IsFieldStatic())
+					{
+						isLosing = true;
+						timeIsLose = true;
+					}
+				}
+				var secondsLeft = (int)Math.Ceiling(visibleTimeLimit);
+				limitsText.Text = string.Format("{0}:{1:00}", secondsLeft / 60, secondsLeft % 60);
+			}
+
 			if(isStuck)
 			{
 				isLosing = true;
