@@ -11,24 +11,24 @@ namespace Match.Tests
 	[Collection(Game.Collection)]
 	public class PlayTests
 	{
-		const string Pool = "Levels/Pool/00000000-0000-0000-0002-00000000000";
+		internal const string Pool = "Levels/Pool/00000000-0000-0000-0002-00000000000";
 
 		// Marbles 1-4 (z, x, c, v) with no line of three; swapping (2,0) right makes v v v at (0-2,0).
-		static string Level(int turns, int goal) => string.Concat(Enumerable.Range(1, 3).Select(tier =>
-			$"Tier {tier}\nStatisticsKey: 00000000-0000-0000-00bb-000000000001\nturnLimit: {turns}\nMarbleKindGoal: 4\nMarbleCountGoal: {goal}\nitems: 1234\n" +
+		internal static string Level(int turns, int goal, string limit = "turnLimit") => string.Concat(Enumerable.Range(1, 3).Select(tier =>
+			$"Tier {tier}\nStatisticsKey: 00000000-0000-0000-00bb-000000000001\n{limit}: {turns}\nMarbleKindGoal: 4\nMarbleCountGoal: {goal}\nitems: 1234\n" +
 			" --------- \n|vvxvzxcvz|\n|cvzxcvzxc|\n|zxcvzxcvz|\n|cvzxcvzxc|\n|zxcvzxcvz|\n|cvzxcvzxc|\n" +
 			"|zxcvzxcvz|\n|cvzxcvzxc|\n|zxcvzxcvz|\n|cvzxcvzxc|\n|zxcvzxcvz|\n --------- \n\n"));
 
 		/// <summary>
-		/// Andy's Room's first level, opened from the screen that was up as the map opens one; its board
-		/// in test mode, so what falls in is the same on every run.
+		/// The city's first level (Andy's Room's unless another is named), opened from the screen that
+		/// was up as the map opens one; its board in test mode, so what falls in is the same on every run.
 		/// </summary>
-		static GameScreen Open()
+		internal static GameScreen Open(City city = City.AndysRoom)
 		{
 			CityConfig.Invalidate();
-			var levels = new LevelsGroup(City.AndysRoom);
+			var levels = new LevelsGroup(city);
 			levels.Load();
-			var tracker = new NormalLevelTracker(City.AndysRoom, levels, 0, null, false, i => null);
+			var tracker = new NormalLevelTracker(city, levels, 0, null, false, i => null);
 			var previous = Dialog.VisibleDialogs.ToList();
 			tracker.Play();
 			tracker.GameScreen.DoAfterInitialization(() => previous.ForEach(d => d.Close()));
