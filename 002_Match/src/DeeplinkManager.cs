@@ -52,7 +52,7 @@ namespace Match
 		{
 			// A link counts as a game link when it contains any of these strings anywhere. A
 			// string that Uri cannot parse throws here.
-			if (deeplinkURL.Contains("spacegame") || deeplinkURL.Contains("bfgspacegame") || deeplinkURL.Contains("com.example.spacegamegoog"))
+			if (deeplinkURL.Contains("toystorydrop") || deeplinkURL.Contains("bfgtoystorydrop") || deeplinkURL.Contains("com.dalrivel.toystorydrop") || deeplinkURL.Contains("spacegame"))
 			{
 				Lime.Logger.Write("[Deeplink] Recevied deeplink: " + deeplinkURL);
 
@@ -132,17 +132,17 @@ namespace Match
 		{
 			var deeplinkSection = menu.Section("Deeplink");
 
-			deeplinkSection.Item("Shop", () => { IsGameDeeplink("spacegame://shop"); });
-			deeplinkSection.Item("GameBox", () => { IsGameDeeplink("spacegame://inbox"); });
+			deeplinkSection.Item("Shop", () => { IsGameDeeplink("toystorydrop://shop"); });
+			deeplinkSection.Item("GameBox", () => { IsGameDeeplink("toystorydrop://inbox"); });
 
 			var gotoLocationSection = deeplinkSection.SubSection("Go To Location");
 			foreach (var location in Enum.GetValues(typeof(City)) as City[])
 			{
-				gotoLocationSection.Item(location.ToString(), () => { IsGameDeeplink("spacegame://map/" + location.ToString()); });
+				gotoLocationSection.Item(location.ToString(), () => { IsGameDeeplink("toystorydrop://map/" + location.ToString()); });
 			}
 
-			deeplinkSection.Item("Promo FizzBuzz", () => { IsGameDeeplink("spacegame://gift/fizzbuzz"); });
-			deeplinkSection.Item("Go To Andy 31", () => { IsGameDeeplink("spacegame://map/" + City.AndysRoom.ToString() + "/31"); });
+			deeplinkSection.Item("Promo FizzBuzz", () => { IsGameDeeplink("toystorydrop://gift/fizzbuzz"); });
+			deeplinkSection.Item("Go To Andy 31", () => { IsGameDeeplink("toystorydrop://map/" + City.AndysRoom.ToString() + "/31"); });
 		}
 		#endregion
 	}
