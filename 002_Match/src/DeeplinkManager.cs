@@ -52,7 +52,7 @@ namespace Match
 		{
 			// A link counts as a game link when it contains any of these strings anywhere. A
 			// string that Uri cannot parse throws here.
-			if (deeplinkURL.Contains("toystorydrop") || deeplinkURL.Contains("bfgtoystorydrop") || deeplinkURL.Contains("com.dalrivel.toystorydrop"))
+			if (deeplinkURL.Contains("toystorydrop") || deeplinkURL.Contains("bfgtoystorydrop") || deeplinkURL.Contains("com.dalrivel.toystorydrop") || deeplinkURL.Contains("spacegame"))
 			{
 				Lime.Logger.Write("[Deeplink] Recevied deeplink: " + deeplinkURL);
 
