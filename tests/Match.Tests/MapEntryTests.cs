@@ -18,7 +18,7 @@ namespace Match.Tests
 				return shown;
 			}).ToList();
 
-			Assert.Equal(new[] { "Play", "Locked", "Play", "Locked" }, states);
+			Assert.Equal(new[] { "Play", "Locked", "LockedBonusChapter", "Locked" }, states);
 			chapters.Close();
 		});
 

@@ -533,7 +533,8 @@ namespace Lime
 			return TryFindNode(path) ?? AddBlankOrThrow(path, typeof(Node));
 		}
 
-		public T TryFind<T>(string path) where T : Node => TryFindNode(path) as T;
+		/// <summary>In a blank scene a lookup by id answers as <see cref="Find{T}(string)"/> does.</summary>
+		public T TryFind<T>(string path) where T : Node => IsBlankScene ? Find<T>(path) : TryFindNode(path) as T;
 
 		public bool TryFind<T>(string path, out T node) where T : Node
 		{
@@ -541,11 +542,11 @@ namespace Lime
 			return node != null;
 		}
 
-		public Node TryFind(string path) => TryFindNode(path);
+		public Node TryFind(string path) => IsBlankScene ? FindNode(path) : TryFindNode(path);
 
 		public bool TryFind(string path, out Node node)
 		{
-			node = TryFindNode(path);
+			node = TryFind(path);
 			return node != null;
 		}
 
