@@ -18,9 +18,9 @@ namespace Match.Tests
 	/// <summary>
 	/// The game, started once as the host starts it (host/Program.cs): MainActivity is launched
 	/// through the Android stand-in and frames run until Application.OnCreate has made the profile
-	/// and the config and the first screen is up. The player has been here before (age given, not
-	/// a first run), so the main menu stays. Tests of the running game share it, one at a time, on
-	/// the device's one thread.
+	/// and the config and the first screen is up. The profile is new but not on its first run (a
+	/// first run plays on into the map), so the main menu stays; its age prompt is answered with an
+	/// adult age. Tests of the running game share it, one at a time, on the device's one thread.
 	/// </summary>
 	public static class Game
 	{
@@ -36,7 +36,22 @@ namespace Match.Tests
 		static Thread device;
 
 		/// <summary>Runs a test's steps on the device's thread, once the game has started there.</summary>
-		public static void Play(Action steps)
+		public static void Play(Action steps) => OnDevice(() => {
+			Start();
+			steps();
+		});
+
+		/// <summary>
+		/// Runs a test's steps on the device's thread right after the launch, before the first screen
+		/// is up; for a collection that runs before the running game's (CollectionsByName).
+		/// </summary>
+		public static void PlayNew(Action steps) => OnDevice(() => {
+			Assert.True(storage == null, "the game had started before");
+			Launch();
+			steps();
+		});
+
+		static void OnDevice(Action steps)
 		{
 			if (device == null) {
 				device = new Thread(() => {
@@ -50,7 +65,6 @@ namespace Match.Tests
 			using (var done = new ManualResetEventSlim()) {
 				work.Add(() => {
 					try {
-						Start();
 						steps();
 					} catch (System.Exception e) {
 						error = ExceptionDispatchInfo.Capture(e);
@@ -63,7 +77,7 @@ namespace Match.Tests
 			error?.Throw();
 		}
 
-		static void Start()
+		static void Launch()
 		{
 			if (storage == null) {
 				storage = Path.Combine(Path.GetTempPath(), "match-tests-" + Guid.NewGuid());
@@ -77,13 +91,19 @@ namespace Match.Tests
 				AndroidHost.Start(AppFolder());
 				AndroidHost.Launch(typeof(MainActivity));
 				Assert.True(RunUntil(() => ApplicationData.Instance != null, 10), "the game made no profile");
-				ApplicationData.Instance.Progress.SetupPlayerAge(30);
 				ApplicationData.Instance.Progress.IsFirstRun = false;
 			}
+		}
+
+		static void Start()
+		{
+			Launch();
 			Environment.SetEnvironmentVariable("MATCH_APP_STORAGE", storage);
 			if (!started) {
 				Assert.True(RunUntil(() => Config != null && ApplicationData.Instance.IsInitialized && Dialog.VisibleDialogs.Any(d => !(d is Splash)), 30),
 					"the game did not reach its first screen");
+				ApplicationData.Instance.Progress.SetupPlayerAge(30);
+				Dialog.VisibleDialogs.OfType<EnterAgeDialog>().ToList().ForEach(d => d.Close());
 				started = true;
 			}
 		}
