@@ -1,7 +1,11 @@
-// Stand-in for the vendor's GameBox inbox service: there is no server, so the inbox stays empty.
+// Stand-in for the vendor's GameBox inbox service: the player's inbox on the service is the file GameBox.json in the
+// app's storage, a JSON array of messages ({"id", "title", "body", "action": a MessageActionType name, "fleeting",
+// "end_time": Unix milliseconds or 0, "payload"}); a download reads it, a processed message leaves it.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using RainbowDash;
 
 namespace Match
@@ -12,19 +16,33 @@ namespace Match
 
 		private readonly List<SimpleGameBoxMessage> messages = new List<SimpleGameBoxMessage>();
 
+		private static string InboxPath => Path.Combine(Toolbox.GetDataDirectory(DataDirectoryType.Library), "GameBox.json");
+
 		public IEnumerable<string> GetMessagesIDs()
 		{
-			return messages.Select(m => m.MessageId).ToList();
+			lock (messages) {
+				return messages.Select(m => m.MessageId).ToList();
+			}
 		}
 
 		public IEnumerable<SimpleGameBoxMessage> GetMessagesData(string languageCode)
 		{
-			return messages.ToList();
+			lock (messages) {
+				return messages.ToList();
+			}
 		}
 
 		public Task DownloadMessagesAsync(bool force)
 		{
-			return Task.CompletedTask;
+			return Task.Run(() => {
+				var inbox = ReadInbox();
+				lock (messages) {
+					messages.Clear();
+					messages.AddRange(inbox.Select(m => new SimpleGameBoxMessage((string)m["id"], (string)m["title"], (string)m["body"],
+						m["payload"] != null, System.Enum.Parse<MessageActionType>((string)m["action"]), (bool?)m["fleeting"] ?? false,
+						(long?)m["end_time"] ?? 0, m["payload"])));
+				}
+			});
 		}
 
 		public Task AcknowledgeImpressionAsync(string messageId)
@@ -37,10 +55,21 @@ namespace Match
 		/// </summary>
 		public Task ProcessMessageActionAsync(string messageId)
 		{
-			if (messages.RemoveAll(m => m.MessageId == messageId) == 0) {
-				return Task.FromException(new KeyNotFoundException("No GameBox message " + messageId));
-			}
-			return Task.CompletedTask;
+			return Task.Run(() => {
+				var inbox = ReadInbox();
+				if (inbox.RemoveAll(m => (string)m["id"] == messageId) == 0) {
+					throw new KeyNotFoundException("No GameBox message " + messageId);
+				}
+				File.WriteAllText(InboxPath, new JArray(inbox).ToString());
+				lock (messages) {
+					messages.RemoveAll(m => m.MessageId == messageId);
+				}
+			});
+		}
+
+		private static List<JToken> ReadInbox()
+		{
+			return File.Exists(InboxPath) ? JArray.Parse(File.ReadAllText(InboxPath)).ToList() : new List<JToken>();
 		}
 
 		public void AddGameBoxDebugMenu(Menu menu)

@@ -14,8 +14,8 @@ namespace Match
 		CustomerSupportGift = 6,
 		CustomerSupportPlayset = 7,
 		CustomerSupportProgress = 8,
-		ServiceMessage = 9,
-		ServiceGift = 10,
-		DefinedServiceGift = 11,
+		ServiceMessage = CustomerSupportProgress,
+		ServiceGift = CustomerSupportGift,
+		DefinedServiceGift = CustomerSupportPlayset,
 	}
 }

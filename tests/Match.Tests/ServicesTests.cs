@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CrashlyticsKit = Com.Crashlytics.Android.Crashlytics;
+using Com.Dalrivel.Bfglib.Replacements;
+using Match.ScreensAndDialogs;
+using Match.Statistics;
+using Xunit;
+
+namespace Match.Tests
+{
+	[Collection(Game.Collection)]
+	public class ServicesTests
+	{
+		static string CrashlyticsLog() => File.Exists(CrashlyticsKit.LogPath) ? File.ReadAllText(CrashlyticsKit.LogPath) : "";
+
+		static string Reported() => File.Exists(LorvozaGameReportingJava.LogPath) ? File.ReadAllText(LorvozaGameReportingJava.LogPath) : "";
+
+		static IEnumerator<object> Fail(string message)
+		{
+			yield return null;
+			throw new InvalidOperationException(message);
+		}
+
+		[Fact]
+		public void AnalyticsEventReachesVendorReportingWithItsGroupsOnlyForAUserWithAnId() => Game.Play(() => {
+			var me = Social.SocialDatabase.Instance.Me;
+			var id = me.RaveId;
+			try {
+				me.RaveId = null;
+				Kontagent.FireEvent(Kontagent.Category.Economy, "coins", "Without_Id", Kontagent.StatsAction.Collect, 5, new GroupCollect(5, 0, 0, null));
+				me.RaveId = "0000";
+				Kontagent.FireEvent(Kontagent.Category.Economy, "coins", "Zero_Id", Kontagent.StatsAction.Collect, 5, new GroupCollect(5, 0, 0, null));
+				me.RaveId = "0a1b2c";
+				Kontagent.FireEvent(Kontagent.Category.Economy, "Coins", "Chest Reward", Kontagent.StatsAction.Collect, 7, new GroupCollect(7, 2, 0, null), null);
+
+				Assert.True(Game.RunUntil(() => Reported().Contains("chest reward"), 5), "the event did not reach the vendor");
+				Assert.Contains("event collect value=7 level=0 details1=economy details2=coins details3=chest reward " +
+					"data={collect={coins=7, reward_gold=7, reward_res1=2, timedlives=0}}", Reported());
+				Assert.DoesNotContain("without_id", Reported());
+				Assert.DoesNotContain("zero_id", Reported());
+			} finally {
+				me.RaveId = id;
+			}
+		});
+
+		[Fact]
+		public void InboxMessageFromTheServiceIsShownAndItsPayloadGrantedWhenClaimed() => Game.Play(() => {
+			var config = Game.Config;
+			var inboxFile = Path.Combine(Toolbox.GetDataDirectory(DataDirectoryType.Library), "GameBox.json");
+			File.WriteAllText(inboxFile, "[{\"id\": \"m1\", \"title\": \"Sorry\", \"body\": \"For the trouble\", \"action\": \"PROCESS_PAYLOAD\", \"fleeting\": true, " +
+				"\"payload\": {\"type\": \"cs_gift\", \"payload\": {\"rewards\": [{\"type\": \"coins\", \"amount\": 150}, {\"type\": \"NoSuchThing\", \"amount\": 1}]}}}]");
+			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "GameBoxEnabled: 1\n" })) {
+				config.Reload();
+			}
+			try {
+				Request.LoadRequests();
+				Assert.True(Game.RunUntil(() => Request.GetRequests().Count == 1, 5), "the message did not reach the inbox");
+				var gold = ApplicationData.Instance.Progress.Gold;
+				var inbox = Inbox.Show(City.AndysRoom, null, null);
+				var claim = inbox.Root.Descendants.OfType<Lime.Widget>().Single(w => w.Id == "BtnClaim" && w.GloballyVisible);
+				claim.Tap();
+				// The gift box then reads its scene's ShakeScreenHere marker, which a blank scene lacks: that frame stops there.
+				Record.Exception(() => Game.RunUntil(() => false, 1));
+
+				Assert.IsType<GiftBoxDialog>(Dialog.Top);
+				Assert.Equal(gold + 150, ApplicationData.Instance.Progress.Gold);
+				Assert.Equal("[]", File.ReadAllText(inboxFile));
+				Assert.Empty(Request.GetRequests());
+				Dialog.Top.Close();
+				inbox.Close();
+			} finally {
+				config.GameBoxEnabled = 0;
+				config.Reload();
+			}
+		});
+
+		[Fact]
+		public void ExceptionInAFrameWhenTheConfigAllowsItIsLoggedAndTheWorldStartsOverAtTheMainMenu() => Game.Play(() => {
+			var config = Game.Config;
+			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "AllowExceptionsSuppression: 1\n" })) {
+				config.Reload();
+			}
+			try {
+				var options = new Options();
+				options.Root.Tasks.Add(Fail("a fault in the options"));
+
+				Assert.True(Game.RunUntil(() => Dialog.Top is AlertDialog, 5), "the world did not start over");
+				Assert.Equal(new[] { typeof(MainMenu), typeof(AlertDialog) }, Dialog.VisibleDialogs.Select(d => d.GetType()));
+				Assert.True(options.Root.Parent == null);
+				Assert.Contains("a fault in the options", CrashlyticsLog());
+			} finally {
+				config.AllowExceptionsSuppression = 0;
+				config.Reload();
+			}
+			Dialog.Top.Close();
+			new Options().Root.Tasks.Add(Fail("no longer suppressed"));
+			Assert.Throws<InvalidOperationException>(() => Game.RunUntil(() => false, 0.1f));
+			Dialog.Top.Close();
+		});
+
+		[Fact]
+		public void UnhandledExceptionIsWrittenToACrashFileThatSendingMovesAway() => Game.Play(() => {
+			var handlers = typeof(AppContext).GetFields(BindingFlags.Static | BindingFlags.NonPublic)
+				.Where(f => f.FieldType == typeof(UnhandledExceptionEventHandler))
+				.SelectMany(f => ((Delegate)f.GetValue(null))?.GetInvocationList() ?? new Delegate[0])
+				.Where(h => h.Method.DeclaringType.Assembly == typeof(CrashReporter).Assembly);
+			var folder = Path.Combine(Toolbox.GetDataDirectory(DataDirectoryType.Library), "Crash");
+			var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+			System.Exception crash;
+			try {
+				throw new ArgumentException("a crash");
+			} catch (ArgumentException e) {
+				crash = e;
+			}
+
+			foreach (var handler in handlers) {
+				handler.DynamicInvoke(AppDomain.CurrentDomain, new UnhandledExceptionEventArgs(crash, true));
+			}
+
+			var report = Directory.GetFiles(folder).Except(before).Single();
+			Assert.Matches(@"crash_\d{4}-\d\d-\d\d_\d\d-\d\d( \(\d+\))?\.txt$", report);
+			var lines = File.ReadAllLines(report);
+			Assert.Equal(new[] { "Type: ArgumentException", "Message: a crash", "Source: Match.Tests" }, lines.Take(3));
+			Assert.Contains(lines, l => l.StartsWith("Stack line: ") && l.Contains(nameof(UnhandledExceptionIsWrittenToACrashFileThatSendingMovesAway)));
+			Assert.Contains("a crash", CrashlyticsLog());
+
+			CrashReporter.SendCrashReports();
+			Assert.False(File.Exists(report));
+			Assert.True(File.Exists(Path.Combine(folder, "Sent", Path.GetFileName(report))));
+		});
+	}
+}
