@@ -159,7 +159,8 @@ namespace Lime
 
 	/// <summary>
 	/// The window; the host drives it: <see cref="RunFrame"/> once a frame, <see cref="Activate"/>,
-	/// <see cref="Deactivate"/>, <see cref="Resize"/> and <see cref="Close"/> as the device does.
+	/// <see cref="Deactivate"/>, <see cref="Resize"/> and <see cref="Close"/> as the device does. It is
+	/// made active, as the app in front makes it.
 	/// </summary>
 	public class Window : IWindow
 	{
@@ -170,7 +171,7 @@ namespace Lime
 		public static IWindow Current { get; private set; }
 
 		public WindowInput Input { get; } = new WindowInput();
-		public bool Active { get; private set; }
+		public bool Active { get; private set; } = true;
 		public bool Visible { get; set; }
 		public bool Fullscreen { get; set; }
 		public WindowState State { get; set; }

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Android.App;
+using Lime;
+using Match.ScreensAndDialogs;
+using Xunit;
+
+namespace Match.Tests
+{
+	[Collection(Game.Collection)]
+	public class OptionsTests
+	{
+		[Fact]
+		public void OptionsSaveTheVolumesAndTheNotificationsSwitchWhenLeft() => Game.Play(() => {
+			var options = new Options();
+			options.Root.Find<Slider>("@Sound_Slider").Value = 0.25f;
+			options.Root.Find<Slider>("@Music_Slider").Value = 0.5f;
+			options.Root.Find<Slider>("@Voice_Slider").Value = 0;
+			options.Root["BtnNotifications"].Tap();
+			options.Root["BtnBack"].Tap();
+			try {
+				Assert.True(Game.RunUntil(() => options.IsClosed, 5), "the options stayed");
+				Assert.Equal(0.5f, AudioSystem.GetGroupVolume(AudioChannelGroup.Music));
+
+				ApplicationData saved = null;
+				new ApplicationData(false, false, d => saved = d);
+				Assert.True(Game.RunUntil(() => saved != null, 10), "the profile did not load");
+				Assert.Equal(new[] { 0.25f, 0.5f, 0 }, new[] { saved.EffectsVolume, saved.MusicVolume, saved.VoiceVolume });
+				Assert.False(saved.ShowNotifications);
+			} finally {
+				foreach (var group in new[] { AudioChannelGroup.Effects, AudioChannelGroup.Music, AudioChannelGroup.Voice }) {
+					AudioSystem.SetGroupVolume(group, 1);
+				}
+				ApplicationData.Instance.ShowNotifications = true;
+				ApplicationData.Instance.Save();
+			}
+		});
+
+		[Fact]
+		public void GoingToTheBackgroundSchedulesTheConfigsReturnNotificationsThatShowWhenDue() => Game.Play(() => {
+			var config = Game.Config;
+			var times = new[] { config.FirstReturnNotificationTime, config.SecondReturnNotificationTime, config.ThirdReturnNotificationTime };
+			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "FirstReturnNotificationTime: 20s\nSecondReturnNotificationTime: 1m\n" })) {
+				config.Reload();
+			}
+			config.ThirdReturnNotificationTime = 0;
+			config.PersonalizedNotificationsEnabled = false;
+			var sent = ApplicationData.Instance.NotificationStats.SentNotifications;
+			sent.Clear();
+			try {
+				AndroidHost.Pause();
+				Assert.True(SpinWait.SpinUntil(() => sent.ToList().Any(n => n.Id == 405), 5000), "nothing was scheduled");
+				Thread.Sleep(100);
+
+				AndroidHost.Frame(19);
+				Assert.False(AndroidHost.Notifications.ContainsKey(404));
+				AndroidHost.Frame(2);
+				Assert.Equal("Come back and continue your fantastic travel!", AndroidHost.Notifications[404].ContentTitle);
+				Assert.False(AndroidHost.Notifications.ContainsKey(405));
+				AndroidHost.Frame(40);
+				Assert.Equal("The city needs you! Come back and continue your journey!", AndroidHost.Notifications[405].ContentTitle);
+				Assert.False(AndroidHost.Notifications.ContainsKey(406));
+			} finally {
+				AndroidHost.Resume();
+				config.FirstReturnNotificationTime = times[0];
+				config.SecondReturnNotificationTime = times[1];
+				config.ThirdReturnNotificationTime = times[2];
+				config.PersonalizedNotificationsEnabled = true;
+			}
+		});
+	}
+}
