@@ -285,9 +285,8 @@ namespace Match
 
 		public static void CheatResetCurrentProgress(this City city, GameProgress progress)
 		{
-			// Throws if ClaimedRewards has no entry for the city.
 			progress.CityDataMap[(int)city] = new CityData();
-			progress.ClaimedRewards[city].Clear();
+			progress.ClaimedRewards.Remove(city);
 		}
 
 		public static string MapScenePath(this City city)
