@@ -221,7 +221,7 @@ namespace Match
 			var alarmManager = (AlarmManager)this.GetSystemService(Context.AlarmService);
 			// time is in seconds. ElapsedRealtime does not wake the device, so the alarm fires
 			// when the device next wakes. 60 seconds yields now plus 60,000 ms.
-			alarmManager.Set(AlarmType.ElapsedRealtime, Android.OS.SystemClock.ElapsedRealtime() + (time * 1000), pendingIntent);
+			alarmManager.Set(AlarmType.ElapsedRealtime, Android.OS.SystemClock.ElapsedRealtime() + (time * 1000L), pendingIntent);
 		}
 
 		private void CancelNotifications()

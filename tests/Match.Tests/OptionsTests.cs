@@ -69,5 +69,44 @@ namespace Match.Tests
 				config.PersonalizedNotificationsEnabled = true;
 			}
 		});
+
+
+		[Fact]
+		public void ReturnNotificationsAreLeftOutWhenSwitchedOffForAnUnderAgePlayerOrOnceDismissedOrRefused() => Game.Play(() => {
+			var config = Game.Config;
+			var data = ApplicationData.Instance;
+			var stats = data.NotificationStats;
+			var times = new[] { config.FirstReturnNotificationTime, config.SecondReturnNotificationTime, config.ThirdReturnNotificationTime };
+			int[] Scheduled() {
+				stats.SentNotifications.Clear();
+				LocalNotifications.Schedule(false, true);
+				return stats.SentNotifications.Select(n => n.Id).Where(id => id != 351).ToArray();
+			}
+			config.FirstReturnNotificationTime = config.SecondReturnNotificationTime = config.ThirdReturnNotificationTime = 30 * 24 * 3600;
+			try {
+				stats.NotificationDismissCount[404] = config.DismissCountToDisableNotification;
+				stats.EnabledByUser[405] = false;
+				Assert.Equal(new[] { 406 }, Scheduled());
+
+				data.ShowNotifications = false;
+				Assert.Empty(Scheduled());
+				data.ShowNotifications = true;
+				data.Progress.PlayerAge = 10;
+				Assert.Empty(Scheduled());
+				config.UnderAgeGateNotifications = true;
+				Assert.Equal(new[] { 406 }, Scheduled());
+				AndroidHost.Frame(1);
+				Assert.False(AndroidHost.Notifications.ContainsKey(406), "a notification a month away was shown at once");
+			} finally {
+				data.Progress.PlayerAge = 30;
+				data.ShowNotifications = true;
+				config.UnderAgeGateNotifications = false;
+				stats.NotificationDismissCount.Clear();
+				stats.EnabledByUser.Clear();
+				config.FirstReturnNotificationTime = times[0];
+				config.SecondReturnNotificationTime = times[1];
+				config.ThirdReturnNotificationTime = times[2];
+			}
+		});
 	}
 }
