@@ -57,7 +57,7 @@ namespace Match.Tests
 			}
 			try {
 				Request.LoadRequests();
-				Assert.True(Game.RunUntil(() => Request.GetRequests().Count == 1, 5), "the message did not reach the inbox");
+				Assert.True(Game.RunUntil(() => Request.GetRequests().Any(r => r.Id == "m1"), 5), "the message did not reach the inbox");
 				var gold = ApplicationData.Instance.Progress.Gold;
 				var inbox = Inbox.Show(City.AndysRoom, null, null);
 				var claim = inbox.Root.Descendants.OfType<Lime.Widget>().Single(w => w.Id == "BtnClaim" && w.GloballyVisible);
@@ -72,6 +72,54 @@ namespace Match.Tests
 				Dialog.Top.Close();
 				inbox.Close();
 			} finally {
+				config.GameBoxEnabled = 0;
+				config.Reload();
+			}
+		});
+
+		[Fact]
+		public void InboxLeavesOutMessagesThatHaveEndedFailToParseOrWereDeletedUntilTheServiceDropsThem() => Game.Play(() => {
+			var config = Game.Config;
+			var inboxFile = Path.Combine(Toolbox.GetDataDirectory(DataDirectoryType.Library), "GameBox.json");
+			var hour = 3600 * 1000L;
+			var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			string Message(string id, string action, long endTime, string payload) =>
+				$"{{\"id\": \"{id}\", \"title\": \"t\", \"body\": \"b\", \"action\": \"{action}\", \"end_time\": {endTime}" + (payload == null ? "}" : $", \"payload\": {payload}}}");
+			File.WriteAllText(inboxFile, "[" + string.Join(", ",
+				Message("ended", "OPEN", now - hour, null),
+				Message("withdrawn", "OPEN", -1, null),
+				Message("broken", "PROCESS_PAYLOAD", 0, "{\"type\": \"cs_progress\", \"payload\": {}}"),
+				Message("gift", "PROCESS_PAYLOAD", now + hour, "{\"rewards\": [{\"type\": \"Coins\", \"amount\": 5}]}"),
+				Message("note", "OPEN", 0, null)) + "]");
+			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "GameBoxEnabled: 1\n" })) {
+				config.Reload();
+			}
+			var syncs = 0;
+			Action synced = () => syncs++;
+			Request.Synced += synced;
+			void Sync()
+			{
+				var before = syncs;
+				Request.LoadRequests();
+				Assert.True(Game.RunUntil(() => syncs > before, 5), "the inbox did not sync");
+			}
+			try {
+				Sync();
+				var requests = Request.GetRequests().OrderBy(r => r.Id).ToList();
+				Assert.Equal(new[] { "gift", "note" }, requests.Select(r => r.Id));
+				Assert.Equal(new[] { RequestType.Gift, RequestType.Message }, requests.Select(r => r.Type));
+				Assert.Equal(5, requests[0].Reward.Single().MaxAmount);
+
+				Request.RemoveRequest(requests[1]);
+				Sync();
+				Assert.Equal(new[] { "gift" }, Request.GetRequests().Select(r => r.Id));
+				File.Delete(inboxFile);
+				Sync();
+				Assert.Empty(Request.GetRequests());
+				Assert.Empty(ApplicationData.Instance.Progress.InboxData.InboxMessagesData);
+			} finally {
+				Request.Synced -= synced;
+				File.Delete(inboxFile);
 				config.GameBoxEnabled = 0;
 				config.Reload();
 			}
