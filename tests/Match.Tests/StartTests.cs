@@ -11,11 +11,14 @@ namespace Match.Tests
 	[Collection("Tests of a new profile")]
 	public class StartTests
 	{
-		static void EnterAge(string age)
+		static void EnterAge(string age, bool submit = true)
 		{
 			Assert.True(Game.RunUntil(() => Dialog.Top is EnterAgeDialog age && Widget.Focused == age.Root["Win/Age"], 5), "the age was not asked");
 			Window.Current.Input.TypeText(age);
 			Game.RunUntil(() => false, 0.1f);
+			if (!submit) {
+				return;
+			}
 			Dialog.Top.Root["BtnOk"].Tap();
 			Assert.True(Game.RunUntil(() => !(Dialog.Top is EnterAgeDialog), 5), "the age prompt stayed");
 		}
@@ -27,8 +30,10 @@ namespace Match.Tests
 			Assert.True(Game.RunUntil(() => Dialog.Top is EnterAgeDialog, 30), "the new profile was not asked its age");
 			Assert.Equal(new[] { typeof(MainMenu), typeof(EnterAgeDialog) }, Dialog.VisibleDialogs.Select(d => d.GetType()));
 
-			EnterAge("10");
-			Assert.Equal(10, ApplicationData.Instance.Progress.PlayerAge);
+			EnterAge("00", submit: false);
+			Assert.False(Dialog.Top.Root["BtnOk"].Enabled);
+			EnterAge("\b9");
+			Assert.Equal(9, ApplicationData.Instance.Progress.PlayerAge);
 			Assert.False(BfgAgeGate.HasAgeRequirementBeenMet);
 			Toolbox.LogCustomPlacement("while_under_age");
 
