@@ -181,7 +181,7 @@ namespace Match
 				return false;
 			}
 
-			if (!DateTime.TryParse(split[1], out result.Until))
+			if (!DateTime.TryParse(split[1], System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out result.Until))
 			{
 				// PercentOff is reset so a failed parse returns a default deal, not a half-filled
 				// one.
