@@ -705,7 +705,7 @@ namespace Match
 
 			// The deal sticker is re-evaluated every frame, so it appears or disappears as the
 			// deal becomes active or ends.
-			slotWidget.Updating += delegate (float _) {
+			Root.Updating += delegate (float _) {
 				UpdateSlotDealTag(slotWidget["StickerRed"], new Func<ShopDeal>(slot.GetDeal));
 			};
 			var stickerRed = slotWidget["StickerRed"];
