@@ -43,11 +43,17 @@ namespace CO.Ravesocial.Sdk
 	/// <summary>
 	/// The current user is a guest until a sign-in is asked for; then it is signed in with the
 	/// asked provider. Users and friends are what this stand-in holds, saved in a file in the
-	/// app's storage so that the same user comes back on the next start.
+	/// app's storage so that the same user comes back on the next start; a login status listener
+	/// hears at once that the current user (a guest or signed in) is logged in, as at a start. The service's accounts, one a provider, are kept
+	/// outside any app storage, as the service keeps them on its servers: in the file that the
+	/// setting MATCH_SIGN_IN_ACCOUNTS names (default: RaveSocial/accounts.txt in the user's local
+	/// application data). The first sign-in with a provider makes the current user its account;
+	/// a later one, from any app storage, becomes that account's user.
 	/// </summary>
 	public static class RaveSocial
 	{
 		const string FileName = "ravesocial_users.txt";
+		const string AccountsSetting = "MATCH_SIGN_IN_ACCOUNTS";
 
 		static readonly object sync = new object();
 		static readonly List<IRaveLoginStatusListener> loginStatusListeners = new List<IRaveLoginStatusListener>();
@@ -105,16 +111,31 @@ namespace CO.Ravesocial.Sdk
 		public static void AddLoginStatusListener(IRaveLoginStatusListener listener)
 		{
 			lock (sync) {
-				if (listener != null && !loginStatusListeners.Contains(listener)) {
-					loginStatusListeners.Add(listener);
+				if (listener == null || loginStatusListeners.Contains(listener)) {
+					return;
 				}
+				loginStatusListeners.Add(listener);
 			}
+			EnsureUser();
+			listener.OnLoginStatusChanged(RaveLoginStatusListenerRaveLoginStatus.LoggedIn, null);
 		}
 
 		public static void LoginWith(string provider, IRaveCompletionListener listener)
 		{
 			lock (sync) {
-				EnsureUser().Connect(provider);
+				var path = Environment.GetEnvironmentVariable(AccountsSetting) ??
+					Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RaveSocial", "accounts.txt");
+				var accounts = (File.Exists(path) ? File.ReadAllLines(path) : new string[0])
+					.Select(l => l.Split(new[] { '\t' }, 2)).Where(a => a.Length == 2).ToDictionary(a => a[0], a => a[1]);
+				var account = accounts.TryGetValue(provider, out var line) ? RaveUser.Deserialize(line) : null;
+				if (account != null) {
+					current = account;
+				} else {
+					EnsureUser().Connect(provider);
+					accounts[provider] = current.Serialize();
+					Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+					File.WriteAllLines(path, accounts.Select(a => a.Key + "\t" + a.Value));
+				}
 				Save();
 			}
 			listener?.OnComplete(null);
