@@ -1,4 +1,5 @@
-// Stand-in for the vendor's settings store: key/value settings kept in bfg_settings.txt in the app's storage.
+// Stand-in for the vendor's settings store: the settings the app ships with (bfg_settings.json among its assets),
+// and key/value settings set since, kept in bfg_settings.txt in the app's storage.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -9,9 +10,11 @@ namespace Com.Dalrivel.Bfglib
 	public static class BfgSettings
 	{
 		const string FileName = "bfg_settings.txt";
+		const string ShippedFileName = "bfg_settings.json";
 
 		static readonly object sync = new object();
 		static Dictionary<string, string> values;
+		static Dictionary<string, string> shipped;
 
 		public static void InitializeWithContext(Context context)
 		{
@@ -20,6 +23,7 @@ namespace Com.Dalrivel.Bfglib
 					AppStorage.Context = context.ApplicationContext ?? context;
 				}
 				values = Load();
+				shipped = LoadShipped();
 			}
 		}
 
@@ -27,7 +31,8 @@ namespace Com.Dalrivel.Bfglib
 		{
 			lock (sync) {
 				values = values ?? Load();
-				return key != null && values.TryGetValue(key, out var value) ? value : null;
+				shipped = shipped ?? LoadShipped();
+				return key != null && (values.TryGetValue(key, out var value) || shipped.TryGetValue(key, out value)) ? value : null;
 			}
 		}
 
@@ -58,6 +63,13 @@ namespace Com.Dalrivel.Bfglib
 				}
 			}
 			return result;
+		}
+
+		static Dictionary<string, string> LoadShipped()
+		{
+			using (var stream = (AppStorage.Context ?? Android.App.Application.Context).Assets.Open(ShippedFileName)) {
+				return System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(stream);
+			}
 		}
 
 		static void Save()
