@@ -44,11 +44,12 @@ namespace CO.Ravesocial.Sdk
 	/// The current user is a guest until a sign-in is asked for; then it is signed in with the
 	/// asked provider. Users and friends are what this stand-in holds, saved in a file in the
 	/// app's storage so that the same user comes back on the next start; a login status listener
-	/// hears at once that the current user (a guest or signed in) is logged in, as at a start. The service's accounts, one a provider, are kept
-	/// outside any app storage, as the service keeps them on its servers: in the file that the
-	/// setting MATCH_SIGN_IN_ACCOUNTS names (default: RaveSocial/accounts.txt in the user's local
-	/// application data). The first sign-in with a provider makes the current user its account;
-	/// a later one, from any app storage, becomes that account's user.
+	/// hears at once that the current user (a guest or signed in) is logged in, as at a start.
+	/// The service's accounts, one a provider, are kept outside any app storage, as the service
+	/// keeps them on its servers: in the file that the setting MATCH_SIGN_IN_ACCOUNTS names
+	/// (default: RaveSocial/accounts.txt in the user's local application data). The first sign-in
+	/// with a provider makes the current user its account; a later one, from any app storage,
+	/// becomes that account's user.
 	/// </summary>
 	public static class RaveSocial
 	{
@@ -116,7 +117,6 @@ namespace CO.Ravesocial.Sdk
 				}
 				loginStatusListeners.Add(listener);
 			}
-			EnsureUser();
 			listener.OnLoginStatusChanged(RaveLoginStatusListenerRaveLoginStatus.LoggedIn, null);
 		}
 

@@ -15,7 +15,6 @@ namespace Match.Tests
 	public static class Server
 	{
 		public static string Folder { get; private set; }
-		public static GameServer.Server Instance { get; private set; }
 
 		[ModuleInitializer]
 		internal static void Start()
@@ -26,11 +25,11 @@ namespace Match.Tests
 			probe.Start();
 			var address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-			Instance = new GameServer.Server(Folder, address);
+			var server = new GameServer.Server(Folder, address);
 			Environment.SetEnvironmentVariable("MATCH_GAME_SERVER", address);
 			Environment.SetEnvironmentVariable("MATCH_SIGN_IN_ACCOUNTS", Folder + "-accounts.txt");
 			AppDomain.CurrentDomain.ProcessExit += (sender, e) => {
-				Instance.Dispose();
+				server.Dispose();
 				Directory.Delete(Folder, true);
 				File.Delete(Folder + "-accounts.txt");
 			};
