@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using System.Reflection;
+using System.Linq;
 using System.Text;
 using Lime;
 using Xunit;
@@ -24,42 +24,46 @@ namespace Match.Tests
 		});
 
 		/// <summary>
-		/// A language pack left in unfinished_downloads as its download ends, finished by the bundle's own
-		/// callback to the downloader (DownloadFinished): a damaged one is refused and deleted, a sound one
-		/// is installed, and choosing its language reads the dictionary from it.
+		/// A language pack chosen in the language list is downloaded from the server (NeedDownload's
+		/// BtnDownload): a damaged one is refused and deleted; a cut download left in unfinished_downloads
+		/// is finished with the rest (Range), so only that part of the server's damaged copy is read, and
+		/// the sound pack is installed, its language chosen and its dictionary read.
 		/// </summary>
 		[Fact]
 		public void ADamagedLanguagePackIsRefusedASoundOneInstalledAndItsDictionaryRead() => Game.Play(() => {
-			var japanese = (DLCBundle)typeof(DLCBundle).Assembly.GetType("Match.DLCBundles").GetField("Japanese").GetValue(null);
-			var file = Path.Combine(DLCBundle.GetTemporaryLocalStoragePath(), DLCBundle.MakeId(japanese.Name, japanese.Version) + ".Android");
+			var name = DLCBundle.MakeId("Japanese", BuildSettings.JapaneseBundleVersion) + ".Android";
+			var partial = DLCBundle.GetTemporaryLocalStoragePath() + name;
 			var pack = Pack("Dictionary.JP.txt", "[Out of moves!]\nOut of moves! JP\n");
 			var damaged = (byte[])pack.Clone();
-			damaged[pack.AsSpan().IndexOf(Encoding.UTF8.GetBytes(" JP"))] ^= 1;
-			System.Exception error = null;
-			japanese.DownloadCompletionCallback = (cancelled, e) => error = e;
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			var at = pack.AsSpan().IndexOf(Encoding.UTF8.GetBytes(" JP"));
+			damaged[at] ^= 1;
+			var list = new SelectLang(null);
 			try {
-				File.WriteAllBytes(file, damaged);
-				Finish(japanese);
-				Assert.True(Game.RunUntil(() => error != null, 5), "the damaged pack was not refused");
-				Assert.False(japanese.Installed || japanese.PartiallyDownloaded || File.Exists(file));
-				Assert.False(japanese.Attach());
+				using (Server.Put("assets/release/DLC/" + name, damaged)) {
+					Download(list);
+					Assert.True(Game.RunUntil(() => Dialog.VisibleDialogs.OfType<AlertDialog>().Any(), 10), "the damaged pack was not refused");
+					Dialog.VisibleDialogs.OfType<AlertDialog>().ToList().ForEach(d => d.Close());
+					Assert.False(File.Exists(partial) || File.Exists(DLCBundle.GetLocalStoragePath() + name));
 
-				File.WriteAllBytes(file, pack);
-				Finish(japanese);
-				Assert.True(Game.RunUntil(() => japanese.Installed, 5), "the pack was not installed");
-				Assert.False(File.Exists(file));
-				new SelectLang(null).Root.Find<Widget>("LanguageSlot_JP")["BtnCheck"].Tap();
-				Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == "JP", 5), "Japanese was not chosen");
+					File.WriteAllBytes(partial, pack.AsSpan(0, at + 1).ToArray());
+					Download(list);
+					Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == "JP", 10), "the pack was not installed and chosen");
+				}
+				Assert.False(File.Exists(partial));
+				Assert.Equal(pack, File.ReadAllBytes(DLCBundle.GetLocalStoragePath() + name));
 				Assert.Equal("Out of moves! JP", "[]Out of moves!".Localize());
 			} finally {
-				japanese.DownloadCompletionCallback = null;
+				list.Close();
 				Match.Application.Instance.SetLanguage("EN");
 			}
 		});
 
-		static void Finish(DLCBundle bundle) =>
-			typeof(DLCBundle).GetMethod("DownloadFinished", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bundle, new object[] { false, null });
+		static void Download(SelectLang list)
+		{
+			list.Root.Find<Widget>("LanguageSlot_JP")["BtnCheck"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top is NeedDownload, 1), "no download was offered");
+			Dialog.Top.Root["BtnDownload"].Tap();
+		}
 
 		static byte[] Pack(string path, string text)
 		{
