@@ -898,7 +898,10 @@ namespace Match.ScreensAndDialogs.GameScreen
 			state = ((!Testing.Bot.Running) ? State.Idle : State.Testing);
 			if (Info.IsKbLevel)
 			{
-				inGameTutorial.ShowKbTutorialsIfRequired();
+				if (inGameTutorial.ShowKbTutorialsIfRequired())
+				{
+					state = State.Tutorial;
+				}
 			}
 			else
 			{
