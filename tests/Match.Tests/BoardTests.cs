@@ -89,11 +89,11 @@ namespace Match.Tests
 				Fire(board, 7, 10, ItemKind.Kite);
 				Assert.True(board.ExplodedKites > 0);
 
-				var lines = board.ExplodedLineBombs;
-				var bombs = board.ExplodedAreaBombs;
+				// The line bomb swiped onto the area bomb clears three rows (9 to 11) and three columns (4 to 6)
+				// about the cell it went to.
+				var hit = board.EnumerateCells().Where(c => c.Y >= 9 || c.X >= 4 && c.X <= 6).Select(c => c.Item).ToList();
 				Swap(board, 4, 10, 1, 0);
-				Assert.True(board.ExplodedLineBombs > lines);
-				Assert.True(board.ExplodedAreaBombs > bombs);
+				Assert.DoesNotContain(board.EnumerateItems(), hit.Contains);
 				screen.Close();
 			}
 			CityConfig.Invalidate();
@@ -137,6 +137,52 @@ namespace Match.Tests
 				Assert.Equal(kinds.OrderBy(k => k), board.EnumerateItems().Select(i => i.kind).OrderBy(k => k));
 				Settle(board);
 				Assert.True(board.HasMoves());
+				screen.Close();
+			}
+			CityConfig.Invalidate();
+		});
+
+		/// <summary>
+		/// Two bonuses side by side on the bottom row (p is a colour bomb in the board, the others are
+		/// placed by the level) are swapped: each combo fires what it is made of, and the board settles.
+		/// </summary>
+		[Theory]
+		[InlineData("kite", "horizontal bomb", 1, 1, 0, 0)]
+		[InlineData("kite", "area bomb", 1, 0, 1, 0)]
+		[InlineData("kite", "kite", 3, 0, 0, 0)]
+		[InlineData("horizontal bomb", "vertical bomb", 0, 2, 0, 0)]
+		[InlineData("area bomb", "area bomb", 0, 0, 2, 0)]
+		[InlineData("p", "vertical bomb", 0, 1, 0, 1)]
+		[InlineData("p", "p", 0, 0, 0, 2)]
+		public void TwoSwappedBonusesFireTheirCombo(string first, string second, int kites, int lines, int bombs, int lightnings) => Game.Play(() => {
+			var rows = Moves.Take(10).Append($"|zxc{(first == "p" ? 'p' : 'v')}{(second == "p" ? 'p' : 'b')}zxcv|")
+				.Concat(new[] { first, second }.Select((e, i) => e == "p" ? "" : $"Extra: {e} at {3 + i}x10").Where(e => e != "")).ToArray();
+			using (Game.Bundle(new Dictionary<string, string> { [Pool] = Level("turnLimit: 5\nMarbleKindGoal: 4\nMarbleCountGoal: 99", rows) })) {
+				var screen = PlayTests.Open();
+				var board = screen.board;
+				Assert.True(board.GetCell(3, 10).Item.IsBonusOrFlash && board.GetCell(4, 10).Item.IsBonusOrFlash);
+
+				Swap(board, 3, 10, 1, 0);
+
+				Assert.True(board.ExplodedKites >= kites, $"kites {board.ExplodedKites}");
+				Assert.True(board.ExplodedLineBombs >= lines, $"line bombs {board.ExplodedLineBombs}");
+				Assert.True(board.ExplodedAreaBombs >= bombs, $"area bombs {board.ExplodedAreaBombs}");
+				Assert.True(board.ExplodedLightningBombs >= lightnings, $"colour bombs {board.ExplodedLightningBombs}");
+				Assert.Equal(1, board.TurnsMade);
+				screen.Close();
+			}
+			CityConfig.Invalidate();
+		});
+
+		/// <summary>A board of cells to fill (O) opens filled with the level's marbles, with no match and with moves.</summary>
+		[Fact]
+		public void ABoardOfCellsToFillOpensWithTheLevelsMarblesAndNoMatch() => Game.Play(() => {
+			using (Game.Bundle(new Dictionary<string, string> { [Pool] = Level("turnLimit: 5\nMarbleKindGoal: 4\nMarbleCountGoal: 99", Enumerable.Repeat("|OOOOOOOOO|", 11).ToArray()) })) {
+				var screen = PlayTests.Open();
+				var board = screen.board;
+
+				Assert.Equal(99, board.EnumerateItems().Count(i => i.kind >= ItemKind.ItemMarble1 && i.kind <= ItemKind.ItemMarble4));
+				Assert.False(board.HasMatches());
 				screen.Close();
 			}
 			CityConfig.Invalidate();
