@@ -33,6 +33,7 @@ namespace Match.Tests
 					Assert.True(Game.RunUntil(() => screen.Root["IngameMenu/BtnLeave"].GloballyVisible, 2));
 					screen.Root["IngameMenu/BtnLeave"].Tap();
 					Assert.True(Game.RunUntil(() => Dialog.Top is ExitConfirmation, 5), "leaving was not confirmed");
+					var nodes = Application.Instance.World.Nodes.ToList();
 					Dialog.Top.Root["BtnOk"].Tap();
 
 					Assert.True(Game.RunUntil(() => result != null, 5), "the level did not end");
@@ -41,6 +42,12 @@ namespace Match.Tests
 					// The map opens next and stops at the reads of its blank scene (DESIGN.md "Blank scenes").
 					for (var stops = 0; Record.Exception(() => Game.RunUntil(() => false, 1)) != null; stops++) {
 						Assert.True(stops < 3, "the map kept failing");
+					}
+					// What it made is taken away, as MapEntryTests does.
+					Dialog.VisibleDialogs.RemoveAll(d => d is ScreensAndDialogs.Map.Map);
+					foreach (var map in Application.Instance.World.Nodes.Except(nodes).OfType<Widget>().ToList()) {
+						map.Input.DerestrictScope();
+						map.UnlinkAndDispose();
 					}
 				}
 			} finally {
