@@ -16,6 +16,7 @@ namespace Match.Tests
 		/// </summary>
 		[Fact]
 		public void LeaveFromTheMenuAfterATurnIsConfirmedAndEndsTheLevelLostWithItsLife() => Game.Play(() => {
+			var kept = MapRewardsTests.ProgressKept();
 			var levelsWon = ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels;
 			var before = levelsWon.Count;
 			levelsWon.AddRange(Enumerable.Range(0, System.Math.Max(0, 2 - before)).Select(i => new LevelStats()));
@@ -51,7 +52,7 @@ namespace Match.Tests
 					}
 				}
 			} finally {
-				levelsWon.RemoveRange(before, levelsWon.Count - before);
+				kept.Dispose();
 				CityConfig.Invalidate();
 			}
 		});

@@ -16,6 +16,7 @@ namespace Match.Tests
 		[Fact]
 		public void TimeLimitLevelEndsWhenItsTimeRunsOutAndIsLost() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
+			using (MapRewardsTests.ProgressKept())
 			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(5, 6, "timeLimit") })) {
 				var screen = PlayTests.Open();
 				LevelCompleteArgs result = null;

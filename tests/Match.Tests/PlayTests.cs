@@ -94,6 +94,7 @@ namespace Match.Tests
 		[Fact]
 		public void LevelWhoseTurnsRunOutIsLostAndCostsALife() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
+			using (MapRewardsTests.ProgressKept())
 			using (Game.Bundle(new Dictionary<string, string> { [Pool + "1.txt"] = Level(1, 6) })) {
 				var screen = Open();
 				LevelCompleteArgs result = null;

@@ -128,6 +128,7 @@ namespace Match.Tests
 		[Fact]
 		public void ExceptionInAFrameWhenTheConfigAllowsItIsLoggedAndTheWorldStartsOverAtTheMainMenu() => Game.Play(() => {
 			var config = Game.Config;
+			var updating = Application.Instance.World.Updating;
 			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "AllowExceptionsSuppression: 1\n" })) {
 				config.Reload();
 			}
@@ -140,6 +141,7 @@ namespace Match.Tests
 				Assert.True(options.Root.Parent == null);
 				Assert.Contains("a fault in the options", CrashlyticsLog());
 			} finally {
+				Application.Instance.World.Updating = updating;
 				config.AllowExceptionsSuppression = 0;
 				config.Reload();
 			}
