@@ -119,7 +119,7 @@ namespace Com.Dalrivel.Bfglib.Replacements
 					return null;
 				}
 			}
-			var product = Catalogue().FirstOrDefault(p => p[0] == productId.Substring(productId.LastIndexOf('.') + 1));
+			var product = catalogue.Value.FirstOrDefault(p => p[0] == productId.Substring(productId.LastIndexOf('.') + 1));
 			if (product == null) {
 				return null;
 			}
@@ -134,7 +134,9 @@ namespace Com.Dalrivel.Bfglib.Replacements
 			};
 		}
 
-		/// <summary>The store's products: a short id, a price and a currency a line.</summary>
+		/// <summary>The store's products, read once: a short id, a price and a currency a line.</summary>
+		static readonly System.Lazy<List<string[]>> catalogue = new System.Lazy<List<string[]>>(() => Catalogue().ToList());
+
 		static IEnumerable<string[]> Catalogue()
 		{
 			using (var reader = new StreamReader(typeof(LorvozaPurchaseJava).Assembly.GetManifestResourceStream("StoreCatalogue.txt"))) {
