@@ -297,8 +297,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 									}
 								}
 
-								// isWoF true moves to WonCascade rather than Lose, and both
-								// branches below call it with true.
+								// isWoF true moves to WonCascade rather than Lose.
 								Action<bool> loseHandler = (isWoF) =>
 								{
 									isBeingClosed = false;
@@ -375,13 +374,13 @@ namespace Match.ScreensAndDialogs.GameScreen
 											forceCheatLose = false;
 											StartMusic();
 										},
-										() => loseHandler(true),
+										() => loseHandler(false),
 										oldMusic);
 									}));
 								}
 								else
 								{
-									loseHandler(true);
+									loseHandler(false);
 								}
 								levelFinished = true;
 							}
