@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Lime;
+using Match.Analytics.Types;
 using Match.ScreensAndDialogs;
 using Match.ScreensAndDialogs.GameScreen;
 using Match.Tutorial;
@@ -30,6 +31,33 @@ namespace Match.Tests
 
 				Assert.True(Game.RunUntil(() => result != null, 5), "the level did not end");
 				Assert.True(result.IsLose);
+			}
+			CityConfig.Invalidate();
+		});
+
+		[Fact]
+		public void ReplayClosingALostLevelsScreenMakesItsPlaySummaryAsLostWithTheLevelsText() => Game.Play(() => {
+			TutorialType.OutOfMoves.SetAsShown();
+			using (MapRewardsTests.ProgressKept())
+			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
+				var screen = PlayTests.Open();
+				var summary = screen.LevelPlaySummary;
+				screen.board.TrySwapOrSwing(new IntVector2(2, 0), 1, 0);
+				Assert.True(Game.RunUntil(() => Dialog.Top is EndOfLimits, 10), "no more moves were offered");
+				Dialog.Top.Root["BtnGiveUp"].Tap();
+				Assert.True(Game.RunUntil(() => Dialog.Top is LoseLevel, 5), "the level was not lost");
+				Dialog.Top.Root["BtnPlay"].Tap();
+				Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the level was not offered again");
+				Assert.Null(summary.LevelData);
+				Dialog.Top.Root["BtnPlay"].Tap();
+				Assert.True(Game.RunUntil(() => screen.IsClosed && GameScreen.Instance?.IsInitialized == true, 10), "the level did not open again");
+
+				Assert.Equal(LevelPlaySummary.Result.Lose, summary.LevelResult);
+				Assert.Equal(FinishReasonFlags.Lose_OutOfMoves, summary.FinishReasonsDescription);
+				Assert.Equal((0, "Marble1: 3, "), (summary.TurnsLeft, summary.RemainingGoals));
+				Assert.Equal("00000000-0000-0000-00bb-000000000001", summary.LevelGuid);
+				Assert.Contains("turnLimit: 1", summary.LevelData);
+				GameScreen.Instance.Close();
 			}
 			CityConfig.Invalidate();
 		});

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Android.App;
 using Lime;
 using Match.RewardDialogs;
+using Match.ScreensAndDialogs;
 using Match.ScreensAndDialogs.Map;
 using Match.Tutorial;
 using Xunit;
@@ -80,7 +82,7 @@ namespace Match.Tests
 		/// <summary>The city's map scene (blank here), with the flying rewards' layer of the map screen.</summary>
 		static (Widget map, FlyingStuff flyingStuff) MapScene(City city)
 		{
-			var screen = (Widget)Node.CreateFromAssetBundle("Shell/CityMapScreen");
+			var screen = Node.CreateFromAssetBundle("Shell/CityMapScreen", new Dialog.DialogFrame());
 			var flyingStuff = new FlyingStuff(new FlyngStuffOptions { FlyingResourcesContainer = screen["FlyingResources"], FlyingStars = screen["FlyingStars"] });
 			return ((Widget)Node.CreateFromAssetBundle(city.MapScenePath()), flyingStuff);
 		}
@@ -251,6 +253,54 @@ namespace Match.Tests
 				Assert.Equal(gold + 500, Progress.Gold);
 				Assert.Equal(wind, PowerUpType.Wind.GetCount());
 				Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
+			}
+		});
+
+		[Fact]
+		public void LastCityCompletedShowsTheEndOfContentWithTheConfigsLinksThatItsPortalHidesFromAnUnderAgePlayer() => Game.Play(() => {
+			var config = Game.Config;
+			config.AllowEndOfContentMessage = 1;
+			config.FacebookLink = "facebook.com/game";
+			config.YouTubeLink = "youtube.com/game";
+			var device = AndroidHost.Output;
+			var shown = new List<string>();
+			AndroidHost.Output = shown.Add;
+			try {
+				using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built)) {
+					var previous = Dialog.VisibleDialogs.ToList();
+					new MapLoader(new MapLoaderOptions { City = City.AndysRoom });
+					// The map stops in Map.Loaded at its blank scene (LockedMapPresenter, DESIGN.md "Blank scenes"),
+					// past its travel portals, and its loading goes on from there.
+					for (var stops = 0; Record.Exception(() => Game.RunUntil(() => false, 1)) is System.Exception stop; stops++) {
+						Assert.True(stops < 3 && stop is ArgumentException && stop.StackTrace.Contains("LockedMapPresenter..ctor"), "the map stopped elsewhere: " + stop);
+					}
+					var map = Dialog.VisibleDialogs.OfType<Map>().Single();
+					previous.ForEach(d => d.Close());
+					EndOfContent Shown() => Game.RunUntil(() => Dialog.Top is EndOfContent e && !e.Root.Hidden, 5) ? (EndOfContent)Dialog.Top : null;
+
+					var end = Shown();
+					Assert.NotNull(end);
+					Assert.True(City.AndysRoom.Data(Progress).EndOfContentShown);
+					Assert.Equal("2", end.Root["Window"].DefaultAnimation.RunningMarkerId);
+					Assert.Equal(new[] { "Facebook", "YouTube" }, new[] { "Btn01", "Btn02" }.Select(b => end.Root["Window/" + b + "/Caption"].DefaultAnimation.RunningMarkerId));
+					Tap(end.Root["Window/Btn02"], () => shown.Any(), "the link did not open");
+					Assert.Equal(new[] { "[browser] http://youtube.com/game" }, shown);
+					Tap(end.Root["ExitBtn"], () => end.IsClosed, "the end of content stayed");
+
+					Progress.PlayerAge = Game.Config.CoppaAge - 1;
+					map.Root["BG/TravelToNext/Button"].Tap();
+					end = Shown();
+					Assert.NotNull(end);
+					Assert.Equal("NoAnySocial", end.Root["Window"].DefaultAnimation.RunningMarkerId);
+					end.Close();
+					map.Close();
+					Assert.True(Game.RunUntil(() => end.IsClosed && map.IsClosed, 5), "the map stayed");
+				}
+				new MainMenu();
+			} finally {
+				AndroidHost.Output = device;
+				config.AllowEndOfContentMessage = 0;
+				config.FacebookLink = config.YouTubeLink = null;
 			}
 		});
 

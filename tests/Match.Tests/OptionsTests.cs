@@ -38,6 +38,24 @@ namespace Match.Tests
 		});
 
 		[Fact]
+		public void CreditsFromTheOptionsScrollUntilOkOpensTheOptionsAgain() => Game.Play(() => {
+			var options = new Options();
+			options.Root["BtnCredits"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top is Credits, 5), "the credits did not open");
+			var credits = Dialog.Top;
+			Assert.True(options.IsClosed);
+			var text = credits.Root["CreditsScrollGroup"];
+			var y = text.Y;
+			Game.RunUntil(() => false, 0.5f);
+			Assert.True(text.Y < y, "the credits did not scroll");
+
+			credits.Root["BtnOk"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top is Options, 5), "the options did not open again");
+			Assert.True(credits.IsClosed);
+			Dialog.Top.Close();
+		});
+
+		[Fact]
 		public void GoingToTheBackgroundSchedulesTheConfigsReturnNotificationsThatShowWhenDue() => Game.Play(() => {
 			var config = Game.Config;
 			var times = new[] { config.FirstReturnNotificationTime, config.SecondReturnNotificationTime, config.ThirdReturnNotificationTime };

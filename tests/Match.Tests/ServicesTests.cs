@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Com.Ironsource.Mediationsdk;
 using CrashlyticsKit = Com.Crashlytics.Android.Crashlytics;
 using Com.Dalrivel.Bfglib.Replacements;
 using Match.ScreensAndDialogs;
 using Match.Statistics;
+using Xamarin.Facebook;
 using Xunit;
 
 namespace Match.Tests
@@ -123,6 +125,32 @@ namespace Match.Tests
 				config.GameBoxEnabled = 0;
 				config.Reload();
 			}
+		});
+
+		[Fact]
+		public void PoliciesCompletedPassTheAdvertisingConsentToTheAdsAndFacebookAndStartTheVideoAds() => Game.Play(() => {
+			var context = Lime.ActivityDelegate.Instance.Activity.ApplicationContext;
+			var log = new List<string>();
+			Action<string> write = log.Add;
+			Lime.Logger.OnWrite += write;
+			VideoAdManager.Dispose();
+			LorvozaManagerJava.AcceptPolicyControl("THIRDPARTYTARGETEDADVERTISING", true);
+			try {
+				Com.Dalrivel.Bfglib.LorvozaManager.AddPolicyListener(new Application.GDPRPolicyListener());
+				Assert.True(IronSource.Consent);
+				Assert.False(FacebookSdk.GetLimitEventAndDataUsage(context));
+				Assert.True(System.Threading.SpinWait.SpinUntil(() => {
+					IronSource.SetRewardedVideoAvailable(true);
+					return log.Contains("IronSource - Video Availability changed to True");
+				}, 5000), "the video ads did not start");
+			} finally {
+				Lime.Logger.OnWrite -= write;
+				IronSource.SetRewardedVideoAvailable(false);
+				LorvozaManagerJava.AcceptPolicyControl("THIRDPARTYTARGETEDADVERTISING", false);
+				Com.Dalrivel.Bfglib.LorvozaManager.AddPolicyListener(new Application.GDPRPolicyListener());
+			}
+			Assert.False(IronSource.Consent);
+			Assert.True(FacebookSdk.GetLimitEventAndDataUsage(context));
 		});
 
 		[Fact]

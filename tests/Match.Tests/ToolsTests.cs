@@ -45,6 +45,36 @@ namespace Match.Tests
 		});
 
 		[Fact]
+		public void DeveloperMenuOverTheMainMenuShiftsTheTimeAndResetsTheProgressWhichAsksTheAgeAgain() => Game.Play(() => {
+			var menu = new MainMenu();
+			Assert.True(Game.RunUntil(() => Dialog.Top == menu, 5), "the main menu did not open");
+			// The tests' game is the shipped Production build (asset E), which Globals.CheatsEnabled reads once;
+			// in a QA build F1 opens this menu through Cheats.ProcessCheatKeys.
+			Debug.Cheats.ShowMenu();
+			var items = Application.Instance.World.Find<Widget>("RainbowDashMenu");
+			var progress = ApplicationData.Instance.Progress;
+			var time = TimeServer.GetTime();
+			using (MapRewardsTests.ProgressKept()) {
+				try {
+					items.Find<Widget>("Add 1 hour").Tap();
+					Game.RunUntil(() => false, 0.1f);
+					Assert.InRange(TimeServer.GetTime() - time, TimeSpan.FromHours(1), TimeSpan.FromHours(1.01));
+
+					progress.GetCityData(City.AndysRoom).Levels.Add(new LevelStats { tier = 1 });
+					items.Find<Widget>("Reset progress").Tap();
+					Assert.True(Game.RunUntil(() => Dialog.Top is EnterAgeDialog, 5), "the age was not asked again");
+					Assert.NotSame(progress, ApplicationData.Instance.Progress);
+					Assert.Empty(ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels);
+				} finally {
+					TimeServer.AdvanceTimeCheat(TimeSpan.FromHours(-1));
+					items.Dispose();
+					Dialog.VisibleDialogs.OfType<EnterAgeDialog>().ToList().ForEach(d => d.Close());
+					menu.Close();
+				}
+			}
+		});
+
+		[Fact]
 		public void LevelEditorBoardUndoesAndRedoesItsEditsAndANewEditDropsWhatWasUndone() => Game.Play(() => {
 			var board = LevelInfo.LoadLevel("turnLimit: 10\nitems: 1234\n --- \n|zx.|\n|cvz|\n --- \n").GetBoard<EditorBoard>();
 			board.Attach(new Frame());

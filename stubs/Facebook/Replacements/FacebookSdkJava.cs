@@ -24,6 +24,13 @@ namespace Xamarin.Facebook.Replacements
 				limitEventAndDataUsage = limit;
 			}
 		}
+
+		public static bool GetLimitEventAndDataUsage(Context context)
+		{
+			lock (sync) {
+				return limitEventAndDataUsage;
+			}
+		}
 	}
 
 	public static class JavaClasses
