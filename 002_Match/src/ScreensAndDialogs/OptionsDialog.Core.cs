@@ -10,7 +10,7 @@ namespace Match.ScreensAndDialogs
 		/// Opens the options over whatever is shown. onBack runs once when the dialog is left with
 		/// its back button; closeOnLoggedOut closes it when the player logs out meanwhile.
 		/// </summary>
-		public Options(bool allowLanguageSelection = false, Action onBack = null, bool closeOnLoggedOut = false)
+		public Options(bool allowLanguageSelection = true, Action onBack = null, bool closeOnLoggedOut = false)
 			: base("Shell/Options")
 		{
 			FtueTracker.Instance.Log(FtueTracker.Screen.Options);
