@@ -230,7 +230,7 @@ namespace Match
 		{
 			var city = Toolbox.EnumerateAvailableCities().Last();
 			var gameScreen = new Match.ScreensAndDialogs.GameScreen.GameScreen(
-				city, new [] { level }, 0, true, title, false, new LevelIdentity(city, 0)
+				city, new [] { level }, 0, true, title, false, new LevelIdentity(city, 0), true
 			);
 			gameScreen.Initialize();
 			Root.Hidden = true;

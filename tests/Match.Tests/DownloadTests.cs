@@ -97,18 +97,32 @@ namespace Match.Tests
 			}
 		});
 
+		/// <summary>Batch Play (its range fields, never put on screen, stay at the first level, one try): the bot plays
+		/// it over the hidden dialog and writes the batch statistics in the working folder.</summary>
 		[Fact]
-		public void LevelsBotListsTheServersLevelsByHundredsOfIdsAndPlaysOne() => Game.Play(() => {
+		public void LevelsBotListsTheServersLevelsByHundredsOfIdsAndBatchPlaysTheFirst() => Game.Play(() => {
 			var record = $"{{\"id\": 250, \"level\": 3, \"tier\": 1, \"guid\": \"g1\", \"data\": {Newtonsoft.Json.JsonConvert.ToString(Level)}}}";
 			using (Server.Put("sandbox.json", "{\"levels\": [" + record + "]}")) {
+				Toolbox.InitializeTesting();
 				var bot = LevelsBotDialog.Open();
 				RainbowDash.Item item = null;
 				Assert.True(Game.RunUntil(() => (item = bot.Root.DescendantsOf<RainbowDash.Item>("[250-3-1-g1]").FirstOrDefault()) != null, 10), "the levels were not listed");
 				Assert.Equal("200 - 300", item.Parent.Nodes.OfType<SimpleText>().First().Text);
-				item.Tap();
-				Assert.True(Game.RunUntil(() => bot.GameScreen?.IsInitialized == true, 10), "the level did not open");
-				Assert.Equal(ItemKind.ItemMarble4, bot.GameScreen.board.GetCell(3, 0).Item.kind);
-				bot.GameScreen.Close();
+				var before = DateTime.Now.AddSeconds(-1);
+				bot.Root.DescendantsOf<RainbowDash.Item>("Batch Play").First().Tap();
+				GameScreen screen = null;
+				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.OfType<GameScreen>().FirstOrDefault())?.IsInitialized == true, 10), "the level did not open");
+				Assert.Equal(ItemKind.ItemMarble4, screen.board.GetCell(3, 0).Item.kind);
+				// As a tester does, the first level's tutorials (the level stands as the last city's first) are tapped away.
+				Assert.True(Game.RunUntil(() => {
+					if (Dialog.Top is TutorialDialog t && !t.IsClosed) {
+						t.Root["BtnX"].Tap();
+					}
+					return !Match.Testing.Bot.BatchRunning;
+				}, 30), "the batch did not end");
+				var stats = new DirectoryInfo(".").GetFiles("*batch_stats.txt").Where(f => f.LastWriteTime >= before).Single();
+				Assert.Matches(@"^\[250-3-1-g1\], win: [01], fail: [01], total: 1, winrate: ", File.ReadAllText(stats.FullName));
+				stats.Delete();
 				bot.Close();
 			}
 		});
