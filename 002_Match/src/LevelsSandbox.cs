@@ -119,7 +119,7 @@ namespace Match
 			string title = "Sandbox";
 			var city = Toolbox.EnumerateAvailableCities().Last();
 			var gameScreen = new Match.ScreensAndDialogs.GameScreen.GameScreen(
-				city, new [] { levelInfo }, 0, true, title, false, new LevelIdentity(city, 0)
+				city, new [] { levelInfo }, 0, true, title, false, new LevelIdentity(city, 0), true
 			);
 			gameScreen.Initialize();
 			Root.Hidden = true;

@@ -92,8 +92,11 @@ namespace Match.Tests
 				GameScreen screen = null;
 				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.OfType<GameScreen>().FirstOrDefault())?.IsInitialized == true, 10), "the level did not open");
 				Assert.Equal(ItemKind.ItemMarble4, screen.board.GetCell(3, 0).Item.kind);
+				screen.board.TrySwapOrSwing(new IntVector2(0, 0), 1, 0);
+				Assert.True(Game.RunUntil(() => screen.board.GetCell(0, 0).state == CellState.Idle && !screen.board.IsProcessingTurn(), 5), "the level is not played");
 				screen.Close();
 				sandbox.Close();
+				Dialog.VisibleDialogs.OfType<TutorialDialog>().ToList().ForEach(d => d.Close());
 			}
 		});
 
