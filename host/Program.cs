@@ -141,9 +141,10 @@ namespace Host
 			}
 		}
 
-		/// <summary>N fingers touch the screen at once and lift.</summary>
+		/// <summary>N fingers touch the screen at once and lift; the first is also the mouse's button.</summary>
 		static void Touch(int fingers)
 		{
+			Window.Current?.Input.PressKey(Key.Mouse0);
 			for (var i = 0; i < fingers; i++) {
 				Window.Current?.Input.PressKey(Key.Touch0 + i);
 			}

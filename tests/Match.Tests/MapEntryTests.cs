@@ -23,6 +23,14 @@ namespace Match.Tests
 		});
 
 		[Fact]
+		public void CityIntroWaitsForATapOnTheScreen() => Game.Play(() => {
+			var intro = new IntroDialog(City.AndysRoom);
+			Assert.False(Game.RunUntil(() => !Dialog.VisibleDialogs.Contains(intro), 1), "the intro did not wait");
+			intro.Root["Text"].Tap();
+			Assert.True(Game.RunUntil(() => !Dialog.VisibleDialogs.Contains(intro), 1), "a tap did not close the intro");
+		});
+
+		[Fact]
 		public void MapLinkThatReachesTheActivityIsQueuedUntilPlayTakesIt() => Game.Play(() => {
 			var links = DeeplinkManager.Instance;
 			AndroidHost.OpenUrl("spacegame://map/AndysRoom");

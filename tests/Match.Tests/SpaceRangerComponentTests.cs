@@ -53,7 +53,7 @@ namespace Match.Tests
 			Frames(1);
 
 			prop.Tap();
-			Frames(1);
+			Frames(2);
 
 			Assert.True(dog.IsRunning);
 			Assert.Equal("Wag", dog.CurrentAnimation);

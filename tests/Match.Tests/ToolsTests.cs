@@ -26,8 +26,10 @@ namespace Match.Tests
 					["Tests/Missing.txt"] = "(wait 0.5)\n(tap NoSuchButton)\n(log \"not reached\")\n",
 				})) {
 					Toolbox.InitializeTesting();
-					Driver.LoadAndRunTestFromBundle("Options", false);
-					Assert.True(Driver.Running);
+					Driver.ShowTestsScene();
+					Game.RunUntil(() => false, 0.1f);
+					Application.Instance.World.Descendants.OfType<Widget>().First(w => w.Id == "Text" && w.Text == "Options").ParentWidget["BtnEnter"].Tap();
+					Assert.True(Game.RunUntil(() => Driver.Running, 1), "the test menu ran nothing");
 					Assert.True(Game.RunUntil(() => !Driver.Running, 10), "the script did not end");
 					Driver.LoadAndRunTestFromBundle("Missing", false);
 					Assert.True(Game.RunUntil(() => !Driver.Running, 10), "the script did not end");

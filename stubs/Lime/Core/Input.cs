@@ -25,6 +25,7 @@ namespace Lime
 	/// Window input state. The host presses keys (<see cref="PressKey"/>), taps widgets
 	/// (<see cref="Widget.Tap"/>), drags them (<see cref="Widget.Drag"/>) and types text; the changes take
 	/// effect at the start of the next frame, and a press or release is seen by that frame's first update only.
+	/// A tap or a drag is a finger's, one at a time: it presses the touch and mouse keys where it goes down.
 	/// </summary>
 	public class WindowInput
 	{
@@ -37,7 +38,7 @@ namespace Lime
 		private readonly List<(Key key, bool press)> pending = new List<(Key, bool)>();
 		private readonly List<Key> releaseNextFrame = new List<Key>();
 		private readonly Vector2[] touchPositions = new Vector2[4];
-		private readonly Queue<Action> drags = new Queue<Action>();
+		private readonly Queue<Action> strokes = new Queue<Action>();
 		private string pendingText = string.Empty;
 
 		public Vector2 MousePosition { get; set; }
@@ -70,6 +71,21 @@ namespace Lime
 		}
 
 		/// <summary>
+		/// A finger taps a point: it goes down there at the next frame and lifts at the frame after,
+		/// when the widget it tapped is clicked.
+		/// </summary>
+		internal void Tap(Vector2 at, Widget widget)
+		{
+			lock (pending) {
+				strokes.Enqueue(() => FingerDown(at));
+				strokes.Enqueue(() => {
+					FingerUp();
+					PendingTaps.Add(widget);
+				});
+			}
+		}
+
+		/// <summary>
 		/// A finger drags from one point to another: it goes down at the next frame (the gesture, if
 		/// any, begins), moves the frame after (the gesture is recognized and changes), and lifts the
 		/// frame after that (the gesture ends).
@@ -77,22 +93,33 @@ namespace Lime
 		internal void Drag(Vector2 from, Vector2 to, DragGesture gesture)
 		{
 			lock (pending) {
-				drags.Enqueue(() => {
-					SetTouchPosition(0, from);
-					Press(Key.Mouse0, true);
-					Press(Key.Touch0, true);
+				strokes.Enqueue(() => {
+					FingerDown(from);
 					gesture?.Begin(from);
 				});
-				drags.Enqueue(() => {
+				strokes.Enqueue(() => {
 					SetTouchPosition(0, to);
 					gesture?.Move(to);
 				});
-				drags.Enqueue(() => {
-					Press(Key.Mouse0, false);
-					Press(Key.Touch0, false);
+				strokes.Enqueue(() => {
+					FingerUp();
 					gesture?.End();
 				});
 			}
+		}
+
+		/// <summary>The first finger on the screen is also the mouse's button.</summary>
+		private void FingerDown(Vector2 at)
+		{
+			SetTouchPosition(0, at);
+			Press(Key.Mouse0, true);
+			Press(Key.Touch0, true);
+		}
+
+		private void FingerUp()
+		{
+			Press(Key.Mouse0, false);
+			Press(Key.Touch0, false);
 		}
 
 		private void Press(Key key, bool press)
@@ -143,8 +170,8 @@ namespace Lime
 				pending.AddRange(rest);
 				TextInput = pendingText;
 				pendingText = string.Empty;
-				if (drags.Count > 0) {
-					drags.Dequeue()();
+				if (strokes.Count > 0) {
+					strokes.Dequeue()();
 				}
 			}
 		}

@@ -494,14 +494,17 @@ namespace Lime
 
 		#region Lookup
 
-		private Node FindById(string id)
+		private Node FindById(string id) => FindBelow(c => c.Id == id);
+
+		/// <summary>The first node below this one, nearest first, that matches.</summary>
+		private Node FindBelow(Func<Node, bool> match)
 		{
 			var queue = new Queue<Node>();
 			queue.Enqueue(this);
 			while (queue.Count > 0) {
 				var n = queue.Dequeue();
 				foreach (var c in n.Nodes) {
-					if (c.Id == id) {
+					if (match(c)) {
 						return c;
 					}
 					queue.Enqueue(c);
@@ -572,15 +575,16 @@ namespace Lime
 
 		/// <summary>
 		/// In a blank scene (no file supplied it) a lookup that finds nothing adds a blank node of the
-		/// asked type with that id, so code written against the scene can run.
+		/// asked type with that id, so code written against the scene can run. A lookup made from above
+		/// blank scenes could find the id in one of them, so the nearest one below answers it.
 		/// </summary>
 		private Node AddBlankOrThrow(string path, Type type)
 		{
-			if (!IsBlankScene) {
+			var n = IsBlankScene ? this : FindBelow(c => c.isBlank);
+			if (n == null) {
 				throw new Exception("'{0}' not found in {1}", path, ToString());
 			}
 			var ids = Ids(path);
-			var n = this;
 			for (var i = 0; i < ids.Length; i++) {
 				var last = i == ids.Length - 1;
 				var found = n.FindById(ids[i]);

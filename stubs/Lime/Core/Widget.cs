@@ -421,13 +421,14 @@ namespace Lime
 		#region Taps
 
 		/// <summary>
-		/// A finger taps this widget: on the next frame its click gestures are recognized, Clicked runs
-		/// and WasClicked() holds for that frame (only if the widget is visible and enabled then).
+		/// A finger taps this widget's centre (see <see cref="WindowInput.Tap"/>): as it lifts, the click
+		/// gestures are recognized, Clicked runs and WasClicked() holds for that frame (only if the widget
+		/// is visible and enabled then).
 		/// </summary>
 		public void Tap()
 		{
 			tapPending = true;
-			WindowInput.PendingTaps.Add(this);
+			Window.Current?.Input.Tap(LocalToWorldTransform.TransformVector(size / 2), this);
 		}
 
 		internal void ProcessTap(long frame)
