@@ -50,10 +50,9 @@ namespace Match
 					KeyBuildings = new List<LevelInfoTierPack>();
 					break;
 				case City.AndysRoom:
-					// In AndysRoom the key-building entries are loaded as ordinary levels, and
-					// Branches is left unset.
-					Levels = config.KeyBuildings.Select(l => CityConfig.LoadTierPack(l, onlyLocal)).ToList();
-					KeyBuildings = new List<LevelInfoTierPack>();
+					// In AndysRoom Branches is left unset.
+					Levels = config.Levels.Select(l => CityConfig.LoadTierPack(l, onlyLocal)).ToList();
+					KeyBuildings = config.KeyBuildings.Select(l => CityConfig.LoadTierPack(l, onlyLocal)).ToList();
 					break;
 				default:
 					Levels = config.Levels.Select(l => CityConfig.LoadTierPack(l, onlyLocal)).ToList();

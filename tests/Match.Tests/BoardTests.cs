@@ -10,7 +10,7 @@ namespace Match.Tests
 	[Collection(Game.Collection)]
 	public class BoardTests
 	{
-		internal const string Pool = "Levels/Pool/00000000-0000-0000-0002-000000000001.txt";
+		internal const string Pool = "Levels/Pool/00000000-0000-0000-0001-000000000001.txt";
 
 		/// <summary>Five colours with no match and five moves, e.g. (4,5) down.</summary>
 		internal static readonly string[] Moves = {
@@ -117,6 +117,7 @@ namespace Match.Tests
 				Assert.True(result.IsWon);
 				Assert.Equal(1, screen.board.RemovedObstacleCount);
 				Assert.Equal(0, screen.board.NumCornerstones());
+				PlayTests.CloseRecap();
 				Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the next level was not offered");
 			}
 		}));

@@ -33,6 +33,7 @@ namespace Match.Tests
 
 				Assert.True(result.IsWon);
 				Assert.False(Bot.Running);
+				PlayTests.CloseRecap();
 				Bot.FrameSkipMode = false;
 			}
 		}));

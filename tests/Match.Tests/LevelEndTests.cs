@@ -76,16 +76,10 @@ namespace Match.Tests
 
 				screen.board.TrySwapOrSwing(new IntVector2(2, 0), 1, 0);
 
-				Assert.True(Game.RunUntil(() => Dialog.Top?.GetType().Name == "LevelRecapDialog", 10), "no recap was shown");
+				PlayTests.CloseRecap();
 				Assert.True(Game.Config.GoldRewardTier1 > 0);
 				Assert.Equal(gold + Game.Config.GoldRewardTier1, Progress.Gold);
 				Assert.Equal(1, Progress.GetCityData(City.PlanetPizza).Levels.Single().tier);
-				var recap = Dialog.Top;
-				// Behind the recap the map loads, and the recap's frame flies in on Woody's hand before
-				// it can be claimed: both stop at their blank scenes (DESIGN.md "Blank scenes").
-				recap.OnAfterShow = null;
-				recap.Root.Tasks.Stop();
-				recap.Close();
 				Assert.True(Game.RunUntil(() => !Dialog.VisibleDialogs.Contains(screen), 5), "the level was not left");
 			}
 			CityConfig.Invalidate();

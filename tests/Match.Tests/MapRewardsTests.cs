@@ -290,6 +290,33 @@ namespace Match.Tests
 			}
 		});
 
+		/// <summary>
+		/// Andy's Room's map as it first shows, after the two levels played before it: the bullets made for
+		/// the shipped config reach the second level's, which AndysRoom.FirstTimeShowingMapTask refreshes. The
+		/// scene's placeholders (Bullet_N), which a blank scene lacks, are given.
+		/// </summary>
+		[Fact]
+		public void FirstShowingOfAndysRoomsMapHasTheBulletsOfTheLevelsPlayedBeforeIt() => Game.Play(() => {
+			using (Played(City.AndysRoom, 2, 1, KbState.NextToUnlock, KbState.Disabled, KbState.Disabled)) {
+				var (map, flyingStuff) = MapScene(City.AndysRoom);
+				var container = map.Find<Frame>("Bullets");
+				for (var i = 1; i <= 3; i++) {
+					container.AddNode(new Frame { Id = "Bullet_" + i });
+				}
+				var levels = new LevelsGroup(City.AndysRoom);
+				levels.Load();
+				var bullets = new Bullets();
+				var init = map.Tasks.Add(bullets.Init(City.AndysRoom, container, (level, sublevel) => { }, false, new GiftBoxes(City.AndysRoom, map, flyingStuff), false, levels));
+				Application.Instance.World.AddNode(map);
+				try {
+					Assert.True(Game.RunUntil(() => init.Completed, 5), "the bullets were not made");
+				} finally {
+					map.Unlink();
+				}
+				Assert.NotNull(bullets.GetBullet(1, null));
+			}
+		});
+
 		[Fact]
 		public void AchievementWhoseTargetIsReachedOffersItsClaimAndGivesTheTiersReward() => Game.Play(() => {
 			var achievement = Achievement.List.Single(a => a.Name == "StepByStep");

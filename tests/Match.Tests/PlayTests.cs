@@ -11,7 +11,7 @@ namespace Match.Tests
 	[Collection(Game.Collection)]
 	public class PlayTests
 	{
-		internal const string Pool = "Levels/Pool/00000000-0000-0000-0002-00000000000";
+		internal const string Pool = "Levels/Pool/00000000-0000-0000-0001-00000000000";
 
 		// Marbles 1-4 (z, x, c, v) with no line of three; swapping (2,0) right makes v v v at (0-2,0).
 		internal static string Level(int turns, int goal, string limit = "turnLimit") => string.Concat(Enumerable.Range(1, 3).Select(tier =>
@@ -25,6 +25,9 @@ namespace Match.Tests
 		/// </summary>
 		internal static GameScreen Open(City city = City.AndysRoom)
 		{
+			// The player has seen the first level's tutorials (InGameTutorial.ShowIfRequired).
+			TutorialType.Match3.SetAsShown();
+			TutorialType.Goals.SetAsShown();
 			CityConfig.Invalidate();
 			var levels = new LevelsGroup(city);
 			levels.Load();
@@ -35,6 +38,19 @@ namespace Match.Tests
 			Assert.True(Game.RunUntil(() => tracker.GameScreen.IsInitialized && !previous.Any(d => Dialog.VisibleDialogs.Contains(d)), 20), "the level did not open");
 			tracker.GameScreen.board.EnableTestMode();
 			return tracker.GameScreen;
+		}
+
+		/// <summary>
+		/// The recap a won level shows, closed. Behind it the map loads, and its frame flies in on Woody's
+		/// hand before it can be claimed: both stop at their blank scenes (DESIGN.md "Blank scenes").
+		/// </summary>
+		internal static void CloseRecap()
+		{
+			Assert.True(Game.RunUntil(() => Dialog.Top?.GetType().Name == "LevelRecapDialog", 10), "no recap was shown");
+			var recap = Dialog.Top;
+			recap.OnAfterShow = null;
+			recap.Root.Tasks.Stop();
+			recap.Close();
 		}
 
 		static void Swap(PlayBoard board, int x, int y)
@@ -71,10 +87,7 @@ namespace Match.Tests
 
 		[Fact]
 		public void LevelWhoseGoalIsReachedWithinItsTurnsIsWonAndTheNextOneOffered() => Game.Play(() => {
-			var files = AndysRoomWithTwoLevels();
-			files[Pool + "1.txt"] = Level(1, 3);
-			files[Pool + "2.txt"] = Level(1, 3);
-			using (Game.Bundle(files)) {
+			using (Game.Bundle(new Dictionary<string, string> { [Pool + "1.txt"] = Level(1, 3), [Pool + "2.txt"] = Level(1, 3) })) {
 				var screen = Open();
 				LevelCompleteArgs result = null;
 				screen.LevelCompleted += (sender, e) => result = e;
@@ -86,6 +99,7 @@ namespace Match.Tests
 				Assert.True(result.IsWon);
 				Assert.False(result.IsLose);
 				Assert.Equal(levelsWon + 1, ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels.Count);
+				CloseRecap();
 				Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the next level was not offered");
 			}
 			CityConfig.Invalidate();
@@ -115,14 +129,5 @@ namespace Match.Tests
 			}
 			CityConfig.Invalidate();
 		});
-
-		static Dictionary<string, string> AndysRoomWithTwoLevels()
-		{
-			var building = "{{\"AnOrder\": \"00{0}\", \"Level\": {{\"Key\": \"00000000-0000-0000-0002-00000000000{0}\", \"Filename\": \"\"}}, \"Cost\": {{\"Values\": {{\"Resource1\": 10}}}}, \"UnlockingLevel\": {1}}}";
-			return new Dictionary<string, string> {
-				["Levels/01_AndysRoom.json"] = "{\"Version\": 1, \"Levels\": [], \"KeyBuildings\": [" + string.Format(building, 1, 3) + ", " + string.Format(building, 2, 6) +
-					"], \"RegularMatchArounds\": [], \"Collectibles\": [], \"Offers\": [], \"Branches\": []}",
-			};
-		}
 	}
 }

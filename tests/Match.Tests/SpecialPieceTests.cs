@@ -18,7 +18,7 @@ namespace Match.Tests
 
 		[Fact]
 		public void FourInARowMakeALineBonusAndTheTurnsLeftFireInTheWinCascade() => Game.Play(() => {
-			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Pool/00000000-0000-0000-0002-000000000001.txt"] = Level })) {
+			using (Game.Bundle(new Dictionary<string, string> { [BoardTests.Pool] = Level })) {
 				var screen = PlayTests.Open();
 				var board = screen.board;
 				LevelCompleteArgs result = null;
@@ -33,6 +33,7 @@ namespace Match.Tests
 
 				Assert.True(result.IsWon);
 				Assert.DoesNotContain(board.EnumerateCells(), c => c.Item?.IsBonusOrFlash == true);
+				PlayTests.CloseRecap();
 				levelsWon.RemoveRange(before, levelsWon.Count - before);
 			}
 			CityConfig.Invalidate();

@@ -10,21 +10,22 @@ namespace Match.Tests
 	[Collection(Game.Collection)]
 	public class TutorialTests
 	{
+		const string Building = "Levels/Pool/00000000-0000-0000-0002-000000000001.txt";
+
 		// A drop (+) over a row where one swap matches three under it.
 		static readonly string Level = BoardTests.Level("turnLimit: 5",
 			"|zxcvbzxcv|", "|cvbzxcvbz|", "|bzxcvbzxc|", "|xcvbzxcvb|", "|vbzxcvbzx|", "|zxcvbzxcv|",
 			"|cvbzxcvbz|", "|bzx+vbzxc|", "|xncczxcvb|", "|vbzxcvbzx|", "|zxcvbzxcv|");
 
 		/// <summary>
-		/// Andy's Room's first key building, played as the map plays one (its level is the city's first,
-		/// Andy's Room keeping its key-building levels in its level list): as it starts, the drop
+		/// Andy's Room's first key building, played as the map plays one: as it starts, the drop
 		/// tutorial points at the one swap under the drop, goes on when it is made and ends with "Got it"; it is then kept
 		/// as shown (GameProgress.ShownTutorials), and the level played again shows it no more.
 		/// </summary>
 		[Fact]
 		public void AKeyBuildingsDropTutorialIsShownOnceAndKeptAsShown() => Game.Play(() => {
 			TutorialType.DropKB.Reset();
-			using (Game.Bundle(new Dictionary<string, string> { [BoardTests.Pool] = Level })) {
+			using (Game.Bundle(new Dictionary<string, string> { [Building] = Level })) {
 				var screen = Open();
 				Assert.True(Game.RunUntil(() => Dialog.Top is TutorialDialog, 5), "no tutorial was shown");
 				var first = Dialog.Top;
@@ -44,13 +45,27 @@ namespace Match.Tests
 			CityConfig.Invalidate();
 		});
 
+		/// <summary>
+		/// Andy's Room's first key building as it ships: its level has the drop that its start reads
+		/// (GameScreen.InitStoryStuff's soldiers).
+		/// </summary>
+		[Fact]
+		public void TheFirstKeyBuildingsShippedLevelHasTheDropItsStartReads() => Game.Play(() => {
+			TutorialType.DropKB.SetAsShown();
+			var screen = Open();
+			Game.RunUntil(() => false, 1);
+			Assert.Contains(screen.Goals, g => g.Type == GoalType.Drop);
+			screen.Close();
+			CityConfig.Invalidate();
+		});
+
 		static GameScreen Open()
 		{
 			CityConfig.Invalidate();
 			var levels = new LevelsGroup(City.AndysRoom);
 			levels.Load();
 			var previous = Dialog.VisibleDialogs.ToList();
-			var tracker = new KeyBuildingLevelTracker(City.AndysRoom, levels, levels.GetLevel(0), 0, () => previous.ForEach(d => d.Close()), null, null, false, null);
+			var tracker = new KeyBuildingLevelTracker(City.AndysRoom, levels, levels.KeyBuildings[0], 0, () => previous.ForEach(d => d.Close()), null, null, false, null);
 			Assert.True(Game.RunUntil(() => tracker.GameScreen.IsInitialized && !previous.Any(d => Dialog.VisibleDialogs.Contains(d)), 20), "the level did not open");
 			return tracker.GameScreen;
 		}
