@@ -144,35 +144,62 @@ namespace Match.Tests
 
 		/// <summary>
 		/// Two bonuses side by side on the bottom row (p is a colour bomb in the board, the others are
-		/// placed by the level) are swapped: each combo fires what it is made of, and the board settles.
+		/// placed by the level) are swapped, the first onto the second at (4,10): once the board settles,
+		/// the marbles of the cells the combo covers are gone. A kite flies to an armoured marble of row 2
+		/// (armoured at the columns given), its first kind of target, and carries its partner there.
 		/// </summary>
 		[Theory]
-		[InlineData("kite", "horizontal bomb", 1, 1, 0, 0)]
-		[InlineData("kite", "area bomb", 1, 0, 1, 0)]
-		[InlineData("kite", "kite", 3, 0, 0, 0)]
-		[InlineData("horizontal bomb", "vertical bomb", 0, 2, 0, 0)]
-		[InlineData("area bomb", "area bomb", 0, 0, 2, 0)]
-		[InlineData("p", "vertical bomb", 0, 1, 0, 1)]
-		[InlineData("p", "p", 0, 0, 0, 2)]
-		public void TwoSwappedBonusesFireTheirCombo(string first, string second, int kites, int lines, int bombs, int lightnings) => Game.Play(() => {
+		[InlineData("kite", "horizontal bomb", "4", "diamond 4 10 1, rows 2 2")]
+		[InlineData("kite", "area bomb", "8", "diamond 4 10 1, diamond 8 2 2")]
+		[InlineData("kite", "kite", "1 4 7", "square 4 10 1, diamond 1 2 0, diamond 4 2 0, diamond 7 2 0")]
+		[InlineData("horizontal bomb", "vertical bomb", "", "rows 10 10, columns 4 4")]
+		[InlineData("area bomb", "area bomb", "", "diamond 4 10 3")]
+		[InlineData("p", "p", "", "rows 0 10")]
+		[InlineData("p", "vertical bomb", "", "lines of a colour")]
+		public void TwoSwappedBonusesFireTheirCombo(string first, string second, string armoured, string cleared) => Game.Play(() => {
 			var rows = Moves.Take(10).Append($"|zxc{(first == "p" ? 'p' : 'v')}{(second == "p" ? 'p' : 'b')}zxcv|")
 				.Concat(new[] { first, second }.Select((e, i) => e == "p" ? "" : $"Extra: {e} at {3 + i}x10").Where(e => e != "")).ToArray();
+			foreach (var x in armoured.Split(' ', System.StringSplitOptions.RemoveEmptyEntries).Select(int.Parse)) {
+				rows[2] = rows[2].Remove(x + 1, 1).Insert(x + 1, "asdfg"["zxcvb".IndexOf(rows[2][x + 1])].ToString());
+			}
 			using (Game.Bundle(new Dictionary<string, string> { [Pool] = Level("turnLimit: 5\nMarbleKindGoal: 4\nMarbleCountGoal: 99", rows) })) {
 				var screen = PlayTests.Open();
 				var board = screen.board;
 				Assert.True(board.GetCell(3, 10).Item.IsBonusOrFlash && board.GetCell(4, 10).Item.IsBonusOrFlash);
+				var before = board.EnumerateCells().ToDictionary(c => c.Coordinate, c => c.Item);
 
 				Swap(board, 3, 10, 1, 0);
 
-				Assert.True(board.ExplodedKites >= kites, $"kites {board.ExplodedKites}");
-				Assert.True(board.ExplodedLineBombs >= lines, $"line bombs {board.ExplodedLineBombs}");
-				Assert.True(board.ExplodedAreaBombs >= bombs, $"area bombs {board.ExplodedAreaBombs}");
-				Assert.True(board.ExplodedLightningBombs >= lightnings, $"colour bombs {board.ExplodedLightningBombs}");
+				var left = board.EnumerateItems().ToHashSet();
+				bool Gone(IntVector2 c) => !left.Contains(before[c]);
+				bool LineGone(IntVector2 c) => before.Keys.Where(o => o.Y == c.Y).All(Gone) || before.Keys.Where(o => o.X == c.X).All(Gone);
+				if (cleared == "lines of a colour") {
+					// Each marble of one colour becomes a line bomb, across or down at random, that clears its line.
+					Assert.Contains(before.Values.Where(i => i.IsMarble).Select(i => i.kind).Distinct(), kind => before.Keys.Where(c => before[c].kind == kind).All(LineGone));
+				} else {
+					foreach (var shape in cleared.Split(", ")) {
+						Assert.All(before.Keys.Where(c => Covers(shape, c)), c => Assert.True(Gone(c), $"{shape}: ({c.X},{c.Y}) was not cleared"));
+					}
+				}
 				Assert.Equal(1, board.TurnsMade);
 				screen.Close();
 			}
 			CityConfig.Invalidate();
 		});
+
+		/// <summary>"rows a b" and "columns a b" (from, to), or the cells within r steps of (x, y): "diamond x y r" straight, "square x y r" diagonals too.</summary>
+		static bool Covers(string shape, IntVector2 c)
+		{
+			var n = shape.Split(' ').Skip(1).Select(int.Parse).ToArray();
+			switch (shape.Split(' ')[0]) {
+			case "rows":
+				return c.Y >= n[0] && c.Y <= n[1];
+			case "columns":
+				return c.X >= n[0] && c.X <= n[1];
+			}
+			var (dx, dy) = (System.Math.Abs(c.X - n[0]), System.Math.Abs(c.Y - n[1]));
+			return (shape.StartsWith("diamond") ? dx + dy : System.Math.Max(dx, dy)) <= n[2];
+		}
 
 		/// <summary>A board of cells to fill (O) opens filled with the level's marbles, with no match and with moves.</summary>
 		[Fact]
