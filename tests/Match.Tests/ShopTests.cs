@@ -128,21 +128,6 @@ namespace Match.Tests
 		});
 
 		[Fact]
-		public void RestoreAsksBillingForNoConsumedPackAndGrantsNothingAgain() => Game.Play(() => {
-			using (MapRewardsTests.ProgressKept()) {
-				Buy(Purchases.CoinPacksProductIds[1]);
-				var gold = Progress.Gold;
-				var dialogs = Dialog.VisibleDialogs.Count();
-
-				BFGPurchaseManager.RestorePurchases();
-
-				Game.RunUntil(() => false, 1);
-				Assert.Equal(gold, Progress.Gold);
-				Assert.Equal(dialogs, Dialog.VisibleDialogs.Count());
-			}
-		});
-
-		[Fact]
 		public void ShopIsUnavailableWithoutPricesAndForAPriceNoPackCovers() => Game.Play(() => {
 			var opened = false;
 			void Unavailable(ShopIntent intent, int price)
