@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -11,16 +12,30 @@ namespace Match.Tests
 	[Collection(Game.Collection)]
 	public class LanguageTests
 	{
+		/// <summary>
+		/// A language chosen in the language list reads its dictionary in the game's bundle (laid over here: the
+		/// shipped ones are empty) and keeps the texts it lacks; English comes back with its own texts.
+		/// </summary>
 		[Fact]
-		public void EachLanguageOfTheListInTheGamesBundleSwitchesToItsDictionary() => Game.Play(() => {
-			try {
-				foreach (var code in new[] { "FR", "DE", "BR", "ES", "RU", "IT", "NL" }) {
-					new SelectLang(null).Root.Find<Widget>("LanguageSlot_" + code)["BtnCheck"].Tap();
-					Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == code, 5), code + " was not chosen");
+		public void ALanguageChosenInTheListReadsItsDictionaryAndKeepsTheTextsItLacks() => Game.Play(() => {
+			var dictionary = new Dictionary<string, string> {
+				["Dictionary.FR.txt"] = "[Play Level {0} to unlock!]\nJouez au niveau {0} pour le débloquer !\n",
+			};
+			using (Game.Bundle(dictionary)) {
+				try {
+					var list = new SelectLang(null);
+					list.Root.Find<Widget>("LanguageSlot_FR")["BtnCheck"].Tap();
+					Assert.True(Game.RunUntil(() => list.IsClosed, 5), "the list did not close on its choice");
+
+					Assert.Equal("FR", Match.Application.Instance.CurrentLanguage);
+					Assert.Equal("FR", ApplicationData.Instance.CurrentLanguage);
+					Assert.Equal("Jouez au niveau 4 pour le débloquer !", "[517]Play Level {0} to unlock!".Localize(4));
+					Assert.Equal("Out of moves!", "[]Out of moves!".Localize());
+				} finally {
+					Match.Application.Instance.SetLanguage("EN");
 				}
-			} finally {
-				Match.Application.Instance.SetLanguage("EN");
 			}
+			Assert.Equal("Play Level 4 to unlock!", "[517]Play Level {0} to unlock!".Localize(4));
 		});
 
 		/// <summary>
