@@ -18,16 +18,10 @@ namespace Match.Tests
 		/// <summary>
 		/// The three boosters, selected on Andy's Room's first level's pre-level dialog as the map opens it, are
 		/// spent and put their bonuses on the board as the level starts; then the shovel, tapped and put on a cell, breaks it.
-		/// Config.txt has no booster or shovel packs (their unit price is charged), so the test gives them.
 		/// </summary>
 		[Fact]
 		public void BoostersSelectedBeforeTheLevelPutTheirBonusesOnTheBoardAndTheShovelBreaksATappedCell() => Game.Play(() => {
-			var config = Game.Config;
-			var progress = ApplicationData.Instance.Progress;
-			var packs = new[] { "BoosterEnergyPack", "BoosterLightningPack", "BoosterKitesPack", "UpgradeShovelPack" }
-				.SelectMany(p => new[] { p + "Quantities", p + "Prices" }).Select(typeof(Config).GetField)
-				.Where(f => f.GetValue(config) == null).ToList();
-			packs.ForEach(f => f.SetValue(config, new[] { 1 }));
+			var kept = MapRewardsTests.ProgressKept();
 			var boosters = new[] { BoosterType.Lightning, BoosterType.Energy, BoosterType.Kites };
 			foreach (var booster in boosters) {
 				booster.UnlockBooster();
@@ -73,9 +67,7 @@ namespace Match.Tests
 					screen.Close();
 				}
 			} finally {
-				packs.ForEach(f => f.SetValue(config, null));
-				progress.UnlockedBoosters.Clear();
-				progress.UnlockedPowerUps.Clear();
+				kept.Dispose();
 				CityConfig.Invalidate();
 			}
 		});
