@@ -1,12 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Android.App;
 using Lime;
 using Match.ScreensAndDialogs.GameScreen;
+using Match.ScreensAndDialogs.Map;
 using Xunit;
 
 namespace Match.Tests
@@ -66,18 +69,23 @@ namespace Match.Tests
 		});
 
 		[Fact]
-		public void APromoCodesRewardsFromTheServerAreGivenAndShown() => Game.Play(() => {
+		public void APromoCodesLinkTakenByTheMapGivesTheServersRewardsAndShowsThem() => Game.Play(() => {
 			using (Server.Put("promotions/TOYS.json", "{\"rewards\": [{\"type\": \"coins\", \"amount\": 100}, {\"type\": \"Hat\", \"amount\": 1}]}")) {
 				var gold = ApplicationData.Instance.Progress.Gold;
-				var check = PromoManager.CheckPromoCodes("TOYS");
-				// Only the work posted to the main thread runs, not the world's frames: the dialog
-				// showing the rewards waits on a marker of its scene (DESIGN.md, "Blank scenes").
-				Assert.True(SpinWait.SpinUntil(() => { AndroidHost.Frame(0); return check.IsCompleted; }, 10000), "the code was not checked");
-				Assert.Null(check.Exception);
+				AndroidHost.OpenUrl("spacegame://gift/TOYS");
+				// The map takes the link as it comes up (HandleDeeplinks), after the read of its blank scene that
+				// stops it (DESIGN.md "Blank scenes"); with only a gift link queued, that method reads nothing of
+				// the map's own, so it is called on a map that was not loaded.
+				var map = RuntimeHelpers.GetUninitializedObject(typeof(Map));
+				typeof(Map).GetMethod("HandleDeeplinks", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(map, null);
+				Assert.Equal("", DeeplinkManager.Instance.ProcessDeeplinks(DeeplinkManager.DeepLinkEvents.Gift));
+
+				Assert.True(SpinWait.SpinUntil(() => { AndroidHost.Frame(0); return Dialog.Top is GiftBoxDialog; }, 10000), "the rewards were not shown");
 				Assert.Equal(gold + 100, ApplicationData.Instance.Progress.Gold);
-				var box = Dialog.VisibleDialogs.OfType<GiftBoxDialog>().Single();
-				box.Root.Tasks.Stop();
-				box.Close();
+				var box = Dialog.Top;
+				MapRewardsTests.GiftBoxDialogStops();
+				box.Root["BtnClaim"].Tap();
+				Assert.True(Game.RunUntil(() => box.IsClosed, 5), "the rewards were not closed");
 			}
 		});
 

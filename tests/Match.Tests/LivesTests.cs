@@ -45,7 +45,7 @@ namespace Match.Tests
 			LivesLeft(2);
 			var period = Game.Config.LifeAddPeriod;
 			Progress.LastLifeCheckTime -= TimeSpan.FromSeconds(2 * period + 100);
-			var lives = ((Widget)Node.CreateFromAssetBundle("Shell/CityMapScreen"))["LivesGroup/Lives"];
+			var lives = Node.CreateFromAssetBundle("Shell/CityMapScreen", new Dialog.DialogFrame())["LivesGroup/Lives"];
 
 			var control = new LivesControl(lives, () => { });
 

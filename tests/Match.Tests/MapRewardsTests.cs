@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Lime;
 using Match.RewardDialogs;
@@ -80,9 +81,67 @@ namespace Match.Tests
 		/// <summary>The city's map scene (blank here), with the flying rewards' layer of the map screen.</summary>
 		static (Widget map, FlyingStuff flyingStuff) MapScene(City city)
 		{
-			var screen = (Widget)Node.CreateFromAssetBundle("Shell/CityMapScreen");
+			var screen = Node.CreateFromAssetBundle("Shell/CityMapScreen", new Dialog.DialogFrame());
 			var flyingStuff = new FlyingStuff(new FlyngStuffOptions { FlyingResourcesContainer = screen["FlyingResources"], FlyingStars = screen["FlyingStars"] });
-			return ((Widget)Node.CreateFromAssetBundle(city.MapScenePath()), flyingStuff);
+			return (Node.CreateFromAssetBundle(city.MapScenePath(), new Dialog.DialogFrame()), flyingStuff);
+		}
+
+		/// <summary>The city's key buildings as the map makes them over its scene, with the map's camera (Map.cs:1032-1046, 448-449).</summary>
+		static KeyBuildings Buildings(City city, Widget map, FlyingStuff flyingStuff, Action<int> build = null, Func<int> resources = null, Action<int> hint = null)
+		{
+			var camera = new Camera(map, map);
+			camera.SetView(camera.Position, Game.Config.MapScaleMin, Game.Config.MapScaleMin);
+			map.Tasks.Add(camera.DragTask);
+			map.Updated += camera.Update;
+			return new KeyBuildings(city, map, map, camera, new Bullets(), new GiftBoxes(city, map, flyingStuff), null, flyingStuff, false, id => { }, build ?? (id => { }), id => { },
+				(first, id) => null, resources ?? (() => 0), hint ?? (id => { }));
+		}
+
+		/// <summary>
+		/// A building built as the map builds it once its level is won (Map.ConstructKeyBuilding, here with no outro
+		/// dialog): the construction saves it built and plays its building animation, then stops in a blank scene at
+		/// the celebration that follows (FullScreenCelebrationFX.AnimationTask looks for its YieldThere marker;
+		/// DESIGN.md "Blank scenes"), before it refreshes the next building's state.
+		/// </summary>
+		static void Build(KeyBuildings buildings, Widget map, int id)
+		{
+			var world = Application.Instance.World;
+			var nodes = world.Nodes.ToList();
+			world.AddNode(map);
+			try {
+				map.Tasks.Add(buildings.ConstructKeyBuildingTask(id, null, () => { }, false, () => { }));
+				var stop = Assert.Throws<InvalidOperationException>(() => Game.RunUntil(() => false, 10));
+				Assert.Contains("FullScreenCelebrationFX.AnimationTask", stop.StackTrace);
+			} finally {
+				world.Nodes.Except(nodes).ToList().ForEach(n => n.Unlink());
+			}
+			Assert.Equal(KbState.Built, buildings[id].Data.State);
+			Assert.Equal(KbState.Built, buildings[id].Data.VisualState);
+		}
+
+		/// <summary>
+		/// The current city's map as the main menu's Play opens it (over the menu alone: what other tests left open
+		/// is closed first). It stops at the read of its blank scene (LockedMapPresenter, Map.InitBgBehavior; DESIGN.md
+		/// "Blank scenes") but stays up and keeps its updates. Disposing closes it and what it opened.
+		/// </summary>
+		static IDisposable MapOpened()
+		{
+			Dialog.VisibleDialogs.Where(d => !(d is MainMenu)).ToList().ForEach(d => d.Close());
+			var world = Application.Instance.World;
+			var (tasks, nodes, dialogs, popups) = (world.Tasks.ToList(), world.Nodes.ToList(), Dialog.VisibleDialogs.ToList(), RemoteStorage.CanShowPopups);
+			(Dialog.VisibleDialogs.OfType<MainMenu>().FirstOrDefault() ?? new MainMenu()).Root["BtnPlay"].Tap();
+			var stop = Assert.Throws<ArgumentException>(() => Game.RunUntil(() => false, 5));
+			Assert.Contains("LockedMapPresenter..ctor", stop.StackTrace);
+			Assert.IsAssignableFrom<Map>(Dialog.Top);
+			return new Restore(() => {
+				Dialog.VisibleDialogs.Except(dialogs).Reverse().ToList().ForEach(d => d.Close());
+				world.Tasks.RemoveAll(t => !tasks.Contains(t));
+				foreach (var node in world.Nodes.Except(nodes).OfType<Widget>().ToList()) {
+					node.Input.DerestrictScope();
+					node.UnlinkAndDispose();
+				}
+				RemoteStorage.CanShowPopups = popups;
+			});
 		}
 
 		static void Tap(Widget button, Func<bool> done, string what)
@@ -114,6 +173,17 @@ namespace Match.Tests
 			return pages;
 		}
 
+		/// <summary>
+		/// The gift box dialog just opened stops in its blank scene at the next frame: WaitShakeEffect looks for
+		/// the ShakeScreenHere marker among its Win animation's markers (DESIGN.md "Blank scenes"). The dialog
+		/// stays up and its claim button closes it.
+		/// </summary>
+		internal static void GiftBoxDialogStops()
+		{
+			var stop = Assert.Throws<InvalidOperationException>(() => Game.RunUntil(() => false, 0.1f));
+			Assert.Contains("GiftBoxDialog.WaitShakeEffect", stop.StackTrace);
+		}
+
 		static IDisposable CityOrder(params City[] cities)
 		{
 			Game.Config.CityOrder = cities.ToList();
@@ -129,7 +199,8 @@ namespace Match.Tests
 				Assert.Equal(new[] { "Play", "Locked" }, ChapterPages(2));
 				Assert.Equal(City.AndysRoom, Progress.GetCurrentCity());
 
-				City.AndysRoom.Data(Progress).KeyBuildings[2].State = KbState.Built;
+				var (map, flyingStuff) = MapScene(City.AndysRoom);
+				Build(Buildings(City.AndysRoom, map, flyingStuff), map, 2);
 
 				Assert.Equal(City.PlanetPizza, Progress.GetCurrentCity());
 				Assert.Equal(new[] { "Done", "Play" }, ChapterPages(2));
@@ -168,13 +239,19 @@ namespace Match.Tests
 				var (map, flyingStuff) = MapScene(City.AndysRoom);
 
 				var box = new GiftBoxes(City.AndysRoom, map, flyingStuff).Single();
-				WidgetContext.Current.Root.Components.Remove<GiftBox.GiftBoxAnimationComponent>();
 
 				Assert.Equal(GiftBoxState.Reached, box.Data.State);
 				Assert.Equal(GiftBoxState.Hidden, City.AndysRoom.Data(Progress).GiftBoxes[1].State);
-				// GiftBox.Take, once the map is the top dialog, shows them in GiftBoxDialog, which a blank scene stops
-				// (GiftBoxDialog.cs:231, the Win animation's ShakeScreenHere marker), then applies them.
-				box.Config.Rewards.ForEach(r => r.Apply());
+				// The box's TakeTask calls Take once the map is the top dialog, which the map, stopped at its blank scene,
+				// is not: Take is called as TakeTask calls it.
+				Application.Instance.World.AddNode(map);
+				try {
+					typeof(GiftBox).GetMethod("Take", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { 0 });
+					GiftBoxDialogStops();
+					Tap(Assert.IsType<GiftBoxDialog>(Dialog.Top).Root["BtnClaim"], () => box.Data.State == GiftBoxState.Taken, "the box was not taken");
+				} finally {
+					map.Unlink();
+				}
 
 				Assert.Equal(gold + 100, Progress.Gold);
 				Assert.Equal(4, Progress.Lives);
@@ -237,20 +314,39 @@ namespace Match.Tests
 			}
 		});
 
+		/// <summary>
+		/// The map offers the promo rewards (its periodic ShowAlienRewardsIfRequired) only between the config's dates
+		/// and once the config's city has its levels won; taken, they give the unlocked ones and are marked consumed.
+		/// </summary>
 		[Fact]
-		public void PromoRewardsGiveTheUnlockedOnesAndAreMarkedConsumed() => Game.Play(() => {
-			using (ProgressKept()) {
-				var (gold, wind) = (Progress.Gold, PowerUpType.Wind.GetCount());
-				Progress.AlienRewardsConsumed = false;
-				Progress.InfiniteLivesUntil = DateTime.MinValue;
-				var dialog = new PromoCustomRewards();
-				Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the promo rewards did not open");
-				Tap(dialog.Root["BtnOk"], () => dialog.IsClosed, "the promo rewards did not close");
+		public void PromoRewardsAreOfferedByTheMapBetweenTheirDatesFromTheirLevelAndGiveTheUnlockedOnes() => Game.Play(() => {
+			var config = Game.Config;
+			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.NextToUnlock)) {
+				try {
+					var (gold, wind) = (Progress.Gold, PowerUpType.Wind.GetCount());
+					Progress.AlienRewardsConsumed = false;
+					Progress.InfiniteLivesUntil = DateTime.MinValue;
+					var now = TimeServer.GetTime(false);
+					(config.AlienRewardsEnabled, config.AlienRewardsCity, config.AlienRewardsLevels) = (1, City.AndysRoom, 3);
+					(config.AlienRewardsDateStart, config.AlienRewardsDateEnd) = (now.AddDays(-2), now.AddDays(-1));
+					using (MapOpened()) {
+						bool Offered() => Game.RunUntil(() => Dialog.Top is PromoCustomRewards, 1.5f);
+						Assert.False(Offered());
+						(config.AlienRewardsDateEnd, config.AlienRewardsLevels) = (now.AddDays(1), 4);
+						Assert.False(Offered());
+						config.AlienRewardsLevels = 3;
+						Assert.True(Offered(), "the promo rewards were not offered");
+						var dialog = Dialog.Top;
+						Tap(dialog.Root["BtnOk"], () => dialog.IsClosed, "the promo rewards did not close");
+					}
 
-				Assert.True(Progress.AlienRewardsConsumed);
-				Assert.Equal(gold + 500, Progress.Gold);
-				Assert.Equal(wind, PowerUpType.Wind.GetCount());
-				Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
+					Assert.True(Progress.AlienRewardsConsumed);
+					Assert.Equal(gold + 500, Progress.Gold);
+					Assert.Equal(wind, PowerUpType.Wind.GetCount());
+					Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
+				} finally {
+					config.Reload();
+				}
 			}
 		});
 
@@ -263,8 +359,7 @@ namespace Match.Tests
 				var (map, flyingStuff) = MapScene(City.AndysRoom);
 				var hints = new List<int>();
 				var built = new List<int>();
-				var buildings = new KeyBuildings(City.AndysRoom, map, map, null, null, null, null, flyingStuff, false, id => { }, built.Add, id => { },
-					(first, id) => null, () => data.Resources[ResourceType.Resource1], hints.Add);
+				var buildings = Buildings(City.AndysRoom, map, flyingStuff, built.Add, () => data.Resources[ResourceType.Resource1], hints.Add);
 				var first = buildings[0];
 				Assert.Equal("4/10", first.Widget["KBTV/KBTV/KBTV/Resources/Resource1/Cost"].Text);
 				first.Button.Clicked();
@@ -283,8 +378,8 @@ namespace Match.Tests
 				Assert.Equal(new[] { 0 }, built);
 				Assert.Equal(KbState.FarAhead, buildings[1].Data.State);
 
-				// The map builds it (KeyBuildings.ConstructKeyBuildingTask) after the building's level is won.
-				first.Data.State = KbState.Built;
+				Build(buildings, map, 0);
+				// What the construction does last, once the map is the top dialog again.
 				buildings.UpdateStates(false);
 				Assert.Equal(KbState.NextToUnlock, buildings[1].Data.State);
 			}
@@ -302,14 +397,13 @@ namespace Match.Tests
 				var slot = dialog.Root.Descendants.OfType<Widget>().First(w => w.Id == "SpecificName" && w.DefaultAnimation.RunningMarkerId == achievement.Name).ParentWidget;
 				Assert.True(Game.RunUntil(() => slot["Slot"].DefaultAnimation.RunningMarkerId == "Achieve", 5), "no claim was offered");
 				Assert.Equal("Get", slot["Level1"].DefaultAnimation.RunningMarkerId);
+
+				slot["BtnClaim"].Tap();
+				GiftBoxDialogStops();
+				var box = Assert.IsType<GiftBoxDialog>(Dialog.Top);
+				Tap(box.Root["BtnClaim"], () => BoosterType.Energy.GetCount() == energy + 1, "the reward was not given");
 				dialog.Close();
 				Assert.True(Game.RunUntil(() => dialog.IsClosed, 5), "the achievements did not close");
-
-				// The claim button shows the reward in GiftBoxDialog, which a blank scene stops (GiftBoxDialog.cs:231,
-				// the Win animation's ShakeScreenHere marker); beneath it the claim raises the tier and applies the reward.
-				Assert.True(achievement.CanBeLeveledUp);
-				achievement.IncreaseTier();
-				ChestBonusConfig.ConvertPurchases(achievement.GetCurrentTierReward(), 0, false).ForEach(r => r.Apply());
 
 				Assert.False(achievement.CanBeLeveledUp);
 				Assert.Equal(Game.Config.AchievementWinLevelsTier2Target, achievement.GetCurrentTierMaxScore());
