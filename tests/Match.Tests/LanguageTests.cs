@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Lime;
+using Match.ScreensAndDialogs;
 using Xunit;
 
 namespace Match.Tests
@@ -13,7 +14,7 @@ namespace Match.Tests
 	public class LanguageTests
 	{
 		/// <summary>
-		/// A language chosen in the language list reads its dictionary in the game's bundle (laid over here: the
+		/// A language chosen in the language list, opened from the options as the title screen opens them, reads its dictionary in the game's bundle (laid over here: the
 		/// shipped ones are empty) and keeps the texts it lacks; English comes back with its own texts.
 		/// </summary>
 		[Fact]
@@ -23,7 +24,9 @@ namespace Match.Tests
 			};
 			using (Game.Bundle(dictionary)) {
 				try {
-					var list = new SelectLang(null);
+					new Options().Root["BtnLangs"].Tap();
+					SelectLang list = null;
+					Assert.True(Game.RunUntil(() => (list = Dialog.VisibleDialogs.OfType<SelectLang>().FirstOrDefault()) != null, 5), "the title screen's options offered no language list");
 					list.Root.Find<Widget>("LanguageSlot_FR")["BtnCheck"].Tap();
 					Assert.True(Game.RunUntil(() => list.IsClosed, 5), "the list did not close on its choice");
 
