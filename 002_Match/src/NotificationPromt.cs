@@ -47,6 +47,7 @@ namespace Match
 			if (isTimeToShowOld || The.Progress.LocalNotificationsConfirmationCounter >= The.Config.LocalNotificationsConfirmationPeriod)
 			{
 				The.Progress.LocalNotificationsConfirmationCounter = 0;
+				yield return new NotificationPromt().WaitForDisappear();
 			}
 		}
 
@@ -56,6 +57,7 @@ namespace Match
 			{
 				yield break;
 			}
+			yield return new NotificationPromt().WaitForDisappear();
 		}
 
 		NotificationPromt() : base("Shell/NotificationPromt", "Show", Layer.Alert)
