@@ -30,16 +30,8 @@ namespace Match.Tests
 		/// </summary>
 		internal static void AsFirstLevel(System.Action steps)
 		{
-			var levelsWon = ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels;
-			var saved = levelsWon.ToList();
-			levelsWon.Clear();
-			try {
-				steps();
-			} finally {
-				levelsWon.Clear();
-				levelsWon.AddRange(saved);
-				CityConfig.Invalidate();
-			}
+			ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels.Clear();
+			steps();
 		}
 
 		internal static void Settle(PlayBoard board)
@@ -94,9 +86,7 @@ namespace Match.Tests
 				var hit = board.EnumerateCells().Where(c => c.Y >= 9 || c.X >= 4 && c.X <= 6).Select(c => c.Item).ToList();
 				Swap(board, 4, 10, 1, 0);
 				Assert.DoesNotContain(board.EnumerateItems(), hit.Contains);
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		// One swap at the bottom matches three c under the drop (+) and beside the obstacle (1).
@@ -137,9 +127,7 @@ namespace Match.Tests
 				Assert.Equal(kinds.OrderBy(k => k), board.EnumerateItems().Select(i => i.kind).OrderBy(k => k));
 				Settle(board);
 				Assert.True(board.HasMoves());
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		/// <summary>
@@ -169,9 +157,7 @@ namespace Match.Tests
 				Assert.True(board.ExplodedAreaBombs >= bombs, $"area bombs {board.ExplodedAreaBombs}");
 				Assert.True(board.ExplodedLightningBombs >= lightnings, $"colour bombs {board.ExplodedLightningBombs}");
 				Assert.Equal(1, board.TurnsMade);
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		/// <summary>A board of cells to fill (O) opens filled with the level's marbles, with no match and with moves.</summary>
@@ -183,9 +169,7 @@ namespace Match.Tests
 
 				Assert.Equal(99, board.EnumerateItems().Count(i => i.kind >= ItemKind.ItemMarble1 && i.kind <= ItemKind.ItemMarble4));
 				Assert.False(board.HasMatches());
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 	}
 }

@@ -23,7 +23,6 @@ namespace Match.Tests
 		[Fact]
 		public void BoostersSelectedBeforeTheLevelPutTheirBonusesOnTheBoardAndTheShovelBreaksATappedCell() => Game.Play(() => {
 			var config = Game.Config;
-			var progress = ApplicationData.Instance.Progress;
 			var packs = new[] { "BoosterEnergyPack", "BoosterLightningPack", "BoosterKitesPack", "UpgradeShovelPack" }
 				.SelectMany(p => new[] { p + "Quantities", p + "Prices" }).Select(typeof(Config).GetField)
 				.Where(f => f.GetValue(config) == null).ToList();
@@ -35,48 +34,40 @@ namespace Match.Tests
 			}
 			PowerUpType.Shovel.UnlockPowerUp();
 			PowerUpType.Shovel.SetCount(2);
-			try {
-				using (Game.Bundle(new Dictionary<string, string> { [BoardTests.Pool] = BoardTests.Level("turnLimit: 5\nscoreGoal: 99999", Rows) })) {
-					CityConfig.Invalidate();
-					var levels = new LevelsGroup(City.AndysRoom);
-					levels.Load();
-					var tracker = new NormalLevelTracker(City.AndysRoom, levels, 0, null, false, i => null);
-					var previous = Dialog.VisibleDialogs.ToList();
-					var dialog = tracker.ShowStartLevelDialog(() => { tracker.Play(); return tracker.GameScreen; }, null);
-					Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the pre-level dialog did not open");
-					// A slot's tap selects its booster, then stops at the scene's visible booster icon (Boosters.cs:368).
-					Assert.All(boosters, b => Assert.False(b.IsSelected()));
-					boosters.ToList().ForEach(b => b.SetSelected(true));
-					dialog.Root["BtnPlay"].Tap();
-					Assert.True(Game.RunUntil(() => tracker.GameScreen?.IsInitialized == true, 20), "the level did not open");
-					var screen = tracker.GameScreen;
-					var board = screen.board;
-					previous.ForEach(d => d.Close());
-
-					Assert.True(Game.RunUntil(() => board.EnumerateItems().Count(i => i.IsBonusOrFlash) == 7, 10), "the boosters' bonuses were not placed");
-					BoardTests.Settle(board);
-					var kinds = board.EnumerateItems().Where(i => i.IsBonusOrFlash).Select(i => i.kind).OrderBy(k => k);
-					Assert.Equal(new[] { ItemKind.HorizontalBomb, ItemKind.VerticalBomb, ItemKind.AreaBomb, ItemKind.Kite, ItemKind.Kite, ItemKind.Kite, ItemKind.ItemFlashBombKind }, kinds);
-					Assert.All(boosters, b => Assert.Equal(1, b.GetCount()));
-					Assert.All(boosters, b => Assert.False(b.IsSelected()));
-
-					var cell = board.EnumerateCells().First(c => c.Item.IsMarble);
-					var item = cell.Item;
-					screen.Root["PowerUpButtonShovel/ActualBoosterButton"].Tap();
-					Game.RunUntil(() => false, 0.1f);
-					Lime.Application.Input.Simulator.SetMousePosition(board.Frame.LocalToWorldTransform.TransformVector(board.CellCenter(cell.X, cell.Y)));
-					Lime.Application.Input.PressKey(Key.Mouse0);
-					Assert.True(Game.RunUntil(() => cell.Item != item, 5), "the shovel broke nothing");
-					BoardTests.Settle(board);
-					Assert.Equal(1, PowerUpType.Shovel.GetCount());
-					Assert.Equal(5, screen.TurnsLeft);
-					screen.Close();
-				}
-			} finally {
-				packs.ForEach(f => f.SetValue(config, null));
-				progress.UnlockedBoosters.Clear();
-				progress.UnlockedPowerUps.Clear();
+			using (Game.Bundle(new Dictionary<string, string> { [BoardTests.Pool] = BoardTests.Level("turnLimit: 5\nscoreGoal: 99999", Rows) })) {
 				CityConfig.Invalidate();
+				var levels = new LevelsGroup(City.AndysRoom);
+				levels.Load();
+				var tracker = new NormalLevelTracker(City.AndysRoom, levels, 0, null, false, i => null);
+				var previous = Dialog.VisibleDialogs.ToList();
+				var dialog = tracker.ShowStartLevelDialog(() => { tracker.Play(); return tracker.GameScreen; }, null);
+				Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the pre-level dialog did not open");
+				// A slot's tap selects its booster, then stops at the scene's visible booster icon (Boosters.cs:368).
+				Assert.All(boosters, b => Assert.False(b.IsSelected()));
+				boosters.ToList().ForEach(b => b.SetSelected(true));
+				dialog.Root["BtnPlay"].Tap();
+				Assert.True(Game.RunUntil(() => tracker.GameScreen?.IsInitialized == true, 20), "the level did not open");
+				var screen = tracker.GameScreen;
+				var board = screen.board;
+				previous.ForEach(d => d.Close());
+
+				Assert.True(Game.RunUntil(() => board.EnumerateItems().Count(i => i.IsBonusOrFlash) == 7, 10), "the boosters' bonuses were not placed");
+				BoardTests.Settle(board);
+				var kinds = board.EnumerateItems().Where(i => i.IsBonusOrFlash).Select(i => i.kind).OrderBy(k => k);
+				Assert.Equal(new[] { ItemKind.HorizontalBomb, ItemKind.VerticalBomb, ItemKind.AreaBomb, ItemKind.Kite, ItemKind.Kite, ItemKind.Kite, ItemKind.ItemFlashBombKind }, kinds);
+				Assert.All(boosters, b => Assert.Equal(1, b.GetCount()));
+				Assert.All(boosters, b => Assert.False(b.IsSelected()));
+
+				var cell = board.EnumerateCells().First(c => c.Item.IsMarble);
+				var item = cell.Item;
+				screen.Root["PowerUpButtonShovel/ActualBoosterButton"].Tap();
+				Game.RunUntil(() => false, 0.1f);
+				Lime.Application.Input.Simulator.SetMousePosition(board.Frame.LocalToWorldTransform.TransformVector(board.CellCenter(cell.X, cell.Y)));
+				Lime.Application.Input.PressKey(Key.Mouse0);
+				Assert.True(Game.RunUntil(() => cell.Item != item, 5), "the shovel broke nothing");
+				BoardTests.Settle(board);
+				Assert.Equal(1, PowerUpType.Shovel.GetCount());
+				Assert.Equal(5, screen.TurnsLeft);
 			}
 		});
 	}

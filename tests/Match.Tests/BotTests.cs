@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Lime;
 using Match.ScreensAndDialogs.GameScreen;
 using Match.Testing;
@@ -20,8 +19,6 @@ namespace Match.Tests
 			var level = BoardTests.Level("turnLimit: 15\nMarbleKindGoal: 4\nMarbleCountGoal: 9", BoardTests.Moves);
 			using (Game.Bundle(new Dictionary<string, string> { [BoardTests.Pool] = level })) {
 				Toolbox.InitializeTesting();
-				// A level's screen left open would be closed after this one opens, and take it from the bot.
-				Dialog.VisibleDialogs.OfType<GameScreen>().ToList().ForEach(d => d.Close());
 				var screen = PlayTests.Open();
 				LevelCompleteArgs result = null;
 				screen.LevelCompleted += (sender, e) => result = e;

@@ -11,7 +11,6 @@ namespace Match.Tests
 			var config = Game.Config;
 			var hitWallScore = config.HitWallScore;
 			var tier1 = config.GoldRewardTier1;
-			var strictScope = config.RvVideoReduceTimeStrictScope;
 			var files = new Dictionary<string, string> {
 				["Levels/Config.txt"] = string.Join("\n",
 					"// settings for the test",
@@ -37,20 +36,17 @@ namespace Match.Tests
 			using (Game.Bundle(files)) {
 				config.Reload();
 			}
-			try {
-				Assert.Equal(5400, config.LifeAddPeriod);
-				Assert.Equal(4f, config.MatchTipTimer);
-				Assert.True(config.IsAdVideoAvailableForUser(VideoAdManager.VideoLocation.ReduceTime, "2C3D"));
-				Assert.False(config.IsAdVideoAvailableForUser(VideoAdManager.VideoLocation.ReduceTime, "4E5F"));
-				Assert.Equal(hitWallScore, config.HitWallScore);
-				Assert.Equal(tier1, config.GoldRewardTier1);
-				Assert.Equal(ABTestGroup.A, ABTesting.GetGroup(ABTests.TierPayouts, config));
-				Assert.Equal(222, config.GetCoins(2));
-				Assert.Equal(333, config.GetCoins(3));
-			} finally {
-				config.RvVideoReduceTimeStrictScope = strictScope;
-				config.Reload();
-			}
+			Assert.Equal(5400, config.LifeAddPeriod);
+			Assert.Equal(4f, config.MatchTipTimer);
+			Assert.True(config.IsAdVideoAvailableForUser(VideoAdManager.VideoLocation.ReduceTime, "2C3D"));
+			Assert.False(config.IsAdVideoAvailableForUser(VideoAdManager.VideoLocation.ReduceTime, "4E5F"));
+			Assert.Equal(hitWallScore, config.HitWallScore);
+			Assert.Equal(tier1, config.GoldRewardTier1);
+			Assert.Equal(ABTestGroup.A, ABTesting.GetGroup(ABTests.TierPayouts, config));
+			Assert.Equal(222, config.GetCoins(2));
+			Assert.Equal(333, config.GetCoins(3));
+
+			config.Reload();
 			Assert.Equal(1800, config.LifeAddPeriod);
 		});
 	}

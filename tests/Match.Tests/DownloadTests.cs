@@ -61,8 +61,6 @@ namespace Match.Tests
 				}
 				Assert.False(UpdateForcer.IsGameLocked());
 			}
-			Dialog.VisibleDialogs.OfType<UpdateForcer>().ToList().ForEach(d => d.Close());
-			RemoteStorage.CanShowPopups = true;
 		});
 
 		[Fact]
@@ -75,9 +73,7 @@ namespace Match.Tests
 				Assert.True(SpinWait.SpinUntil(() => { AndroidHost.Frame(0); return check.IsCompleted; }, 10000), "the code was not checked");
 				Assert.Null(check.Exception);
 				Assert.Equal(gold + 100, ApplicationData.Instance.Progress.Gold);
-				var box = Dialog.VisibleDialogs.OfType<GiftBoxDialog>().Single();
-				box.Root.Tasks.Stop();
-				box.Close();
+				Assert.Single(Dialog.VisibleDialogs.OfType<GiftBoxDialog>());
 			}
 		});
 
@@ -88,12 +84,11 @@ namespace Match.Tests
 				RainbowDash.Item item = null;
 				Assert.True(Game.RunUntil(() => (item = sandbox.Root.DescendantsOf<RainbowDash.Item>("First.txt").FirstOrDefault()) != null, 10), "the levels were not listed");
 				Assert.Equal("Andy", item.Parent.Nodes.OfType<SimpleText>().First().Text);
+				var dialogs = Dialog.VisibleDialogs.ToList();
 				item.Tap();
 				GameScreen screen = null;
-				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.OfType<GameScreen>().FirstOrDefault())?.IsInitialized == true, 10), "the level did not open");
+				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.Except(dialogs).OfType<GameScreen>().SingleOrDefault())?.IsInitialized == true, 10), "the level did not open");
 				Assert.Equal(ItemKind.ItemMarble4, screen.board.GetCell(3, 0).Item.kind);
-				screen.Close();
-				sandbox.Close();
 			}
 		});
 
@@ -108,8 +103,6 @@ namespace Match.Tests
 				item.Tap();
 				Assert.True(Game.RunUntil(() => bot.GameScreen?.IsInitialized == true, 10), "the level did not open");
 				Assert.Equal(ItemKind.ItemMarble4, bot.GameScreen.board.GetCell(3, 0).Item.kind);
-				bot.GameScreen.Close();
-				bot.Close();
 			}
 		});
 	}

@@ -13,13 +13,9 @@ namespace Match.Tests
 	{
 		[Fact]
 		public void EachLanguageOfTheListInTheGamesBundleSwitchesToItsDictionary() => Game.Play(() => {
-			try {
-				foreach (var code in new[] { "FR", "DE", "BR", "ES", "RU", "IT", "NL" }) {
-					new SelectLang(null).Root.Find<Widget>("LanguageSlot_" + code)["BtnCheck"].Tap();
-					Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == code, 5), code + " was not chosen");
-				}
-			} finally {
-				Match.Application.Instance.SetLanguage("EN");
+			foreach (var code in new[] { "FR", "DE", "BR", "ES", "RU", "IT", "NL" }) {
+				new SelectLang(null).Root.Find<Widget>("LanguageSlot_" + code)["BtnCheck"].Tap();
+				Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == code, 5), code + " was not chosen");
 			}
 		});
 
@@ -38,24 +34,19 @@ namespace Match.Tests
 			var at = pack.AsSpan().IndexOf(Encoding.UTF8.GetBytes(" JP"));
 			damaged[at] ^= 1;
 			var list = new SelectLang(null);
-			try {
-				using (Server.Put("assets/release/DLC/" + name, damaged)) {
-					Download(list);
-					Assert.True(Game.RunUntil(() => Dialog.VisibleDialogs.OfType<AlertDialog>().Any(), 10), "the damaged pack was not refused");
-					Dialog.VisibleDialogs.OfType<AlertDialog>().ToList().ForEach(d => d.Close());
-					Assert.False(File.Exists(partial) || File.Exists(DLCBundle.GetLocalStoragePath() + name));
+			using (Server.Put("assets/release/DLC/" + name, damaged)) {
+				Download(list);
+				Assert.True(Game.RunUntil(() => Dialog.VisibleDialogs.OfType<AlertDialog>().Any(), 10), "the damaged pack was not refused");
+				Dialog.VisibleDialogs.OfType<AlertDialog>().ToList().ForEach(d => d.Close());
+				Assert.False(File.Exists(partial) || File.Exists(DLCBundle.GetLocalStoragePath() + name));
 
-					File.WriteAllBytes(partial, pack.AsSpan(0, at + 1).ToArray());
-					Download(list);
-					Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == "JP", 10), "the pack was not installed and chosen");
-				}
-				Assert.False(File.Exists(partial));
-				Assert.Equal(pack, File.ReadAllBytes(DLCBundle.GetLocalStoragePath() + name));
-				Assert.Equal("Out of moves! JP", "[]Out of moves!".Localize());
-			} finally {
-				list.Close();
-				Match.Application.Instance.SetLanguage("EN");
+				File.WriteAllBytes(partial, pack.AsSpan(0, at + 1).ToArray());
+				Download(list);
+				Assert.True(Game.RunUntil(() => Match.Application.Instance.CurrentLanguage == "JP", 10), "the pack was not installed and chosen");
 			}
+			Assert.False(File.Exists(partial));
+			Assert.Equal(pack, File.ReadAllBytes(DLCBundle.GetLocalStoragePath() + name));
+			Assert.Equal("Out of moves! JP", "[]Out of moves!".Localize());
 		});
 
 		static void Download(SelectLang list)

@@ -16,7 +16,6 @@ namespace Match.Tests
 		[Fact]
 		public void TimeLimitLevelEndsWhenItsTimeRunsOutAndIsLost() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
-			using (MapRewardsTests.ProgressKept())
 			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(5, 6, "timeLimit") })) {
 				var screen = PlayTests.Open();
 				LevelCompleteArgs result = null;
@@ -31,7 +30,6 @@ namespace Match.Tests
 				Assert.True(Game.RunUntil(() => result != null, 5), "the level did not end");
 				Assert.True(result.IsLose);
 			}
-			CityConfig.Invalidate();
 		});
 
 		[Fact]
@@ -58,9 +56,7 @@ namespace Match.Tests
 				Assert.True(Game.RunUntil(() => Dialog.Top == screen, 5), "the moves were not bought");
 				Assert.Equal(0, Progress.Gold);
 				Assert.Equal(Game.Config.ExtraMovesSmallGain, screen.GetTurnsLeft());
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		[Fact]
@@ -88,7 +84,6 @@ namespace Match.Tests
 				recap.Close();
 				Assert.True(Game.RunUntil(() => !Dialog.VisibleDialogs.Contains(screen), 5), "the level was not left");
 			}
-			CityConfig.Invalidate();
 		});
 	}
 }

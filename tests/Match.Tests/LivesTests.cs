@@ -45,7 +45,7 @@ namespace Match.Tests
 			LivesLeft(2);
 			var period = Game.Config.LifeAddPeriod;
 			Progress.LastLifeCheckTime -= TimeSpan.FromSeconds(2 * period + 100);
-			var lives = ((Widget)Node.CreateFromAssetBundle("Shell/CityMapScreen"))["LivesGroup/Lives"];
+			var lives = Node.CreateFromAssetBundle<Dialog.DialogFrame>("Shell/CityMapScreen")["LivesGroup/Lives"];
 
 			var control = new LivesControl(lives, () => { });
 
@@ -66,34 +66,24 @@ namespace Match.Tests
 			var config = Game.Config;
 			config.RvReduceTimeEnabled = 1;
 			config.RvTotalViewsPerDay = 10;
-			try {
-				using (MapRewardsTests.ProgressKept()) {
-					LivesLeft(2);
-					var wait = Progress.GetSecondsUntilNextLife();
-					IronSource.SetRewardedVideoAvailable(true);
-					var dialog = NeedLives.Show(City.AndysRoom, null);
-					Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the lives dialog did not open");
-					dialog.Root["BtnCancel"].Tap();
-					Assert.True(Game.RunUntil(() => dialog.Root["WinGroup"].DefaultAnimation.RunningMarkerId == "WatchVideo", 5), "no video was offered");
+			LivesLeft(2);
+			var wait = Progress.GetSecondsUntilNextLife();
+			IronSource.SetRewardedVideoAvailable(true);
+			var dialog = NeedLives.Show(City.AndysRoom, null);
+			Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the lives dialog did not open");
+			dialog.Root["BtnCancel"].Tap();
+			Assert.True(Game.RunUntil(() => dialog.Root["WinGroup"].DefaultAnimation.RunningMarkerId == "WatchVideo", 5), "no video was offered");
 
-					dialog.Root["BtnSpeedUp"].Tap();
+			dialog.Root["BtnSpeedUp"].Tap();
 
-					Assert.True(Game.RunUntil(() => Progress.GetSecondsUntilNextLife() < wait - 60, 5), "the video did not cut the wait");
-					Assert.Equal(2, Progress.Lives);
-					Assert.InRange(Progress.GetSecondsUntilNextLife(), wait - config.SpeedUpLivesRefillingInMinutes * 60 - 2, wait - config.SpeedUpLivesRefillingInMinutes * 60);
-					dialog.Close();
-					Assert.True(Game.RunUntil(() => dialog.IsClosed, 5), "the lives dialog did not close");
-				}
-			} finally {
-				IronSource.SetRewardedVideoAvailable(false);
-				config.Reload();
-			}
+			Assert.True(Game.RunUntil(() => Progress.GetSecondsUntilNextLife() < wait - 60, 5), "the video did not cut the wait");
+			Assert.Equal(2, Progress.Lives);
+			Assert.InRange(Progress.GetSecondsUntilNextLife(), wait - config.SpeedUpLivesRefillingInMinutes * 60 - 2, wait - config.SpeedUpLivesRefillingInMinutes * 60);
 		});
 
 		[Fact]
 		public void InfiniteLivesFromAGiftLetALostLevelKeepEveryLife() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
-			using (MapRewardsTests.ProgressKept())
 			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
 				LivesLeft(3);
 				new GiftBoxReward { Type = GiftBoxRewardType.InfiniteLives, Amount = 30 }.Apply();
@@ -113,7 +103,6 @@ namespace Match.Tests
 				Assert.True(result.IsLose);
 				Assert.Equal(3, Progress.Lives);
 			}
-			CityConfig.Invalidate();
 		});
 	}
 }

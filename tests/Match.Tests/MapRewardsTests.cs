@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text;
 using Lime;
 using Match.RewardDialogs;
 using Match.ScreensAndDialogs.Map;
@@ -38,25 +36,9 @@ namespace Match.Tests
 		static Dictionary<string, string> Join(params Dictionary<string, string>[] parts) =>
 			parts.SelectMany(p => p).ToDictionary(p => p.Key, p => p.Value);
 
-		/// <summary>The player's profile as it is now, put back when disposed.</summary>
-		internal static IDisposable ProgressKept()
+		/// <summary>The player's progress in a city for the test: levels won (at a tier) and the key buildings' states.</summary>
+		static void Played(City city, int levelsWon, int tier, params KbState[] buildings)
 		{
-			var data = ApplicationData.Instance;
-			var saved = YuzuWrapper.WriteObjectToString(data.Progress, YuzuWrapper.CurrentFormat);
-			return new Restore(() => {
-				using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(saved))) {
-					data.Progress = YuzuWrapper.ReadObject<GameProgress>(stream, null);
-				}
-			});
-		}
-
-		/// <summary>
-		/// The player's progress in a city for the test: levels won (at a tier) and the key buildings'
-		/// states; the profile and the city configs as they were come back when disposed.
-		/// </summary>
-		static IDisposable Played(City city, int levelsWon, int tier, params KbState[] buildings)
-		{
-			var kept = ProgressKept();
 			var data = new CityData();
 			Progress.CityDataMap[(int)city] = data;
 			for (var i = 0; i < levelsWon; i++) {
@@ -64,25 +46,17 @@ namespace Match.Tests
 			}
 			data.KeyBuildings.AddRange(buildings.Select(s => new KeyBuildingData { State = s, VisualState = s }));
 			CityConfig.Invalidate();
-			return new Restore(() => {
-				kept.Dispose();
-				CityConfig.Invalidate();
-			});
 		}
 
-		class Restore : IDisposable
-		{
-			readonly Action action;
-			public Restore(Action action) => this.action = action;
-			public void Dispose() => action();
-		}
-
-		/// <summary>The city's map scene (blank here), with the flying rewards' layer of the map screen.</summary>
+		/// <summary>
+		/// The city's map scene (blank here), with the flying rewards' layer of the map screen, both
+		/// loaded as the map loads them (Map.GetAsyncAssets), as the game's scene cache keeps the first.
+		/// </summary>
 		static (Widget map, FlyingStuff flyingStuff) MapScene(City city)
 		{
-			var screen = (Widget)Node.CreateFromAssetBundle("Shell/CityMapScreen");
+			var screen = Node.CreateFromAssetBundle<Dialog.DialogFrame>("Shell/CityMapScreen");
 			var flyingStuff = new FlyingStuff(new FlyngStuffOptions { FlyingResourcesContainer = screen["FlyingResources"], FlyingStars = screen["FlyingStars"] });
-			return ((Widget)Node.CreateFromAssetBundle(city.MapScenePath()), flyingStuff);
+			return (Node.CreateFromAssetBundle<Dialog.DialogFrame>(city.MapScenePath()), flyingStuff);
 		}
 
 		static void Tap(Widget button, Func<bool> done, string what)
@@ -114,18 +88,12 @@ namespace Match.Tests
 			return pages;
 		}
 
-		static IDisposable CityOrder(params City[] cities)
-		{
-			Game.Config.CityOrder = cities.ToList();
-			return new Restore(() => Game.Config.Reload());
-		}
-
 		[Fact]
 		public void CityWhoseBuildingsAreAllBuiltOpensTheNextInTheChapterList() => Game.Play(() => {
-			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 }))))
-			using (CityOrder(City.AndysRoom, City.PlanetPizza))
-			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.ReachedAndCollected))
-			using (Played(City.PlanetPizza, 0, 1)) {
+			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 })))) {
+				Game.Config.CityOrder = new List<City> { City.AndysRoom, City.PlanetPizza };
+				Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.ReachedAndCollected);
+				Played(City.PlanetPizza, 0, 1);
 				Assert.Equal(new[] { "Play", "Locked" }, ChapterPages(2));
 				Assert.Equal(City.AndysRoom, Progress.GetCurrentCity());
 
@@ -139,9 +107,9 @@ namespace Match.Tests
 		[Fact]
 		public void PlaysetCompletedByGiftsOpensItsBonusChapter() => Game.Play(() => {
 			var woody = PlaysetModel.PlaysetConfigs.Single(p => p.BonusChapter == City.GrandCanyon && p.Name == "Woody");
-			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 }))))
-			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built))
-			using (Played(City.GrandCanyon, 0, 1)) {
+			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 })))) {
+				Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built);
+				Played(City.GrandCanyon, 0, 1);
 				Assert.Equal("LockedBonusChapter", ChapterPages(3)[2]);
 				Assert.False(City.GrandCanyon.IsUnlocked());
 
@@ -159,8 +127,8 @@ namespace Match.Tests
 		public void GiftBoxReachedByTheLevelsWonGivesItsRewardsWhenOpened() => Game.Play(() => {
 			var files = CityFiles(City.AndysRoom, 6, new[] { 3 },
 				rewards: "UnlockingLevel: 2\nRewards: Coins(100), Lives(2), Shovel(1), Energy(2), InfiniteLives(15), Playset(Buzz)\nUnlockingLevel: 5\nRewards: Coins(1)\n");
-			using (Game.Bundle(files))
-			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock)) {
+			using (Game.Bundle(files)) {
+				Played(City.AndysRoom, 1, 1, KbState.NextToUnlock);
 				Progress.InfiniteLivesUntil = DateTime.MinValue;
 				Progress.RestoreLives();
 				Progress.AddLives(-3);
@@ -189,8 +157,8 @@ namespace Match.Tests
 		public void CollectibleWhoseKeyTiersAreAllBeatenGivesItsRewardOnce() => Game.Play(() => {
 			var files = CityFiles(City.AndysRoom, 3, new[] { 1 }, keyTier: 1, more:
 				", \"Collectibles\": [{\"KbId\": 1, \"Reward\": {\"Values\": {\"Resource1\": 5}}, \"RewardGold\": 50, \"WidgetName\": \"Quest01\", \"QuestIcon\": \"Q\", \"Char\": \"Woody\"}]");
-			using (Game.Bundle(files))
-			using (Played(City.AndysRoom, 3, 2, KbState.Built)) {
+			using (Game.Bundle(files)) {
+				Played(City.AndysRoom, 3, 2, KbState.Built);
 				var gold = Progress.Gold;
 				var (map, _) = MapScene(City.AndysRoom);
 				Collectibles.CollectibleVisual claimed = null;
@@ -216,8 +184,8 @@ namespace Match.Tests
 		public void OfferReachedTradesCoinsForBatteries() => Game.Play(() => {
 			var files = CityFiles(City.AndysRoom, 3, new[] { 3 }, more:
 				", \"Offers\": [{\"Article\": {\"Values\": {\"Resource1\": 10}}, \"ArticleGold\": 0, \"Price\": {\"Values\": {}}, \"PriceGold\": 200, \"UnlockingLevel\": 1, \"WidgetName\": \"Offer01\", \"Char\": \"\"}]");
-			using (Game.Bundle(files))
-			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock)) {
+			using (Game.Bundle(files)) {
+				Played(City.AndysRoom, 1, 1, KbState.NextToUnlock);
 				Progress.GoldShift(200);
 				var gold = Progress.Gold;
 				var (map, _) = MapScene(City.AndysRoom);
@@ -239,25 +207,23 @@ namespace Match.Tests
 
 		[Fact]
 		public void PromoRewardsGiveTheUnlockedOnesAndAreMarkedConsumed() => Game.Play(() => {
-			using (ProgressKept()) {
-				var (gold, wind) = (Progress.Gold, PowerUpType.Wind.GetCount());
-				Progress.AlienRewardsConsumed = false;
-				Progress.InfiniteLivesUntil = DateTime.MinValue;
-				var dialog = new PromoCustomRewards();
-				Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the promo rewards did not open");
-				Tap(dialog.Root["BtnOk"], () => dialog.IsClosed, "the promo rewards did not close");
+			var (gold, wind) = (Progress.Gold, PowerUpType.Wind.GetCount());
+			Progress.AlienRewardsConsumed = false;
+			Progress.InfiniteLivesUntil = DateTime.MinValue;
+			var dialog = new PromoCustomRewards();
+			Assert.True(Game.RunUntil(() => Dialog.Top == dialog, 5), "the promo rewards did not open");
+			Tap(dialog.Root["BtnOk"], () => dialog.IsClosed, "the promo rewards did not close");
 
-				Assert.True(Progress.AlienRewardsConsumed);
-				Assert.Equal(gold + 500, Progress.Gold);
-				Assert.Equal(wind, PowerUpType.Wind.GetCount());
-				Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
-			}
+			Assert.True(Progress.AlienRewardsConsumed);
+			Assert.Equal(gold + 500, Progress.Gold);
+			Assert.Equal(wind, PowerUpType.Wind.GetCount());
+			Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
 		});
 
 		[Fact]
 		public void KeyBuildingGoesFromCollectingBatteriesToBuildableAndItsBuildOpensTheNext() => Game.Play(() => {
-			using (Game.Bundle(CityFiles(City.AndysRoom, 3, new[] { 1, 3 })))
-			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock, KbState.FarAhead)) {
+			using (Game.Bundle(CityFiles(City.AndysRoom, 3, new[] { 1, 3 }))) {
+				Played(City.AndysRoom, 1, 1, KbState.NextToUnlock, KbState.FarAhead);
 				var data = City.AndysRoom.Data(Progress);
 				data.Resources.Add(ResourceType.Resource1, 4);
 				var (map, flyingStuff) = MapScene(City.AndysRoom);
@@ -274,11 +240,7 @@ namespace Match.Tests
 				buildings.RefreshResources();
 				Assert.Equal(KbState.Collected, first.Data.State);
 				Application.Instance.World.AddNode(map);
-				try {
-					Assert.True(Game.RunUntil(() => first.Data.VisualState == KbState.ReachedAndCollected, 5), "the building did not become buildable");
-				} finally {
-					map.Unlink();
-				}
+				Assert.True(Game.RunUntil(() => first.Data.VisualState == KbState.ReachedAndCollected, 5), "the building did not become buildable");
 				first.Button.Clicked();
 				Assert.Equal(new[] { 0 }, built);
 				Assert.Equal(KbState.FarAhead, buildings[1].Data.State);
@@ -293,28 +255,26 @@ namespace Match.Tests
 		[Fact]
 		public void AchievementWhoseTargetIsReachedOffersItsClaimAndGivesTheTiersReward() => Game.Play(() => {
 			var achievement = Achievement.List.Single(a => a.Name == "StepByStep");
-			using (ProgressKept()) {
-				var energy = BoosterType.Energy.GetCount();
-				TutorialType.Achievement.SetAsShown();
-				Progress.Achievements.WinLevelsTier = 0;
-				Progress.Achievements.WinLevelsCount = Game.Config.AchievementWinLevelsTier1Target;
-				var dialog = new AchievementsDialog();
-				var slot = dialog.Root.Descendants.OfType<Widget>().First(w => w.Id == "SpecificName" && w.DefaultAnimation.RunningMarkerId == achievement.Name).ParentWidget;
-				Assert.True(Game.RunUntil(() => slot["Slot"].DefaultAnimation.RunningMarkerId == "Achieve", 5), "no claim was offered");
-				Assert.Equal("Get", slot["Level1"].DefaultAnimation.RunningMarkerId);
-				dialog.Close();
-				Assert.True(Game.RunUntil(() => dialog.IsClosed, 5), "the achievements did not close");
+			var energy = BoosterType.Energy.GetCount();
+			TutorialType.Achievement.SetAsShown();
+			Progress.Achievements.WinLevelsTier = 0;
+			Progress.Achievements.WinLevelsCount = Game.Config.AchievementWinLevelsTier1Target;
+			var dialog = new AchievementsDialog();
+			var slot = dialog.Root.Descendants.OfType<Widget>().First(w => w.Id == "SpecificName" && w.DefaultAnimation.RunningMarkerId == achievement.Name).ParentWidget;
+			Assert.True(Game.RunUntil(() => slot["Slot"].DefaultAnimation.RunningMarkerId == "Achieve", 5), "no claim was offered");
+			Assert.Equal("Get", slot["Level1"].DefaultAnimation.RunningMarkerId);
+			dialog.Close();
+			Assert.True(Game.RunUntil(() => dialog.IsClosed, 5), "the achievements did not close");
 
-				// The claim button shows the reward in GiftBoxDialog, which a blank scene stops (GiftBoxDialog.cs:231,
-				// the Win animation's ShakeScreenHere marker); beneath it the claim raises the tier and applies the reward.
-				Assert.True(achievement.CanBeLeveledUp);
-				achievement.IncreaseTier();
-				ChestBonusConfig.ConvertPurchases(achievement.GetCurrentTierReward(), 0, false).ForEach(r => r.Apply());
+			// The claim button shows the reward in GiftBoxDialog, which a blank scene stops (GiftBoxDialog.cs:231,
+			// the Win animation's ShakeScreenHere marker); beneath it the claim raises the tier and applies the reward.
+			Assert.True(achievement.CanBeLeveledUp);
+			achievement.IncreaseTier();
+			ChestBonusConfig.ConvertPurchases(achievement.GetCurrentTierReward(), 0, false).ForEach(r => r.Apply());
 
-				Assert.False(achievement.CanBeLeveledUp);
-				Assert.Equal(Game.Config.AchievementWinLevelsTier2Target, achievement.GetCurrentTierMaxScore());
-				Assert.Equal(energy + 1, BoosterType.Energy.GetCount());
-			}
+			Assert.False(achievement.CanBeLeveledUp);
+			Assert.Equal(Game.Config.AchievementWinLevelsTier2Target, achievement.GetCurrentTierMaxScore());
+			Assert.Equal(energy + 1, BoosterType.Energy.GetCount());
 		});
 	}
 }

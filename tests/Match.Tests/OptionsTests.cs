@@ -19,28 +19,19 @@ namespace Match.Tests
 			options.Root.Find<Slider>("@Voice_Slider").Value = 0;
 			options.Root["BtnNotifications"].Tap();
 			options.Root["BtnBack"].Tap();
-			try {
-				Assert.True(Game.RunUntil(() => options.IsClosed, 5), "the options stayed");
-				Assert.Equal(0.5f, AudioSystem.GetGroupVolume(AudioChannelGroup.Music));
+			Assert.True(Game.RunUntil(() => options.IsClosed, 5), "the options stayed");
+			Assert.Equal(0.5f, AudioSystem.GetGroupVolume(AudioChannelGroup.Music));
 
-				ApplicationData saved = null;
-				new ApplicationData(false, false, d => saved = d);
-				Assert.True(Game.RunUntil(() => saved != null, 10), "the profile did not load");
-				Assert.Equal(new[] { 0.25f, 0.5f, 0 }, new[] { saved.EffectsVolume, saved.MusicVolume, saved.VoiceVolume });
-				Assert.False(saved.ShowNotifications);
-			} finally {
-				foreach (var group in new[] { AudioChannelGroup.Effects, AudioChannelGroup.Music, AudioChannelGroup.Voice }) {
-					AudioSystem.SetGroupVolume(group, 1);
-				}
-				ApplicationData.Instance.ShowNotifications = true;
-				ApplicationData.Instance.Save();
-			}
+			ApplicationData saved = null;
+			new ApplicationData(false, false, d => saved = d);
+			Assert.True(Game.RunUntil(() => saved != null, 10), "the profile did not load");
+			Assert.Equal(new[] { 0.25f, 0.5f, 0 }, new[] { saved.EffectsVolume, saved.MusicVolume, saved.VoiceVolume });
+			Assert.False(saved.ShowNotifications);
 		});
 
 		[Fact]
 		public void GoingToTheBackgroundSchedulesTheConfigsReturnNotificationsThatShowWhenDue() => Game.Play(() => {
 			var config = Game.Config;
-			var times = new[] { config.FirstReturnNotificationTime, config.SecondReturnNotificationTime, config.ThirdReturnNotificationTime };
 			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "FirstReturnNotificationTime: 20s\nSecondReturnNotificationTime: 1m\n" })) {
 				config.Reload();
 			}
@@ -63,10 +54,6 @@ namespace Match.Tests
 				Assert.False(AndroidHost.Notifications.ContainsKey(406));
 			} finally {
 				AndroidHost.Resume();
-				config.FirstReturnNotificationTime = times[0];
-				config.SecondReturnNotificationTime = times[1];
-				config.ThirdReturnNotificationTime = times[2];
-				config.PersonalizedNotificationsEnabled = true;
 			}
 		});
 
@@ -76,37 +63,25 @@ namespace Match.Tests
 			var config = Game.Config;
 			var data = ApplicationData.Instance;
 			var stats = data.NotificationStats;
-			var times = new[] { config.FirstReturnNotificationTime, config.SecondReturnNotificationTime, config.ThirdReturnNotificationTime };
 			int[] Scheduled() {
 				stats.SentNotifications.Clear();
 				LocalNotifications.Schedule(false, true);
 				return stats.SentNotifications.Select(n => n.Id).Where(id => id != 351).ToArray();
 			}
 			config.FirstReturnNotificationTime = config.SecondReturnNotificationTime = config.ThirdReturnNotificationTime = 30 * 24 * 3600;
-			try {
-				stats.NotificationDismissCount[404] = config.DismissCountToDisableNotification;
-				stats.EnabledByUser[405] = false;
-				Assert.Equal(new[] { 406 }, Scheduled());
+			stats.NotificationDismissCount[404] = config.DismissCountToDisableNotification;
+			stats.EnabledByUser[405] = false;
+			Assert.Equal(new[] { 406 }, Scheduled());
 
-				data.ShowNotifications = false;
-				Assert.Empty(Scheduled());
-				data.ShowNotifications = true;
-				data.Progress.PlayerAge = 10;
-				Assert.Empty(Scheduled());
-				config.UnderAgeGateNotifications = true;
-				Assert.Equal(new[] { 406 }, Scheduled());
-				AndroidHost.Frame(1);
-				Assert.False(AndroidHost.Notifications.ContainsKey(406), "a notification a month away was shown at once");
-			} finally {
-				data.Progress.PlayerAge = 30;
-				data.ShowNotifications = true;
-				config.UnderAgeGateNotifications = false;
-				stats.NotificationDismissCount.Clear();
-				stats.EnabledByUser.Clear();
-				config.FirstReturnNotificationTime = times[0];
-				config.SecondReturnNotificationTime = times[1];
-				config.ThirdReturnNotificationTime = times[2];
-			}
+			data.ShowNotifications = false;
+			Assert.Empty(Scheduled());
+			data.ShowNotifications = true;
+			data.Progress.PlayerAge = 10;
+			Assert.Empty(Scheduled());
+			config.UnderAgeGateNotifications = true;
+			Assert.Equal(new[] { 406 }, Scheduled());
+			AndroidHost.Frame(1);
+			Assert.False(AndroidHost.Notifications.ContainsKey(406), "a notification a month away was shown at once");
 		});
 	}
 }

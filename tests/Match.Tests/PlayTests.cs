@@ -64,9 +64,7 @@ namespace Match.Tests
 				Assert.Equal(ItemKind.ItemMarble2, board.GetCell(3, 0).Item.kind);
 				Assert.All(Enumerable.Range(0, 3), x => Assert.True(board.GetCell(x, 0).Item?.IsMarble));
 				Assert.Equal(ItemKind.ItemMarble3, board.GetCell(0, 1).Item.kind);
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		[Fact]
@@ -88,13 +86,11 @@ namespace Match.Tests
 				Assert.Equal(levelsWon + 1, ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels.Count);
 				Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the next level was not offered");
 			}
-			CityConfig.Invalidate();
 		});
 
 		[Fact]
 		public void LevelWhoseTurnsRunOutIsLostAndCostsALife() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
-			using (MapRewardsTests.ProgressKept())
 			using (Game.Bundle(new Dictionary<string, string> { [Pool + "1.txt"] = Level(1, 6) })) {
 				var screen = Open();
 				LevelCompleteArgs result = null;
@@ -113,7 +109,6 @@ namespace Match.Tests
 				Assert.Equal(lives - 1, ApplicationData.Instance.Progress.Lives);
 				Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the level was not offered again");
 			}
-			CityConfig.Invalidate();
 		});
 
 		static Dictionary<string, string> AndysRoomWithTwoLevels()

@@ -36,8 +36,6 @@ namespace Match.Tests
 			Assert.Equal(4567, stats[stats.Count - 1].topScore);
 			Assert.Equal(2, stats[stats.Count - 1].tier);
 			Assert.Equal(saved, YuzuWrapper.WriteObjectToString(loaded, YuzuWrapper.CurrentFormat));
-			levels.RemoveAt(levels.Count - 1);
-			data.Save();
 		});
 
 		[Fact]
@@ -59,8 +57,6 @@ namespace Match.Tests
 			Assert.True(fresh.FirstSession);
 			Assert.Equal("", fresh.Progress.PlayerName);
 			Assert.True(fresh.Progress.CanOfferStarterPack);
-
-			data.Save();
 		});
 	}
 }

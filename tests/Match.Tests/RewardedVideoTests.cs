@@ -27,32 +27,24 @@ namespace Match.Tests
 			TutorialType.OutOfMoves.SetAsShown();
 			config.RvContinuePlayingEnabled = 1;
 			config.RvTotalViewsPerDay = 10;
-			try {
-				using (MapRewardsTests.ProgressKept())
-				using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
-					Assert.Null(OutOfMoves(PlayTests.Open()));
-					Assert.IsType<LoseLevel>(Dialog.Top);
-					Dialog.Top.Root["BtnPlay"].Tap();
-					Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the level was not offered again");
+			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
+				Assert.Null(OutOfMoves(PlayTests.Open()));
+				Assert.IsType<LoseLevel>(Dialog.Top);
+				Dialog.Top.Root["BtnPlay"].Tap();
+				Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the level was not offered again");
 
-					IronSource.SetRewardedVideoAvailable(true);
-					var screen = PlayTests.Open();
-					var views = ApplicationData.Instance.Progress.RewardedVideoDailyViews;
-					var video = OutOfMoves(screen);
-					Assert.NotNull(video);
-					Assert.Equal("WatchVideo", video.Root["BtnBuy/CaptionMagic"].DefaultAnimation.RunningMarkerId);
-					video.Root["BtnBuy"].Tap();
+				IronSource.SetRewardedVideoAvailable(true);
+				var screen = PlayTests.Open();
+				var views = ApplicationData.Instance.Progress.RewardedVideoDailyViews;
+				var video = OutOfMoves(screen);
+				Assert.NotNull(video);
+				Assert.Equal("WatchVideo", video.Root["BtnBuy/CaptionMagic"].DefaultAnimation.RunningMarkerId);
+				video.Root["BtnBuy"].Tap();
 
-					Assert.True(Game.RunUntil(() => Dialog.Top == screen, 5), "the level did not go on");
-					Assert.Equal(config.RewardedVideoExtraMoves, screen.TurnsLeft);
-					Assert.Equal(views + 1, ApplicationData.Instance.Progress.RewardedVideoDailyViews);
-					Assert.False(IronSource.IsRewardedVideoAvailable);
-					screen.Close();
-				}
-			} finally {
-				IronSource.SetRewardedVideoAvailable(false);
-				config.Reload();
-				CityConfig.Invalidate();
+				Assert.True(Game.RunUntil(() => Dialog.Top == screen, 5), "the level did not go on");
+				Assert.Equal(config.RewardedVideoExtraMoves, screen.TurnsLeft);
+				Assert.Equal(views + 1, ApplicationData.Instance.Progress.RewardedVideoDailyViews);
+				Assert.False(IronSource.IsRewardedVideoAvailable);
 			}
 		});
 	}

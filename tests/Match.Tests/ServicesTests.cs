@@ -55,26 +55,19 @@ namespace Match.Tests
 			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "GameBoxEnabled: 1\n" })) {
 				config.Reload();
 			}
-			try {
-				Request.LoadRequests();
-				Assert.True(Game.RunUntil(() => Request.GetRequests().Any(r => r.Id == "m1"), 5), "the message did not reach the inbox");
-				var gold = ApplicationData.Instance.Progress.Gold;
-				var inbox = Inbox.Show(City.AndysRoom, null, null);
-				var claim = inbox.Root.Descendants.OfType<Lime.Widget>().Single(w => w.Id == "BtnClaim" && w.GloballyVisible);
-				claim.Tap();
-				// The gift box then reads its scene's ShakeScreenHere marker, which a blank scene lacks: that frame stops there.
-				Record.Exception(() => Game.RunUntil(() => false, 1));
+			Request.LoadRequests();
+			Assert.True(Game.RunUntil(() => Request.GetRequests().Any(r => r.Id == "m1"), 5), "the message did not reach the inbox");
+			var gold = ApplicationData.Instance.Progress.Gold;
+			var inbox = Inbox.Show(City.AndysRoom, null, null);
+			var claim = inbox.Root.Descendants.OfType<Lime.Widget>().Single(w => w.Id == "BtnClaim" && w.GloballyVisible);
+			claim.Tap();
+			// The gift box then reads its scene's ShakeScreenHere marker, which a blank scene lacks: that frame stops there.
+			Assert.Equal("InvalidOperationException in Match.GiftBoxDialog.WaitShakeEffect", Game.StopInFrames(1));
 
-				Assert.IsType<GiftBoxDialog>(Dialog.Top);
-				Assert.Equal(gold + 150, ApplicationData.Instance.Progress.Gold);
-				Assert.Equal("[]", File.ReadAllText(inboxFile));
-				Assert.Empty(Request.GetRequests());
-				Dialog.Top.Close();
-				inbox.Close();
-			} finally {
-				config.GameBoxEnabled = 0;
-				config.Reload();
-			}
+			Assert.IsType<GiftBoxDialog>(Dialog.Top);
+			Assert.Equal(gold + 150, ApplicationData.Instance.Progress.Gold);
+			Assert.Equal("[]", File.ReadAllText(inboxFile));
+			Assert.Empty(Request.GetRequests());
 		});
 
 		[Fact]
@@ -119,36 +112,28 @@ namespace Match.Tests
 				Assert.Empty(ApplicationData.Instance.Progress.InboxData.InboxMessagesData);
 			} finally {
 				Request.Synced -= synced;
-				File.Delete(inboxFile);
-				config.GameBoxEnabled = 0;
-				config.Reload();
 			}
 		});
 
 		[Fact]
 		public void ExceptionInAFrameWhenTheConfigAllowsItIsLoggedAndTheWorldStartsOverAtTheMainMenu() => Game.Play(() => {
 			var config = Game.Config;
-			var updating = Application.Instance.World.Updating;
 			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "AllowExceptionsSuppression: 1\n" })) {
 				config.Reload();
 			}
-			try {
-				var options = new Options();
-				options.Root.Tasks.Add(Fail("a fault in the options"));
+			var options = new Options();
+			options.Root.Tasks.Add(Fail("a fault in the options"));
 
-				Assert.True(Game.RunUntil(() => Dialog.Top is AlertDialog, 5), "the world did not start over");
-				Assert.Equal(new[] { typeof(MainMenu), typeof(AlertDialog) }, Dialog.VisibleDialogs.Select(d => d.GetType()));
-				Assert.True(options.Root.Parent == null);
-				Assert.Contains("a fault in the options", CrashlyticsLog());
-			} finally {
-				Application.Instance.World.Updating = updating;
-				config.AllowExceptionsSuppression = 0;
-				config.Reload();
-			}
+			Assert.True(Game.RunUntil(() => Dialog.Top is AlertDialog, 5), "the world did not start over");
+			Assert.Equal(new[] { typeof(MainMenu), typeof(AlertDialog) }, Dialog.VisibleDialogs.Select(d => d.GetType()));
+			Assert.True(options.Root.Parent == null);
+			Assert.Contains("a fault in the options", CrashlyticsLog());
+
+			config.AllowExceptionsSuppression = 0;
+			config.Reload();
 			Dialog.Top.Close();
 			new Options().Root.Tasks.Add(Fail("no longer suppressed"));
 			Assert.Throws<InvalidOperationException>(() => Game.RunUntil(() => false, 0.1f));
-			Dialog.Top.Close();
 		});
 
 		[Fact]

@@ -62,84 +62,68 @@ namespace Match.Tests
 		[Fact]
 		public void PurchaseTheBillingAllowsGrantsItsPackAndAnUnpaidOneNothing() => Game.Play(() => {
 			Game.Config.ProductPack1Contents = Config.TryParseChestBonusList("Coins(300), Kites(2)");
-			try {
-				using (MapRewardsTests.ProgressKept()) {
-					var gold = Progress.Gold;
-					var kites = BoosterType.Kites.GetCount();
-					var transactions = Progress.NumTransactions;
-					Progress.RealMoneySpent.TryGetValue("USD", out var spent);
-					var shop = OpenShop();
+			var gold = Progress.Gold;
+			var kites = BoosterType.Kites.GetCount();
+			var transactions = Progress.NumTransactions;
+			Progress.RealMoneySpent.TryGetValue("USD", out var spent);
+			var shop = OpenShop();
 
-					Slots(shop).First(s => s.coins == "100").slot["BtnBuy"].Tap();
-					Assert.True(Game.RunUntil(() => Dialog.Top is PurchaseCancelledDialog, 5), "the unpaid purchase was not told");
-					Dialog.Top.Root["BtnOk"].Tap();
-					Assert.True(Game.RunUntil(() => Dialog.Top == shop, 5), "the shop did not come back");
-					Assert.Equal(gold, Progress.Gold);
-					Assert.Equal(transactions, Progress.NumTransactions);
+			Slots(shop).First(s => s.coins == "100").slot["BtnBuy"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top is PurchaseCancelledDialog, 5), "the unpaid purchase was not told");
+			Dialog.Top.Root["BtnOk"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top == shop, 5), "the shop did not come back");
+			Assert.Equal(gold, Progress.Gold);
+			Assert.Equal(transactions, Progress.NumTransactions);
 
-					Buy(Purchases.CoinPacksProductIds[0]);
-					Buy(Purchases.ProductPackProductIds[0]);
+			Buy(Purchases.CoinPacksProductIds[0]);
+			Buy(Purchases.ProductPackProductIds[0]);
 
-					Assert.Equal(gold + 400, Progress.Gold);
-					Assert.Equal(kites + 2, BoosterType.Kites.GetCount());
-					Assert.Equal(transactions + 2, Progress.NumTransactions);
-					Assert.Equal(spent + 0.99 + 2.99, Progress.RealMoneySpent["USD"], 6);
-					Close(shop);
-				}
-			} finally {
-				Game.Config.Reload();
-			}
+			Assert.Equal(gold + 400, Progress.Gold);
+			Assert.Equal(kites + 2, BoosterType.Kites.GetCount());
+			Assert.Equal(transactions + 2, Progress.NumTransactions);
+			Assert.Equal(spent + 0.99 + 2.99, Progress.RealMoneySpent["USD"], 6);
 		});
 
 		[Fact]
 		public void StarterPackIsOfferedFromItsLevelsForItsHoursAndSoldOnce() => Game.Play(() => {
 			Game.Config.StarterPackMinLevels = 2;
+			var levels = Progress.GetCityData(City.AndysRoom).Levels;
+			levels.Clear();
+			levels.Add(new LevelStats { tier = 1 });
+			Progress.StarterPackUnlocked = false;
+			Assert.DoesNotContain("500", Offered());
+
+			levels.Add(new LevelStats { tier = 1 });
+			var shop = OpenShop();
+			Assert.Equal("1.99 USD", Slots(shop).Single(s => s.coins == "500").slot["Price"].Text);
+			Close(shop);
+			Assert.InRange(Progress.StarterPackOfferEndTime - TimeServer.GetTime(), TimeSpan.FromHours(47.9), TimeSpan.FromHours(48));
+			TimeServer.AdvanceTimeCheat(TimeSpan.FromHours(48));
 			try {
-				using (MapRewardsTests.ProgressKept()) {
-					var levels = Progress.GetCityData(City.AndysRoom).Levels;
-					levels.Clear();
-					levels.Add(new LevelStats { tier = 1 });
-					Progress.StarterPackUnlocked = false;
-					Assert.DoesNotContain("500", Offered());
-
-					levels.Add(new LevelStats { tier = 1 });
-					var shop = OpenShop();
-					Assert.Equal("1.99 USD", Slots(shop).Single(s => s.coins == "500").slot["Price"].Text);
-					Close(shop);
-					Assert.InRange(Progress.StarterPackOfferEndTime - TimeServer.GetTime(), TimeSpan.FromHours(47.9), TimeSpan.FromHours(48));
-					TimeServer.AdvanceTimeCheat(TimeSpan.FromHours(48));
-					try {
-						Assert.DoesNotContain("500", Offered());
-					} finally {
-						TimeServer.AdvanceTimeCheat(-TimeSpan.FromHours(48));
-					}
-
-					var gold = Progress.Gold;
-					shop = OpenShop();
-					Buy(Purchases.StarterPackProductId);
-					Assert.Equal(gold + 500, Progress.Gold);
-					Assert.True(Progress.IsPurchased(GameProgress.Purchase.StarterPack));
-					Assert.DoesNotContain("500", Slots(shop).Select(s => s.coins));
-					Close(shop);
-				}
+				Assert.DoesNotContain("500", Offered());
 			} finally {
-				Game.Config.Reload();
+				TimeServer.AdvanceTimeCheat(-TimeSpan.FromHours(48));
 			}
+
+			var gold = Progress.Gold;
+			shop = OpenShop();
+			Buy(Purchases.StarterPackProductId);
+			Assert.Equal(gold + 500, Progress.Gold);
+			Assert.True(Progress.IsPurchased(GameProgress.Purchase.StarterPack));
+			Assert.DoesNotContain("500", Slots(shop).Select(s => s.coins));
 		});
 
 		[Fact]
 		public void RestoreAsksBillingForNoConsumedPackAndGrantsNothingAgain() => Game.Play(() => {
-			using (MapRewardsTests.ProgressKept()) {
-				Buy(Purchases.CoinPacksProductIds[1]);
-				var gold = Progress.Gold;
-				var dialogs = Dialog.VisibleDialogs.Count();
+			Buy(Purchases.CoinPacksProductIds[1]);
+			var gold = Progress.Gold;
+			var dialogs = Dialog.VisibleDialogs.Count();
 
-				BFGPurchaseManager.RestorePurchases();
+			BFGPurchaseManager.RestorePurchases();
 
-				Game.RunUntil(() => false, 1);
-				Assert.Equal(gold, Progress.Gold);
-				Assert.Equal(dialogs, Dialog.VisibleDialogs.Count());
-			}
+			Game.RunUntil(() => false, 1);
+			Assert.Equal(gold, Progress.Gold);
+			Assert.Equal(dialogs, Dialog.VisibleDialogs.Count());
 		});
 
 		[Fact]
@@ -167,71 +151,46 @@ namespace Match.Tests
 		[Fact]
 		public void LivesRefillShortOfCoinsOffersOnlyPacksCoveringTheShortfall() => Game.Play(() => {
 			Game.Config.RestoreLivesPrice = 400;
-			try {
-				using (MapRewardsTests.ProgressKept()) {
-					Progress.InfiniteLivesUntil = DateTime.MinValue;
-					Progress.AddLives(1 - Progress.Lives);
-					Progress.GoldShift(100 - Progress.Gold);
-					var lives = NeedLives.Show(City.AndysRoom, null);
-					Assert.True(Game.RunUntil(() => Dialog.Top == lives, 5), "the lives dialog did not open");
+			Progress.InfiniteLivesUntil = DateTime.MinValue;
+			Progress.AddLives(1 - Progress.Lives);
+			Progress.GoldShift(100 - Progress.Gold);
+			var lives = NeedLives.Show(City.AndysRoom, null);
+			Assert.True(Game.RunUntil(() => Dialog.Top == lives, 5), "the lives dialog did not open");
 
-					lives.Root["BtnRefill"].Tap();
+			lives.Root["BtnRefill"].Tap();
 
-					Assert.True(Game.RunUntil(() => Dialog.Top is Shop, 5), "the shop did not open");
-					var shop = (Shop)Dialog.Top;
-					Assert.Equal(new[] { "500", "300", "700", "1,500", "3,200", "7,000", "16,000", "600" }, Slots(shop).Select(s => s.coins));
-					Close(shop);
-				}
-			} finally {
-				Game.Config.Reload();
-			}
+			Assert.True(Game.RunUntil(() => Dialog.Top is Shop, 5), "the shop did not open");
+			Assert.Equal(new[] { "500", "300", "700", "1,500", "3,200", "7,000", "16,000", "600" }, Slots((Shop)Dialog.Top).Select(s => s.coins));
 		});
 
 		[Fact]
 		public void UnderAgePlayerIsOfferedOnlyTheAllowedKindsAndTheLivesDialogNoShopWithoutOne() => Game.Play(() => {
-			using (MapRewardsTests.ProgressKept()) {
-				try {
-					Progress.PlayerAge = 10;
-					Assert.Equal(new[] { "300", "700", "1,500", "100", "250", "600" }, Offered());
+			Progress.PlayerAge = 10;
+			Assert.Equal(new[] { "300", "700", "1,500", "100", "250", "600" }, Offered());
 
-					Game.Config.UnderAgeGateAllowedIAP = new List<Purchases.IapKindForConfig> { Purchases.IapKindForConfig.CoinPack1 };
-					Progress.GoldShift(-Progress.Gold);
-					var lives = NeedLives.Show(City.AndysRoom, null);
-					Assert.True(Game.RunUntil(() => Dialog.Top == lives, 5), "the lives dialog did not open");
-					lives.Root["BtnRefill"].Tap();
-					Assert.True(Game.RunUntil(() => Dialog.Top is AlertDialog, 5), "no alert was shown");
-					Assert.DoesNotContain(Dialog.VisibleDialogs, d => d is Shop);
-					Close(Dialog.Top);
-					Close(lives);
-				} finally {
-					Game.Config.Reload();
-				}
-			}
+			Game.Config.UnderAgeGateAllowedIAP = new List<Purchases.IapKindForConfig> { Purchases.IapKindForConfig.CoinPack1 };
+			Progress.GoldShift(-Progress.Gold);
+			var lives = NeedLives.Show(City.AndysRoom, null);
+			Assert.True(Game.RunUntil(() => Dialog.Top == lives, 5), "the lives dialog did not open");
+			lives.Root["BtnRefill"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top is AlertDialog, 5), "no alert was shown");
+			Assert.DoesNotContain(Dialog.VisibleDialogs, d => d is Shop);
 		});
 
 		[Fact]
 		public void ProductPackDealFromTheConfigShowsItsStickerWhileItLasts() => Game.Play(() => {
-			var culture = CultureInfo.CurrentCulture;
 			CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
-			try {
-				using (MapRewardsTests.ProgressKept()) {
-					using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.Google.txt"] = "ProductPackDeal1: 20% off until 12/31/2099\n" })) {
-						Game.Config.Reload();
-					}
-					var shop = OpenShop();
-					var sticker = Slots(shop).Single(s => s.coins == "300").slot["StickerRed"];
-					Assert.True(sticker.Visible);
-					Assert.Equal("20 % Off!", sticker["Discount"].Text);
-
-					Game.Config.ProductPackDeal1.Until = TimeServer.GetTime(false);
-					Game.RunUntil(() => false, 0.1f);
-					Assert.False(sticker.Visible);
-					Close(shop);
-				}
-			} finally {
-				CultureInfo.CurrentCulture = culture;
+			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.Google.txt"] = "ProductPackDeal1: 20% off until 12/31/2099\n" })) {
 				Game.Config.Reload();
 			}
+			var shop = OpenShop();
+			var sticker = Slots(shop).Single(s => s.coins == "300").slot["StickerRed"];
+			Assert.True(sticker.Visible);
+			Assert.Equal("20 % Off!", sticker["Discount"].Text);
+
+			Game.Config.ProductPackDeal1.Until = TimeServer.GetTime(false);
+			Game.RunUntil(() => false, 0.1f);
+			Assert.False(sticker.Visible);
 		});
 	}
 }

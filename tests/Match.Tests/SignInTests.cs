@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using CO.Ravesocial.Sdk;
 using Match.Social;
 using Match.SocialManager;
 using Xunit;
@@ -16,26 +15,15 @@ namespace Match.Tests
 		static CommonSocialManager Social => CommonSocialManager.Instance;
 		static GameProgress Progress => ApplicationData.Instance.Progress;
 
-		/// <summary>
-		/// Signs in to a new account as the Options button does, runs the steps with the account's
-		/// id, then signs out as the sign-in service's profile screen would and gives the guest's
-		/// progress back.
-		/// </summary>
+		/// <summary>Signs in to a new account as the Options button does and runs the steps with the account's id.</summary>
 		static void SignedIn(Action<string> steps)
 		{
-			var guest = Progress;
 			Assert.True(Game.RunUntil(() => !Social.IsSyncing, 10), "a sync did not end");
 			File.Delete(Environment.GetEnvironmentVariable("MATCH_SIGN_IN_ACCOUNTS"));
 			RemoteStorage.CanShowPopups = true;
 			Social.ShowLoginOrStatusDialog("options");
 			Assert.True(Game.RunUntil(() => ApplicationData.Instance.ProgressOwner == RaveUsersProxy.Current.RaveId && !Social.IsSyncing, 10), "the sign-in did not end");
-			try {
-				steps(RaveUsersProxy.Current.RaveId);
-			} finally {
-				RaveUsersProxy.Current.PropagateDirtyFlags(RaveUsersProxy.RaveUserDirtyFlags.All);
-				RaveSocial.LogOut();
-				ApplicationData.Instance.Progress = guest;
-			}
+			steps(RaveUsersProxy.Current.RaveId);
 		}
 
 		static void Run(IEnumerator<object> steps)
@@ -76,9 +64,8 @@ namespace Match.Tests
 
 			var shared = ApplicationData.Instance.SharedLivesCounter;
 			Run(Social.SendRequest(SocialRequestType.SendLife, 1, "friend"));
-			var alert = Dialog.VisibleDialogs.OfType<AlertDialog>().Last();
+			Assert.NotEmpty(Dialog.VisibleDialogs.OfType<AlertDialog>());
 			Assert.Equal(shared, ApplicationData.Instance.SharedLivesCounter);
-			alert.Close();
 		}));
 
 		[Fact]

@@ -25,12 +25,7 @@ namespace Match.Tests
 			var scene = new Frame { Id = "SpaceRangerScene", Size = new Vector2(400, 400) };
 			WidgetContext.Current.Root.AddNode(scene);
 			scene.Input.RestrictScope();
-			try {
-				steps(scene);
-			} finally {
-				scene.Input.DerestrictScope();
-				scene.UnlinkAndDispose();
-			}
+			steps(scene);
 		}
 
 		static void AddAnimation(Node node, string marker, int frame)

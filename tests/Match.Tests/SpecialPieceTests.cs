@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Android.App;
 using Lime;
 using Match.ScreensAndDialogs.GameScreen;
 using Xunit;
@@ -23,8 +22,6 @@ namespace Match.Tests
 				var board = screen.board;
 				LevelCompleteArgs result = null;
 				screen.LevelCompleted += (sender, e) => result = e;
-				var levelsWon = ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels;
-				var before = levelsWon.Count;
 
 				board.TrySwapOrSwing(new IntVector2(2, 0), 0, 1);
 				Assert.True(Game.RunUntil(() => board.EnumerateCells().Any(c => c.Item?.kind.IsLineBonus() == true), 5), "no line bonus was made");
@@ -33,30 +30,7 @@ namespace Match.Tests
 
 				Assert.True(result.IsWon);
 				Assert.DoesNotContain(board.EnumerateCells(), c => c.Item?.IsBonusOrFlash == true);
-				levelsWon.RemoveRange(before, levelsWon.Count - before);
 			}
-			CityConfig.Invalidate();
-		});
-	}
-
-	/// <summary>Runs after the other tests of the running game: the game ends here.</summary>
-	[Collection(Game.Collection + ", its end")]
-	public class ExitTests
-	{
-		[Fact]
-		public void BackOnTheMainMenuAsksAndOkFinishesTheActivity() => Game.Play(() => {
-			foreach (var dialog in Dialog.VisibleDialogs.ToList()) {
-				dialog.Close();
-			}
-			new MainMenu();
-			Assert.True(Game.RunUntil(() => Dialog.Top is MainMenu, 5), "the main menu did not open");
-
-			AndroidHost.Back();
-			Assert.True(Game.RunUntil(() => Dialog.Top is Confirmation, 5), "no exit confirmation");
-			Assert.False(AndroidHost.Activity.IsFinishing);
-			Dialog.Top.Root["BtnOk"].Tap();
-
-			Assert.True(Game.RunUntil(() => AndroidHost.Activity == null, 5), "the activity did not finish");
 		});
 	}
 }

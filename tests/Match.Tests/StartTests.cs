@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Android.App;
 using Com.Dalrivel.Bfglib.LorvozaGdpr;
 using Com.Dalrivel.Bfglib.Replacements;
 using Lime;
@@ -46,6 +47,23 @@ namespace Match.Tests
 			Assert.DoesNotContain("placement while_under_age", Reported());
 			Assert.DoesNotContain("placement mainmenu_shown", Reported());
 			Assert.IsType<MainMenu>(Dialog.Top);
+		});
+	}
+
+	/// <summary>Runs after the other tests of the running game: the game ends here.</summary>
+	[Collection(Game.Collection + ", its end")]
+	public class ExitTests
+	{
+		[Fact]
+		public void BackOnTheMainMenuAsksAndOkFinishesTheActivity() => Game.Play(() => {
+			Assert.IsType<MainMenu>(Dialog.Top);
+
+			AndroidHost.Back();
+			Assert.True(Game.RunUntil(() => Dialog.Top is Confirmation, 5), "no exit confirmation");
+			Assert.False(AndroidHost.Activity.IsFinishing);
+			Dialog.Top.Root["BtnOk"].Tap();
+
+			Assert.True(Game.RunUntil(() => AndroidHost.Activity == null, 5), "the activity did not finish");
 		});
 	}
 }

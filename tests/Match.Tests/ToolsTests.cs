@@ -18,7 +18,6 @@ namespace Match.Tests
 			var log = new List<string>();
 			Action<string> write = log.Add;
 			Logger.OnWrite += write;
-			var menu = new MainMenu();
 			try {
 				using (Game.Bundle(new Dictionary<string, string> {
 					["Tests/Options.txt"] = "(wait-for BtnOptions)\n(tap BtnOptions)\n(wait-for BtnBack 5)\n(tap BtnBack)\n(wait 1)\n" +
@@ -40,7 +39,6 @@ namespace Match.Tests
 				Assert.False(Dialog.VisibleDialogs.OfType<Options>().Any());
 			} finally {
 				Logger.OnWrite -= write;
-				menu.Close();
 			}
 		});
 
@@ -135,19 +133,31 @@ namespace Match.Tests
 			Directory.Delete(folder, true);
 		});
 
-		[Fact]
-		public void CityTestChecksACityToTheEndAndReportsWhatIsMissing() => Game.Play(() => {
+		/// <summary>CityTest's report on Andy's Room with this config file, a line a check.</summary>
+		static string[] CityTestReport(string config)
+		{
 			var output = new StringWriter();
 			var console = Console.Out;
 			Console.SetOut(output);
 			try {
-				var test = Activator.CreateInstance(typeof(City).Assembly.GetType("Match.CityTest"), City.AndysRoom);
-				test.GetType().GetMethod("PerformTests").Invoke(test, null);
+				using (Game.Bundle(new Dictionary<string, string> { ["Levels/" + City.AndysRoom.ConfigName()] = config })) {
+					var test = Activator.CreateInstance(typeof(City).Assembly.GetType("Match.CityTest"), City.AndysRoom);
+					test.GetType().GetMethod("PerformTests").Invoke(test, null);
+				}
 			} finally {
 				Console.SetOut(console);
 			}
-			Assert.Equal(new[] { "Performing tests for city AndysRoom..." }.Concat(Enumerable.Range(1, 3).Select(i => "Can't load city mask texture: Game/Levels/AndysRoom/Data/BG/MapMasks/" + i)),
-				output.ToString().Split(System.Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+			return output.ToString().Split(System.Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+		}
+
+		[Fact]
+		public void CityTestChecksACityToTheEndAndReportsWhatIsMissing() => Game.Play(() => {
+			var withoutBuildings = "{\"Version\": 1, \"Levels\": [], \"KeyBuildings\": [], \"RegularMatchArounds\": [], \"Collectibles\": [], \"Offers\": [], \"Branches\": []}";
+			Assert.Equal(new[] { "Performing tests for city AndysRoom...", "City config doesn't define any Key Buildings" }, CityTestReport(withoutBuildings));
+
+			var damaged = CityTestReport("{ damaged");
+			Assert.Equal(2, damaged.Length);
+			Assert.StartsWith("Can't load city config file: ", damaged[1]);
 		});
 	}
 }

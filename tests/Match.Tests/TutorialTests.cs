@@ -37,11 +37,9 @@ namespace Match.Tests
 				Assert.True(Game.RunUntil(() => TutorialType.DropKB.IsShown(), 5), "the tutorial did not end");
 				screen.Close();
 
-				screen = Open();
+				Open();
 				Assert.False(Game.RunUntil(() => Dialog.Top is TutorialDialog, 3), "the tutorial was shown again");
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		static GameScreen Open()
