@@ -64,8 +64,6 @@ namespace Match.Tests
 				}
 				Assert.False(UpdateForcer.IsGameLocked());
 			}
-			Dialog.VisibleDialogs.OfType<UpdateForcer>().ToList().ForEach(d => d.Close());
-			RemoteStorage.CanShowPopups = true;
 		});
 
 		[Fact]
@@ -96,15 +94,13 @@ namespace Match.Tests
 				RainbowDash.Item item = null;
 				Assert.True(Game.RunUntil(() => (item = sandbox.Root.DescendantsOf<RainbowDash.Item>("First.txt").FirstOrDefault()) != null, 10), "the levels were not listed");
 				Assert.Equal("Andy", item.Parent.Nodes.OfType<SimpleText>().First().Text);
+				var dialogs = Dialog.VisibleDialogs.ToList();
 				item.Tap();
 				GameScreen screen = null;
-				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.OfType<GameScreen>().FirstOrDefault())?.IsInitialized == true, 10), "the level did not open");
+				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.Except(dialogs).OfType<GameScreen>().SingleOrDefault())?.IsInitialized == true, 10), "the level did not open");
 				Assert.Equal(ItemKind.ItemMarble4, screen.board.GetCell(3, 0).Item.kind);
 				screen.board.TrySwapOrSwing(new IntVector2(0, 0), 1, 0);
 				Assert.True(Game.RunUntil(() => screen.board.GetCell(0, 0).state == CellState.Idle && !screen.board.IsProcessingTurn(), 5), "the level is not played");
-				screen.Close();
-				sandbox.Close();
-				Dialog.VisibleDialogs.OfType<TutorialDialog>().ToList().ForEach(d => d.Close());
 			}
 		});
 
@@ -120,9 +116,10 @@ namespace Match.Tests
 				Assert.True(Game.RunUntil(() => (item = bot.Root.DescendantsOf<RainbowDash.Item>("[250-3-1-g1]").FirstOrDefault()) != null, 10), "the levels were not listed");
 				Assert.Equal("200 - 300", item.Parent.Nodes.OfType<SimpleText>().First().Text);
 				var before = DateTime.Now.AddSeconds(-1);
+				var dialogs = Dialog.VisibleDialogs.ToList();
 				bot.Root.DescendantsOf<RainbowDash.Item>("Batch Play").First().Tap();
 				GameScreen screen = null;
-				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.OfType<GameScreen>().FirstOrDefault())?.IsInitialized == true, 10), "the level did not open");
+				Assert.True(Game.RunUntil(() => (screen = Dialog.VisibleDialogs.Except(dialogs).OfType<GameScreen>().SingleOrDefault())?.IsInitialized == true, 10), "the level did not open");
 				Assert.Equal(ItemKind.ItemMarble4, screen.board.GetCell(3, 0).Item.kind);
 				// As a tester does, the first level's tutorials (the level stands as the last city's first) are tapped away.
 				Assert.True(Game.RunUntil(() => {
@@ -134,7 +131,6 @@ namespace Match.Tests
 				var stats = new DirectoryInfo(".").GetFiles("*batch_stats.txt").Where(f => f.LastWriteTime >= before).Single();
 				Assert.Matches(@"^\[250-3-1-g1\], win: [01], fail: [01], total: 1, winrate: ", File.ReadAllText(stats.FullName));
 				stats.Delete();
-				bot.Close();
 			}
 		});
 	}

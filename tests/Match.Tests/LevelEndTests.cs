@@ -17,7 +17,6 @@ namespace Match.Tests
 		[Fact]
 		public void TimeLimitLevelEndsWhenItsTimeRunsOutAndIsLost() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
-			using (MapRewardsTests.ProgressKept())
 			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(5, 6, "timeLimit") })) {
 				var screen = PlayTests.Open();
 				LevelCompleteArgs result = null;
@@ -32,13 +31,11 @@ namespace Match.Tests
 				Assert.True(Game.RunUntil(() => result != null, 5), "the level did not end");
 				Assert.True(result.IsLose);
 			}
-			CityConfig.Invalidate();
 		});
 
 		[Fact]
 		public void ReplayClosingALostLevelsScreenMakesItsPlaySummaryAsLostWithTheLevelsText() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
-			using (MapRewardsTests.ProgressKept())
 			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
 				var screen = PlayTests.Open();
 				var summary = screen.LevelPlaySummary;
@@ -57,9 +54,7 @@ namespace Match.Tests
 				Assert.Equal((0, "Marble1: 3, "), (summary.TurnsLeft, summary.RemainingGoals));
 				Assert.Equal("00000000-0000-0000-00bb-000000000001", summary.LevelGuid);
 				Assert.Contains("turnLimit: 1", summary.LevelData);
-				GameScreen.Instance.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		[Fact]
@@ -86,9 +81,7 @@ namespace Match.Tests
 				Assert.True(Game.RunUntil(() => Dialog.Top == screen, 5), "the moves were not bought");
 				Assert.Equal(0, Progress.Gold);
 				Assert.Equal(Game.Config.ExtraMovesSmallGain, screen.GetTurnsLeft());
-				screen.Close();
 			}
-			CityConfig.Invalidate();
 		});
 
 		[Fact]
@@ -110,7 +103,6 @@ namespace Match.Tests
 				Assert.Equal(1, Progress.GetCityData(City.PlanetPizza).Levels.Single().tier);
 				Assert.True(Game.RunUntil(() => !Dialog.VisibleDialogs.Contains(screen), 5), "the level was not left");
 			}
-			CityConfig.Invalidate();
 		});
 	}
 }

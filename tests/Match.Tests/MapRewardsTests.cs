@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -41,25 +40,9 @@ namespace Match.Tests
 		static Dictionary<string, string> Join(params Dictionary<string, string>[] parts) =>
 			parts.SelectMany(p => p).ToDictionary(p => p.Key, p => p.Value);
 
-		/// <summary>The player's profile as it is now, put back when disposed.</summary>
-		internal static IDisposable ProgressKept()
+		/// <summary>The player's progress in a city for the test: levels won (at a tier) and the key buildings' states.</summary>
+		static void Played(City city, int levelsWon, int tier, params KbState[] buildings)
 		{
-			var data = ApplicationData.Instance;
-			var saved = YuzuWrapper.WriteObjectToString(data.Progress, YuzuWrapper.CurrentFormat);
-			return new Restore(() => {
-				using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(saved))) {
-					data.Progress = YuzuWrapper.ReadObject<GameProgress>(stream, null);
-				}
-			});
-		}
-
-		/// <summary>
-		/// The player's progress in a city for the test: levels won (at a tier) and the key buildings'
-		/// states; the profile and the city configs as they were come back when disposed.
-		/// </summary>
-		static IDisposable Played(City city, int levelsWon, int tier, params KbState[] buildings)
-		{
-			var kept = ProgressKept();
 			var data = new CityData();
 			Progress.CityDataMap[(int)city] = data;
 			for (var i = 0; i < levelsWon; i++) {
@@ -67,25 +50,17 @@ namespace Match.Tests
 			}
 			data.KeyBuildings.AddRange(buildings.Select(s => new KeyBuildingData { State = s, VisualState = s }));
 			CityConfig.Invalidate();
-			return new Restore(() => {
-				kept.Dispose();
-				CityConfig.Invalidate();
-			});
 		}
 
-		class Restore : IDisposable
-		{
-			readonly Action action;
-			public Restore(Action action) => this.action = action;
-			public void Dispose() => action();
-		}
-
-		/// <summary>The city's map scene (blank here), with the flying rewards' layer of the map screen.</summary>
+		/// <summary>
+		/// The city's map scene (blank here), with the flying rewards' layer of the map screen, both
+		/// loaded as the map loads them (Map.GetAsyncAssets), as the game's scene cache keeps the first.
+		/// </summary>
 		static (Widget map, FlyingStuff flyingStuff) MapScene(City city)
 		{
-			var screen = Node.CreateFromAssetBundle("Shell/CityMapScreen", new Dialog.DialogFrame());
+			var screen = Node.CreateFromAssetBundle<Dialog.DialogFrame>("Shell/CityMapScreen");
 			var flyingStuff = new FlyingStuff(new FlyngStuffOptions { FlyingResourcesContainer = screen["FlyingResources"], FlyingStars = screen["FlyingStars"] });
-			return (Node.CreateFromAssetBundle(city.MapScenePath(), new Dialog.DialogFrame()), flyingStuff);
+			return (Node.CreateFromAssetBundle<Dialog.DialogFrame>(city.MapScenePath()), flyingStuff);
 		}
 
 		/// <summary>The city's key buildings as the map makes them over its scene, with the map's camera (Map.cs:1032-1046, 448-449).</summary>
@@ -107,43 +82,23 @@ namespace Match.Tests
 		/// </summary>
 		static void Build(KeyBuildings buildings, Widget map, int id)
 		{
-			var world = Application.Instance.World;
-			var nodes = world.Nodes.ToList();
-			world.AddNode(map);
-			try {
-				map.Tasks.Add(buildings.ConstructKeyBuildingTask(id, null, () => { }, false, () => { }));
-				var stop = Assert.Throws<InvalidOperationException>(() => Game.RunUntil(() => false, 10));
-				Assert.Contains("FullScreenCelebrationFX.AnimationTask", stop.StackTrace);
-			} finally {
-				world.Nodes.Except(nodes).ToList().ForEach(n => n.Unlink());
-			}
+			Application.Instance.World.AddNode(map);
+			map.Tasks.Add(buildings.ConstructKeyBuildingTask(id, null, () => { }, false, () => { }));
+			Assert.Equal("InvalidOperationException in Match.ScreensAndDialogs.SceneElements.FullScreenCelebrationFX.AnimationTask", Game.StopInFrames(10));
+			map.Unlink();
 			Assert.Equal(KbState.Built, buildings[id].Data.State);
 			Assert.Equal(KbState.Built, buildings[id].Data.VisualState);
 		}
 
 		/// <summary>
-		/// The current city's map as the main menu's Play opens it (over the menu alone: what other tests left open
-		/// is closed first). It stops at the read of its blank scene (LockedMapPresenter, Map.InitBgBehavior; DESIGN.md
-		/// "Blank scenes") but stays up and keeps its updates. Disposing closes it and what it opened.
+		/// The current city's map as the main menu's Play opens it. It stops at the read of its blank scene
+		/// (LockedMapPresenter, Map.InitBgBehavior; DESIGN.md "Blank scenes") but stays up and keeps its updates.
 		/// </summary>
-		static IDisposable MapOpened()
+		static void OpenMap()
 		{
-			Dialog.VisibleDialogs.Where(d => !(d is MainMenu)).ToList().ForEach(d => d.Close());
-			var world = Application.Instance.World;
-			var (tasks, nodes, dialogs, popups) = (world.Tasks.ToList(), world.Nodes.ToList(), Dialog.VisibleDialogs.ToList(), RemoteStorage.CanShowPopups);
-			(Dialog.VisibleDialogs.OfType<MainMenu>().FirstOrDefault() ?? new MainMenu()).Root["BtnPlay"].Tap();
-			var stop = Assert.Throws<ArgumentException>(() => Game.RunUntil(() => false, 5));
-			Assert.Contains("LockedMapPresenter..ctor", stop.StackTrace);
+			Dialog.VisibleDialogs.OfType<MainMenu>().Single().Root["BtnPlay"].Tap();
+			Assert.Equal("ArgumentException in Match.ScreensAndDialogs.SceneElements.LockedMapPresenter..ctor", Game.StopInFrames(5));
 			Assert.IsAssignableFrom<Map>(Dialog.Top);
-			return new Restore(() => {
-				Dialog.VisibleDialogs.Except(dialogs).Reverse().ToList().ForEach(d => d.Close());
-				world.Tasks.RemoveAll(t => !tasks.Contains(t));
-				foreach (var node in world.Nodes.Except(nodes).OfType<Widget>().ToList()) {
-					node.Input.DerestrictScope();
-					node.UnlinkAndDispose();
-				}
-				RemoteStorage.CanShowPopups = popups;
-			});
 		}
 
 		static void Tap(Widget button, Func<bool> done, string what)
@@ -180,24 +135,15 @@ namespace Match.Tests
 		/// the ShakeScreenHere marker among its Win animation's markers (DESIGN.md "Blank scenes"). The dialog
 		/// stays up and its claim button closes it.
 		/// </summary>
-		internal static void GiftBoxDialogStops()
-		{
-			var stop = Assert.Throws<InvalidOperationException>(() => Game.RunUntil(() => false, 0.1f));
-			Assert.Contains("GiftBoxDialog.WaitShakeEffect", stop.StackTrace);
-		}
-
-		static IDisposable CityOrder(params City[] cities)
-		{
-			Game.Config.CityOrder = cities.ToList();
-			return new Restore(() => Game.Config.Reload());
-		}
+		internal static void GiftBoxDialogStops() =>
+			Assert.Equal("InvalidOperationException in Match.GiftBoxDialog.WaitShakeEffect", Game.StopInFrames(0.1f));
 
 		[Fact]
 		public void CityWhoseBuildingsAreAllBuiltOpensTheNextInTheChapterList() => Game.Play(() => {
-			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 }))))
-			using (CityOrder(City.AndysRoom, City.PlanetPizza))
-			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.ReachedAndCollected))
-			using (Played(City.PlanetPizza, 0, 1)) {
+			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 })))) {
+				Game.Config.CityOrder = new List<City> { City.AndysRoom, City.PlanetPizza };
+				Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.ReachedAndCollected);
+				Played(City.PlanetPizza, 0, 1);
 				Assert.Equal(new[] { "Play", "Locked" }, ChapterPages(2));
 				Assert.Equal(City.AndysRoom, Progress.GetCurrentCity());
 
@@ -212,9 +158,9 @@ namespace Match.Tests
 		[Fact]
 		public void PlaysetCompletedByGiftsOpensItsBonusChapter() => Game.Play(() => {
 			var woody = PlaysetModel.PlaysetConfigs.Single(p => p.BonusChapter == City.GrandCanyon && p.Name == "Woody");
-			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 }))))
-			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built))
-			using (Played(City.GrandCanyon, 0, 1)) {
+			using (Game.Bundle(Join(CityFiles(City.PlanetPizza, 3, new[] { 1 }), CityFiles(City.GrandCanyon, 3, new[] { 1 })))) {
+				Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built);
+				Played(City.GrandCanyon, 0, 1);
 				Assert.Equal("LockedBonusChapter", ChapterPages(3)[2]);
 				Assert.False(City.GrandCanyon.IsUnlocked());
 
@@ -232,8 +178,8 @@ namespace Match.Tests
 		public void GiftBoxReachedByTheLevelsWonGivesItsRewardsWhenOpened() => Game.Play(() => {
 			var files = CityFiles(City.AndysRoom, 6, new[] { 3 },
 				rewards: "UnlockingLevel: 2\nRewards: Coins(100), Lives(2), Shovel(1), Energy(2), InfiniteLives(15), Playset(Buzz)\nUnlockingLevel: 5\nRewards: Coins(1)\n");
-			using (Game.Bundle(files))
-			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock)) {
+			using (Game.Bundle(files)) {
+				Played(City.AndysRoom, 1, 1, KbState.NextToUnlock);
 				Progress.InfiniteLivesUntil = DateTime.MinValue;
 				Progress.RestoreLives();
 				Progress.AddLives(-3);
@@ -268,8 +214,8 @@ namespace Match.Tests
 		public void CollectibleWhoseKeyTiersAreAllBeatenGivesItsRewardOnce() => Game.Play(() => {
 			var files = CityFiles(City.AndysRoom, 3, new[] { 1 }, keyTier: 1, more:
 				", \"Collectibles\": [{\"KbId\": 1, \"Reward\": {\"Values\": {\"Resource1\": 5}}, \"RewardGold\": 50, \"WidgetName\": \"Quest01\", \"QuestIcon\": \"Q\", \"Char\": \"Woody\"}]");
-			using (Game.Bundle(files))
-			using (Played(City.AndysRoom, 3, 2, KbState.Built)) {
+			using (Game.Bundle(files)) {
+				Played(City.AndysRoom, 3, 2, KbState.Built);
 				var gold = Progress.Gold;
 				var (map, _) = MapScene(City.AndysRoom);
 				Collectibles.CollectibleVisual claimed = null;
@@ -295,8 +241,8 @@ namespace Match.Tests
 		public void OfferReachedTradesCoinsForBatteries() => Game.Play(() => {
 			var files = CityFiles(City.AndysRoom, 3, new[] { 3 }, more:
 				", \"Offers\": [{\"Article\": {\"Values\": {\"Resource1\": 10}}, \"ArticleGold\": 0, \"Price\": {\"Values\": {}}, \"PriceGold\": 200, \"UnlockingLevel\": 1, \"WidgetName\": \"Offer01\", \"Char\": \"\"}]");
-			using (Game.Bundle(files))
-			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock)) {
+			using (Game.Bundle(files)) {
+				Played(City.AndysRoom, 1, 1, KbState.NextToUnlock);
 				Progress.GoldShift(200);
 				var gold = Progress.Gold;
 				var (map, _) = MapScene(City.AndysRoom);
@@ -323,33 +269,27 @@ namespace Match.Tests
 		[Fact]
 		public void PromoRewardsAreOfferedByTheMapBetweenTheirDatesFromTheirLevelAndGiveTheUnlockedOnes() => Game.Play(() => {
 			var config = Game.Config;
-			using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.NextToUnlock)) {
-				try {
-					var (gold, wind) = (Progress.Gold, PowerUpType.Wind.GetCount());
-					Progress.AlienRewardsConsumed = false;
-					Progress.InfiniteLivesUntil = DateTime.MinValue;
-					var now = TimeServer.GetTime(false);
-					(config.AlienRewardsEnabled, config.AlienRewardsCity, config.AlienRewardsLevels) = (1, City.AndysRoom, 3);
-					(config.AlienRewardsDateStart, config.AlienRewardsDateEnd) = (now.AddDays(-2), now.AddDays(-1));
-					using (MapOpened()) {
-						bool Offered() => Game.RunUntil(() => Dialog.Top is PromoCustomRewards, 1.5f);
-						Assert.False(Offered());
-						(config.AlienRewardsDateEnd, config.AlienRewardsLevels) = (now.AddDays(1), 4);
-						Assert.False(Offered());
-						config.AlienRewardsLevels = 3;
-						Assert.True(Offered(), "the promo rewards were not offered");
-						var dialog = Dialog.Top;
-						Tap(dialog.Root["BtnOk"], () => dialog.IsClosed, "the promo rewards did not close");
-					}
+			Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.NextToUnlock);
+			var (gold, wind) = (Progress.Gold, PowerUpType.Wind.GetCount());
+			Progress.AlienRewardsConsumed = false;
+			Progress.InfiniteLivesUntil = DateTime.MinValue;
+			var now = TimeServer.GetTime(false);
+			(config.AlienRewardsEnabled, config.AlienRewardsCity, config.AlienRewardsLevels) = (1, City.AndysRoom, 3);
+			(config.AlienRewardsDateStart, config.AlienRewardsDateEnd) = (now.AddDays(-2), now.AddDays(-1));
+			OpenMap();
+			bool Offered() => Game.RunUntil(() => Dialog.Top is PromoCustomRewards, 1.5f);
+			Assert.False(Offered());
+			(config.AlienRewardsDateEnd, config.AlienRewardsLevels) = (now.AddDays(1), 4);
+			Assert.False(Offered());
+			config.AlienRewardsLevels = 3;
+			Assert.True(Offered(), "the promo rewards were not offered");
+			var dialog = Dialog.Top;
+			Tap(dialog.Root["BtnOk"], () => dialog.IsClosed, "the promo rewards did not close");
 
-					Assert.True(Progress.AlienRewardsConsumed);
-					Assert.Equal(gold + 500, Progress.Gold);
-					Assert.Equal(wind, PowerUpType.Wind.GetCount());
-					Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
-				} finally {
-					config.Reload();
-				}
-			}
+			Assert.True(Progress.AlienRewardsConsumed);
+			Assert.Equal(gold + 500, Progress.Gold);
+			Assert.Equal(wind, PowerUpType.Wind.GetCount());
+			Assert.InRange(Progress.GetInfiniteLivesTimeLeft(), 59 * 60, 60 * 60);
 		});
 
 		[Fact]
@@ -362,37 +302,34 @@ namespace Match.Tests
 			var shown = new List<string>();
 			AndroidHost.Output = shown.Add;
 			try {
-				using (Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built))
-				using (MapOpened()) {
-					var map = Dialog.Top;
-					EndOfContent Shown() => Game.RunUntil(() => Dialog.Top is EndOfContent e && !e.Root.Hidden, 5) ? (EndOfContent)Dialog.Top : null;
+				Played(City.AndysRoom, 3, 1, KbState.Built, KbState.Built, KbState.Built);
+				OpenMap();
+				var map = Dialog.Top;
+				EndOfContent Shown() => Game.RunUntil(() => Dialog.Top is EndOfContent e && !e.Root.Hidden, 5) ? (EndOfContent)Dialog.Top : null;
 
-					var end = Shown();
-					Assert.NotNull(end);
-					Assert.True(City.AndysRoom.Data(Progress).EndOfContentShown);
-					Assert.Equal("2", end.Root["Window"].DefaultAnimation.RunningMarkerId);
-					Assert.Equal(new[] { "Facebook", "YouTube" }, new[] { "Btn01", "Btn02" }.Select(b => end.Root["Window/" + b + "/Caption"].DefaultAnimation.RunningMarkerId));
-					Tap(end.Root["Window/Btn02"], () => shown.Any(), "the link did not open");
-					Assert.Equal(new[] { "[browser] http://youtube.com/game" }, shown);
-					Tap(end.Root["ExitBtn"], () => end.IsClosed, "the end of content stayed");
+				var end = Shown();
+				Assert.NotNull(end);
+				Assert.True(City.AndysRoom.Data(Progress).EndOfContentShown);
+				Assert.Equal("2", end.Root["Window"].DefaultAnimation.RunningMarkerId);
+				Assert.Equal(new[] { "Facebook", "YouTube" }, new[] { "Btn01", "Btn02" }.Select(b => end.Root["Window/" + b + "/Caption"].DefaultAnimation.RunningMarkerId));
+				Tap(end.Root["Window/Btn02"], () => shown.Any(), "the link did not open");
+				Assert.Equal(new[] { "[browser] http://youtube.com/game" }, shown);
+				Tap(end.Root["ExitBtn"], () => end.IsClosed, "the end of content stayed");
 
-					Progress.PlayerAge = Game.Config.CoppaAge - 1;
-					map.Root["BG/TravelToNext/Button"].Tap();
-					end = Shown();
-					Assert.NotNull(end);
-					Assert.Equal("NoAnySocial", end.Root["Window"].DefaultAnimation.RunningMarkerId);
-				}
+				Progress.PlayerAge = Game.Config.CoppaAge - 1;
+				map.Root["BG/TravelToNext/Button"].Tap();
+				end = Shown();
+				Assert.NotNull(end);
+				Assert.Equal("NoAnySocial", end.Root["Window"].DefaultAnimation.RunningMarkerId);
 			} finally {
 				AndroidHost.Output = device;
-				config.AllowEndOfContentMessage = 0;
-				config.FacebookLink = config.YouTubeLink = null;
 			}
 		});
 
 		[Fact]
 		public void KeyBuildingGoesFromCollectingBatteriesToBuildableAndItsBuildOpensTheNext() => Game.Play(() => {
-			using (Game.Bundle(CityFiles(City.AndysRoom, 3, new[] { 1, 3 })))
-			using (Played(City.AndysRoom, 1, 1, KbState.NextToUnlock, KbState.FarAhead)) {
+			using (Game.Bundle(CityFiles(City.AndysRoom, 3, new[] { 1, 3 }))) {
+				Played(City.AndysRoom, 1, 1, KbState.NextToUnlock, KbState.FarAhead);
 				var data = City.AndysRoom.Data(Progress);
 				data.Resources.Add(ResourceType.Resource1, 4);
 				var (map, flyingStuff) = MapScene(City.AndysRoom);
@@ -408,11 +345,7 @@ namespace Match.Tests
 				buildings.RefreshResources();
 				Assert.Equal(KbState.Collected, first.Data.State);
 				Application.Instance.World.AddNode(map);
-				try {
-					Assert.True(Game.RunUntil(() => first.Data.VisualState == KbState.ReachedAndCollected, 5), "the building did not become buildable");
-				} finally {
-					map.Unlink();
-				}
+				Assert.True(Game.RunUntil(() => first.Data.VisualState == KbState.ReachedAndCollected, 5), "the building did not become buildable");
 				first.Button.Clicked();
 				Assert.Equal(new[] { 0 }, built);
 				Assert.Equal(KbState.FarAhead, buildings[1].Data.State);
@@ -431,50 +364,41 @@ namespace Match.Tests
 		/// </summary>
 		[Fact]
 		public void FirstShowingOfAndysRoomsMapHasTheBulletsOfTheLevelsPlayedBeforeIt() => Game.Play(() => {
-			using (Played(City.AndysRoom, 2, 1, KbState.NextToUnlock, KbState.Disabled, KbState.Disabled)) {
-				var (map, flyingStuff) = MapScene(City.AndysRoom);
-				var container = map.Find<Frame>("Bullets");
-				for (var i = 1; i <= 3; i++) {
-					container.AddNode(new Frame { Id = "Bullet_" + i });
-				}
-				var levels = new LevelsGroup(City.AndysRoom);
-				levels.Load();
-				var bullets = new Bullets();
-				var init = map.Tasks.Add(bullets.Init(City.AndysRoom, container, (level, sublevel) => { }, false, new GiftBoxes(City.AndysRoom, map, flyingStuff), false, levels));
-				Application.Instance.World.AddNode(map);
-				try {
-					Assert.True(Game.RunUntil(() => init.Completed, 5), "the bullets were not made");
-				} finally {
-					map.Unlink();
-				}
-				Assert.NotNull(bullets.GetBullet(1, null));
+			Played(City.AndysRoom, 2, 1, KbState.NextToUnlock, KbState.Disabled, KbState.Disabled);
+			var (map, flyingStuff) = MapScene(City.AndysRoom);
+			var container = map.Find<Frame>("Bullets");
+			for (var i = 1; i <= 3; i++) {
+				container.AddNode(new Frame { Id = "Bullet_" + i });
 			}
+			var levels = new LevelsGroup(City.AndysRoom);
+			levels.Load();
+			var bullets = new Bullets();
+			var init = map.Tasks.Add(bullets.Init(City.AndysRoom, container, (level, sublevel) => { }, false, new GiftBoxes(City.AndysRoom, map, flyingStuff), false, levels));
+			Application.Instance.World.AddNode(map);
+			Assert.True(Game.RunUntil(() => init.Completed, 5), "the bullets were not made");
+			Assert.NotNull(bullets.GetBullet(1, null));
 		});
 
 		[Fact]
 		public void AchievementWhoseTargetIsReachedOffersItsClaimAndGivesTheTiersReward() => Game.Play(() => {
 			var achievement = Achievement.List.Single(a => a.Name == "StepByStep");
-			using (ProgressKept()) {
-				var energy = BoosterType.Energy.GetCount();
-				TutorialType.Achievement.SetAsShown();
-				Progress.Achievements.WinLevelsTier = 0;
-				Progress.Achievements.WinLevelsCount = Game.Config.AchievementWinLevelsTier1Target;
-				var dialog = new AchievementsDialog();
-				var slot = dialog.Root.Descendants.OfType<Widget>().First(w => w.Id == "SpecificName" && w.DefaultAnimation.RunningMarkerId == achievement.Name).ParentWidget;
-				Assert.True(Game.RunUntil(() => slot["Slot"].DefaultAnimation.RunningMarkerId == "Achieve", 5), "no claim was offered");
-				Assert.Equal("Get", slot["Level1"].DefaultAnimation.RunningMarkerId);
+			var energy = BoosterType.Energy.GetCount();
+			TutorialType.Achievement.SetAsShown();
+			Progress.Achievements.WinLevelsTier = 0;
+			Progress.Achievements.WinLevelsCount = Game.Config.AchievementWinLevelsTier1Target;
+			var dialog = new AchievementsDialog();
+			var slot = dialog.Root.Descendants.OfType<Widget>().First(w => w.Id == "SpecificName" && w.DefaultAnimation.RunningMarkerId == achievement.Name).ParentWidget;
+			Assert.True(Game.RunUntil(() => slot["Slot"].DefaultAnimation.RunningMarkerId == "Achieve", 5), "no claim was offered");
+			Assert.Equal("Get", slot["Level1"].DefaultAnimation.RunningMarkerId);
 
-				slot["BtnClaim"].Tap();
-				GiftBoxDialogStops();
-				var box = Assert.IsType<GiftBoxDialog>(Dialog.Top);
-				Tap(box.Root["BtnClaim"], () => BoosterType.Energy.GetCount() == energy + 1, "the reward was not given");
-				dialog.Close();
-				Assert.True(Game.RunUntil(() => dialog.IsClosed, 5), "the achievements did not close");
+			slot["BtnClaim"].Tap();
+			GiftBoxDialogStops();
+			var box = Assert.IsType<GiftBoxDialog>(Dialog.Top);
+			Tap(box.Root["BtnClaim"], () => BoosterType.Energy.GetCount() == energy + 1, "the reward was not given");
 
-				Assert.False(achievement.CanBeLeveledUp);
-				Assert.Equal(Game.Config.AchievementWinLevelsTier2Target, achievement.GetCurrentTierMaxScore());
-				Assert.Equal(energy + 1, BoosterType.Energy.GetCount());
-			}
+			Assert.False(achievement.CanBeLeveledUp);
+			Assert.Equal(Game.Config.AchievementWinLevelsTier2Target, achievement.GetCurrentTierMaxScore());
+			Assert.Equal(energy + 1, BoosterType.Energy.GetCount());
 		});
 	}
 }

@@ -18,7 +18,6 @@ namespace Match.Tests
 			var log = new List<string>();
 			Action<string> write = log.Add;
 			Logger.OnWrite += write;
-			var menu = new MainMenu();
 			try {
 				using (Game.Bundle(new Dictionary<string, string> {
 					["Tests/Options.txt"] = "(wait-for BtnOptions)\n(tap BtnOptions)\n(wait-for BtnBack 5)\n(tap BtnBack)\n(wait 1)\n" +
@@ -42,7 +41,6 @@ namespace Match.Tests
 				Assert.False(Dialog.VisibleDialogs.OfType<Options>().Any());
 			} finally {
 				Logger.OnWrite -= write;
-				menu.Close();
 			}
 		});
 
@@ -56,23 +54,18 @@ namespace Match.Tests
 			var items = Application.Instance.World.Find<Widget>("RainbowDashMenu");
 			var progress = ApplicationData.Instance.Progress;
 			var time = TimeServer.GetTime();
-			using (MapRewardsTests.ProgressKept()) {
-				try {
-					items.Find<Widget>("Add 1 hour").Tap();
-					Game.RunUntil(() => false, 0.1f);
-					Assert.InRange(TimeServer.GetTime() - time, TimeSpan.FromHours(1), TimeSpan.FromHours(1.01));
+			try {
+				items.Find<Widget>("Add 1 hour").Tap();
+				Game.RunUntil(() => false, 0.1f);
+				Assert.InRange(TimeServer.GetTime() - time, TimeSpan.FromHours(1), TimeSpan.FromHours(1.01));
 
-					progress.GetCityData(City.AndysRoom).Levels.Add(new LevelStats { tier = 1 });
-					items.Find<Widget>("Reset progress").Tap();
-					Assert.True(Game.RunUntil(() => Dialog.Top is EnterAgeDialog, 5), "the age was not asked again");
-					Assert.NotSame(progress, ApplicationData.Instance.Progress);
-					Assert.Empty(ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels);
-				} finally {
-					TimeServer.AdvanceTimeCheat(TimeSpan.FromHours(-1));
-					items.Dispose();
-					Dialog.VisibleDialogs.OfType<EnterAgeDialog>().ToList().ForEach(d => d.Close());
-					menu.Close();
-				}
+				progress.GetCityData(City.AndysRoom).Levels.Add(new LevelStats { tier = 1 });
+				items.Find<Widget>("Reset progress").Tap();
+				Assert.True(Game.RunUntil(() => Dialog.Top is EnterAgeDialog, 5), "the age was not asked again");
+				Assert.NotSame(progress, ApplicationData.Instance.Progress);
+				Assert.Empty(ApplicationData.Instance.Progress.GetCityData(City.AndysRoom).Levels);
+			} finally {
+				TimeServer.AdvanceTimeCheat(TimeSpan.FromHours(-1));
 			}
 		});
 
@@ -167,19 +160,31 @@ namespace Match.Tests
 			Directory.Delete(folder, true);
 		});
 
-		[Fact]
-		public void CityTestChecksACityToTheEndAndReportsWhatIsMissing() => Game.Play(() => {
+		/// <summary>CityTest's report on Andy's Room with this config file, a line a check.</summary>
+		static string[] CityTestReport(string config)
+		{
 			var output = new StringWriter();
 			var console = Console.Out;
 			Console.SetOut(output);
 			try {
-				var test = Activator.CreateInstance(typeof(City).Assembly.GetType("Match.CityTest"), City.AndysRoom);
-				test.GetType().GetMethod("PerformTests").Invoke(test, null);
+				using (Game.Bundle(new Dictionary<string, string> { ["Levels/" + City.AndysRoom.ConfigName()] = config })) {
+					var test = Activator.CreateInstance(typeof(City).Assembly.GetType("Match.CityTest"), City.AndysRoom);
+					test.GetType().GetMethod("PerformTests").Invoke(test, null);
+				}
 			} finally {
 				Console.SetOut(console);
 			}
-			Assert.Equal(new[] { "Performing tests for city AndysRoom..." }.Concat(Enumerable.Range(1, 3).Select(i => "Can't load city mask texture: Game/Levels/AndysRoom/Data/BG/MapMasks/" + i)),
-				output.ToString().Split(System.Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+			return output.ToString().Split(System.Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+		}
+
+		[Fact]
+		public void CityTestChecksACityToTheEndAndReportsWhatIsMissing() => Game.Play(() => {
+			var withoutBuildings = "{\"Version\": 1, \"Levels\": [], \"KeyBuildings\": [], \"RegularMatchArounds\": [], \"Collectibles\": [], \"Offers\": [], \"Branches\": []}";
+			Assert.Equal(new[] { "Performing tests for city AndysRoom...", "City config doesn't define any Key Buildings" }, CityTestReport(withoutBuildings));
+
+			var damaged = CityTestReport("{ damaged");
+			Assert.Equal(2, damaged.Length);
+			Assert.StartsWith("Can't load city config file: ", damaged[1]);
 		});
 	}
 }
