@@ -193,13 +193,9 @@ namespace Match.Tests
 				// The box's TakeTask calls Take once the map is the top dialog, which the map, stopped at its blank scene,
 				// is not: Take is called as TakeTask calls it.
 				Application.Instance.World.AddNode(map);
-				try {
-					typeof(GiftBox).GetMethod("Take", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { 0 });
-					GiftBoxDialogStops();
-					Tap(Assert.IsType<GiftBoxDialog>(Dialog.Top).Root["BtnClaim"], () => box.Data.State == GiftBoxState.Taken, "the box was not taken");
-				} finally {
-					map.Unlink();
-				}
+				typeof(GiftBox).GetMethod("Take", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { 0 });
+				GiftBoxDialogStops();
+				Tap(Assert.IsType<GiftBoxDialog>(Dialog.Top).Root["BtnClaim"], () => box.Data.State == GiftBoxState.Taken, "the box was not taken");
 
 				Assert.Equal(gold + 100, Progress.Gold);
 				Assert.Equal(4, Progress.Lives);

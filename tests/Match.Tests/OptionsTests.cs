@@ -109,7 +109,6 @@ namespace Match.Tests
 		[Fact]
 		public void NotificationPromptComesAtTheConfigsCountAndItsOkSwitchesTheNotificationsOnForGood() => Game.Play(() => {
 			var (config, data, progress) = (Game.Config, ApplicationData.Instance, ApplicationData.Instance.Progress);
-			var (first, period) = (config.LocalNotificationsConfirmationShowOnLevel, config.LocalNotificationsConfirmationPeriod);
 			config.LocalNotificationsConfirmationShowOnLevel = 2;
 			(progress.LocalNotificationsConfirmationShownFirstTime, progress.LocalNotificationsConfirmationCounter) = (false, 0);
 			(data.ShowNotifications, data.AskedForPushNotifications) = (false, false);
@@ -117,18 +116,13 @@ namespace Match.Tests
 				Match.Application.Instance.World.Tasks.Add(NotificationPromt.ShowNotificationPromtIfRequired());
 				return Game.RunUntil(() => Dialog.Top is NotificationPromt, 0.5f);
 			}
-			try {
-				Assert.False(Prompted());
-				Assert.True(Prompted(), "no prompt came at the config's count");
-				Dialog.Top.Root["BtnOk"].Tap();
-				Assert.True(Game.RunUntil(() => !(Dialog.Top is NotificationPromt), 5), "the prompt stayed");
-				Assert.True(data.ShowNotifications && data.AskedForPushNotifications);
-				config.LocalNotificationsConfirmationPeriod = 1;
-				Assert.False(Prompted());
-			} finally {
-				(config.LocalNotificationsConfirmationShowOnLevel, config.LocalNotificationsConfirmationPeriod) = (first, period);
-				(data.ShowNotifications, data.AskedForPushNotifications) = (true, false);
-			}
+			Assert.False(Prompted());
+			Assert.True(Prompted(), "no prompt came at the config's count");
+			Dialog.Top.Root["BtnOk"].Tap();
+			Assert.True(Game.RunUntil(() => !(Dialog.Top is NotificationPromt), 5), "the prompt stayed");
+			Assert.True(data.ShowNotifications && data.AskedForPushNotifications);
+			config.LocalNotificationsConfirmationPeriod = 1;
+			Assert.False(Prompted());
 		});
 	}
 }
