@@ -36,14 +36,14 @@ namespace Match
 				varying lowp vec2 texCoords1;
 
 				uniform lowp sampler2D tex1;
-				uniform lowp float resolution;
-				uniform lowp float radius;
+				uniform mediump float resolution;
+				uniform mediump float radius;
 				uniform lowp vec2 dir;
 
 				void main() {
 					lowp vec4 sum = vec4(0.0);
 					lowp vec2 tc = texCoords1;
-					lowp float  blur = radius / resolution;
+					mediump float  blur = radius / resolution;
 					lowp float  hstep = dir.x;
 					lowp float  vstep = dir.y;
 
