@@ -45,12 +45,13 @@ namespace Match
 							// The smallest root name is used so that all adjacent sets end up
 							// merged under one of them.
 							label = adjacent.Min(a => allLabels[a].GetRoot().Name);
-							var root = allLabels[label].GetRoot();
 							foreach (var ad in adjacent) {
-								// Join is called on the raw label rather than on its root. The
-								// rank check therefore compares non-root nodes.
-								if (root.Name != allLabels[ad].GetRoot().Name)
-									allLabels[ad].Join(allLabels[label]);
+								// Join is called on the current roots of both sets. The rank
+								// check therefore compares root nodes.
+								var adRoot = allLabels[ad].GetRoot();
+								var labelRoot = allLabels[label].GetRoot();
+								if (labelRoot != adRoot)
+									adRoot.Join(labelRoot);
 							}
 						}
 						labels[x, y] = label;
