@@ -240,11 +240,9 @@ namespace Match
 					dragHistory[0] = viewPos - prev;
 					dragTimeHistory[0] = Task.Current.Delta;
 
-					// A gesture that ends on the same frame it is recognized leaves the loop, so
-					// dragging stops for the rest of this task.
-					if (dragGesture.WasEnded()) {
-						break;
-					} else {
+					// A gesture that ends on the same frame it is recognized skips the wait and is
+					// finished by the end handling below.
+					if (!dragGesture.WasEnded()) {
 						yield return null;
 					}
 
@@ -425,9 +423,9 @@ namespace Match
 				if (!isViewInBounds) {
 					decreaseMagnitude *= 2;
 				}
-				speedVector = speedVector - (decreaseMagnitude * Task.Current.Delta);
+				speedVector = Math.Max(speedVector - (decreaseMagnitude * Task.Current.Delta), 0f);
 				// Speed is only zeroed inside bounds; outside, it keeps the spring's direction
-				// even if the magnitude went negative this frame.
+				// with the magnitude floored at zero.
 				if (speedVector < 10 & isViewInBounds) {
 					viewSpeed = Vector2.Zero;
 				} else {
