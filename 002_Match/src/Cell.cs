@@ -35,6 +35,10 @@ namespace Match
 		public Cell Clone()
 		{
 			Cell newCell = (Cell)MemberwiseClone();
+			if (spawnedKinds != null)
+				newCell.spawnedKinds = new Queue<ItemKind>(spawnedKinds);
+			if (pendingDamage != null)
+				newCell.pendingDamage = new List<Damage>(pendingDamage);
 			if (Item != null)
 			{
 				newCell.Item = Item.Clone(null);
