@@ -61,15 +61,16 @@ namespace Match
 				return ln;
 			}
 
+			string text;
 			if (obj is IConvertible) {
-				(obj as IConvertible).ToString(CultureInfo.InvariantCulture);
+				text = (obj as IConvertible).ToString(CultureInfo.InvariantCulture);
 			} else if (obj is IFormattable) {
-				(obj as IFormattable).ToString(null, CultureInfo.InvariantCulture);
+				text = (obj as IFormattable).ToString(null, CultureInfo.InvariantCulture);
 			} else {
 				throw new Lisp.Exception(lisp, "Invalid object passed to lisp script: {0}", obj);
 			}
 
-			return new Lisp.SymbolNode(lisp, obj.ToString());
+			return new Lisp.SymbolNode(lisp, text);
 		}
 
 		private void ExtendLispEnv()
