@@ -324,7 +324,7 @@ namespace Match {
 			if (data.Levels.Count > length) {
 				var removedLevelIdentifiers =
 					new LevelIdentifier[data.Levels.Count - length];
-				for (int i = 0; i < data.Levels.Count - length; i++) {
+				for (int i = 0; i < removedLevelIdentifiers.Length; i++) {
 					// Each removal shifts the tail down, so the next item to drop is always at
 					// position length.
 					removedLevelIdentifiers[i] = data.Levels[length].Level;
@@ -348,7 +348,7 @@ namespace Match {
 			if (data.KeyBuildings.Count > length) {
 				var removedLevelIdentifiers =
 					new LevelIdentifier[data.KeyBuildings.Count - length];
-				for (int i = 0; i < data.KeyBuildings.Count - length; i++) {
+				for (int i = 0; i < removedLevelIdentifiers.Length; i++) {
 					removedLevelIdentifiers[i] = data.KeyBuildings[length].Level;
 					data.KeyBuildings.RemoveAt(length);
 				}
