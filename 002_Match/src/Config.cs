@@ -695,6 +695,7 @@ namespace Match
 		/// </summary>
 		public void Reload(bool onlyLocal = false)
 		{
+			cohortParameters = new Dictionary<ABTests, Dictionary<ABTestGroup, List<string>>>();
 			foreach (var baseFileName in new[] { "Config", "PromoConfig", "ABConfig", "TechnicalConfig" })
 			{
 				TryLoad(baseFileName + ".txt", onlyLocal);
@@ -748,9 +749,12 @@ namespace Match
 					{
 						var parameters = cohortParameters[testId];
 						var group = ABTesting.GetGroup(testId, this);
-						// This indexer throws if the user's group has no section in the file while
-						// other groups of the same test do.
-						foreach (var line in parameters[group])
+						// A group with no section in the files is skipped, even when other groups
+						// of the same test have one.
+						List<string> groupLines;
+						if (!parameters.TryGetValue(group, out groupLines))
+							continue;
+						foreach (var line in groupLines)
 						{
 							var keyValue = line.Split(new[] { ':' }, 2);
 							// A line number of -1 marks replayed lines in error messages, because
@@ -774,10 +778,9 @@ namespace Match
 			var timeRangeFilter = false;
 			List<(ABTests testId, ABTestGroup group)> testConfig = null;
 			
-			// The cohort table is recreated for every stream, so only the split-test sections of
-			// the stream being loaded now are replayed below. Sections from files loaded earlier
-			// in Reload are lost once the next file is read.
-			cohortParameters = new Dictionary<ABTests, Dictionary<ABTestGroup, List<string>>>();
+			// The cohort table is kept across the streams of one Reload, so split-test sections
+			// from files loaded earlier in Reload are replayed together with this stream's.
+			cohortParameters = cohortParameters ?? new Dictionary<ABTests, Dictionary<ABTestGroup, List<string>>>();
 			using (var reader = new StreamReader(stream))
 			{
 				var lineNum = 0;

@@ -49,5 +49,23 @@ namespace Match.Tests
 			config.Reload();
 			Assert.Equal(1800, config.LifeAddPeriod);
 		});
+
+		[Fact]
+		public void SplitTestWithNoSectionForThePlayersGroupLeavesItsValues() => Game.Play(() => {
+			var config = Game.Config;
+			var files = new Dictionary<string, string> {
+				["Levels/Config.txt"] = string.Join("\n",
+					"GoldRewardTier3: 333",
+					"TierPayoutCohortGroupA: 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, A, B, C, D, E, F",
+					"ABTestStart: TierPayouts(B)",
+					"GoldRewardTier3: 444",
+					"ABTestEnd"),
+			};
+			using (Game.Bundle(files)) {
+				config.Reload();
+			}
+			Assert.Equal(ABTestGroup.A, ABTesting.GetGroup(ABTests.TierPayouts, config));
+			Assert.Equal(333, config.GetCoins(3));
+		});
 	}
 }
