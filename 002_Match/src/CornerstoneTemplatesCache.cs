@@ -46,7 +46,7 @@ namespace Match
 			}
 
 			if (node != null) {
-				var result = scene.Nodes.TryFind(node).AsWidget;
+				var result = scene.Nodes.TryFind(node)?.AsWidget;
 				if (result != null) {
 					return result;
 				}
