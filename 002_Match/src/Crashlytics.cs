@@ -280,7 +280,7 @@ namespace Match
 				else if (item.Value is decimal)
 				{
 					// Going through a string keeps the full decimal precision.
-					kitEvent.PutAttribute(item.Key, new Java.Math.BigDecimal(item.Value.ToString()));
+					kitEvent.PutAttribute(item.Key, new Java.Math.BigDecimal(((decimal)item.Value).ToString(System.Globalization.CultureInfo.InvariantCulture)));
 				}
 				else
 				{
@@ -305,9 +305,9 @@ namespace Match
 				return;
 			}
 
-			// Reports only when the config is loaded, the player is not underage and underage
-			// custom-event logging is on.
-			if (The.Config == null || The.Progress.IsUnderage() || !The.Config.UnderAgeGateLogCustomEvents)
+			// Reports only when the config is loaded, and skips an underage player unless
+			// underage custom-event logging is on.
+			if (The.Config == null || (The.Progress.IsUnderage() && !The.Config.UnderAgeGateLogCustomEvents))
 			{
 				Console.WriteLine("Ignoring custom event due to underage restrictions (COPPA).");
 				return;
