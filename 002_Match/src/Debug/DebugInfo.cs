@@ -449,10 +449,10 @@ namespace Match.Debug
 					var f2at0dot1sec = 1 / acceptableSeconds;
 					// Heights are scaled logarithmically between min and max delta, so the max
 					// frame reaches the full graph height and the min sits at zero.
-					var height2 = 1 / Mathf.Log(seconds / acceptableSeconds);
+					var height2 = seconds > acceptableSeconds ? 1 / Mathf.Log(seconds / acceptableSeconds) : 0f;
 					for (var i = 0; i < width; i++) {
 						var index = ((frameCounter - 1 - i) % width);
-						var y = height2 * Mathf.Log(frameTimeHistory[i] * f2at0dot1sec) * frameTimeHistoryGraphHeight;
+						var y = height2 == 0 ? 0 : height2 * Mathf.Log(frameTimeHistory[i] * f2at0dot1sec) * frameTimeHistoryGraphHeight;
 
 						// Shorter frames map to higher indices; example with 40 entries: 1/60 s
 						// gives 40, clamped to 39, and 1/15 s gives 0.
