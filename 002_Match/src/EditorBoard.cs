@@ -106,13 +106,13 @@ namespace Match {
 			// last save point lay in that tail it can no longer be reached, so -1 makes NeedSave
 			// report true until the next save.
 			int removeCount = undoRedoBuffer.Count - (undoRedoIndex + 1);
-			if (removeCount > 0) {
+			string newBoardString = SaveToString();
+			if (removeCount > 0 && newBoardString != undoRedoBuffer[undoRedoIndex]) {
 				undoRedoBuffer.RemoveRange(undoRedoIndex + 1, removeCount);
 				if (lastSavedIndex > undoRedoIndex) {
 					lastSavedIndex = -1;
 				}
 			}
-			string newBoardString = SaveToString();
 			// A snapshot is only pushed when the serialized board really changed, so a click that
 			// alters nothing adds no undo step and does not raise OnBoardChanged.
 			if (newBoardString != undoRedoBuffer[undoRedoIndex]) {
@@ -851,9 +851,9 @@ namespace Match {
 						if (cell.blocked == CellBlocker.Lock) {
 							// Lock colours cycle through the sorted colours of keyed marbles on
 							// the board, with -1 (none) after the last. A colour that no key
-							// matches any more also falls back to -1. Duplicates come first from
-							// IndexOf, so equal colours do not stall the cycle.
-							List<int> colors = EnumerateCells().Where(c => c.Item != null && c.Item.HaveKey && c.Item.IsMarble).Select(c => c.Item.kind - ItemKind.ItemMarble1).ToList();
+							// matches any more also falls back to -1. Duplicates are removed, so
+							// equal colours do not stall the cycle.
+							List<int> colors = EnumerateCells().Where(c => c.Item != null && c.Item.HaveKey && c.Item.IsMarble).Select(c => c.Item.kind - ItemKind.ItemMarble1).Distinct().ToList();
 							colors.Sort();
 							if (colors.Count == 0) {
 								cell.LockColor = -1;
