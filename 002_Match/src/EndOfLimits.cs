@@ -99,8 +99,9 @@ namespace Match
 
 			Root.Updating += delta =>
 				{
-					if (Root.Input.WasKeyPressed(Key.Escape))
+					if (!escapeClosing && Root.Input.WasKeyPressed(Key.Escape))
 					{
+						escapeClosing = true;
 						onLose.SafeInvoke();
 						Close();
 					}
@@ -117,6 +118,7 @@ namespace Match
 		}
 
 		bool buttonClicked;
+		bool escapeClosing;
 		bool free;
 		/// <summary>
 		/// Three tutorial steps: the limits widget, the coin balance, then the buy button. Only the
