@@ -642,6 +642,13 @@ namespace Match
 			};
 
 			var flyFrom = fryingResourceWidgets[resource]["ResIcon/Res"];
+			var finished = false;
+			void FinishOnce()
+			{
+				if (finished) return;
+				finished = true;
+				onFinish.SafeInvoke();
+			}
 
 			try
 			{
@@ -664,15 +671,15 @@ namespace Match
 				animation.Update(0);
 				animation.RunAnimation("Start");
 				animation.Markers["RefreshResourcesHere"].CustomAction = resourcesRefreshHandler;
-				// onFinish may run both here and in finally, so it is called twice.
-				animation.Markers["DisappearHere"].CustomAction = onFinish;
+				// onFinish runs once, here or in finally, whichever comes first.
+				animation.Markers["DisappearHere"].CustomAction = FinishOnce;
 				yield return animation;
 			}
 			finally
 			{
 				resourcesRefreshHandler();
 				animation.Unlink();
-				onFinish.SafeInvoke();
+				FinishOnce();
 			}
 		}
 
