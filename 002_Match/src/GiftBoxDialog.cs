@@ -111,9 +111,11 @@ namespace Match
 			if (type == GiftBoxRewardType.Playset) {
 				playset = argument;
 			} else {
-				// Without parentheses the argument is the whole name, so parsing fails. amount is
-				// then left at 0, not 1.
-				int.TryParse(argument, out amount);
+				// Without parentheses the argument is the whole name, so amount keeps its default
+				// of 1.
+				if (openIndex > 1) {
+					int.TryParse(argument, out amount);
+				}
 			}
 			result = new GiftBoxReward { Amount = amount, Type = type, Booster = booster, Powerup = powerup, Playset = playset };
 			return true;

@@ -395,5 +395,11 @@ namespace Match.Tests
 			Assert.Equal(Game.Config.AchievementWinLevelsTier2Target, achievement.GetCurrentTierMaxScore());
 			Assert.Equal(energy + 1, BoosterType.Energy.GetCount());
 		});
+
+		[Fact]
+		public void GiftBoxRewardNamedWithoutAnAmountGivesOne() => Game.Play(() => {
+			Assert.True(GiftBoxReward.TryParse("Lives", out var lives));
+			Assert.Equal((GiftBoxRewardType.Lives, 1), (lives.Type, lives.Amount));
+		});
 	}
 }
