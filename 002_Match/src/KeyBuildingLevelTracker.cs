@@ -209,6 +209,7 @@ namespace Match
 
         private static void ApplyMapSnapshotWidgetToTheWorld()
         {
+            mapTransitionWidget = Node.CreateFromAssetBundle("Shell/MapTransition").AsWidget;
             // Paints the stored map snapshot into the transition widget so the map appears under
             // the fade before it is actually loaded.
             Map.Snapshot.ApplyOnImage(mapTransitionWidget.Find<Image>("MapPieceRenderToTextureHere"));
@@ -250,8 +251,8 @@ namespace Match
         }
 
         /// <summary>
-        /// One shared transition widget for all trackers; it is re-added to the world on each map
-        /// return.
+        /// The transition widget for all trackers; a fresh one is created and added to the world on
+        /// each map return.
         /// </summary>
         static Widget mapTransitionWidget = Node.CreateFromAssetBundle("Shell/MapTransition").AsWidget;
     }
