@@ -156,6 +156,7 @@ namespace Match
 					updated = false;
 					// When the next building changes, the stored references are refreshed only
 					// once that building raises OnUnlocked. Until then the bar is not moved.
+					keyBuildings.NextToBuild.OnUnlocked -= Update;
 					keyBuildings.NextToBuild.OnUnlocked += Update;
 				}
 				if (updated) {
