@@ -125,8 +125,10 @@ namespace Match
 						break;
 					if (readLine.Length > 4) {
 						if (readLine.Substring(0, 4) == "Tier") {
-							if (levelInfo != null)
+							if (levelInfo != null) {
+								levelInfo.OnLoad();
 								yield return levelInfo;
+							}
 							levelInfo = new LevelInfo();
 							levelInfo.LoadLevel(reader);
 						}
@@ -134,7 +136,7 @@ namespace Match
 				}
 				
 				if (levelInfo != null) {
-					// OnLoad runs only on the last tier, not on earlier ones.
+					// OnLoad runs on the last tier here, as on earlier ones above.
 					levelInfo.OnLoad();
 					yield return levelInfo;
 				}
