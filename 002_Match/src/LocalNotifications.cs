@@ -356,7 +356,7 @@ namespace Match
                 };
                 for (var dayOffset = -6; dayOffset <= 6; dayOffset++)
                 {
-                    var historyIndex = ((int)dtNotification.DayOfWeek - dayOffset + 7) % 7;
+                    var historyIndex = ((int)dtNotification.DayOfWeek + dayOffset + 7) % 7;
                     foreach (var dt in History[historyIndex])
                     {
                         checkIfSuiltableDate(dt, dayOffset);
