@@ -425,7 +425,7 @@ namespace Match
 			}
 			if (config.Icon != null) {
 				board.MatchAroundIconTexture = new SerializableTexture(config.Icon);
-			} else if (board.MatchAroundIconTexture != null) {
+			} else if (board.MatchAroundIconTexture == null) {
 				board.MatchAroundIconTexture = visual["Icon"].Texture;
 			}
 
