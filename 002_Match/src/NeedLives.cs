@@ -142,9 +142,9 @@ namespace Match
 		{
 			Root["OurCoins"].Text = The.Progress.Gold.Localize();
 			Root["BtnBuyCoins"].Enabled = true;
-			// Subscribes with += each time. This setup runs again after a reward, so the handler
-			// can be attached more than once.
-			Root["BtnBuyCoins"].Clicked += BtnBuyCoins_Clicked;
+			// Assigns the handler each time. This setup runs again after a reward, and the handler
+			// stays attached once.
+			Root["BtnBuyCoins"].Clicked = BtnBuyCoins_Clicked;
 			Widget btnCancel = Root["BtnCancel"];
 
 			if (The.Progress.InfiniteLives())
