@@ -728,6 +728,7 @@ namespace Match
         private void StartGravityFX(int x, int y)
         {
             Widget fx;
+            bool isNewFx = false;
             if (this.gravityFXWidgetsContainer == null)
             {
                 this.gravityFXWidgetsContainer = new Lime.Frame
@@ -751,6 +752,7 @@ namespace Match
                     this.gravityFXWidgetTemplate = BoardAnimsFrame["Gravity_FX"];
                 }
                 fx = this.gravityFXWidgetTemplate.Clone<Widget>();
+                isNewFx = true;
             }
             this.gravityFXWidgetsContainer.PushNode(fx);
             fx.Position = CellCenter(x, y);
@@ -764,12 +766,15 @@ namespace Match
                 windWidgets.RunAnimation(Toolbox.Random<Marker>(windWidgets.Markers).Id);
             }
             fx.RunAnimation("Start");
-            fx.AnimationStopped += () =>
+            if (isNewFx)
             {
-                Toolbox.DeleteAllParticles(fx);
-                fx.Unlink();
-                this.gravityFXWidgetsCache.Add(fx);
-            };
+                fx.AnimationStopped += () =>
+                {
+                    Toolbox.DeleteAllParticles(fx);
+                    fx.Unlink();
+                    this.gravityFXWidgetsCache.Add(fx);
+                };
+            }
         }
 
         private static string[] fallAnimations = { "Fall", "FlyCancel", "Drop", "SoftDrop" };
