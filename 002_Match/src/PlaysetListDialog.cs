@@ -19,6 +19,7 @@ namespace Match
 		private ListView listView;
 		private readonly Dictionary<PlaysetModel.PlaysetConfig, Widget> slots = new Dictionary<PlaysetModel.PlaysetConfig, Widget>();
 		private bool isStartingBonusChapter;
+		private Widget slotTemplate;
 
 		public PlaysetListDialog(Action cityChangeHandler, City fromCity, PlaysetModel.PlaysetConfig playsetConfig = null) : base("Shell/PlaysetList", "Show", Layer.Dialog)
 		{
@@ -28,6 +29,7 @@ namespace Match
 			Root["BtnCancel"].Clicked += Close;
 			ScreensAndDialogs.Map.Map.Snapshot.ApplyOnImage(Root.Find<Image>("MapPieceRenderToTextureHere"));
 			var template = Root["SlotTemplate"];
+			slotTemplate = template;
 			// The template is detached so it is not shown itself and only its clones fill the
 			// list.
 			template.Unlink();
@@ -223,7 +225,7 @@ namespace Match
 		/// </summary>
 		private void AddLockedSlots(int count)
 		{
-			var template = Root["SlotTemplate"];
+			var template = slotTemplate;
 
 			for (int i = 0; i < count; i++)
 			{
