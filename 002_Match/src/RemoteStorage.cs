@@ -163,6 +163,11 @@ namespace Match
 						yield return dialog.Run();
 						if (dialog.Choice == SaveConflictDialog.PlayerChoice.Remote) {
 							yield return The.ApplicationData.SwitchProgressSafe(userId, NewProgressAction.MakeFresh);
+						} else {
+							yield return Toolbox.ExecuteLocked(The.ApplicationData, () => {
+								The.ApplicationData.ProfilesDB.Remove(userId);
+								The.ApplicationData.SwitchProgress(userId, NewProgressAction.CopyCurrent);
+							});
 						}
 						yield return ShowEnterAgeDialogIfRequired();
 					} else {
