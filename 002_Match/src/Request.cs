@@ -313,7 +313,7 @@ namespace Match
 						// reward as a direct social request.
 						case "fbrequest":
 							isPayloadParsed = true;
-							var data = payload.Value<FBRequestData>("details");
+							var data = payload["details"].ToObject<FBRequestData>();
 
 							request.Type = GetTypeFrom(data.Type);
 							request.ShouldRemoveAfterClaim = true;

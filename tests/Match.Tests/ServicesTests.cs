@@ -194,5 +194,19 @@ namespace Match.Tests
 			Assert.False(File.Exists(report));
 			Assert.True(File.Exists(Path.Combine(folder, "Sent", Path.GetFileName(report))));
 		});
+
+		[Fact]
+		public void InboxFriendGiftMessageBecomesAGiftFromItsSender() => Game.Play(() => {
+			var inboxFile = Path.Combine(Toolbox.GetDataDirectory(DataDirectoryType.Library), "GameBox.json");
+			File.WriteAllText(inboxFile, "[{\"id\": \"fb1\", \"title\": \"t\", \"body\": \"b\", \"action\": \"PROCESS_PAYLOAD\", " +
+				"\"payload\": {\"type\": \"fbrequest\", \"details\": {\"Type\": \"SendLife\", \"FriendId\": \"f1\", \"FriendName\": \"Ann\"}}}]");
+			using (Game.Bundle(new Dictionary<string, string> { ["Levels/Config.txt"] = "GameBoxEnabled: 1\n" })) {
+				Game.Config.Reload();
+			}
+			Request.LoadRequests();
+			Assert.True(Game.RunUntil(() => Request.GetRequests().Any(r => r.Id == "fb1"), 5), "the friend's gift did not reach the inbox");
+			var gift = Request.GetRequests().Single(r => r.Id == "fb1");
+			Assert.Equal((RequestType.FacebookGift, "Ann"), (gift.Type, gift.Sender.Name));
+		});
 	}
 }
