@@ -83,6 +83,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 									// claw; the count is decremented again once it lands, so it
 									// only goes up for the duration of the carry.
 									klm.ipv.board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(klm.ipv.board.StashedCornerstones, item.GoalId) + 1;
+									stashedCornerstone = true;
 								}
 							}
 							// Carry lasts from the Take marker to the Release marker of the claw
@@ -152,8 +153,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 					}
 					// Undoes the stash increment made when the cornerstone left its source cell,
 					// keeping the per-goal count balanced across the move.
-					if (item.kind == ItemKind.ItemCornerstoneKind) {
+					if (item.kind == ItemKind.ItemCornerstoneKind && stashedCornerstone) {
 						klm.ipv.board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(klm.ipv.board.StashedCornerstones, item.GoalId) - 1;
+						stashedCornerstone = false;
 					}
 					klp.Item = item;
 					item.position = klm.ipv.board.CellCenter(to);
@@ -173,6 +175,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 					klk = 6;
 					return true;
 				}
+				private bool stashedCornerstone;
 				void klr()
 				{
 					klk = -1;
