@@ -620,8 +620,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 			}
 			this.board.Locked = true;
 			widget.RunAnimation("Start");
-			// The handler is added on every reshuffle and never removed here, so each later stop
-			// of this animation also calls Reshuffle for every earlier subscription.
+			// Any earlier subscription of the cached handler is removed first, so each stop of
+			// this animation calls Reshuffle only once.
+			widget.AnimationStopped -= onAnimationStopped;
 			widget.AnimationStopped += onAnimationStopped;
 		}
 
