@@ -144,9 +144,14 @@ namespace Match.ScreensAndDialogs.GameScreen
 					continue;
 				}
 				if (powerUpButton == oldButton) {
-					view.AnimationStopped += () => {
-						view.RunAnimation("Disable");
+					Action onStopped = null;
+					onStopped = () => {
+						view.AnimationStopped -= onStopped;
+						if (activeButton != null && activeButton != powerUpButton) {
+							view.RunAnimation("Disable");
+						}
 					};
+					view.AnimationStopped += onStopped;
 				} else if (view.CurrentAnimation != "Disable") {
 					view.RunAnimation("Disable");
 				}
