@@ -167,6 +167,7 @@ namespace Match.ScreensAndDialogs.Map
 
                                 void onAppearAnimFinish()
                                 {
+                                    group.AnimationStopped -= onAppearAnimFinish;
                                     bubbleGroup.RunAnimation("Show");
                                 }
 
