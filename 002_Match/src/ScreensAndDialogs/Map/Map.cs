@@ -2097,12 +2097,12 @@ namespace Match.ScreensAndDialogs.Map
 				}
 				if (!resources.IsEmpty)
 				{
-					isAllResourcesDeparted = true;
 					resourcesBar.Expand();
 					if (keyBuildings.NextToBuild != null &&
 						keyBuildings.NextToBuild.Data.State != KbState.Collected &&
 						keyBuildings.NextToBuild.Data.State != KbState.ReachedAndCollected)
 					{
+						isAllResourcesDeparted = true;
 						flyingStuff.DropResources(resources, level, sublevel, keyBuildings.NextToBuild,
 							() => RefreshResources(false, RefreshFlags.Resources), () => RefreshResources(false, RefreshFlags.Resources),
 							bullets, GetFollowMiddleFlyingResourceLamda());
@@ -2388,7 +2388,7 @@ namespace Match.ScreensAndDialogs.Map
 				camera.ZoomAndFlyTo(bullets[1].CameraCenter, 1);
 			}
 
-			if (Root.Input.WasKeyPressed(Key.G))
+			if (Root.Input.WasKeyPressed(Key.G) && Goals != null)
 			{
 				Goals.Opened = !Goals.Opened;
 			}
