@@ -1,3 +1,4 @@
+using Android.App;
 using System.Collections.Generic;
 using System.Linq;
 using Lime;
@@ -33,18 +34,24 @@ namespace Match.Tests
 			}
 		});
 
+		/// <summary>Plays the one move of the level open on the screen, gives up and asks to play again.</summary>
+		static void LoseAndBeOfferedAReplay(GameScreen screen)
+		{
+			screen.board.TrySwapOrSwing(new IntVector2(2, 0), 1, 0);
+			Assert.True(Game.RunUntil(() => Dialog.Top is EndOfLimits, 10), "no more moves were offered");
+			Dialog.Top.Root["BtnGiveUp"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top is LoseLevel, 5), "the level was not lost");
+			Dialog.Top.Root["BtnPlay"].Tap();
+			Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the level was not offered again");
+		}
+
 		[Fact]
 		public void ReplayClosingALostLevelsScreenMakesItsPlaySummaryAsLostWithTheLevelsText() => Game.Play(() => {
 			TutorialType.OutOfMoves.SetAsShown();
 			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
 				var screen = PlayTests.Open();
 				var summary = screen.LevelPlaySummary;
-				screen.board.TrySwapOrSwing(new IntVector2(2, 0), 1, 0);
-				Assert.True(Game.RunUntil(() => Dialog.Top is EndOfLimits, 10), "no more moves were offered");
-				Dialog.Top.Root["BtnGiveUp"].Tap();
-				Assert.True(Game.RunUntil(() => Dialog.Top is LoseLevel, 5), "the level was not lost");
-				Dialog.Top.Root["BtnPlay"].Tap();
-				Assert.True(Game.RunUntil(() => Dialog.Top is StartLevelDialog, 5), "the level was not offered again");
+				LoseAndBeOfferedAReplay(screen);
 				Assert.Null(summary.LevelData);
 				Dialog.Top.Root["BtnPlay"].Tap();
 				Assert.True(Game.RunUntil(() => screen.IsClosed && GameScreen.Instance?.IsInitialized == true, 10), "the level did not open again");
@@ -102,6 +109,19 @@ namespace Match.Tests
 				Assert.Equal(gold + Game.Config.GoldRewardTier1, Progress.Gold);
 				Assert.Equal(1, Progress.GetCityData(City.PlanetPizza).Levels.Single().tier);
 				Assert.True(Game.RunUntil(() => !Dialog.VisibleDialogs.Contains(screen), 5), "the level was not left");
+			}
+		});
+
+		[Fact]
+		public void BackOnTheReplayOfferLeavesTheLostLevelForTheMap() => Game.Play(() => {
+			TutorialType.OutOfMoves.SetAsShown();
+			var levels = Progress.GetCityData(City.AndysRoom).Levels;
+			while (levels.Count < 2) levels.Add(new LevelStats { tier = 1 });
+			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
+				var screen = PlayTests.Open();
+				LoseAndBeOfferedAReplay(screen);
+				AndroidHost.Back();
+				Assert.True(Game.RunUntil(() => screen.IsClosed, 5), "back left the lost level's screen up");
 			}
 		});
 	}

@@ -377,7 +377,7 @@ namespace Match.ScreensAndDialogs {
 			if (tierIdentity.City == City.AndysRoom && tierIdentity.City.Data(The.Progress).Levels.Count < 2) {
 				return true;
 			}
-			Close();
+			BackButton_Clicked();
 			return true;
 		}
 
