@@ -200,6 +200,10 @@ namespace Xamarin.Facebook.Share.Widget
 		public AppInviteDialog(Activity activity) : base(activity)
 		{
 		}
+
+		public class Result : Java.Lang.Object
+		{
+		}
 	}
 
 	public class ShareDialog : FacebookDialogBase

@@ -398,9 +398,24 @@ namespace Match.SocialManager
             builder.SetApplinkUrl("https://fb.me/0000000000000000");
             AppInviteContent content = builder.Build();
             AppInviteDialog dialog = new AppInviteDialog(ActivityDelegate.Instance.Activity);
+            FacebookCallback<AppInviteDialog.Result> AppInviteCallback = new FacebookCallback<AppInviteDialog.Result>();
+            AppInviteCallback.HandleCancel += () =>
+            {
+                Logger.Write("App Invite cancelled");
+                done = true;
+            };
+            AppInviteCallback.HandleSuccess += result =>
+            {
+                success = true;
+                done = true;
+            };
+            AppInviteCallback.HandleError += e =>
+            {
+                Logger.Write("App Invite error: {0}", e);
+                done = true;
+            };
+            dialog.RegisterCallback(Application.Instance.facebookCallbackMananger, AppInviteCallback);
             dialog.Show(content);
-            done = true;
-            success = true;
             while (!done)
             {
                 yield return null;
