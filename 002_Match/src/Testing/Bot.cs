@@ -416,6 +416,7 @@ namespace Match.Testing
 			{
 				gs.LevelPlaySummary.UserName = "Bot";
 			}
+			gs.LevelCompleted -= GsLevelCompleted;
 			gs.LevelCompleted += GsLevelCompleted;
 
 			board = gs.board;
@@ -1193,7 +1194,7 @@ namespace Match.Testing
 				// The threshold sits a fraction (1 - strength) of the weight range below the best
 				// move. For example, max 10, min 2 and strength 0.8 give 10 - 8 * 0.2 = 8.4.
 				// Strength 1 always allows only the top weight.
-				double currentRestriction = maxWeight.Weight - (maxWeight.Weight - minWeight.Weight) * (1 - highestWeight);
+				double currentRestriction = Math.Max(minWeight.Weight, maxWeight.Weight - (maxWeight.Weight - minWeight.Weight) * (1 - highestWeight));
 
 				var topMoves = movesResults.Where(move => move.Weight >= currentRestriction).OrderByDescending(move => move.Weight);
 				var botMoves = movesResults.Where(move => move.Weight <= currentRestriction).OrderByDescending(move => move.Weight);
@@ -1230,9 +1231,12 @@ namespace Match.Testing
 					bestMove = botMove;
 				}
 
-				// The ratio is stored for later averaging. It becomes NaN or infinite when the
-				// best weight is 0.
-				DynamicWeight.Add(bestMove.Weight/maxWeight.Weight);
+				// The ratio is stored for later averaging. It is not stored when the best weight
+				// is 0.
+				if (maxWeight.Weight != 0)
+				{
+					DynamicWeight.Add(bestMove.Weight/maxWeight.Weight);
+				}
 
 				// Losing is suppressed only during test moves, so it is re-enabled before the real
 				// move.
@@ -1866,6 +1870,13 @@ namespace Match.Testing
 			// same board in the TurnCheckpoint constructor.
 			Array.Copy(b.Walls.horizontalWalls, board.BaffleWalls.horizontalWalls, board.BaffleWalls.horizontalWalls.Length);
 			Array.Copy(b.Walls.verticalWalls, board.BaffleWalls.verticalWalls, board.BaffleWalls.verticalWalls.Length);
+			foreach (var oldTornado in board.tornados)
+			{
+				if (oldTornado.widget != null)
+				{
+					oldTornado.widget.UnlinkAndDispose();
+				}
+			}
 			board.tornados = new List<PlayBoard.Tornado>();
 			foreach (var tornado in b.SavedTornadoes)
 			{
