@@ -101,7 +101,7 @@ namespace Match
 
 		public static string GetPrettyFormattedTime(TimeSpan span)
 		{
-			if (span.Hours > 0)
+			if (span.Days == 0 && span.Hours > 0)
 			{
 				if (span.Minutes > 0)
 					return "[4237]{0}h {1}m".Localize(span.Hours, span.Minutes);

@@ -186,5 +186,11 @@ namespace Match.Tests
 			Assert.Equal(2, damaged.Length);
 			Assert.StartsWith("Can't load city config file: ", damaged[1]);
 		});
+
+		[Fact]
+		public void TimeOfMoreThanADayIsShownWithItsDays() => Game.Play(() => {
+			Assert.Equal("1d 1h", Toolbox.GetPrettyFormattedTime(TimeSpan.FromMinutes(1500)));
+			Assert.Equal("2h 30m", Toolbox.GetPrettyFormattedTime(TimeSpan.FromMinutes(150)));
+		});
 	}
 }
