@@ -121,10 +121,10 @@ namespace Match
 			LocalizationOptions.LanguageOptions o = null;
 			if (localizationOptions?.Languages?.TryGetValue(language, out o) ?? false)
 			{
-				foreach (var c in o.IncludeCharacters) {
+				foreach (var c in o.IncludeCharacters ?? string.Empty) {
 					allCharacters.Add(c);
 				}
-				foreach (var c in o.ExcludeCharacters) {
+				foreach (var c in o.ExcludeCharacters ?? string.Empty) {
 					charactersToExclude.Add(c);
 				}
 			}
