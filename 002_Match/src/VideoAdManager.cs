@@ -256,6 +256,7 @@ namespace Match {
 		private class IronSourceRewardVideoListener: Java.Lang.Object, IRewardedVideoListener {
 			private bool wasRewarded = false;
 			private bool wasClosed = false;
+			private VideoAdOptions closedOptions = null;
 
 			public void OnRewardedVideoAdClicked(Placement p0) {
 				Lime.Logger.Write(string.Format("IronSource - Ad Clicked - {0}", p0.PlacementName));
@@ -265,7 +266,7 @@ namespace Match {
 
 			/// <summary>
 			/// Close and reward may arrive in either order. Both are handled on the main thread,
-			/// and the options are cleared only once both have happened.
+			/// and the options are cleared once the ad has closed.
 			/// </summary>
 			public void OnRewardedVideoAdClosed() {
 				Lime.Logger.Write("IronSource - Ad Closed");
@@ -297,11 +298,12 @@ namespace Match {
 				LorvozaGameReporting.SharedInstance().LogRewardedVideoSeenWithProvider("ironsource", p0.PlacementName);
 				Lime.Application.InvokeOnMainThread(
 					() => {
-						if (currentVideoAdOptions.OnRewardReceived != null)
-							currentVideoAdOptions.OnRewardReceived();
+						var options = currentVideoAdOptions ?? closedOptions;
+						if (options.OnRewardReceived != null)
+							options.OnRewardReceived();
 						// The last-view time feeds the cooldown check and the counter feeds the
 						// daily limit. Both are saved immediately.
-						The.Progress.AdVideoLastViews[currentVideoAdOptions.Location] = TimeServer.GetTime();
+						The.Progress.AdVideoLastViews[options.Location] = TimeServer.GetTime();
 						The.Progress.RewardedVideoDailyViews += 1;
 						The.ApplicationData.Save();
 						wasRewarded = true;
@@ -331,7 +333,8 @@ namespace Match {
 			}
 
 			private void FinalizeIfNecessary() {
-				if (wasRewarded && wasClosed) {
+				if (wasClosed) {
+					closedOptions = currentVideoAdOptions;
 					currentVideoAdOptions = null;
 					wasRewarded = false;
 					wasClosed = false;
