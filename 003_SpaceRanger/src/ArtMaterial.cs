@@ -69,8 +69,7 @@ namespace SpaceRanger
 							2.0 * (c_0.w * c_e.xyz - c_e.w * c_0.xyz + cross(c_0.xyz, c_e.xyz));
 						position = vec4(pos, 1.0);
 						normal = normal +
-							cross(2.0 * c_0.xyz, cross(c_0.xyz, normal) + c_0.w * normal) +
-							2.0 * (c_0.w * c_e.xyz - c_e.w * c_0.xyz + cross(c_0.xyz, c_e.xyz));
+							cross(2.0 * c_0.xyz, cross(c_0.xyz, normal) + c_0.w * normal);
 					#endif
 					#ifdef LINEAR_SKINNING
 						mat4 skinTransform =
@@ -546,6 +545,7 @@ namespace SpaceRanger
 			// off.
 			if (gradientTexture == null || gradientTexture.IsDisposed) {
 				gradientTexture = new Texture2D();
+				forceInvalidate = true;
 				gradientTexture.TextureParams = new TextureParams {
 					WrapMode = TextureWrapMode.Clamp,
 					MinMagFilter = TextureFilter.Linear
@@ -589,9 +589,12 @@ namespace SpaceRanger
 
 		public IMaterial Clone()
 		{
-			// Blending, SkinningMode and MatcapBlendingMode are not copied, so the clone starts
-			// with their defaults.
+			// Blending, SkinningMode and MatcapBlendingMode are copied along with the other
+			// settings.
 			return new ArtMaterial {
+				Blending = Blending,
+				SkinningMode = SkinningMode,
+				MatcapBlendingMode = MatcapBlendingMode,
 				FresnelEnabled = FresnelEnabled,
 				MatcapEnabled = MatcapEnabled,
 				FresnelBasedAlpha = FresnelBasedAlpha,
