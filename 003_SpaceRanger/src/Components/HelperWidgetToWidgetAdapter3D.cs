@@ -114,7 +114,7 @@ namespace SpaceRanger.Components
 				}
 			};
 
-			var cloneSize = (Vector3)(clone.Size * clone.Scale * clone.LocalToWorldTransform);
+			var cloneSize = (Vector3)(clone.Size * clone.LocalToWorldTransform);
 			// Y is flipped because 2D widget space grows downward while 3D space grows upward.
 			var size = cloneSize * Matrix44.CreateScale(new Vector3(1, -1, 1)) * widgetAdapter.LocalTransform;
 			// Ratio of the target on-screen width in world units to the clone's unscaled extent
