@@ -34,7 +34,7 @@ namespace SpaceRanger
 				if (ViewportRenderObject != null) {
 					// Every state changed for the offscreen pass is saved and restored, so the
 					// main pass is left as it was.
-					Renderer.PushState(RenderState.Viewport | RenderState.View | RenderState.Projection | RenderState.DepthState | RenderState.ScissorState | RenderState.StencilState | RenderState.CullMode | RenderState.Transform1 | RenderState.Transform2);
+					Renderer.PushState(RenderState.Viewport | RenderState.World | RenderState.View | RenderState.Projection | RenderState.DepthState | RenderState.ScissorState | RenderState.StencilState | RenderState.CullMode | RenderState.Transform1 | RenderState.Transform2);
 					Renderer.ScissorState = ScissorState.ScissorDisabled;
 					Renderer.StencilState = StencilState.Default;
 
@@ -392,6 +392,7 @@ namespace SpaceRanger
 			c.data = new ViewportData();
 			c.viewportRenderObject = null;
 			c.renderTexture = null;
+			c.wasRendered = false;
 			// A clone starts with no texture or capture, and waits for a rate change or the next
 			// scheduled tick before it renders.
 			c.RequiredToRenderScene = false;
