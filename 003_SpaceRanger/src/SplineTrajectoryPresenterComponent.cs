@@ -358,11 +358,11 @@ namespace SpaceRanger
 							else
 							{
 						
-								// Unclamped mode repeats the texture every Width / Tiling units of
-								// path length, whatever SwapUV chooses for imageSize above.
-								uv0 = uv / Texture.ImageSize.Width * Tiling + TileOffset;
+								// Unclamped mode repeats the texture every imageSize / Tiling units of
+								// path length, using the side SwapUV chooses for imageSize above.
+								uv0 = uv / imageSize * Tiling + TileOffset;
 								uv += (B - A).Length;
-								uv1 = uv / Texture.ImageSize.Width * Tiling + TileOffset;
+								uv1 = uv / imageSize * Tiling + TileOffset;
 							}
 							DrawQuadTextured(A - vA, A + vA, B + vB, B - vB, uv0, uv1, uVec, vVec);
 						}
