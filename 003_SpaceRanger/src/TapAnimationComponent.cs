@@ -83,12 +83,13 @@ namespace SpaceRanger
 
 		protected bool TryRunAnimation(Node node, string markerId)
 		{
-			// Set before the marker lookup, and not reset when the marker is missing.
+			// Set before the marker lookup, and reset when the marker is missing.
 			isAnimationEnded = false;
 			var markerIndex = node.Markers.FindIndex(marker => marker.Id == markerId);
 			if (markerIndex < 0)
 			{
 				Logger.Write($"{nameof(TapAnimationComponent)}: unknown animation \"{markerId}\" for node \"{node.Id}\".");
+				isAnimationEnded = true;
 				return false;
 			}
 
@@ -204,6 +205,10 @@ namespace SpaceRanger
 		protected override void OnOwnerChanged(Node oldOwner)
 		{
 			base.OnOwnerChanged(oldOwner);
+			if (IsAwoken && oldOwner is Button)
+			{
+				((Button)oldOwner).Clicked -= OnClick;
+			}
 			IsAwoken = false;
 		}
 
