@@ -573,6 +573,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				item.bobEffectTimer = board.BobEffectTime;
 				// Only clears the source cell if it still holds this item; if another
 				// move already replaced it, the new occupant must stay.
+				var stashed = false;
 				if (fromCell.Item == item) {
 					fromCell.Item = null;
 					item.cell = null;
@@ -581,6 +582,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						// claw; the count is decremented again once it lands, so it
 						// only goes up for the duration of the carry.
 						board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(board.StashedCornerstones, item.GoalId) + 1;
+						stashed = true;
 					}
 				}
 				// Carry lasts from the Take marker to the Release marker of the claw
@@ -599,7 +601,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				}
 				// Undoes the stash increment made when the cornerstone left its source cell,
 				// keeping the per-goal count balanced across the move.
-				if (item.kind == ItemKind.ItemCornerstoneKind) {
+				if (item.kind == ItemKind.ItemCornerstoneKind && stashed) {
 					board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(board.StashedCornerstones, item.GoalId) - 1;
 				}
 				toCell.Item = item;
