@@ -179,7 +179,7 @@ namespace Match.Source.Game.DesertRenderer
 
 				uniform lowp sampler2D tex1;
 				uniform lowp sampler2D tex2;
-				uniform lowp float radius;
+				uniform mediump float radius;
 				uniform lowp vec2 dir;
 				uniform lowp float intensity;
 				uniform lowp vec3 highlightColor;
