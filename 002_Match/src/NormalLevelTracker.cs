@@ -462,7 +462,8 @@ namespace Match
 
 		private static void ApplyMapSnapshotWidgetToTheWorld ()
 		{
-			// The widget is static and shared. It shows the stored map snapshot so the switch from
+			mapTransitionWidget = Node.CreateFromAssetBundle ("Shell/MapTransition").AsWidget;
+			// A fresh widget each time shows the stored map snapshot so the switch from
 			// the board to the map has no empty frame.
 			ScreensAndDialogs.Map.Map.Snapshot.ApplyOnImage (mapTransitionWidget.Find<Image> ("MapPieceRenderToTextureHere"));
 
