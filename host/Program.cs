@@ -51,7 +51,7 @@ namespace Host
 			return 0;
 		}
 
-		/// <summary>The app's folder (manifest, assets, resources, bundles): MATCH_APP_FOLDER, else 002_Match above this program.</summary>
+		/// <summary>The app's folder (manifest, assets, resources, bundles): MATCH_APP_FOLDER, else Match above this program.</summary>
 		static string FindAppFolder()
 		{
 			var folder = System.Environment.GetEnvironmentVariable("MATCH_APP_FOLDER");
@@ -59,12 +59,12 @@ namespace Host
 				return folder;
 			}
 			for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent) {
-				var candidate = Path.Combine(dir.FullName, "002_Match");
+				var candidate = Path.Combine(dir.FullName, "Match");
 				if (Directory.Exists(candidate)) {
 					return candidate;
 				}
 			}
-			throw new DirectoryNotFoundException("002_Match not found; set MATCH_APP_FOLDER");
+			throw new DirectoryNotFoundException("Match not found; set MATCH_APP_FOLDER");
 		}
 
 		/// <summary>Runs frames for this many seconds, paced to the wall clock as on a device, so the work the game leaves to other threads keeps up.</summary>

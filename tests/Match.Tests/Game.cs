@@ -302,12 +302,12 @@ namespace Match.Tests
 		static string AppFolder()
 		{
 			for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent) {
-				var candidate = Path.Combine(dir.FullName, "002_Match");
+				var candidate = Path.Combine(dir.FullName, "Match");
 				if (Directory.Exists(candidate)) {
 					return candidate;
 				}
 			}
-			throw new DirectoryNotFoundException("002_Match");
+			throw new DirectoryNotFoundException("Match");
 		}
 	}
 

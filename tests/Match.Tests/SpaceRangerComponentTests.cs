@@ -8,7 +8,7 @@ using Xunit;
 namespace Match.Tests
 {
 	/// <summary>
-	/// The scene components of 003_SpaceRanger, in a scene laid in the running game's world (on top,
+	/// The scene components of SpaceRanger, in a scene laid in the running game's world (on top,
 	/// taking the input as a dialog does) and driven by its frames and taps.
 	/// </summary>
 	[Collection(Game.Collection)]

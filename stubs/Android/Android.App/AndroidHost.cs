@@ -11,7 +11,7 @@ using Android.OS;
 namespace Android.App
 {
 	/// <summary>
-	/// What the device does for the host: Start (the app folder, e.g. 002_Match), Launch (create the
+	/// What the device does for the host: Start (the app folder, e.g. Match), Launch (create the
 	/// activity and run create, start, resume, focus), Pause/Resume, Back, OpenUrl (a VIEW intent),
 	/// Frame (a finishing activity ends, the clock moves on, due alarms fire, the main looper's idle
 	/// handlers run), Quit (pause, stop, destroy).

@@ -1,7 +1,7 @@
 // Stand-in for the vendor's GameBox inbox service: the player's inbox on the service is the file GameBox.json in the
 // app's storage, a JSON array of messages ({"id", "title", "body", "action": a MessageActionType name, "fleeting",
 // "end_time": Unix milliseconds or 0, "payload"}); a download reads it, a processed message leaves it. It is built
-// into the game's assembly (002_Match/Match.csproj), as it answers in the game's message type.
+// into the game's assembly (Match/Match.csproj), as it answers in the game's message type.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
