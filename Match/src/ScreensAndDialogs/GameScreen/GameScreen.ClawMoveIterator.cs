@@ -8,46 +8,46 @@ namespace Match.ScreensAndDialogs.GameScreen
 {
 	public partial class GameScreen : Dialog
 	{
-		private sealed partial class apr
+		private sealed partial class SwapItemsByClawClosure
 		{
-			internal sealed partial class bbz : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
+			internal sealed partial class ClawMoveIterator : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
 			{
 				bool global::System.Collections.IEnumerator.MoveNext()
 				{
 					try {
-						switch (klk) {
+						switch (state) {
 						case 0:
-							klk = -1;
-							kln.from = from;
-							kln.moveOffset = klm.ipv.board.CellCenter(to) - klm.ipv.board.CellCenter(kln.from);
-							klo = klm.ipv.board.GetCell(kln.from);
-							klp = klm.ipv.board.GetCell(to);
-							// Both cells are passed to ipw here and to ipx when the drop
+							state = -1;
+							moveLocals.from = from;
+							moveLocals.moveOffset = context.screen.board.CellCenter(to) - context.screen.board.CellCenter(moveLocals.from);
+							fromCell = context.screen.board.GetCell(moveLocals.from);
+							toCell = context.screen.board.GetCell(to);
+							// Both cells are passed to TakeCell here and to ReleaseCell when the drop
 							// completes, so every cell handled at the start of a move is also
 							// handled when it finishes.
-							klm.ipw(kln.from);
-							klm.ipw(to);
-							claw.PosOnBoard = klm.ipv.board.CellCenter(kln.from);
-							claw.Rotation = klm.iqa(0.0f, ref kln);
+							context.TakeCell(moveLocals.from);
+							context.TakeCell(to);
+							claw.PosOnBoard = context.screen.board.CellCenter(moveLocals.from);
+							claw.Rotation = context.ClawRotation(0.0f, ref moveLocals);
 							claw.Height = 0.0f;
 							claw.Visible = true;
-							claw.Root.RunAnimation("GrabFull", klm.animationId);
+							claw.Root.RunAnimation("GrabFull", context.animationId);
 							claw.ShadowInnerRoot.RunAnimation("GrabFull", null);
 							if (playSounds) {
 								The.SoundManager.PlaySound("ToyCraneChainRatchet1", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
 							}
 							// Waits until the Take marker so the item is attached when the claw
 							// visually closes on it.
-							kll = klm.takeTime;
-							klk = 1;
+							current = context.takeTime;
+							state = 1;
 							return true;
 						case 1:
-							klk = -1;
+							state = -1;
 							if (playSounds) {
 								The.SoundManager.PlaySound("ToyCraneClawLong", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
 							}
-							Lime.Viewport3D clawAnimationViewport = klm.vp;
-							var itemToCraneSpaceOffsetTransform = klm.ipv.boardContainer.LocalToWorldTransform;
+							Lime.Viewport3D clawAnimationViewport = context.vp;
+							var itemToCraneSpaceOffsetTransform = context.screen.boardContainer.LocalToWorldTransform;
 							var itemRay = clawAnimationViewport.ScreenPointToRay(
 								itemToCraneSpaceOffsetTransform.TransformVector(item.position)
 							);
@@ -66,55 +66,55 @@ namespace Match.ScreensAndDialogs.GameScreen
 								itemPositionInCraneSpace
 							);
 							claw.ClawItem = item;
-							kll = null;
-							klk = 2;
+							current = null;
+							state = 2;
 							return true;
 						case 2:
-							klk = -1;
+							state = -1;
 							item.bobEffectAngle = 90;
-							item.bobEffectTimer = klm.ipv.board.BobEffectTime;
+							item.bobEffectTimer = context.screen.board.BobEffectTime;
 							// Only clears the source cell if it still holds this item; if another
 							// move already replaced it, the new occupant must stay.
-							if (klo.Item == item) {
-								klo.Item = null;
+							if (fromCell.Item == item) {
+								fromCell.Item = null;
 								item.cell = null;
 								if (item.kind == ItemKind.ItemCornerstoneKind) {
 									// Counts the cornerstone as stashed while it hangs in the
 									// claw; the count is decremented again once it lands, so it
 									// only goes up for the duration of the carry.
-									klm.ipv.board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(klm.ipv.board.StashedCornerstones, item.GoalId) + 1;
+									context.screen.board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(context.screen.board.StashedCornerstones, item.GoalId) + 1;
 									stashedCornerstone = true;
 								}
 							}
 							// Carry lasts from the Take marker to the Release marker of the claw
 							// animation, e.g. Take 0.5 s and Release 1.3 s give a 0.8 s motion.
-							klq = Lime.Task.LinearMotion(klm.releaseTime - klm.takeTime, 0.0f, 1.0f).GetEnumerator();
+							progress = Lime.Task.LinearMotion(context.releaseTime - context.takeTime, 0.0f, 1.0f).GetEnumerator();
 							// -3 marks the state as running the carry phase.
-							klk = -3;
+							state = -3;
 							return MoveClaw();
 						case 3:
-							klk = -3;
+							state = -3;
 							return MoveClaw();
 						case 4:
-							klk = -1;
-							klm.ipx(kln.from);
-							klm.ipx(to);
+							state = -1;
+							context.ReleaseCell(moveLocals.from);
+							context.ReleaseCell(to);
 							if (!playSounds) {
 								return WaitClawAnimation();
 							}
-							kll = 0.1f;
-							klk = 5;
+							current = 0.1f;
+							state = 5;
 							return true;
 						case 5:
-							klk = -1;
+							state = -1;
 							The.SoundManager.PlaySound("ToyCraneChainRatchet2", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
-							if (!klm.playedVoice) {
-								klm.playedVoice = true;
+							if (!context.playedVoice) {
+								context.playedVoice = true;
 								The.SoundManager.PlayVoice("Cheering/3Aliens_theClaw", false, 2.0f, 0.0f, false, 1.0f, 0.0f, 1.0f);
 							}
 							return WaitClawAnimation();
 						case 6:
-							klk = -1;
+							state = -1;
 							claw.Visible = false;
 							return false;
 						default:
@@ -132,80 +132,80 @@ namespace Match.ScreensAndDialogs.GameScreen
 				/// </summary>
 				bool MoveClaw()
 				{
-					if (klq.MoveNext()) {
-						float t2 = klq.Current;
-						claw.PosOnBoard = klm.ipz(t2, ref kln);
-						claw.Rotation = klm.iqa(t2, ref kln);
+					if (progress.MoveNext()) {
+						float t2 = progress.Current;
+						claw.PosOnBoard = context.ClawPosOnBoard(t2, ref moveLocals);
+						claw.Rotation = context.ClawRotation(t2, ref moveLocals);
 						// Height follows a raised cosine over t in [-pi, pi]: 0 at t=0, peak
 						// addMoveHeight at t=0.5, back to 0 at t=1, so the claw lifts and lands
 						// smoothly.
 						claw.Height = (Lime.Mathf.Cos(t2.Lerp(-(float)System.Math.PI, (float)System.Math.PI)) * 0.5f + 0.5f) * addMoveHeight;
-						kll = null;
-						klk = 3;
+						current = null;
+						state = 3;
 						return true;
 					}
 					// Disposes the progress enumerator before it is cleared so a later dispose of
 					// this state machine does not touch it again.
-					klr();
-					klq = null;
+					DisposeProgress();
+					progress = null;
 					if (playSounds) {
 						The.SoundManager.PlaySound("ToyCraneClaw", default(string), 0.0f, 50, 1.0f, 0.5f, 1.0f, false);
 					}
 					// Undoes the stash increment made when the cornerstone left its source cell,
 					// keeping the per-goal count balanced across the move.
 					if (item.kind == ItemKind.ItemCornerstoneKind && stashedCornerstone) {
-						klm.ipv.board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(klm.ipv.board.StashedCornerstones, item.GoalId) - 1;
+						context.screen.board.StashedCornerstones[item.GoalId] = Toolbox.GetValueOrDefault(context.screen.board.StashedCornerstones, item.GoalId) - 1;
 						stashedCornerstone = false;
 					}
-					klp.Item = item;
-					item.position = klm.ipv.board.CellCenter(to);
+					toCell.Item = item;
+					item.position = context.screen.board.CellCenter(to);
 					claw.ClawItem = null;
 					claw.Height = 0.0f;
 					item.bobEffectAngle = 90;
-					item.bobEffectTimer = klm.ipv.board.BobEffectTime;
-					kll = 0.4f;
-					klk = 4;
+					item.bobEffectTimer = context.screen.board.BobEffectTime;
+					current = 0.4f;
+					state = 4;
 					return true;
 				}
 				bool WaitClawAnimation()
 				{
 					// Yielding the widget waits for the claw animation to finish before the claw
 					// is hidden in state 6.
-					kll = claw.Root;
-					klk = 6;
+					current = claw.Root;
+					state = 6;
 					return true;
 				}
 				private bool stashedCornerstone;
-				void klr()
+				void DisposeProgress()
 				{
-					klk = -1;
-					if (klq != null) {
-						klq.Dispose();
+					state = -1;
+					if (progress != null) {
+						progress.Dispose();
 					}
 				}
-				object System.Collections.Generic.IEnumerator<object>.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return (this.kll); } }
+				object System.Collections.Generic.IEnumerator<object>.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return (this.current); } }
 				[global::System.Diagnostics.DebuggerHiddenAttribute]
 				void global::System.Collections.IEnumerator.Reset()
 				{
 					throw new global::System.NotSupportedException();
 				}
-				object global::System.Collections.IEnumerator.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return (this.kll); } }
+				object global::System.Collections.IEnumerator.Current { [global::System.Diagnostics.DebuggerHiddenAttribute] get { return (this.current); } }
 			}
 		}
 		
-		private sealed class apt : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
+		private sealed class SwapItemsByClawIterator : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
 		{
 			int state;
 			object current;
-			public GameScreen iqe;
+			public GameScreen screen;
 			public Lime.IntVector2 pos1;
 			public Lime.IntVector2 pos2;
-			GameScreen.apr context;
+			GameScreen.SwapItemsByClawClosure context;
 			Cell cell1;
 			Cell cell2;
 			bool separately;
 			[global::System.Diagnostics.DebuggerHiddenAttribute]
-			public apt(int initialState)
+			public SwapItemsByClawIterator(int initialState)
 			{
 				this.state = initialState;
 			}
@@ -215,15 +215,15 @@ namespace Match.ScreensAndDialogs.GameScreen
 			}
 			bool global::System.Collections.IEnumerator.MoveNext()
 			{
-				var screen = this.iqe;
+				var screen = this.screen;
 				bool playSecondSounds;
 				switch (this.state) {
 				default:
 					return false;
 				case 0:
 					state = -1;
-					context = new GameScreen.apr();
-					context.ipv = screen;
+					context = new GameScreen.SwapItemsByClawClosure();
+					context.screen = screen;
 					context.animationId = screen.claws[0].Root.FirstAnimation.Id;
 					cell1 = screen.board.GetCell(pos1);
 					cell2 = screen.board.GetCell(pos2);
@@ -252,7 +252,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						// When both claws move together each one gets its own offset, -3 here and
 						// 7 for the second claw, and only the first plays sounds so they are not
 						// heard twice.
-						context.t1 = screen.pausable.Tasks.Add(context.ipy(screen.claws[0], cell1.Item, pos1, pos2, separately ? 0 : -3, true));
+						context.t1 = screen.pausable.Tasks.Add(context.ClawMoveTask(screen.claws[0], cell1.Item, pos1, pos2, separately ? 0 : -3, true));
 						playSecondSounds = false;
 					}
 					// The joint swap starts the second claw 0.3 s later; when moving one at a
@@ -275,9 +275,9 @@ namespace Match.ScreensAndDialogs.GameScreen
 					return false;
 				}
 				if (cell2.Item != null) {
-					context.t2 = screen.pausable.Tasks.Add(context.ipy(screen.claws[1], cell2.Item, pos2, pos1, separately ? 0 : 7, playSecondSounds));
+					context.t2 = screen.pausable.Tasks.Add(context.ClawMoveTask(screen.claws[1], cell2.Item, pos2, pos1, separately ? 0 : 7, playSecondSounds));
 				}
-				current = Lime.Task.WaitWhile(context.iqb);
+				current = Lime.Task.WaitWhile(context.AnyClawTaskRunning);
 				this.state = 3;
 				return true;
 			}
@@ -299,51 +299,51 @@ namespace Match.ScreensAndDialogs.GameScreen
 				}
 			}
 		}
-		private sealed class aqg
+		private sealed class RunAwayMatchAroundClosure
 		{
 			public MatchAround ma;
-			public GameScreen irh;
-			public aqg()
+			public GameScreen screen;
+			public RunAwayMatchAroundClosure()
 			{
 			}
-			internal System.Collections.Generic.IEnumerator<object> iri()
+			internal System.Collections.Generic.IEnumerator<object> RunAwayMatchAroundTask()
 			{
 				yield return 0.6;
 				this.ma.Visual["Item"].Layer = 43;
 				// A lone target plays Run, several play Jump.
-				if (irh.board.MatchArounds.Count == 1) {
+				if (screen.board.MatchArounds.Count == 1) {
 					yield return this.ma.Visual.RunAnimation("Run");
 				} else {
 					yield return this.ma.Visual.RunAnimation("Jump");
 				}
-				irh.board.DisableParallelMovesInThisAreaOnly = true;
+				screen.board.DisableParallelMovesInThisAreaOnly = true;
 				this.ma.DontAutoRemove = false;
 				this.ma.Hit(
-					irh.board,
+					screen.board,
 					new DamageReason("Renrolin", null),
 					false
 				);
 				yield return this.ma.Visual.RunAnimationAndDie("Remove");
 			}
 		}
-		private sealed class aqi
+		private sealed class StartFlyingCapsAnimationClosure
 		{
-			public GameScreen irl;
+			public GameScreen screen;
 			public Lime.Widget anim;
 			public Lime.Widget w;
 			public Action waitAnimationCallback;
-			public aqi()
+			public StartFlyingCapsAnimationClosure()
 			{
 			}
-			internal void irm()
+			internal void StartFlight()
 			{
 				Lime.Widget target = (
-					irl.Goals.First(g => g.Type == GoalType.MatchAround).View as Lime.Widget
+					screen.Goals.First(g => g.Type == GoalType.MatchAround).View as Lime.Widget
 				);
 		
-				Lime.Vector2 targetPositionInitial = this.irl.PrepareFlyingSpline(
+				Lime.Vector2 targetPositionInitial = this.screen.PrepareFlyingSpline(
 					this.anim,
-					this.w.CalcTransitionToSpaceOf(irl.boardContainer) * (w.Size * Lime.Vector2.Half),
+					this.w.CalcTransitionToSpaceOf(screen.boardContainer) * (w.Size * Lime.Vector2.Half),
 					target
 				);
 		
@@ -355,24 +355,24 @@ namespace Match.ScreensAndDialogs.GameScreen
 				w.Scale *= targetPositionInitial;
 				anim.RunAnimationAndDie("Start");
 			}
-			internal void irn()
+			internal void OnWidgetAnimationStopped()
 			{
 				anim.Visible = true;
 				waitAnimationCallback();
-				irm();
+				StartFlight();
 			}
 		}
-		private sealed class aqj
+		private sealed class SlinkyKB2Closure
 		{
-			public GameScreen iro;
+			public GameScreen screen;
 			public MatchAround[] matchArounds;
 			public List<Lime.Widget>[] fakeFlyingAnims;
 			public Tuple<Lime.Widget, int>[] collectibles;
 			public int currentTarget;
-			public aqj()
+			public SlinkyKB2Closure()
 			{
 			}
-			internal void irp(float delta)
+			internal void RemoveCollectedTargets(float delta)
 			{
 				for (int i = 0; i < this.matchArounds.Length; i++) {
 					// A target is removed only after its last flying piece is gone, and it is
@@ -382,7 +382,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 						this.matchArounds[i] = null;
 						ma.DontAutoRemove = false;
 						ma.Hit(
-							iro.board,
+							screen.board,
 							new DamageReason("Renrolin", null),
 							false
 						);
@@ -393,7 +393,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 					}
 				}
 			}
-			internal void irq()
+			internal void FindTarget()
 			{
 				// Picks the first piece whose target still has a pending flying anim; -1 means
 				// nothing to collect yet.
@@ -407,14 +407,14 @@ namespace Match.ScreensAndDialogs.GameScreen
 				currentTarget = -1;
 			}
 		}
-		private sealed class aqk
+		private sealed class SlinkyKB2HitClosure
 		{
 			public List<Lime.Widget> ffa;
-			public GameScreen.aqj irr;
-			public aqk()
+			public GameScreen.SlinkyKB2Closure context;
+			public SlinkyKB2HitClosure()
 			{
 			}
-			internal void irs()
+			internal void OnHit()
 			{
 				// Bot runs skip the visual flight, so no pending anims pile up and block
 				// collection.
@@ -425,18 +425,18 @@ namespace Match.ScreensAndDialogs.GameScreen
 					Id = GoalType.MatchAround.ToString(),
 					Visible = false,
 				};
-				this.irr.iro.flyingAnimsContainer.AddNode(anim);
+				this.context.screen.flyingAnimsContainer.AddNode(anim);
 				this.ffa.Add(anim);
 			}
 		}
-		private sealed class aql : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
+		private sealed class SlinkyKB2Iterator : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
 		{
 			int state;
 			object current;
-			public GameScreen irv;
+			public GameScreen screen;
 			public int numPieces;
 			public string piecePrefix;
-			GameScreen.aqj context;
+			GameScreen.SlinkyKB2Closure context;
 			KBCharSlot slinkySlot;
 			bool slotShown;
 			Lime.Widget placeholder;
@@ -444,7 +444,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 			Lime.Widget collectible;
 			int matchAroundIndex;
 			[global::System.Diagnostics.DebuggerHiddenAttribute]
-			public aql(int initialState)
+			public SlinkyKB2Iterator(int initialState)
 			{
 				this.state = initialState;
 			}
@@ -454,16 +454,16 @@ namespace Match.ScreensAndDialogs.GameScreen
 			}
 			bool global::System.Collections.IEnumerator.MoveNext()
 			{
-				var screen = this.irv;
+				var screen = this.screen;
 				switch (this.state) {
 				default:
 					return false;
 				case 0:
 					state = -1;
-					context = new GameScreen.aqj();
-					context.iro = screen;
+					context = new GameScreen.SlinkyKB2Closure();
+					context.screen = screen;
 					// Completed targets must not remove themselves while their pieces are still
-					// being collected; irp removes them once every flying piece is gone.
+					// being collected; RemoveCollectedTargets removes them once every flying piece is gone.
 					foreach (var ma in screen.board.MatchArounds) {
 						ma.DontAutoRemove = true;
 					}
@@ -473,19 +473,19 @@ namespace Match.ScreensAndDialogs.GameScreen
 					context.collectibles = new Tuple<Lime.Widget, int>[context.matchArounds.Length * numPieces];
 					context.fakeFlyingAnims = new List<Lime.Widget>[context.matchArounds.Length];
 					for (int i = 0; i < context.matchArounds.Length; i++) {
-						var hitHandler = new GameScreen.aqk();
-						hitHandler.irr = context;
+						var hitHandler = new GameScreen.SlinkyKB2HitClosure();
+						hitHandler.context = context;
 						for (int j = 0; j < numPieces; j++) {
-							hitHandler.irr.collectibles[i * numPieces + j] = Tuple.Create(
-								hitHandler.irr.matchArounds[i].Visual[piecePrefix + (j + 1)],
+							hitHandler.context.collectibles[i * numPieces + j] = Tuple.Create(
+								hitHandler.context.matchArounds[i].Visual[piecePrefix + (j + 1)],
 								i
 							);
 						}
 						hitHandler.ffa = new List<Lime.Widget>();
-						hitHandler.irr.fakeFlyingAnims[i] = hitHandler.ffa;
-						hitHandler.irr.matchArounds[i].OnHit += hitHandler.irs;
+						hitHandler.context.fakeFlyingAnims[i] = hitHandler.ffa;
+						hitHandler.context.matchArounds[i].OnHit += hitHandler.OnHit;
 					}
-					screen.Root.Updating += context.irp;
+					screen.Root.Updating += context.RemoveCollectedTargets;
 					context.currentTarget = -1;
 					slinkySlot = screen.kbChars.Find(Character.Slinky);
 					slotShown = true;
@@ -495,7 +495,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 					return NextTarget();
 				case 1:
 					this.state = -1;
-					context.irq();
+					context.FindTarget();
 					// The slot is shown again only once there is no target left; otherwise it goes
 					// straight to the next pickup.
 					if (slotShown || context.currentTarget >= 0) {
@@ -521,7 +521,7 @@ namespace Match.ScreensAndDialogs.GameScreen
 				case 5:
 					this.state = -1;
 					// Each pickup consumes one pending flying anim of its target in order, letting
-					// irp remove the target after the last one.
+					// RemoveCollectedTargets remove the target after the last one.
 					context.fakeFlyingAnims[matchAroundIndex][0].Unlink();
 					context.fakeFlyingAnims[matchAroundIndex].RemoveAt(0);
 					placeholder.Visible = false;
@@ -585,26 +585,26 @@ namespace Match.ScreensAndDialogs.GameScreen
 				}
 			}
 		}
-		private sealed class aqx
+		private sealed class LoadDialogClosure
 		{
-			public GameScreen its;
+			public GameScreen screen;
 			public Lime.Button inGameMenuButton;
-			public aqx()
+			public LoadDialogClosure()
 			{
 			}
-			internal void itt()
+			internal void ShowPauseScreen()
 			{
-				its.Root["PauseScreen"].RunAnimation("Show");
+				screen.Root["PauseScreen"].RunAnimation("Show");
 			}
-			internal void itu()
+			internal void HidePauseScreen()
 			{
-				its.Root["PauseScreen"].RunAnimation("Hide");
+				screen.Root["PauseScreen"].RunAnimation("Hide");
 			}
-			internal void itv()
+			internal void AddHideInGameMenuButtonTask()
 			{
-				its.Root["IngameMenu"].Tasks.Add(itw);
+				screen.Root["IngameMenu"].Tasks.Add(HideInGameMenuButtonTask);
 			}
-			internal System.Collections.Generic.IEnumerator<object> itw()
+			internal System.Collections.Generic.IEnumerator<object> HideInGameMenuButtonTask()
 			{
 				this.inGameMenuButton.Visible = false;
 				// The menu button stays hidden until the game screen is the top dialog again.
@@ -613,41 +613,41 @@ namespace Match.ScreensAndDialogs.GameScreen
 				);
 				this.inGameMenuButton.Visible = true;
 			}
-			internal void itx()
+			internal void SaveTurnCheckpoint()
 			{
 				// Bot runs do not record checkpoints, so they never overwrite the saved one.
 				if (Bot.Running) {
 					return;
 				}
-				Bot.SavedCheckpoint = new Bot.TurnCheckpoint(this.its.board);
-				Bot.SaveCheckpoint(Bot.SavedCheckpoint, this.its.board, this.its);
+				Bot.SavedCheckpoint = new Bot.TurnCheckpoint(this.screen.board);
+				Bot.SaveCheckpoint(Bot.SavedCheckpoint, this.screen.board, this.screen);
 			}
-			internal void ity(object s, LevelCompleteArgs e)
+			internal void OnLevelCompleted(object s, LevelCompleteArgs e)
 			{
 				// The summary is refreshed first so achievements see the final values of the
 				// level.
-				this.its.UpdateLevelPlaySummary();
+				this.screen.UpdateLevelPlaySummary();
 				The.Progress.Achievements.OnLevelCompleted(
 					e,
-					this.its.LevelPlaySummary
+					this.screen.LevelPlaySummary
 				);
 			}
 		}
-		private sealed partial class aqy : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
+		private sealed partial class LoadDialogIterator : global::System.Collections.Generic.IEnumerator<object>, global::System.IDisposable, global::System.Collections.IEnumerator
 		{
-			int itz;
-			object iua;
-			public GameScreen iub;
-			GameScreen.aqx iuc;
+			int state;
+			object current;
+			public GameScreen screen;
+			GameScreen.LoadDialogClosure context;
 			public bool noCoinsReward;
 			public KBCharsConfig kbCharsConfig;
 			Lime.Widget iud;
 			Lime.Widget iue;
 			Lime.Widget iuf;
 			[global::System.Diagnostics.DebuggerHiddenAttribute]
-			public aqy(int a)
+			public LoadDialogIterator(int initialState)
 			{
-				this.itz = a;
+				this.state = initialState;
 			}
 			[global::System.Diagnostics.DebuggerHiddenAttribute]
 			void global::System.IDisposable.Dispose()
