@@ -695,6 +695,8 @@ namespace Match
 		/// </summary>
 		public void Reload(bool onlyLocal = false)
 		{
+			// The cohort table is kept across the streams of one Reload, so split-test sections
+			// from files loaded earlier in Reload are replayed together with each stream's.
 			cohortParameters = new Dictionary<ABTests, Dictionary<ABTestGroup, List<string>>>();
 			foreach (var baseFileName in new[] { "Config", "PromoConfig", "ABConfig", "TechnicalConfig" })
 			{
@@ -778,9 +780,6 @@ namespace Match
 			var timeRangeFilter = false;
 			List<(ABTests testId, ABTestGroup group)> testConfig = null;
 			
-			// The cohort table is kept across the streams of one Reload, so split-test sections
-			// from files loaded earlier in Reload are replayed together with this stream's.
-			cohortParameters = cohortParameters ?? new Dictionary<ABTests, Dictionary<ABTestGroup, List<string>>>();
 			using (var reader = new StreamReader(stream))
 			{
 				var lineNum = 0;
