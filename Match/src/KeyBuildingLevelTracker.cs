@@ -254,6 +254,6 @@ namespace Match
         /// The transition widget for all trackers; a fresh one is created and added to the world on
         /// each map return.
         /// </summary>
-        static Widget mapTransitionWidget = Node.CreateFromAssetBundle("Shell/MapTransition").AsWidget;
+        static Widget mapTransitionWidget;
     }
 }

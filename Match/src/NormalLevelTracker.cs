@@ -13,7 +13,7 @@ namespace Match
 {
 	public class NormalLevelTracker
 	{
-		private static Widget mapTransitionWidget = Node.CreateFromAssetBundle ("Shell/MapTransition").AsWidget;
+		private static Widget mapTransitionWidget;
 
 		private City city;
 		private readonly CityConfig cityConfig;
