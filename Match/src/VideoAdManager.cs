@@ -254,7 +254,6 @@ namespace Match {
 		}
 
 		private class IronSourceRewardVideoListener: Java.Lang.Object, IRewardedVideoListener {
-			private bool wasRewarded = false;
 			private bool wasClosed = false;
 			private VideoAdOptions closedOptions = null;
 
@@ -306,7 +305,6 @@ namespace Match {
 						The.Progress.AdVideoLastViews[options.Location] = TimeServer.GetTime();
 						The.Progress.RewardedVideoDailyViews += 1;
 						The.ApplicationData.Save();
-						wasRewarded = true;
 						FinalizeIfNecessary();
 					});
 			}
@@ -336,7 +334,6 @@ namespace Match {
 				if (wasClosed) {
 					closedOptions = currentVideoAdOptions;
 					currentVideoAdOptions = null;
-					wasRewarded = false;
 					wasClosed = false;
 				}
 			}
