@@ -205,9 +205,9 @@ namespace SpaceRanger
 		protected override void OnOwnerChanged(Node oldOwner)
 		{
 			base.OnOwnerChanged(oldOwner);
-			if (IsAwoken && oldOwner is Button)
+			if (IsAwoken && oldOwner is Button oldButton)
 			{
-				((Button)oldOwner).Clicked -= OnClick;
+				oldButton.Clicked -= OnClick;
 			}
 			IsAwoken = false;
 		}
