@@ -446,7 +446,7 @@ namespace Match
 			bool throwExceptions = false)
 		{
 			string compressedProgress = CompressGameProgress(progress);
-			yield return The.HttpClient.PostPlayerProfile(
+			var task = The.HttpClient.PostPlayerProfile(
 				userId, new Dictionary<string, string>()
 				{
 					{ "profile", compressedProgress },
@@ -454,12 +454,13 @@ namespace Match
 					{ "username", info.userName },
 					{ "email", info.email },
 				}
-			).YieldUntilCanceledOrCompleted();
+			);
+			yield return task.YieldUntilCanceledOrCompleted();
 
-			// Reached after the post completes or is canceled; onFinish is always passed true
-			// here.
+			// Reached after the post completes or is canceled; onFinish gets whether the server
+			// took it.
 			Logger.Write("Game progress uploaded");
-			onFinish.SafeInvoke(true);
+			onFinish.SafeInvoke(task.Result.Status == GameHttpClient.StatusCode.Ok);
 		}
 
 		/// <param name="throwExceptions">Setting flag to false is for debugging purposes only</param>

@@ -15,6 +15,8 @@ namespace Match.Tests
 	public static class Server
 	{
 		public static string Folder { get; private set; }
+		static string address;
+		static GameServer.Server server;
 
 		[ModuleInitializer]
 		internal static void Start()
@@ -23,9 +25,9 @@ namespace Match.Tests
 			Directory.CreateDirectory(Folder);
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
-			var address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+			address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
 			probe.Stop();
-			var server = new GameServer.Server(Folder, address);
+			server = new GameServer.Server(Folder, address);
 			Environment.SetEnvironmentVariable("MATCH_GAME_SERVER", address);
 			Environment.SetEnvironmentVariable("MATCH_SIGN_IN_ACCOUNTS", Folder + "-accounts.txt");
 			AppDomain.CurrentDomain.ProcessExit += (sender, e) => {
@@ -33,6 +35,13 @@ namespace Match.Tests
 				Directory.Delete(Folder, true);
 				File.Delete(Folder + "-accounts.txt");
 			};
+		}
+
+		/// <summary>The server refuses connections until disposed; it then listens again, with no profiles kept.</summary>
+		public static IDisposable Down()
+		{
+			server.Dispose();
+			return new Restart();
 		}
 
 		/// <summary>A file in the server's folder (a path from the folder, e.g. under assets/) until disposed.</summary>
@@ -58,6 +67,11 @@ namespace Match.Tests
 				}
 			}
 			return stream.ToArray();
+		}
+
+		class Restart : IDisposable
+		{
+			public void Dispose() => server = new GameServer.Server(Folder, address);
 		}
 
 		class Removal : IDisposable

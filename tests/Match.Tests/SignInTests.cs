@@ -82,6 +82,19 @@ namespace Match.Tests
 		}));
 
 		[Fact]
+		public void SyncWhoseUploadFailsLeavesTheLocalChangeToBeUploaded() => Game.Play(() => SignedIn(user => {
+			var onServer = RemoteStorage.CompressGameProgress(OnServer(user));
+			var synced = ApplicationData.Instance.GetProgressExtraData();
+			var serverChecksum = synced.ServerProgressCheckSum;
+			Progress.GoldShift(7);
+			using (Server.Down()) {
+				Run(RemoteStorage.SyncGameProgressHelper(user, new RemoteStorage.UserInfo(), onServer));
+			}
+			Assert.Equal(serverChecksum, synced.ServerProgressCheckSum);
+			Assert.NotEqual(Progress.CalcCheckSum(), synced.LocalProgressCheckSum);
+		}));
+
+		[Fact]
 		public void ProgressChangedOnBothSidesAsksThePlayerAndTheServersCopyCanBeChosen() => Game.Play(() => SignedIn(user => {
 			var gold = Progress.Gold;
 			ChangeOnServer(user, 10);
