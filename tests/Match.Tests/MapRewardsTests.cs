@@ -396,6 +396,21 @@ namespace Match.Tests
 			Assert.Equal(energy + 1, BoosterType.Energy.GetCount());
 		});
 
+		/// <summary>The first claim drags its slot away over the dialog's intro: a tap on the claim button is the button's.</summary>
+		[Fact]
+		public void SlotDraggedAwayLeavesATapOnItsClaimButtonToTheButton()
+		{
+			var slot = new Frame { Size = new Vector2(200, 100), HitTestTarget = true };
+			var claim = new Frame { Size = new Vector2(50, 50), HitTestTarget = true };
+			slot.AddNode(claim);
+			var dialog = new Frame { Size = slot.Size };
+			dialog.AddNode(slot);
+			new Match.ScreensAndDialogs.SceneElements.DragAwayPresenter { SourceWidget = slot };
+			var args = new HitTestArgs(new Vector2(10, 10));
+			Assert.True(dialog.LocalHitTest(ref args));
+			Assert.Same(claim, args.Node);
+		}
+
 		[Fact]
 		public void GiftBoxRewardNamedWithoutAnAmountGivesOne() => Game.Play(() => {
 			Assert.True(GiftBoxReward.TryParse("Lives", out var lives));

@@ -35,12 +35,12 @@ namespace Match.ScreensAndDialogs.SceneElements
 				if (layer == 0)
 				{
 					// At its own place the subtree gets a presenter that draws nothing but still
-					// takes hit tests.
-					chain.Add(node, DraggedAwayPresenter.Instance);
+					// takes hit tests, the children before their parent, as they lie on top of it.
 					for (var child = node.FirstChild; child != null; child = child.NextSibling)
 					{
 						AddToRenderChain(child, chain, child.Layer);
 					}
+					chain.Add(node, DraggedAwayPresenter.Instance);
 				}
 				else
 				{
