@@ -105,10 +105,9 @@ namespace Match
 				rainbowDash.Show();
 				return;
 			}
-			// The range works on positions in the levels list, not on level Id. The "from"
-			// position is included, and the loop stops only after it passes "to". With from 2 and
-			// to 4, the entries at positions 2, 3, 4 and 5 are queued. If a field does not hold a
-			// number, int.Parse throws.
+			// The range works on positions in the levels list, not on level Id. Both ends are
+			// included: with from 2 and to 4, the entries at positions 2, 3 and 4 are queued. If a
+			// field does not hold a number, int.Parse throws.
 			botSection.Item("Batch Play", delegate {
 				var nameValuePair = new List<NameValuePair<LevelInfo>>();
 				int i = 0;
@@ -175,6 +174,9 @@ namespace Match
 			holdrT2.AddNode(textBatchTestTo);
 			holdrS2.AddNode(textPer);
 			holdrS2.AddNode(textTriesPerLevel);
+			botSection.Frame.AddNode(holdrF);
+			botSection.Frame.AddNode(holdrT);
+			botSection.Frame.AddNode(holdrS);
 			Dictionary<string, Section> sections = new Dictionary<string, Section>();
 
 			foreach (KB00LevelRecord record in levels)

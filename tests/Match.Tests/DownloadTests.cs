@@ -104,7 +104,7 @@ namespace Match.Tests
 			}
 		});
 
-		/// <summary>Batch Play (its range fields, never put on screen, stay at the first level, one try): the bot plays
+		/// <summary>Batch Play (its range fields, shown beside it, left at the first level, one try): the bot plays
 		/// it over the hidden dialog and writes the batch statistics in the working folder.</summary>
 		[Fact]
 		public void LevelsBotListsTheServersLevelsByHundredsOfIdsAndBatchPlaysTheFirst() => Game.Play(() => {
@@ -115,6 +115,7 @@ namespace Match.Tests
 				RainbowDash.Item item = null;
 				Assert.True(Game.RunUntil(() => (item = bot.Root.DescendantsOf<RainbowDash.Item>("[250-3-1-g1]").FirstOrDefault()) != null, 10), "the levels were not listed");
 				Assert.Equal("200 - 300", item.Parent.Nodes.OfType<SimpleText>().First().Text);
+				Assert.Equal(new[] { "from: ", "0", "to: ", "0", "PerLevel: ", "1" }, bot.Root.DescendantsOf<RainbowDash.Item>("Batch Play").First().Parent.Descendants.OfType<SimpleText>().Where(t => !(t is RainbowDash.Item)).Select(t => t.Text));
 				var before = DateTime.Now.AddSeconds(-1);
 				var dialogs = Dialog.VisibleDialogs.ToList();
 				bot.Root.DescendantsOf<RainbowDash.Item>("Batch Play").First().Tap();
