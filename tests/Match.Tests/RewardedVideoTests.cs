@@ -47,5 +47,21 @@ namespace Match.Tests
 				Assert.False(IronSource.IsRewardedVideoAvailable);
 			}
 		});
+
+		/// <summary>A time bomb at 8x10 goes off at the first turn: the video gives moves, which can't save the level.</summary>
+		[Fact]
+		public void VideoWatchedAfterATimeBombWentOffLeavesTheLevelLost() => Game.Play(() => {
+			var config = Game.Config;
+			TutorialType.OutOfMoves.SetAsShown();
+			config.RvContinuePlayingEnabled = 1;
+			config.RvTotalViewsPerDay = 10;
+			var level = PlayTests.Level(30, 99).Replace(" --------- \n\n", " --------- \nExtra: 1 turns limit at 8x10\n\n");
+			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = level })) {
+				IronSource.SetRewardedVideoAvailable(true);
+				var screen = PlayTests.Open();
+				OutOfMoves(screen).Root["BtnBuy"].Tap();
+				Assert.True(Game.RunUntil(() => Dialog.Top is LoseLevel, 5), "the level was not lost");
+			}
+		});
 	}
 }

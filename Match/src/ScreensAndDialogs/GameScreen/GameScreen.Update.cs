@@ -367,6 +367,13 @@ namespace Match.ScreensAndDialogs.GameScreen
 												// runs again after play resumes.
 												idleUpdatesBeforeTutorialCheck = 4;
 											}
+											else
+											{
+												// Moves from a video can't undo a time bomb, so
+												// the loss goes on.
+												loseHandler(false);
+												return;
+											}
 											if(endOfLimitsState.BoughtTimes > 0 && !isWoF)
 												SpawnBonusAterMovesPurchase(endOfLimitsState.BoughtTimes);
 											// Clears the cheat loss so the next idle frame does
