@@ -218,10 +218,10 @@ namespace Match
 							The.ApplicationData.SwitchProgress(userId, NewProgressAction.MakeFresh);
 							profileChanged = true;
 						}
-						yield return UploadAndUpdateServerProgress(userId, info);
 						yield return Toolbox.ExecuteLocked(The.ApplicationData, () => {
 							The.ApplicationData.ProgressOwner = userId;
 						});
+						yield return UploadAndUpdateServerProgress(userId, info);
 					} else {
 						// we may have "unmirrored" our data and updated the remote copy
 						// we now want to load the fresh remote data

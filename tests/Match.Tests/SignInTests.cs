@@ -94,6 +94,21 @@ namespace Match.Tests
 			Assert.NotEqual(Progress.CalcCheckSum(), synced.LocalProgressCheckSum);
 		}));
 
+		/// <summary>Another device, which has played as a guest only, signs in to the account and keeps its own progress.</summary>
+		[Fact]
+		public void DeviceCopyKeptAtASignInIsTheAccountsSyncedCopy() => Game.Play(() => SignedIn(user => {
+			ApplicationData.Instance.SwitchProgress(ApplicationData.GuestId, NewProgressAction.CopyCurrent);
+			ApplicationData.Instance.ProfilesDB.Remove(user);
+			Progress.GoldShift(1);
+			var sync = Application.Instance.World.Tasks.Add(RemoteStorage.SyncGameProgressForNewUser(user, new RemoteStorage.UserInfo(), false));
+			SaveConflictDialog dialog = null;
+			Assert.True(Game.RunUntil(() => (dialog = Dialog.VisibleDialogs.OfType<SaveConflictDialog>().FirstOrDefault()) != null, 5), "the player was not asked");
+			dialog.Root["@BtnDevice"].Tap();
+			Assert.True(Game.RunUntil(() => sync.Completed, 5), "the choice was not taken");
+			Assert.Equal(user, ApplicationData.Instance.ProgressOwner);
+			Assert.Equal(OnServer(user).CalcCheckSum(), ApplicationData.Instance.GetProgressExtraData().ServerProgressCheckSum);
+		}));
+
 		[Fact]
 		public void ProgressChangedOnBothSidesAsksThePlayerAndTheServersCopyCanBeChosen() => Game.Play(() => SignedIn(user => {
 			var gold = Progress.Gold;
