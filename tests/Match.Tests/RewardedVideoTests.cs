@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Com.Ironsource.Mediationsdk;
 using Lime;
@@ -21,13 +22,19 @@ namespace Match.Tests
 			return Dialog.Top as EndOfLimits;
 		}
 
+		/// <summary>The config offers continue-playing videos (the first out-of-moves tutorial seen) for this first level.</summary>
+		static IDisposable VideosOfferedFor(string level)
+		{
+			TutorialType.OutOfMoves.SetAsShown();
+			Game.Config.RvContinuePlayingEnabled = 1;
+			Game.Config.RvTotalViewsPerDay = 10;
+			return Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = level });
+		}
+
 		[Fact]
 		public void GivingUpOffersAVideoOnlyWhenOneIsAvailableAndWatchingItGivesTheExtraMoves() => Game.Play(() => {
 			var config = Game.Config;
-			TutorialType.OutOfMoves.SetAsShown();
-			config.RvContinuePlayingEnabled = 1;
-			config.RvTotalViewsPerDay = 10;
-			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = PlayTests.Level(1, 6) })) {
+			using (VideosOfferedFor(PlayTests.Level(1, 6))) {
 				Assert.Null(OutOfMoves(PlayTests.Open()));
 				Assert.IsType<LoseLevel>(Dialog.Top);
 				Dialog.Top.Root["BtnPlay"].Tap();
@@ -51,12 +58,7 @@ namespace Match.Tests
 		/// <summary>A time bomb at 8x10 goes off at the first turn: the video gives moves, which can't save the level.</summary>
 		[Fact]
 		public void VideoWatchedAfterATimeBombWentOffLeavesTheLevelLost() => Game.Play(() => {
-			var config = Game.Config;
-			TutorialType.OutOfMoves.SetAsShown();
-			config.RvContinuePlayingEnabled = 1;
-			config.RvTotalViewsPerDay = 10;
-			var level = PlayTests.Level(30, 99).Replace(" --------- \n\n", " --------- \nExtra: 1 turns limit at 8x10\n\n");
-			using (Game.Bundle(new Dictionary<string, string> { [PlayTests.Pool + "1.txt"] = level })) {
+			using (VideosOfferedFor(PlayTests.Level(30, 99).Replace(" --------- \n\n", " --------- \nExtra: 1 turns limit at 8x10\n\n"))) {
 				IronSource.SetRewardedVideoAvailable(true);
 				var screen = PlayTests.Open();
 				OutOfMoves(screen).Root["BtnBuy"].Tap();
